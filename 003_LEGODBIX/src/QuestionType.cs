@@ -1,0 +1,11 @@
+namespace LEGO.DBIX
+{
+    /// <summary>
+    /// Arithmetic operation a question asks for.
+    /// </summary>
+    public enum QuestionType
+    {
+        Multiplication,
+        Division
+    }
+}

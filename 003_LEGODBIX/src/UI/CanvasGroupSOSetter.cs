@@ -1,0 +1,20 @@
+using UnityEngine;
+
+namespace LEGO.DBIX.UI
+{
+    public class CanvasGroupSOSetter : MonoBehaviour
+    {
+        [SerializeField] private CanvasGroupSO canvasGroupSO;
+
+        void Awake()
+        {
+            // The value is null if this object has no CanvasGroup.
+            canvasGroupSO.canvasGroup = GetComponent<CanvasGroup>();
+        }
+
+        void OnDestroy()
+        {
+            canvasGroupSO.canvasGroup = null;
+        }
+    }
+}
