@@ -39,7 +39,8 @@ namespace LEGO.DBILib
         public enum TipStyle
         {
             Flat,
-            Pointed
+            Pointed,
+            Standard = Pointed
         }
 
         internal class VisualDesign
@@ -547,7 +548,9 @@ namespace LEGO.DBILib
         public enum VisibilityState
         {
             Out,
-            Hidden
+            Hidden,
+            Active = Out,
+            Visible = Hidden
         }
 
         public string Name { get; internal set; }
@@ -571,6 +574,41 @@ namespace LEGO.DBILib
         public SubBuild RootSubBuild { get; internal set; } = new SubBuild();
         public List<Step> ChronologicalSteps { get; } = new List<Step>();
         public List<VisibilityRange> VisibilityRanges { get; internal set; } = new List<VisibilityRange>();
+    }
+
+    /// <summary>
+    /// The bricks of a model file without its building instruction.
+    /// </summary>
+    public class Model
+    {
+        public string Name { get; internal set; }
+        public List<Meta> Metas { get; internal set; }
+        public List<Brick> Bricks { get; internal set; }
+        public List<BrickGroupSystem> BrickGroupsSystems { get; internal set; }
+    }
+
+    /// <summary>
+    /// Thrown when the file's format version is one no loader reads.
+    /// </summary>
+    public class VersionException : Exception
+    {
+        public VersionException(int major, int minor) : base($"Unsupported LXFML version {major}.{minor}") { }
+    }
+
+    public static class ModelFactory
+    {
+        /// <summary>
+        /// Reads the whole stream as one XML document whose root must be an LXFML element, and
+        /// returns its bricks and groups.
+        /// </summary>
+        public static Model Create(Stream lxfml)
+        {
+            var doc = new System.Xml.XmlDocument();
+            doc.Load(lxfml);
+
+            var root = Internal.XmlExtensions.SelectRequiredNode(doc, "LXFML");
+            return Internal.Loader.LoaderFactory.Create(root).CreateModel(root).model;
+        }
     }
 
     public static class BuildingInstructionFactory

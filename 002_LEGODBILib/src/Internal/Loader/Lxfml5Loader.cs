@@ -493,13 +493,13 @@ namespace LEGO.DBILib.Internal.Loader
                 {
                     Offset = GenericParser.ReadFloat(arrowNode, "headOffset"),
                     Tangent = new Position3D(GenericParser.ReadVector3(arrowNode, "headTangent")),
-                    Tip = GenericParser.ReadBoolean(arrowNode, "headTip") ? Arrow.TipStyle.Tip : Arrow.TipStyle.NoTip
+                    Tip = GenericParser.ReadBoolean(arrowNode, "headTip") ? Arrow.TipStyle.Pointed : Arrow.TipStyle.Flat
                 };
                 Arrow.Point tail = new Arrow.Point
                 {
                     Offset = GenericParser.ReadFloat(arrowNode, "tailOffset"),
                     Tangent = new Position3D(GenericParser.ReadVector3(arrowNode, "tailTangent")),
-                    Tip = GenericParser.ReadBoolean(arrowNode, "tailTip") ? Arrow.TipStyle.Tip : Arrow.TipStyle.NoTip
+                    Tip = GenericParser.ReadBoolean(arrowNode, "tailTip") ? Arrow.TipStyle.Pointed : Arrow.TipStyle.Flat
                 };
 
                 // When reverseDirection is set, the head and tail values read from the attributes
