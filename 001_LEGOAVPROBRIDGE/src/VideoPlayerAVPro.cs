@@ -118,11 +118,11 @@ namespace LEGO.AVPROBRIDGE
                 case MediaPlayerEvent.EventType.Error:
                     if (mp.Control.GetLastError() == ErrorCode.LoadFailed)
                     {
-                        OnVideoError(VideoPlayerBase.Error.CannotConnectToVideo);
+                        OnVideoError(VideoPlayerBase.Error.LoadFailed);
                     }
                     else if (mp.Control.GetLastError() == ErrorCode.DecodeFailed)
                     {
-                        OnVideoError(VideoPlayerBase.Error.CannotLoadVideo);
+                        OnVideoError(VideoPlayerBase.Error.DecodeFailed);
                     }
                     else
                     {
@@ -182,7 +182,7 @@ namespace LEGO.AVPROBRIDGE
             // The listener is added on every load and never removed here, so loading twice on one
             // component delivers each event twice.
             playerAVPro.Events.AddListener(OnVideoEvent);
-            playerAVPro.OpenMedia(fileLocation, videoURL, false);
+            playerAVPro.OpenMedia((MediaPlayer.FileLocation)fileLocation, videoURL, false);
 
             float audioVolume = 0;
             // If the parameter is missing, GetFloat returns false and audioVolume stays 0, which

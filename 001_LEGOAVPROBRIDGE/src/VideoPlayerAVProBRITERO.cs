@@ -1,6 +1,6 @@
 using LEGO.DBIX.UI;
 using LEGO.DBIX;
-using LEGO.DBIX.Model.Submodel.Path;
+using static LEGO.DBIX.Model.Submodel.Path;
 using LEGO.ModelSDK;
 using RenderHeads.Media.AVProVideo;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using System;
 using LEGO.DBIX;
-using LEGO.DBIX.Model.Submodel.Path;
+using static LEGO.DBIX.Model.Submodel.Path;
 using LEGO.DBIX.UI;
 using LEGO.ModelSDK;
 using LEGO.ModelSDK.Assets;

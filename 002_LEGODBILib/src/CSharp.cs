@@ -454,7 +454,10 @@ namespace LEGO.DBILib
             Glitter,
             Opalescence,
             InkMetal,
-            WarmMetal
+            WarmMetal,
+            Glass_Clear,
+            Plastic_Multi,
+            Plastic_Opaque = ShinyPlastic
         }
     }
 

@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using LEGO.ModelSDK;
+using LEGO.ModelSDK.Model;
 using UnityEngine;
 
 namespace LEGO.DBIX

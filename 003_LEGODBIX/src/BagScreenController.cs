@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using LEGO.ModelSDK;
 using LEGO.ModelSDK.Model;
-using LEGO.ModelSDK.RenderingCamera;
+using static LEGO.ModelSDK.RenderingCamera;
 using TMPro;
 using UnityEngine;
 using Utils = LEGO.ModelSDK.Utils;

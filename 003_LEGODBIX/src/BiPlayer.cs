@@ -267,7 +267,7 @@ namespace LEGO.DBIX
             _processStepRunning = true;
             // An empty StepInfo stands as the origin because there is no previous step on first
             // load.
-            _stepTransition.Setup(_pathInfo, new StepInfo(), _pathInfo.Steps[stepIndex]);
+            _stepTransition.Setup(_pathInfo, new StepInfo(), _pathInfo.Steps[stepIndex], false);
             if (_stepTransition.to.HasAugmentation)
             {
                 InputManager.Instance.LockZones(InputManager.Zone.MAIN);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using LEGO.DBIX.Model;
-using LEGO.DBIX.Translations;
 using LEGO.DBIX.UI;
 using LEGO.ModelSDK;
 using LEGO.ModelSDK.Assets;

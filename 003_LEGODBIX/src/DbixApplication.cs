@@ -1023,7 +1023,7 @@ namespace LEGO.DBIX
             DbixUI.OnFinishLoadingSKU();
         }
 
-        public void ReadConfiguration(Configuration configuration) {
+        public void ReadConfiguration(ModelSDK.Configuration configuration) {
             // Endpoint and asset URLs share one registry, so an asset name equal to an endpoint
             // name is registered for both.
             foreach (var endpoint in configuration.endpoints) {

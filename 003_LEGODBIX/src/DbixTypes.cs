@@ -10,18 +10,6 @@ using UnityEngine;
 
 namespace LEGO.DBIX
 {
-    /// <summary>
-    /// Describes progress in the current path for all steps/views.
-    /// </summary>
-    public class PathProgress
-    {
-        public int CurrentStep { get; set; }
-        public int TotalSteps { get; set; }
-        public int CurrentView { get; set; }
-        public int CurrentSubstep { get; set; }
-        public int CurrentViewSubstep { get; set; }
-    }
-
     public class PathInfo
     {
         public PathDraft PathDraft { get; private set; }
@@ -190,7 +178,7 @@ namespace LEGO.DBIX
             // path's steps.
             SubBuildInfo removeSubBuild = new SubBuildInfo(IsModular ? PathDraft.PathBI : PathDraft.PathBI.Parent.Parent);
             PathSubBuild = new SubBuildInfo(removeSubBuild.Steps[0],
-                PathDraft.PathBI, 0, IsModular ? SubBuildAttributes.RequestedPart | SubBuildAttributes.ModularPath : SubBuildAttributes.RequestedPart);
+                PathDraft.PathBI, 0, IsModular ? SubBuildAttributes.HasFakeFinalStep | SubBuildAttributes.IsModular : SubBuildAttributes.HasFakeFinalStep);
             removeSubBuild.Steps[0].SubBuilds.Add(PathSubBuild);
             ModularSteps = PathSubBuild.Steps;
             Steps = GetAllSteps(PathSubBuild);

@@ -108,7 +108,7 @@ namespace LEGO.DBIX
         {
             if (cameraBricksList == null)
             {
-                cameraBricksList = new List<Model.SceneBrick>();
+                cameraBricksList = new List<ModelSDK.Model.SceneBrick>();
             }
             else
             {

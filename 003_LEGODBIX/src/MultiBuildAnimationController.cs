@@ -2,14 +2,11 @@ using System.Collections;
 using System.Collections.Generic;
 using LEGO.ModelSDK;
 using LEGO.ModelSDK.Model;
-using LEGO.ModelSDK.RenderingCamera;
-using LEGO.ModelSDK.ThreeD;
-using LEGO.ModelSDK.Utils;
+using static LEGO.ModelSDK.RenderingCamera;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
-using DbixMessages = LEGO.DBIX.DbixMessages.DbixMessages;
 
 namespace LEGO.DBIX
 {

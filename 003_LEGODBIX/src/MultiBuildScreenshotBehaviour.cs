@@ -1,7 +1,5 @@
 using LEGO.ModelSDK;
 using LEGO.DBIX.UI;
-using LEGO.DBIX.BiControllers;
-using LEGO.DBIX.Sessions;
 using UnityEngine;
 
 namespace LEGO.DBIX

@@ -3,9 +3,16 @@ using LEGO.DBIX.Model;
 
 namespace LEGO.DBIX
 {
+    /// <summary>
+    /// Describes progress in the current path for all steps/views.
+    /// </summary>
     [System.Serializable]
     public class PathProgress
     {
+        public int CurrentStep { get; set; }
+        public int CurrentView { get; set; }
+        public int CurrentSubstep { get; set; }
+        public int CurrentViewSubstep { get; set; }
         public string pathName;
         public int savedStep;
         public bool completed;

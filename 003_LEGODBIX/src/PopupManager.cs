@@ -164,7 +164,7 @@ namespace LEGO.DBIX
             }
         }
 
-        public void ShowErrorPopup(ErrorPopup type, bool exitApp, bool cooldown)
+        public void ShowErrorPopup(ErrorPopup type, bool exitApp, bool cooldown = false)
         {
             Action action = exitApp ? _exitAppAction : null;
             ShowErrorPopup(type, action, cooldown);

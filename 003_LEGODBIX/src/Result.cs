@@ -7,8 +7,8 @@ namespace LEGO.DBIX
     /// </summary>
     public enum Result
     {
-        IsParent,
-        IsChild,
-        UserCancelled
+        SUCCESS,
+        WRONG_ANSWER,
+        USER_CANCELLED
     }
 }

@@ -1,7 +1,7 @@
 using System.Linq;
 using LEGO.ModelSDK;
 using LEGO.ModelSDK.Model;
-using LEGO.ModelSDK.RenderingCamera;
+using static LEGO.ModelSDK.RenderingCamera;
 using UnityEngine;
 
 namespace LEGO.DBIX {

@@ -1,5 +1,5 @@
 using LEGO.ModelSDK;
-using LEGO.ModelSDK.RenderingCamera;
+using static LEGO.ModelSDK.RenderingCamera;
 using UnityEngine;
 
 namespace LEGO.DBIX{

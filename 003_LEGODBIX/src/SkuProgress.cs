@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using LEGO.DBIX.BiControllers;
 using LEGO.DBIX.Model;
 using LEGO.ModelSDK;
-using LEGO.DBIX.Sessions;
 using UnityEngine;
 
 namespace LEGO.DBIX

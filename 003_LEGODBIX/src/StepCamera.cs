@@ -7,7 +7,6 @@ using LEGO.DBIX.UI;
 using LEGO.ModelSDK;
 using LEGO.ModelSDK.Model;
 using UnityEngine;
-using XForm_MtxLib;
 using Box = LEGO.DBILib.Box;
 
 namespace LEGO.DBIX {

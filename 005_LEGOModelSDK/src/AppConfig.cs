@@ -1,5 +1,3 @@
-using LEGO.Core;
-
 namespace LEGO.ModelSDK
 {
     /// <summary>

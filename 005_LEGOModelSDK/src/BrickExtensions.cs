@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using LEGO.Core;
 using LEGO.DBILib;
 
 namespace LEGO.ModelSDK
@@ -27,7 +26,7 @@ namespace LEGO.ModelSDK
         /// Keeps the first brick seen for each UniqueEOPTag, so later duplicates are dropped.
         /// Output order follows dictionary value order, not a guaranteed input order.
         /// </summary>
-        public static List<Brick> GetUniques(List<Brick> bricks)
+        public static List<Brick> GetUniques(this List<Brick> bricks)
         {
             var uniqueColor = new Dictionary<string, Brick>();
             foreach (var brick in bricks)

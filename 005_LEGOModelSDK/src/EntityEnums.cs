@@ -22,7 +22,18 @@ namespace LEGO.ModelSDK
         /// <summary>
         /// All leaves out Complete, so a mask test against All never matches a finished entity.
         /// </summary>
-        All = (Init|Scheduled|Progress|Partial|FailedNetwork|FailedData|Cancelled)
+        All = (Init|Scheduled|Progress|Partial|FailedNetwork|FailedData|Cancelled),
+        /// <summary>
+        /// Further names for the finished states: the success names stand for Complete, the
+        /// cancel names for Cancelled, and FAILURE for FailedData, the failure a retry cannot
+        /// mend (a network failure stays FailedNetwork).
+        /// </summary>
+        SUCCESS = Complete,
+        LOADED = Complete,
+        Ready = Complete,
+        CANCELLED = Cancelled,
+        CANCELED = Cancelled,
+        FAILURE = FailedData
     }
 
     public enum ContentErrorType

@@ -78,6 +78,7 @@ namespace LEGO.ModelSDK
         DEV,
         WEBQA,
         LIVE,
-        CONTENT
+        CONTENT,
+        Prod = LIVE
     }
 }

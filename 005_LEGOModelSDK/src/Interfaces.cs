@@ -257,6 +257,76 @@ namespace LEGO.ModelSDK
     }
 
     /// <summary>
+    /// Marks the instructions of the simple pipeline, which finds them through this interface.
+    /// </summary>
+    public interface IRenderingInstructionSimple
+    {
+    }
+
+    /// <summary>
+    /// Draws the outline of the highlighted bricks.
+    /// </summary>
+    public interface IRenderingInstructionOutline : IRenderingInstruction
+    {
+    }
+
+    /// <summary>
+    /// Draws the step's arrows.
+    /// </summary>
+    public interface IRenderingInstructionArrows : IRenderingInstruction
+    {
+    }
+
+    /// <summary>
+    /// The reduced opaque pass for generated images.
+    /// </summary>
+    public interface IRenderingInstructionOpaqueLiteGen : IRenderingInstructionOpaqueLite
+    {
+    }
+
+    /// <summary>
+    /// The reduced opaque pass for the element list.
+    /// </summary>
+    public interface IRenderingInstructionOpaqueLiteEList : IRenderingInstructionOpaqueLite
+    {
+    }
+
+    /// <summary>
+    /// The transparent pass for the bricks of the current step.
+    /// </summary>
+    public interface IRenderingInstructionTransparentStep : IRenderingInstructionTransparent
+    {
+    }
+
+    /// <summary>
+    /// The transparent pass for ghosted bricks.
+    /// </summary>
+    public interface IRenderingInstructionTransparentGhost : IRenderingInstructionTransparent
+    {
+    }
+
+    /// <summary>
+    /// The transparent pass for the parts panel.
+    /// </summary>
+    public interface IRenderingInstructionTransparentEop : IRenderingInstructionTransparent
+    {
+    }
+
+    /// <summary>
+    /// Alpha blending of the ghosted bricks over the scene.
+    /// </summary>
+    public interface IRenderingInstructionBlendAlphaGhost : IRenderingInstructionBlendAlpha
+    {
+    }
+
+    /// <summary>
+    /// Alpha blending for generated images.
+    /// </summary>
+    public interface IRenderingInstructionBlendAlphaGen : IRenderingInstructionBlendAlpha
+    {
+    }
+
+    /// <summary>
     /// Records asset errors, tagged with the expected type and the arguments used in the request.
     /// </summary>
     public interface ITracking

@@ -4,9 +4,7 @@ using System.IO;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using UnityEngine;
-using LEGO.Core;
 using LEGO.ModelSDK.Providers;
-using LEGO.ModelSDK.Utility;
 
 namespace LEGO.ModelSDK
 {
@@ -87,7 +85,7 @@ namespace LEGO.ModelSDK
                 {
                     Directory.Delete(androidCachePath, true);
                 }
-                Directory.CreateDirectory(androidCachePath, d);
+                d.CreateDirectory(androidCachePath);
 
                 AppCache = Caching.AddCache(androidCachePath);
             }

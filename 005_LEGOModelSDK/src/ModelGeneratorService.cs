@@ -81,7 +81,7 @@ namespace LEGO.ModelSDK
                 
                 ModelGenerator.DownloadAndBuildModel(draft, (result, errorCode) =>
                 {
-                    if (errorCode != ModelErrorLoadCode.NONE)
+                    if (errorCode != ModelErrorLoadCode.None)
                     {
                         // A partly built model is destroyed on error, yet the callback still gets
                         // the reference; FinishedModelCallback must be set.

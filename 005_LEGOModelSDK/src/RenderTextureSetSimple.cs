@@ -122,7 +122,7 @@ namespace LEGO.ModelSDK
 		int _width;
 		int _height;
 
-		public void Init( int layers, int features, int width, int height, float internalSize )
+		public void Init( int layers, int features, int width, int height, float internalSize = 1f )
 		{
 			base.Init();
 

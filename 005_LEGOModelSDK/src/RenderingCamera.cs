@@ -79,7 +79,7 @@ namespace LEGO.ModelSDK
         /// Features are bit flags packed into one int; turning one on or off leaves the other bits
         /// alone.
         /// </summary>
-        public void ToggleFeature(Features feature, bool on)
+        public void ToggleFeature(Features feature, bool on = true)
         {
             if (on)
             {

@@ -649,7 +649,7 @@ namespace LEGO.ModelSDK
 
         public static void RenderSnapshot(RenderingCamera renderingCamera, RenderTexture targetTexture,
                                           Rect sourceRect,
-                                          int opaqueMask, int transparentMask, bool blendBackground = false, Renderer background = null)
+                                          int opaqueMask = 0, int transparentMask = 0, bool blendBackground = false, Renderer background = null)
         {
             if (_instance != null)
             {
@@ -828,7 +828,7 @@ namespace LEGO.ModelSDK
         /// a 15-frame settle period before the shadow map is rebuilt. In both cases the plane is
         /// hidden right away.
         /// </summary>
-        public static void SetShadowDirty(bool perpetual)
+        public static void SetShadowDirty(bool perpetual = false)
         {
             if (_instance != null)
             {

@@ -2,12 +2,8 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using LDraw;
 using LEGO.ModelSDK.Storage;
 using TMPro;
-using LEGO.ModelSDK.ABI.LDraw;
-using LEGO.ModelSDK.ABI;
-using LEGO.ModelSDK.View;
 using LEGO.ModelSDK;
 
 namespace LEGO.ModelSDK

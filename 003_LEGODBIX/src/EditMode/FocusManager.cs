@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DBI.UI;
-using DBI.Utilities;
 using JetBrains.Annotations;
 using LEGO.DBIX.MiscStepsData;
 using LEGO.DBIX.PayAttention;
-using LEGO.DBIX.TypeExtensions;
 using UnityEngine;
 
 namespace LEGO.DBIX.EditMode

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using LEGO.DBIBends;
-using LEGO.DBIX.MiscExtensions;
 using LEGO.DBIX.MiscStepsData;
 using LEGO.DBIX.PayAttention;
 using LEGO.DBIX.UI;
@@ -706,7 +704,7 @@ namespace LEGO.DBIX.EditMode
 
             // Brick visibility is restored to everything up to this step after the editing views
             // changed it.
-            VisibilityManager.SetVisibility(_step.Parent.GetSceneBricks(0, _step.Index));
+            LEGO.DBIX.VisibilityManager.SetVisibility(_step.Parent.GetSceneBricks(0, _step.Index), SceneBrickVisibility.Visible);
 
             Destroy(_frameScreenshot);
         }

@@ -1,4 +1,3 @@
-using LEGO.DBIBends;
 using LEGO.DBIX;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -7,6 +7,7 @@ using LEGO.DBIX.MiscStepsData;
 using LEGO.DBIX.Providers;
 using LEGO.ModelSDK;
 using LEGO.ModelSDK.Assets;
+using LEGO.ModelSDK.Providers;
 using UnityEngine;
 
 namespace LEGO.DBIX.Model

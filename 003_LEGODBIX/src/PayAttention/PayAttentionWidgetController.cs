@@ -2,25 +2,15 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using DBIX.Common.Factories;
-using DBIX.Common.Services.ScreenCapture;
 using JetBrains.Annotations;
 using LEGO.Base;
 using LEGO.DBIX.MiscStepsData;
 using LEGO.ModelSDK;
-using LEGO.ModelSDK.Dat;
-using LEGO.ModelSDK.Util;
-using LEGO.DBIX.RenderingManagers;
 using LEGO.DBIX.UI;
-using DBIX.Common.Contexts;
-using DBIX.Common.Managers;
 using LEGO.ModelSDK.Model;
-using LEGO.DBIXNative;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Inject.Attributes;
-using DBIX.Common.Managers.ResourcesProvider;
 using Debug =  UnityEngine.Debug;
 using Vector3 = UnityEngine.Vector3;
 
@@ -403,7 +393,7 @@ namespace LEGO.DBIX.PayAttention
             // render snapshot for widget
             DbixApplication.Instance.StepCamera.RenderingCamera.IncludeUI = true;
             SetFocusAreasParent(_focusCircles, canvasUI.transform);
-            mainRenderingCamera.RenderSnapshot(_renderTexture, mainViewportRect, 0, 0, false);
+            RenderingManager.RenderSnapshot(mainRenderingCamera, _renderTexture, mainViewportRect, 0, 0, false);
             mainRenderingCamera.transform.SetPositionAndRotation(originalPosition, originalRotation);
             mainRenderingCamera.IncludeUI = false;
             DeleteFocusCircles();

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using LEGO.DBIX.UI;
 
 using LEGO.ModelSDK;
-using LEGO.ModelSDK.Utilities;
 
 namespace LEGO.DBIX.UI
 {

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using DBIXWidgetLink;
 using LEGO.DBIX.PayAttention;
 using LEGO.DBILib;
 using LEGO.DBIX.UI.EOP;
@@ -882,8 +881,8 @@ namespace LEGO.DBIX.UI
                     bricks.AddRange(steps[i].GetBricksFromMultibuilds());
                     for (int j = 0; j < bricks.Count && bagNumber == -1; ++j)
                     {
-                        Bag bag = bricks[j].GetBagForBrick(DbixApplication.Instance.BuildingInstruction);
-                        bagNumber = bag != null ? bag.Number : -1;
+                        Bag bag = DbixApplication.Instance.BuildingInstruction.GetBagForBrick(bricks[j]);
+                        bagNumber = bag != null ? (int)bag.Number : -1;
                     }
                     ++i;
                 }
@@ -945,7 +944,7 @@ namespace LEGO.DBIX.UI
 
             Show(true);
             DbixApplication.Instance.StepCamera.RegisterGestures();
-            DbixApplication.Instance.DbixUI.EopManager.SetActive();
+            DbixApplication.Instance.DbixUI.EopManager.SetActive(true);
             ShowFullScreenEOP();
             FinishedBagEvent?.Invoke();
             animator.SetBool(UIAnimationController.ANIM_OPEN_BAG, false);

@@ -3,9 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using LEGO.ModelSDK.Viewer;
 using System.Linq;
-using LEGO.DBIX.Tracking;
 using LEGO.DBIX.UI.EOP;
 
 namespace LEGO.DBIX.UI
@@ -269,7 +267,7 @@ namespace LEGO.DBIX.UI
             _eopManager.UpdateCurvature(1f);
         }
 
-        private void OnPlayerSetupFinishedEvent(ModelSDK.PathInfo pathinfo)
+        private void OnPlayerSetupFinishedEvent(PathInfo pathinfo)
         {
             StartCoroutine(FindCanvasGroups());
         }

@@ -2,8 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using LEGO.DBIX.Model;
-using LEGO.DBIX.Model.Submodel.Path;
-using LEGO.DBIX.Model.Submodel.PDFBook;
+using static LEGO.DBIX.Model.Submodel.Path;
 
 namespace LEGO.DBIX.UI
 {

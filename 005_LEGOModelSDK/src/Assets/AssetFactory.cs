@@ -22,6 +22,7 @@ namespace LEGO.ModelSDK.Assets
                         return Loader.LoadFileAsset(args);
                     }
                 case LoadMethod.WEB:
+                case LoadMethod.AssetDatabase:
                     {
                         return Loader.LoadWebAsset(args);
                     }

@@ -11,7 +11,29 @@ namespace LEGO.ModelSDK.Assets
         FILESYSTEM,
         RESOURCES,
         WEB,
-        STREAMING_ASSETS
+        STREAMING_ASSETS,
+        /// <summary>
+        /// Further names: a remote or streamed source is the web, a streaming-asset stream or
+        /// asset bundle the streaming assets, a disk the file system.
+        /// </summary>
+        None = NONE,
+        Filesystem = FILESYSTEM,
+        Disk = FILESYSTEM,
+        Resources = RESOURCES,
+        Web = WEB,
+        REMOTE = WEB,
+        STREAMING = WEB,
+        StreamingAssets = STREAMING_ASSETS,
+        Stream = STREAMING_ASSETS,
+        ASSETBUNDLE = STREAMING_ASSETS,
+        /// <summary>
+        /// A copy that ships with the player, read by path or URL through the web loader.
+        /// </summary>
+        AssetDatabase,
+        /// <summary>
+        /// The content is already in memory and is not loaded.
+        /// </summary>
+        Inline
     }
 
     public enum HTTPMethod
@@ -33,5 +55,7 @@ namespace LEGO.ModelSDK.Assets
         XML,
         JSON,
         OCTETSTREAM,
+        Xml = XML,
+        Json = JSON,
     }
 }

@@ -24,7 +24,7 @@ namespace LEGO.ModelSDK.Model
         {
             if ( !_markedForDestroy)
             {
-                LEGOLogger.LogWarning("Should not be disposing of BASE-made objects manually. Use CompoundEntityInstance.LEGODestroy() instead");
+                LEGOLogger.LogWarning("Should not be disposing of BASE-made objects manually. Use GameObject.LEGODestroy() instead");
             }
         }
 

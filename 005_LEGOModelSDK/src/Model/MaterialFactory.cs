@@ -1,7 +1,6 @@
 using UnityEngine;
 using LEGO.ModelSDK.Assets;
-using LEGO.ModelSDK.Analytics;
-using LEGO.DBILib.SurfaceDescription;
+using static LEGO.DBILib.SurfaceDescription;
 using System.Collections.Generic;
 
 namespace LEGO.ModelSDK.Model
@@ -231,7 +230,7 @@ namespace LEGO.ModelSDK.Model
 		}
 
 		// Gets a new Material using a decoration or a cached one for another decoration
-		public Material ConstructDecorationMaterial(Texture2D texture, bool isSticker)
+		public Material ConstructDecorationMaterial(Texture2D texture, bool isSticker = false)
 		{
 			Material decoMaterial = null;
 			// Every decoration without a texture shares one material under the MP_SHARED name.

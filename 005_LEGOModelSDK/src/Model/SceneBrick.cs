@@ -433,7 +433,7 @@ namespace LEGO.ModelSDK.Model
 
 			// The skeleton for "ModelBrickParts" are not re-organized in the API side, so they still
 			// contain multiple bones. Iterate over the Bones collection while moving down the skeleton and moving each bone.
-			if(part.PartType == Part.Type.Flexible)
+			if(part.PartType == Part.Type.Flex)
 			{
 				if(isModelBrick)
 				{

@@ -19,5 +19,16 @@ namespace LEGO.ModelSDK.Model
         Visible,
         Ghosted,
         Hidden,
+        /// <summary>
+        /// Further names for the three states.
+        /// </summary>
+        IsVisible = Visible,
+        NO_GHOSTING = Visible,
+        Faded = Ghosted,
+        SemiTransparent = Ghosted,
+        Unfocus = Ghosted,
+        None = Hidden,
+        IsTransparent = Hidden,
+        DontShowOnStepForInfoScreen = Hidden,
     }
 }

@@ -130,7 +130,7 @@ namespace LEGO.ModelSDK.Providers
         }
         static Asset LoadFromFileSystem<T>(Tuple<string, string> description) where T : BundleAsset
         {
-            BundleLoader<T> assetLoader = AssetFactory<BundleLoader<T>>.Create(new AssetArgs
+            Asset assetLoader = AssetFactory<BundleLoader<T>>.Create(new AssetArgs
             {
                 FullUrl = "BrickData",
                 ID = description.Item1,

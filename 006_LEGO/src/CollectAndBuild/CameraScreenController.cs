@@ -7,6 +7,8 @@ using UnityEngine.Android;
 
 namespace LEGO.CollectAndBuild
 {
+    using ScreenManagement;
+
     public class CameraScreenController : MonoBehaviour
     {
         public QRCodeDecodeController qrController;
@@ -58,7 +60,7 @@ namespace LEGO.CollectAndBuild
             GetComponent<Screen>().OnShowComplete += HandlerOnShowComplete;
         }
 
-        private void HandlerOnShowComplete(LEGO.CollectAndBuild.IScreen obj)
+        private void HandlerOnShowComplete(IScreen obj)
         {
             if (Permission.HasUserAuthorizedPermission(Permission.Camera) == false)
             {
@@ -305,7 +307,7 @@ namespace LEGO.CollectAndBuild
                 return;
             }
 
-            var validated = codeValidator.Validate(str, out parsedCode);
+            var validated = codeValidator.Validate(str, ref parsedCode);
             var productAlreadyLoaded = false;
 
             if (validated == true)

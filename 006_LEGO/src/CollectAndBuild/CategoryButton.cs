@@ -3,7 +3,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using LEGO.CollectAndBuild.RDS;
 using TMPro;
-using LocalizeAndStyle;
+using static LEGO.CollectAndBuild.LocalizeAndStyle;
 using System;
 using DG.Tweening;
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using LocalizeAndStyle;
+using static LEGO.CollectAndBuild.LocalizeAndStyle;
 using TMPro;
 using LEGO.CollectAndBuild.RDS;
 
@@ -88,7 +88,7 @@ namespace LEGO.CollectAndBuild
                             productNumberText.text = product.productNumber;
                             // Registration happens only on this branch, so a set whose header has
                             // no primary image is never added to the owned sets.
-                            dataManager.RegisterProduct(product.productNumber);
+                            dataManager.RegisterProduct(product.productNumber, true);
 
                             congratulationsMessage.gameObject.SetActive(true);
                             soundPlayer.PlaySound();

@@ -1,4 +1,3 @@
-using LEGO.IH;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;

@@ -8,12 +8,10 @@ using LEGO.Core.Utilities;
 using LEGO.ModelSDK;
 using LEGO.ModelSDK.Assets;
 using LEGO.DBIX;
-using pbs = LEGO.ModelSDK.PBS2019;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using LEGO.DBIX.UI;
-using LEGO.Core.Environment;
 using LEGO.Core.ProductRegistration;
 using LEGO.DBIX.Model;
 

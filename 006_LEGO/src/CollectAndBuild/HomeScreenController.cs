@@ -5,7 +5,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using DG.Tweening;
 using LEGO.CollectAndBuild.RDS;
-using LEGO.CollectAndBuild.RenderingQuality;
 using Screen = LEGO.CollectAndBuild.ScreenManagement.Screen;
 
 namespace LEGO.CollectAndBuild
@@ -213,7 +212,7 @@ namespace LEGO.CollectAndBuild
         /// </summary>
         void CheckForVisibleItems() {
             float scrollSpeed = Math.Abs(scrollRect.velocity.y);
-            AssetCache.AssetCacher.EnableWriteToStorage(scrollSpeed < WRITE_STORAGE_MAX_SCROLL_SPEED);
+            RDS.AssetCache.AssetCacher.EnableWriteToStorage(scrollSpeed < WRITE_STORAGE_MAX_SCROLL_SPEED);
             if (scrollSpeed > IMAGES_LOAD_MAX_SCROLL_SPEED) {
                 // don't load images when scrolling too fast
                 return;

@@ -1,5 +1,4 @@
 using LEGO.Tracking;
-using LEGO.Utils;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using DBIX.StandardServices;
 using LEGO.CollectAndBuild.RDS;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,7 +1,5 @@
 using LEGO.CollectAndBuild.RDS;
-using LEGO.GroupedEventLogger;
 using LEGO.ModelSDK;
-using LEGO.ModelSDK.DataModel;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;

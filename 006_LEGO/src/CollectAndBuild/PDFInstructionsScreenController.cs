@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using DG.Tweening;
-using LocalizeAndStyle;
+using static LEGO.CollectAndBuild.LocalizeAndStyle;
 using LEGO.CollectAndBuild.RDS;
 using UnityEngine;
 using UnityEngine.UI;

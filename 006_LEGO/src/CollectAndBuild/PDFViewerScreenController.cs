@@ -12,6 +12,8 @@ using LEGO.CollectAndBuild.RDS;
 
 namespace LEGO.CollectAndBuild
 {
+    using ScreenManagement;
+
     /// <summary>
     /// Shows a downloaded PDF in a rotatable, rescaled canvas while enabled, and restores portrait
     /// orientation and the app's canvas match value when disabled.

@@ -6,10 +6,11 @@ using System.Collections;
 using System;
 using TMPro;
 using LEGO.DBIX;
-using LEGO.IH;
 
 namespace LEGO.CollectAndBuild
 {
+    using ScreenManagement;
+
     /// <summary>
     /// Shows one product's texts and gallery, and offers favourite, add to sets, or building
     /// instructions depending on the screen the user came from.
@@ -18,7 +19,6 @@ namespace LEGO.CollectAndBuild
     {
         public DataManager dataManager;
         public StateManager stateManager;
-        public RecommenderUi recommenderUi;
         [UnityEngine.Serialization.FormerlySerializedAs("AssetManager")]
         public AssetManager assetManager;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System;
 using DG.Tweening;
-using LEGO.Core.Selections;
 using UnityEngine;
 using UnityEngine.UI;
 

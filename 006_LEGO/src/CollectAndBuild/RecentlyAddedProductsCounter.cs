@@ -77,7 +77,7 @@ namespace LEGO.CollectAndBuild
 			
 			// Zero or negative hides the badge but the text is still updated.
 			counterGO.SetActive(value > 0);
-			TMProUtils._SetTextWithStyle(counterText,value.ToString(), LEGO.Core.LocalizeAndStyle.TMProStyle.Body);
+			TMProUtils._SetTextWithStyle(counterText,value.ToString(), LocalizeAndStyle.TMProStyle.Body);
 			counterText.text = value.ToString();
 			UpdateCounterParent();
 		}

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 
 namespace LEGO.CollectAndBuild
 {
-    using RDS = LEGO.CollectAndBuild.RDS;
     /// <summary>
     /// One row in the result list, showing highlighted name and number, an icon, and acting as the
     /// product button.

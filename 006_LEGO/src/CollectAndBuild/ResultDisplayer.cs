@@ -5,7 +5,6 @@ using System;
 
 namespace LEGO.CollectAndBuild
 {
-    using RDS = LEGO.CollectAndBuild.RDS;
     /// <summary>
     /// Creates one row per result under holder and forwards each row's selection through OnSelect.
     /// </summary>

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace LEGO.CollectAndBuild
+namespace LEGO.CollectAndBuild.ScreenManagement
 {
 	/// <summary>
 	/// A screen tied to one app state; shown and hidden by ScreenManager, with animator triggers

@@ -3,6 +3,8 @@ using UnityEngine;
 
 namespace LEGO.CollectAndBuild 
 {
+    using ScreenManagement;
+
     /// <summary>
     /// Maps app states to screens and keeps exactly one current screen.
     /// </summary>

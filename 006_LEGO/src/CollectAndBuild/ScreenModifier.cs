@@ -1,4 +1,3 @@
-using DBIX.StandardServices;
 using UnityEngine;
 
 namespace LEGO.CollectAndBuild

@@ -3,7 +3,6 @@ using UnityEngine;
 
 namespace LEGO.CollectAndBuild
 {
-    using RDS = LEGO.CollectAndBuild.RDS;
     /// <summary>
     /// Builds entries from all products held by the remote data service, rebuilt on every call.
     /// </summary>

@@ -3,7 +3,6 @@ using UnityEngine;
 
 namespace LEGO.CollectAndBuild
 {
-    using RDS = LEGO.CollectAndBuild.RDS;
     /// <summary>
     /// Searchable product record; as a struct it is copied on assignment, but the token lists
     /// inside copies are shared.

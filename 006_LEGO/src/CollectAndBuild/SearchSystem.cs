@@ -5,7 +5,6 @@ using UnityEngine.UI;
 
 namespace LEGO.CollectAndBuild
 {
-    using RDS = LEGO.CollectAndBuild.RDS;
     /// <summary>
     /// Search bar controller: toggles the search overlay, runs queries on each edit and opens the
     /// chosen product.

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace LEGO.DBIX.UI.EOP
+namespace LEGO.DBIX.UI
 {
 	public class BaseAnimatorState : StateMachineBehaviour
 	{

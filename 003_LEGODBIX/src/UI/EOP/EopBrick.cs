@@ -131,7 +131,7 @@ namespace LEGO.DBIX.UI.EOP
                 float rotation = 0.0f;
                 // A stored local rotation is turned by a half turn. Without one, the delta from
                 // the diecut orientation is used as it is.
-                if (draft.GetLocalRotation(sheetId, stickerNumber, out rotation))
+                if (draft.GetLocalRotation(sheetId, stickerNumber, ref rotation))
                 {
                     rotation += 180.0f;
                 }

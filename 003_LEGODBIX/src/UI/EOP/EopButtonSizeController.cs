@@ -48,7 +48,7 @@ namespace LEGO.DBIX.UI.EOP
             RotateImage(!_rotated, false);
         }
 
-        public void RotateImage(bool rotated, bool immediately)
+        public void RotateImage(bool rotated, bool immediately = false)
         {
             // Repeated requests for the same state are ignored, so no extra triggers queue up in
             // the animators.

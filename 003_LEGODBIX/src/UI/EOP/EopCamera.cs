@@ -2,8 +2,6 @@ using System.Linq;
 using UnityEngine;
 
 using LEGO.ModelSDK;
-using LEGO.ModelSDK.PartViews;
-using LEGO.DataModel;
 using UnityEngine.UI;
 
 namespace LEGO.DBIX.UI.EOP

@@ -110,7 +110,7 @@ namespace LEGO.DBIX.UI.EOP {
 
         private void CollapseEOP() {
             // reset all the bricks rotation
-            _eopManager.ResetBricksRotation();
+            _eopManager.ResetBricksRotation(0.4f);
 
             if (_stepPanelUI.animator.GetBool(UIAnimationController.ANIM_AUTO_EOP) && !_stepPanelUI.animator.GetBool(UIAnimationController.ANIM_FORCE_BORDER_BIG_EOP)) {
                 // hide or show the eop because border and eop are mixed

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using LEGO.ModelSDK;
 using LEGO.ModelSDK.Model;

@@ -877,7 +877,7 @@ namespace LEGO.DBIX.UI.EOP
         _stateMachineAnimator.SetBool(UIAnimationController.ANIM_FORCE_BORDER_BIG_EOP, true);
         _stateMachineAnimator.PulseTrigger(UIAnimationController.ANIM_ENLARGE);
         _stateMachineAnimator.SetBool(UIAnimationController.ANIM_MUST_ENLARGE, true);
-        this.eopZoomButton.RotateImage();
+        this.eopZoomButton.RotateImage(true);
       }
 
       if (!this.AutoFullScreenOn)
@@ -916,7 +916,7 @@ namespace LEGO.DBIX.UI.EOP
             }
             else
             {
-              DbixApplication.Instance.AudioManager.PlayNextOrBackStepSound(true);
+              DbixApplication.Instance.AudioManager.PlayNextOrBackStepSound(true, false);
             }
           }
           else

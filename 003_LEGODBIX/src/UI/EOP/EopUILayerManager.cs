@@ -7,6 +7,7 @@ using LEGO.ModelSDK.Model;
 using TMPro;
 using UnityEngine;
 using static LEGO.DBIX.UI.EOP.EopUIElementFactory;
+using Type = LEGO.DBIX.UI.EOP.EopUIElementFactory.Type;
 
 namespace LEGO.DBIX.UI.EOP
 {

@@ -128,6 +128,33 @@ namespace LEGO.CollectAndBuild.RDS
         private delegate IPromise<ProductInfoModel> RequestValidateCodeOrNumberDel(string codeOrNumber);
 
         /// <summary>
+        /// Looks a product up by number, or by scanned code when isNumber is false. Parallel
+        /// requests for the same key share one service call; a failed call answers null.
+        /// </summary>
+        public void GetProductInfoModelAsync(string codeOrNumber, Action<string, ProductInfoModel> callback, bool isNumber)
+        {
+            if (!RegisterPIMRequestInProgress(codeOrNumber, callback))
+            {
+                return;
+            }
+
+            ResetProductRegistrationEndpoint();
+            RequestValidateCodeOrNumberDel request;
+            if (isNumber)
+            {
+                request = productRegistrationService.ValidateProductNumber;
+            }
+            else
+            {
+                request = productRegistrationService.ValidateCode;
+            }
+
+            request(codeOrNumber).Done(
+                pim => PIMRequestFinished(codeOrNumber, pim),
+                exception => PIMRequestFinished(codeOrNumber, null));
+        }
+
+        /// <summary>
         /// Same merge rule as images, keyed by product number; a null key makes Dictionary lookups
         /// throw.
         /// </summary>

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using DG.Tweening;
-using LEGO.CollectAndBuild.Analytics;
 using LEGO.CollectAndBuild.RDS.AssetCache;
 using LEGO.CollectAndBuild.RDS.ProductRegistration;
 using LEGO.Core.Localization;

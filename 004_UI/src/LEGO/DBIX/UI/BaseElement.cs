@@ -1,5 +1,4 @@
 using System.Collections;
-using LEGO.DBIX.Settings;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

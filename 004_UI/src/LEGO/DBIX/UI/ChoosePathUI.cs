@@ -1,7 +1,7 @@
-using AVPro;
 using LEGO.DBIX;
 using LEGO.DBIX.Model;
 using LEGO.ModelSDK;
+using LEGO.ModelSDK.Model;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -46,6 +46,10 @@ namespace LEGO.DBIX.UI
 
         [SerializeField] private PathVideoPlayer videoPlayer = default;
         [SerializeField] private Transform videoPlayerAVProParent = default;
+        /// <summary>
+        /// One hint object per EducationalHintState, in the enum's order.
+        /// </summary>
+        [SerializeField] private GameObject[] educationalHints = null;
 
         public bool IsLoadingPaths { get; private set; } = true;
 
@@ -83,6 +87,14 @@ namespace LEGO.DBIX.UI
 
         public State CurrentState { get; private set; }
 
+        public enum EducationalHintState
+        {
+            TUC_CARRY_THAT_WEIGHT
+        };
+
+        private Vector2 _backButtonAnchoredPosition;
+        private Vector3 _backButtonScale;
+
         private VideoPlayerBase _playerAVPro;
         public VideoPlayerBase PlayerAvPro
         {
@@ -95,6 +107,10 @@ namespace LEGO.DBIX.UI
         protected override void Awake()
         {
             base.Awake();
+
+            var backButtonRect = (RectTransform)backButton.transform;
+            _backButtonAnchoredPosition = backButtonRect.anchoredPosition;
+            _backButtonScale = backButtonRect.localScale;
 
             // Reset callbacks
             scrollViewController.GotoItemDoneEvent += GotoItemDoneCallback;
@@ -186,7 +202,7 @@ namespace LEGO.DBIX.UI
             // screen was opened fresh.
             if (DbixApplication.Instance.ContinueWhereLeftOff())
             {
-                DbixApplication.Instance.BiProgressTracker.GetLastEnteredSubmodelAndPath(ref _lastEnteredSubmodel, ref _lastEnteredPath);
+                DbixApplication.Instance.BiProgressTracker.GetLastEnteredSubmodelAndPath(out _lastEnteredSubmodel, out _lastEnteredPath);
                 if (_lastEnteredPath == null || _lastEnteredPath.Equals(string.Empty))
                 {
                     DbixApplication.Instance.DisableContinueWhereLeftOff();
@@ -275,11 +291,33 @@ namespace LEGO.DBIX.UI
             scrollViewController.StopAnimations();
         }
 
+        /// <summary>
+        /// Shows or hides the hint of one state; a state without a hint object does nothing.
+        /// </summary>
+        public void ChangeEducationalHintsState(EducationalHintState state, bool show)
+        {
+            var index = (int)state;
+            if (educationalHints != null && index < educationalHints.Length && educationalHints[index] != null)
+            {
+                educationalHints[index].SetActive(show);
+            }
+        }
+
+        /// <summary>
+        /// Puts the back button back at the position and scale it had when the screen woke up.
+        /// </summary>
+        public void RestartBackButtonRectTransform()
+        {
+            var backButtonRect = (RectTransform)backButton.transform;
+            backButtonRect.anchoredPosition = _backButtonAnchoredPosition;
+            backButtonRect.localScale = _backButtonScale;
+        }
+
         private void PathLoadedCallback()
         {
             backButton.gameObject.SetActive(false);
             ShowElementListButton(false);
-            InputManager.Instance.LockZones(InputManager.Zone.Left | InputManager.Zone.Right | InputManager.Zone.Next | InputManager.Zone.Prev);
+            InputManager.Instance.LockZones(InputManager.Zone.MAIN | InputManager.Zone.PREVNEXT);
             OnDemandRenderingController.Instance?.StartOnDemandRendering();
         }
 
@@ -353,7 +391,7 @@ namespace LEGO.DBIX.UI
 
         public void DeleteProgress()
         {
-            InputManager.Instance.LockZones(InputManager.Zone.Left | InputManager.Zone.Right | InputManager.Zone.Next | InputManager.Zone.Prev);
+            InputManager.Instance.LockZones(InputManager.Zone.MAIN | InputManager.Zone.PREVNEXT);
 
             ShowNpsCard(false);
             StopAnimations();
@@ -872,7 +910,8 @@ namespace LEGO.DBIX.UI
                         modularPath,
                         _biProgressTracker.GetModularPathProgress(submodel),
                         LoadPath,
-                        confettiCannon
+                        confettiCannon,
+                        PlayVideoAction
                     );
                     // The modular card takes index 0 and indexOffset becomes 1, which shifts every
                     // regular path card by one, so with three paths they get indexInList 1, 2 and
@@ -926,7 +965,7 @@ namespace LEGO.DBIX.UI
             {
                 // When the submodel cannot be loaded, no path cards are built, and the error popup
                 // is the only feedback the user gets.
-                DbixApplication.PopupManager.ShowErrorPopup(ErrorPopup.InvalidBiFile, true, false);
+                DbixApplication.PopupManager.ShowErrorPopup(ErrorPopup.SkuLoadFailed, true, false);
                 LEGOLogger.LogWarning("Error parsing the LXFML");
             }
         }
@@ -1027,7 +1066,7 @@ namespace LEGO.DBIX.UI
             confettiCannon.SetActive(false);
             if (DbixApplication.Instance.IsXmasFranchise())
             {
-                DbixApplication.Instance.AudioManager.FadeOutBriteroMusic();
+                DbixApplication.Instance.AudioManager.FadeOutBriteroMusic(0.5f);
                 SnowController.Instance.ToggleSnow(false);
             }
 

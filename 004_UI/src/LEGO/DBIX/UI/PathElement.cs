@@ -1,6 +1,5 @@
 using LEGO.ModelSDK;
 using LEGO.ModelSDK.Assets;
-using LEGO.ModelSDK.UI;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
@@ -521,7 +520,7 @@ namespace LEGO.DBIX.UI
         /// </summary>
         protected void ClickDetected(InputManager.Zone zone, Vector2 position)
         {
-            if (!zone.HasFlag(InputManager.Zone.Background))
+            if (!zone.HasFlag(InputManager.Zone.MAIN))
             {
                 return;
             }

@@ -193,7 +193,7 @@ namespace LEGO.DBIX.UI
         public void ExitProgressResetAnimation(int animationID)
         {
             // The scroll rect zone stays locked until EndExitProgressReset unlocks it.
-            InputManager.Instance.LockZones(InputManager.Zone.DRAG_N_DROP_SCROLL_RECT);
+            InputManager.Instance.LockZones(InputManager.Zone.MAIN);
             scrollRect.enabled = true;
             trashcanAnimator.SetTrigger(ANIM_HIDE);
             _exitProgressAnimationCoroutine = StartCoroutine(ExitProgressResetCoroutine(animationID));
@@ -252,7 +252,7 @@ namespace LEGO.DBIX.UI
             _bunchedIn = false;
             _horizontalLayoutGroup.enabled = true;
 
-            InputManager.Instance.UnlockZones(InputManager.Zone.DRAG_N_DROP_SCROLL_RECT);
+            InputManager.Instance.UnlockZones(InputManager.Zone.MAIN);
 
             ResetProgressEndedEvent?.Invoke();
 
@@ -412,7 +412,7 @@ namespace LEGO.DBIX.UI
 
         private void FinishedBunchInAnimation()
         {
-            InputManager.Instance.UnlockZones(InputManager.Zone.BACK_GROUND | InputManager.Zone.EDUCATIONAL_HINTS);
+            InputManager.Instance.UnlockZones(InputManager.Zone.MAIN | InputManager.Zone.PREVNEXT);
             for (int i = 0; i < _checkmarkControllerList.Count; i++)
             {
                 // Drag handlers are attached only after every item has landed, so checkmarks

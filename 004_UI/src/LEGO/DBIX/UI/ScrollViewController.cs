@@ -90,7 +90,7 @@ namespace LEGO.DBIX.UI
             }
 
             // Only touches on the background zone interrupt a running scroll.
-            if (!zone.HasFlag(InputManager.Zone.BACK_GROUND))
+            if (!zone.HasFlag(InputManager.Zone.MAIN))
             {
                 return;
             }

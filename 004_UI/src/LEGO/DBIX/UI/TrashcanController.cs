@@ -37,7 +37,7 @@ namespace LEGO.DBIX.UI
 
         public void TouchEnded(InputManager.Zone zone, Vector2 pos)
         {
-            if (!zone.HasFlag(InputManager.Zone.Bottom))
+            if (!zone.HasFlag(InputManager.Zone.MAIN))
             {
                 return;
             }

@@ -1,4 +1,3 @@
-using LEGO.CollectAndBuild.RDS.Utility;
 using UnityEngine;
 using UnityEngine.Networking;
 

@@ -1,6 +1,6 @@
 using System;
 
-namespace DRAVIVO.CollectAndBuild.RDS.AssetCache {
+namespace LEGO.CollectAndBuild.RDS.AssetCache {
     /// <summary>
     /// Cache 數據對象
     /// </summary>

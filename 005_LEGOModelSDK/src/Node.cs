@@ -1,0 +1,10 @@
+namespace LEGO.ModelSDK
+{
+    /// <summary>
+    /// A node holding one value.
+    /// </summary>
+    public class Node<T>
+    {
+        public T Value;
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Checks a scanned code; on success id holds the part of the code that identifies the product.
+/// </summary>
+public interface ICodeValidator
+{
+    bool Validate(string value, ref string id);
+}

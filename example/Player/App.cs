@@ -1,0 +1,265 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using LEGO.CollectAndBuild.DeepLink;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Player
+{
+    /// <summary>
+    /// The device the app runs on: starts the content server, builds the app's scenes, runs frames and carries out
+    /// the user's commands (tap, type, swipe, back, wait, qr, deeplink, server, screen, quit), returning what they print.
+    /// </summary>
+    public class App
+    {
+        private ContentServer.Server server;
+        private Scenes scenes;
+        private int urlsSeen;
+        private int errorsSeen;
+
+        /// <summary>Set once the app asked to quit or the user typed quit.</summary>
+        public bool Quit { get; private set; }
+
+        /// <summary>The content server the app's hosts are mapped to.</summary>
+        public ContentServer.Server Server => server;
+
+        /// <summary>
+        /// Starts the app with its persistent data under dataFolder (kept between starts) on an Android phone, or an
+        /// iPhone when platform is "ios", and loads the Start scene.
+        /// </summary>
+        public string Start(string dataFolder, string platform = null)
+        {
+            Host.Reset();
+            Host.QuietLog = true;
+            Host.Platform = platform == "ios" ? RuntimePlatform.IPhonePlayer : RuntimePlatform.Android;
+            string shipped = AppContext.BaseDirectory;
+            Host.SetFolders(System.IO.Path.GetFullPath(dataFolder), System.IO.Path.Combine(shipped, "StreamingAssets"), shipped, System.IO.Path.Combine(shipped, "Resources"));
+            Host.SetScreen(1080, 1920, 420f);
+
+            server = new ContentServer.Server(ContentServer.Server.DefaultDataFolder);
+            server.Start();
+            foreach (var host in ContentServer.Server.HostPrefixes)
+            {
+                Host.MapHost(host.Key, server.BaseUrl + host.Value);
+            }
+
+            scenes = new Scenes();
+            Host.RegisterScene("Start", scenes.BuildStart);
+            Host.RegisterScene("Main", scenes.BuildMain);
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Start");
+            Host.RunFor(0.2f);
+            return Events();
+        }
+
+        /// <summary>Carries out one command line and returns what it prints.</summary>
+        public string Execute(string line)
+        {
+            string[] parts = line.Trim().Split(new[] { ' ' }, 2);
+            string argument = parts.Length > 1 ? parts[1].Trim() : "";
+            var output = new StringBuilder();
+            switch (parts[0].ToLowerInvariant())
+            {
+                case "tap":
+                    GameObject target = Find(argument);
+                    if (target == null)
+                        output.AppendLine("no active object " + argument);
+                    else if (!Host.Click(target))
+                        output.AppendLine(argument + " did not take the tap");
+                    Host.RunFor(0.2f);
+                    break;
+                case "type":
+                    string[] field = argument.Split(new[] { ' ' }, 2);
+                    TMP_InputField input = Find(field[0])?.GetComponentInChildren<TMP_InputField>();
+                    if (input == null)
+                        output.AppendLine("no input field " + field[0]);
+                    else
+                        input.text = field.Length > 1 ? field[1] : "";
+                    Host.RunFor(0.2f);
+                    break;
+                case "swipe":
+                    output.Append(Swipe(argument));
+                    break;
+                case "back":
+                    Host.PressKey(KeyCode.Escape);
+                    Host.RunFor(0.2f);
+                    break;
+                case "wait":
+                    Host.RunFor(float.Parse(argument, CultureInfo.InvariantCulture));
+                    break;
+                case "qr":
+                    DeviceCameraController.FeedFrame(File.ReadAllBytes(argument));
+                    Host.RunFor(0.5f);
+                    break;
+                case "deeplink":
+                    UnityEngine.Object.FindObjectOfType<UnityDeeplinks>().onDeeplink(argument);
+                    Host.RunFor(0.2f);
+                    break;
+                case "server":
+                    if (argument == "stop")
+                        server.Stop();
+                    else
+                        server.Start();
+                    output.AppendLine("server " + (server.IsRunning ? "running" : "stopped"));
+                    break;
+                case "screen":
+                    output.Append(Describe());
+                    break;
+                case "quit":
+                    Quit = true;
+                    break;
+                default:
+                    output.AppendLine("commands: tap <name|path>, type <field> <text>, swipe left|right|up|down, back, wait <s>, qr <png>, deeplink <url>, server stop|start, screen, quit");
+                    break;
+            }
+            return output.Append(Events()).ToString();
+        }
+
+        /// <summary>Saves the PlayerPrefs as the device does on leaving and stops the server.</summary>
+        public void Stop()
+        {
+            PlayerPrefs.Save();
+            server?.Dispose();
+            server = null;
+        }
+
+        /// <summary>The state the screen-state machine is in, or null before the Main scene.</summary>
+        public string State => scenes?.CurrentState();
+
+        /// <summary>Whether an active object with that name or path is shown.</summary>
+        public bool Shows(string nameOrPath) => Find(nameOrPath) != null;
+
+        /// <summary>A finger moving over the middle of the screen: touches for the gesture readers, the pointer position with it.</summary>
+        private string Swipe(string direction)
+        {
+            var centre = new Vector2(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f);
+            Vector2 way;
+            switch (direction)
+            {
+                case "left": way = new Vector2(-1f, 0f); break;
+                case "right": way = new Vector2(1f, 0f); break;
+                case "up": way = new Vector2(0f, 1f); break;
+                case "down": way = new Vector2(0f, -1f); break;
+                default: return "swipe left|right|up|down\n";
+            }
+            Vector2 from = centre - way * UnityEngine.Screen.width * 0.3f;
+            Vector2 to = centre + way * UnityEngine.Screen.width * 0.3f;
+            var phases = new[] { (TouchPhase.Began, from), (TouchPhase.Moved, to), (TouchPhase.Ended, to) };
+            foreach (var (phase, position) in phases)
+            {
+                Host.SetTouches(new Touch { fingerId = 0, phase = phase, position = position, deltaPosition = phase == TouchPhase.Moved ? to - from : Vector2.zero });
+                Host.SetMouse(position, false);
+                Host.Step();
+            }
+            Host.SetTouches();
+            Host.RunFor(0.2f);
+            return "";
+        }
+
+        /// <summary>The last active object, in drawing order, whose name or path ends with nameOrPath.</summary>
+        private GameObject Find(string nameOrPath)
+        {
+            GameObject found = null;
+            foreach (Transform root in Roots())
+            {
+                Walk(root, t =>
+                {
+                    if (t.name == nameOrPath || PathOf(t).EndsWith("/" + nameOrPath, StringComparison.Ordinal))
+                        found = t.gameObject;
+                    return true;
+                });
+            }
+            return found;
+        }
+
+        private static string PathOf(Transform t) => t.parent == null ? "/" + t.name : PathOf(t.parent) + "/" + t.name;
+
+        /// <summary>The root canvases shown, in drawing order.</summary>
+        private static IEnumerable<Transform> Roots()
+        {
+            return UnityEngine.Object.FindObjectsOfType<Canvas>()
+                .Where(c => c.isRootCanvas && c.gameObject.activeInHierarchy && c.enabled)
+                .OrderBy(c => c.sortingOrder).ThenBy(c => c.GetInstanceID())
+                .Select(c => c.transform).ToList();
+        }
+
+        /// <summary>Visits the active objects under t in hierarchy order; visit answers whether to go into the children.</summary>
+        private static void Walk(Transform t, Func<Transform, bool> visit)
+        {
+            if (!t.gameObject.activeSelf)
+                return;
+            var group = t.GetComponent<CanvasGroup>();
+            if (group != null && group.alpha <= 0f)
+                return;
+            if (!visit(t))
+                return;
+            for (int i = 0; i < t.childCount; i++)
+                Walk(t.GetChild(i), visit);
+        }
+
+        /// <summary>The state, then the texts, buttons and images shown, indented by their nesting.</summary>
+        private string Describe()
+        {
+            var text = new StringBuilder();
+            text.AppendLine("state: " + (State ?? "-"));
+            var depth = new Dictionary<Transform, int>();
+            foreach (Transform root in Roots())
+            {
+                Walk(root, t =>
+                {
+                    int level = t.parent != null && depth.TryGetValue(t.parent, out int d) ? d : 0;
+                    string item = Item(t.gameObject);
+                    if (item != null)
+                    {
+                        text.Append(' ', level * 2).AppendLine(item);
+                        level++;
+                    }
+                    depth[t] = level;
+                    return true;
+                });
+            }
+            return text.ToString();
+        }
+
+        private static string Item(GameObject go)
+        {
+            var toggle = go.GetComponent<Toggle>();
+            if (toggle != null)
+                return "[" + go.name + "] " + (toggle.isOn ? "on" : "off");
+            var button = go.GetComponent<Button>();
+            if (button != null)
+                return "[" + go.name + "]" + (button.enabled && button.IsInteractable() ? "" : " (inactive)");
+            var label = go.GetComponent<TMP_Text>();
+            if (label != null && label.enabled && !string.IsNullOrWhiteSpace(label.text))
+                return "\"" + Regex.Replace(label.text, "<[^>]*>", "").Trim() + "\"";
+            var field = go.GetComponent<TMP_InputField>();
+            if (field != null)
+                return "{" + go.name + ": " + field.text + "}";
+            var image = go.GetComponent<Image>();
+            if (image != null && image.enabled && image.sprite != null)
+                return "<" + go.name + " " + Mathf.RoundToInt(image.rectTransform.rect.width) + "x" + Mathf.RoundToInt(image.rectTransform.rect.height) + ">";
+            return null;
+        }
+
+        /// <summary>URLs opened, the app's quit request and errors since the last command.</summary>
+        private string Events()
+        {
+            var text = new StringBuilder();
+            for (; urlsSeen < Host.OpenedUrls.Count; urlsSeen++)
+                text.AppendLine("opened URL: " + Host.OpenedUrls[urlsSeen]);
+            for (; errorsSeen < Host.Exceptions.Count; errorsSeen++)
+                text.AppendLine("error: " + Host.Exceptions[errorsSeen].GetType().Name + ": " + Host.Exceptions[errorsSeen].Message);
+            if (Host.QuitRequested && !Quit)
+            {
+                Quit = true;
+                text.AppendLine("the app quit");
+            }
+            return text.ToString();
+        }
+    }
+}

@@ -1,0 +1,423 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using LEGO.CollectAndBuild;
+using LEGO.CollectAndBuild.DeepLink;
+using LEGO.CollectAndBuild.RDS;
+using LEGO.Core;
+using LEGO.Core.Localization;
+using LEGO.DBIX;
+using LEGO.ModelSDK;
+using LEGO.ModelSDK.Assets;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using AppScreen = LEGO.CollectAndBuild.ScreenManagement.Screen;
+using State = LEGO.CollectAndBuild.StateManager.State;
+
+namespace Player
+{
+    /// <summary>
+    /// What the app's Start and Main scenes held, built in code: objects, components, the references between them,
+    /// button bindings, the screen-state controller and the prefabs the controllers instantiate.
+    /// </summary>
+    public class Scenes
+    {
+        public const string ConfigurationUrl = "https://config-api.example/prod/api/v1/applicationconfiguration";
+
+        /// <summary>Animator state per app state: the names ForceGoToState builds and StateComingFromIs checks.</summary>
+        public static readonly Dictionary<State, string> StateNames = new Dictionary<State, string>
+        {
+            [State.HOME] = "Home", [State.CAMERA] = "Camera", [State.CATALOG] = "Catalog",
+            [State.CONFIRMATION] = "Confirmation", [State.CATEGORY] = "Category", [State.PRODUCT_DETAILS] = "ProductDetails",
+            [State.BUILDING_IDEAS] = "BuildingIdeas", [State.SETTINGS] = "Settings", [State.PDF_VIEWER] = "PDFViewer",
+            [State.PDF_INSTRUCTIONS] = "PdfInstructions", [State.WELCOME] = "Welcome", [State.VERSION] = "Version"
+        };
+
+        private StateManager stateManager;
+        private Sprite blank;
+
+        /// <summary>The animator state of the screen-state machine, or null before the Main scene.</summary>
+        public string CurrentState()
+        {
+            if (stateManager == null || stateManager.animator == null)
+                return null;
+            var info = stateManager.animator.GetCurrentAnimatorStateInfo(0);
+            return StateNames.Values.FirstOrDefault(info.IsName);
+        }
+
+        /// <summary>Terms of use, load screen and the deep-link receiver.</summary>
+        public void BuildStart()
+        {
+            var deeplinks = new GameObject("UnityDeeplinks").AddComponent<UnityDeeplinks>();
+            var manager = new GameObject("GlobalAppManager").AddComponent<GlobalAppManager>();
+            Transform canvas = Canvas("StartCanvas", 0);
+            var load = Ui("LoadScreen", canvas, typeof(Image));
+            Label("Title", load.transform, "LEGO");
+            var terms = Ui("TermsOfUsePanel", canvas, typeof(Image));
+            Label("Title", terms.transform, "Terms of use");
+            Label("Body", terms.transform, "Please read and accept the terms of use to continue.");
+            Btn("AcceptButton", terms.transform, "Accept", () => manager.AcceptOrDenyTOU(true));
+            Btn("DenyButton", terms.transform, "Deny", () => manager.AcceptOrDenyTOU(false));
+            terms.SetActive(false);
+            manager.unityDeeplinks = deeplinks;
+            manager.loadScreen = load;
+            manager.termsOfUsePanel = terms;
+        }
+
+        /// <summary>The app: services, the screen-state machine, the screens, the overlay and the loading screen.</summary>
+        public void BuildMain()
+        {
+            blank = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
+            stateManager = ScriptableObject.CreateInstance<StateManager>();
+            stateManager.name = "StateManager";
+
+            // Services
+            var hub = new GameObject("IntegrationHub");
+            hub.AddComponent<ResourcesManager>().CoreConfiguration.ApplicationConfigurationURL = ConfigurationUrl;
+            hub.AddComponent<LocalizationManager>();
+            var ih = hub.AddComponent<IntegrationHubManager>();
+            hub.AddComponent<IntegrationHubTracking>();
+            var rdsObject = new GameObject("RemoteDataService");
+            rdsObject.AddComponent<AssetDownloader>();
+            var rds = rdsObject.AddComponent<RemoteDataService>();
+            var dataManager = new GameObject("DataManager").AddComponent<DataManager>();
+            var machine = new GameObject("StateMachine");
+            machine.AddComponent<Animator>().runtimeAnimatorController = ScreenStates();
+            machine.AddComponent<StateManagerAnimatorInjector>().stateManagerSO = stateManager;
+            var scanner = new GameObject("QRCameraScanner");
+            var camera = scanner.AddComponent<DeviceCameraController>();
+            var decoder = scanner.AddComponent<QRCodeDecodeController>();
+            new GameObject("EventSystem", typeof(EventSystem), typeof(StandaloneInputModule));
+            var eventSystem = UnityEngine.Object.FindObjectOfType<EventSystem>();
+
+            Transform canvas = Canvas("MainCanvas", 0);
+            var scaler = canvas.GetComponent<CanvasScaler>();
+
+            // Loading screen: splash progress bar and the first-run start button
+            var loading = Ui("LoadingScreen", canvas, typeof(Image));
+            Label("Title", loading.transform, "LEGO");
+            var splash = Ui("SplashProgressBar", loading.transform);
+            var progressBar = splash.AddComponent<SplashProgressBar>();
+            progressBar.fullBar = Bar("FullBar", splash.transform, 800);
+            progressBar.progressBar = Bar("Progress", progressBar.fullBar, 0);
+            progressBar.loadingText = Label("LoadingText", splash.transform, "");
+            splash.SetActive(false);
+            var holder = Ui("ButtonHolder", loading.transform);
+            var startButton = Btn("InitialStartButton", holder.transform, "Start", null);
+            var initialStart = startButton.gameObject.AddComponent<InitialStartButton>();
+            startButton.onClick.AddListener(initialStart.StartBuilding);
+
+            // Screens, then the overlay drawn above them
+            var screens = new List<AppScreen>();
+            var overlayObject = Ui("Overlay", null);
+            var overlay = overlayObject.AddComponent<Overlay>();
+            AppScreen NewScreen(State state, BottomStrip.BottomButtonSelectionOption selected, bool strip)
+            {
+                var go = Ui(StateNames[state] + "Screen", canvas, typeof(Image), typeof(CanvasGroup), typeof(Animator));
+                go.GetComponent<Animator>().runtimeAnimatorController = ScreenAnimation();
+                var screen = go.AddComponent<AppScreen>();
+                screen.associatedState = state;
+                screen.overlay = overlay;
+                screen.buttomButtonToSelect = selected;
+                screen.showBottomStrip = strip;
+                var back = go.AddComponent<BackButtonFunctionality>();
+                back.stateManager = stateManager;
+                back.listOverlays = new List<GameObject>();
+                screens.Add(screen);
+                go.SetActive(false);
+                return screen;
+            }
+            overlayObject.transform.SetParent(canvas, false);
+
+            var welcome = NewScreen(State.WELCOME, BottomStrip.BottomButtonSelectionOption.NONE, true);
+            Label("Title", welcome.transform, "Welcome");
+            var welcomeController = welcome.gameObject.AddComponent<WelcomeScreenController>();
+            welcomeController.dataManager = dataManager;
+            welcomeController.stateManager = stateManager;
+
+            var noInternet = Ui("NoInternetPopUp", overlayObject.transform, typeof(Image)).AddComponent<NoInternetPopUp>();
+            var catalog = BuildCatalog(NewScreen(State.CATALOG, BottomStrip.BottomButtonSelectionOption.CATALOG, true), dataManager, rds, noInternet);
+            BuildHome(NewScreen(State.HOME, BottomStrip.BottomButtonSelectionOption.HOME, true), dataManager, rds, eventSystem);
+            BuildCamera(NewScreen(State.CAMERA, BottomStrip.BottomButtonSelectionOption.CAMERA, true), dataManager, noInternet, decoder, camera, scanner);
+            BuildSettings(NewScreen(State.SETTINGS, BottomStrip.BottomButtonSelectionOption.SETTINGS, true), canvas.GetComponent<Canvas>());
+            foreach (State state in new[] { State.CATEGORY, State.PRODUCT_DETAILS, State.CONFIRMATION, State.BUILDING_IDEAS, State.PDF_INSTRUCTIONS, State.PDF_VIEWER, State.VERSION })
+            {
+                Label("Title", NewScreen(state, BottomStrip.BottomButtonSelectionOption.DONT_TOUCH, true).transform, StateNames[state]);
+            }
+            overlayObject.transform.SetAsLastSibling();
+
+            // Overlay: bottom strip, no-internet pop-up, additional-downloads dialog
+            var stripObject = Ui("BottomStrip", overlayObject.transform, typeof(CanvasGroup));
+            var strip = stripObject.AddComponent<BottomStrip>();
+            strip.canvasGroup = stripObject.GetComponent<CanvasGroup>();
+            strip.highlighter = stripObject.AddComponent<BottomButtonsHighlighter>();
+            var stripActions = new UnityAction[] { stateManager.GoToCatalog, stateManager.GoToHome, stateManager.GoToCamera, stateManager.GoToSettings };
+            strip.highlightableButtons = new[] { "Catalog", "Home", "Camera", "Settings" }.Select((name, i) =>
+            {
+                var button = Btn(name + "Button", stripObject.transform, name, stripActions[i]);
+                return button.gameObject.AddComponent<HighlightableButton>();
+            }).ToArray();
+            overlay.stateManager = stateManager;
+            overlay.remoteDataService = rds;
+            overlay.bottomStrip = strip;
+            overlay.noInternetPopup = noInternet;
+            noInternet.overlay = strip;
+            noInternet.searchField = catalog;
+            Label("Title", noInternet.transform, "No internet connection");
+            Btn("RetryButton", noInternet.transform, "Retry", noInternet.Hide).onClick.AddListener(overlay.Retry);
+            noInternet.gameObject.SetActive(false);
+
+            var dialogObject = Ui("AdditionalDownloadsDialog", overlayObject.transform, typeof(Image));
+            var dialog = dialogObject.AddComponent<AdditionalDownloadsDialog>();
+            dialog.dialogMessage = Label("Message", dialogObject.transform, "");
+            dialog.loadingIndicator = Ui("LoadingIndicator", dialogObject.transform, typeof(Image));
+            dialog.loadingIndicator.GetComponent<Image>().sprite = blank;
+            dialog.okButton = Btn("OkButton", dialogObject.transform, "OK", ih.UserConfirmedExtraDownloads).gameObject;
+            dialogObject.SetActive(false);
+            foreach (var screen in screens)
+            {
+                screen.GetComponent<BackButtonFunctionality>().listOverlays.AddRange(new[] { noInternet.gameObject, dialogObject });
+            }
+            Set(initialStart, "dialog", dialog);
+            Set(initialStart, "progressBar", splash);
+            Set(initialStart, "buttonHolder", holder);
+            Set(initialStart, "desiredState", State.WELCOME);
+            ih.retryPanel = overlay;
+            Set(ih, "extraDownloadsDialog", dialog);
+
+            // Scene managers
+            var managers = new GameObject("Managers");
+            var screenManager = managers.AddComponent<ScreenManager>();
+            screenManager.screens = screens;
+            screenManager.stateManager = stateManager;
+            var main = managers.AddComponent<MainManager>();
+            main.qrDecodeController = decoder;
+            main.ScreenManager = screenManager;
+            main.stateManager = stateManager;
+            main.qrCameraScanner = scanner;
+            Set(main, "remoteDataService", rds);
+            main.bottomBarOverlay = overlay;
+            main.loadingScreen = loading;
+            main.progressBar = progressBar;
+            managers.AddComponent<AudioSource>();
+            Set(managers.AddComponent<SoundManager>(), "_dbixAudioData", ScriptableObject.CreateInstance<DBIXAudioData>());
+            managers.AddComponent<SpriteResources>();
+            managers.AddComponent<DeviceTypeModifier>().canvasScaler = scaler;
+            managers.AddComponent<OptimizedRendering>();
+            var dbix = managers.AddComponent<DBIXIntegrationManager>();
+            Set(dbix, "bottomStrip", strip);
+            Set(dbix, "LoadMethod", LoadMethod.WEB);
+            Set(dbix, "environment", WebBackend.LIVE);
+            Set(dbix, "dbixAppConfig", ScriptableObject.CreateInstance<DBIXAppSettings>());
+            Set(dbix, "llcCamera", new GameObject("MainCamera", typeof(Camera)));
+            Set(dbix, "llcEventSystem", eventSystem.gameObject);
+            Set(dbix, "llcUIRaycaster", canvas.GetComponent<GraphicRaycaster>());
+            Set(dbix, "llcDbixStartScreen", loading);
+        }
+
+        private TMP_InputField BuildCatalog(AppScreen screen, DataManager dataManager, RemoteDataService rds, NoInternetPopUp noInternet)
+        {
+            var go = screen.gameObject;
+            go.AddComponent<UIGestures>();
+            var controller = go.AddComponent<CatalogScreenController>();
+            controller.dataManager = dataManager;
+            controller.stateManager = stateManager;
+            Set(controller, "remoteDataService", rds);
+            Set(controller, "noInternetPopUp", noInternet);
+            controller.searchContainer = Ui("SearchContainer", go.transform);
+            var search = Ui("SearchField", controller.searchContainer.transform).AddComponent<TMP_InputField>();
+            controller.themesScrollRect = Ui("Themes", go.transform).AddComponent<ScrollRect>();
+            var content = Ui("Content", controller.themesScrollRect.transform, typeof(GridLayoutGroup));
+            controller.themesScrollRect.content = (RectTransform)content.transform;
+            controller.catalogButtonHolder = content.transform;
+            controller.gridLayoutCellSizeSetter = content.AddComponent<GridLayoutCellSizeSetter>();
+            controller.gridLayoutCellSizeSetter.padding = new RectOffset(20, 20, 20, 20);
+            controller.gridLayoutCellSizeSetter.spacing = new Vector2(20, 20);
+            controller.loadingPanel = LoadingPanel(go.transform);
+            controller.themeButtonPrefab = Host.BuildAsset(() =>
+            {
+                var button = Ui("ThemeButton", null, typeof(Image), typeof(Button)).AddComponent<ThemeButton>();
+                button.background = Ui("Background", button.transform, typeof(Image)).GetComponent<Image>();
+                button.image = Ui("Image", button.transform, typeof(Image)).GetComponent<Image>();
+                button.defaultSprite = blank;
+                return button;
+            });
+            return search;
+        }
+
+        private void BuildHome(AppScreen screen, DataManager dataManager, RemoteDataService rds, EventSystem eventSystem)
+        {
+            var go = screen.gameObject;
+            go.AddComponent<UIGestures>();
+            var controller = go.AddComponent<HomeScreenController>();
+            controller.dataManager = dataManager;
+            controller.stateManager = stateManager;
+            controller.remoteDataService = rds;
+            controller.dbixIntegration = null;
+            controller.eventSystem = eventSystem;
+            controller.scrollRect = Ui("Scroll", go.transform).AddComponent<ScrollRect>();
+            var content = Ui("Content", controller.scrollRect.transform, typeof(VerticalLayoutGroup));
+            controller.scrollRect.content = (RectTransform)content.transform;
+            Label("MySetsTitle", content.transform, "My sets");
+            controller.productHolder = (RectTransform)Ui("MySets", content.transform).transform;
+            Label("FavouritesTitle", content.transform, "Favourites");
+            controller.favouriteHolder = (RectTransform)Ui("Favourites", content.transform).transform;
+            controller.NoMySetsProductsButton = Host.BuildAsset(() => Btn("NoMySetsButton", null, "Scan your first set", null));
+            controller.NoFavouriteProductsButton = Host.BuildAsset(() => Btn("NoFavouritesButton", null, "Find sets you like in the catalogue", null));
+        }
+
+        private void BuildCamera(AppScreen screen, DataManager dataManager, NoInternetPopUp noInternet, QRCodeDecodeController decoder,
+            DeviceCameraController camera, GameObject scanner)
+        {
+            var go = screen.gameObject;
+            var controller = go.AddComponent<CameraScreenController>();
+            controller.qrController = decoder;
+            Set(controller, "deviceCameraController", camera);
+            controller.crosshair = Ui("Crosshair", go.transform, typeof(Image)).AddComponent<CameraCrosshair>();
+            controller.crosshair.image = controller.crosshair.GetComponent<Image>();
+            controller.crosshair.image.sprite = blank;
+            controller.dataManager = dataManager;
+            controller.stateManager = stateManager;
+            controller.loadingPanel = LoadingPanel(go.transform);
+            Set(controller, "noInternetPopUp", noInternet);
+            controller.qrCameraScanner = scanner;
+            Label("Hint", go.transform, "Point the camera at the code on your box");
+        }
+
+        private void BuildSettings(AppScreen screen, Canvas canvas)
+        {
+            var go = screen.gameObject;
+            var controller = go.AddComponent<SettingsScreenController>();
+            controller.canvas = canvas;
+            Label("Title", go.transform, "Settings");
+            controller.LanguagesToggles = new List<Toggle>();
+            var group = Ui("Languages", go.transform);
+            foreach (var (name, language, action) in new (string, string, UnityAction)[]
+                     { ("English", "en", controller.TglChangeLanguageToEnglish), ("Chinese", "zh_hans", controller.TglChangeLanguageToChinese) })
+            {
+                var toggle = Ui(name, group.transform, typeof(Image), typeof(Toggle)).GetComponent<Toggle>();
+                toggle.gameObject.AddComponent<ToggleLanguage>().Language = language;
+                toggle.gameObject.AddComponent<SoundPlayer>();
+                toggle.onValueChanged.AddListener(on => { if (on) action(); });
+                Label("Label", toggle.transform, name);
+                controller.LanguagesToggles.Add(toggle);
+            }
+            var sound = Ui("SoundSwitch", go.transform, typeof(Image), typeof(Button));
+            controller.soundButton = sound.AddComponent<SwitchButton>();
+            controller.soundButton.Groove = sound.GetComponent<Image>();
+            controller.soundButton.Handle = Ui("Handle", sound.transform, typeof(Image)).GetComponent<Image>();
+            controller.soundButton.switchEvent = new SwitchEvent();
+            controller.soundButton.switchEvent.AddListener(controller.OnSoundSwitch);
+            sound.GetComponent<Button>().onClick.AddListener(controller.soundButton.Toggle);
+            Label("Label", sound.transform, "Sound");
+        }
+
+        private LoadingPanel LoadingPanel(Transform parent)
+        {
+            var go = Ui("LoadingPanel", parent, typeof(Image), typeof(CanvasGroup));
+            var indicator = Ui("Indicator", go.transform, typeof(Image));
+            var panel = go.AddComponent<LoadingPanel>();
+            panel.loadingIndicator = (RectTransform)indicator.transform;
+            panel.loadingIndicatorSmall = panel.loadingIndicatorBig = blank;
+            go.SetActive(false);
+            return panel;
+        }
+
+        /// <summary>One state per app state with its ScreenStateSMB, entered by its GoToX trigger from any state.</summary>
+        private static RuntimeAnimatorController ScreenStates()
+        {
+            var controller = new RuntimeAnimatorController("Screens");
+            controller.AddParameter("PreviousState", AnimatorControllerParameterType.Int);
+            controller.AddState("Start");
+            foreach (var state in StateNames)
+            {
+                var behaviour = ScriptableObject.CreateInstance<ScreenStateSMB>();
+                behaviour.state = state.Key;
+                controller.AddState(state.Value, behaviour);
+                controller.AddParameter("GoTo" + state.Value, AnimatorControllerParameterType.Trigger);
+                controller.AddTransition(null, state.Value, "GoTo" + state.Value);
+            }
+            return controller;
+        }
+
+        /// <summary>A screen's show and hide animations, whose events call Screen.OnAnimateIn and OnAnimateOut.</summary>
+        private static RuntimeAnimatorController ScreenAnimation()
+        {
+            var controller = new RuntimeAnimatorController("ScreenAnimation");
+            controller.AddParameter("AnimateIn", AnimatorControllerParameterType.Trigger);
+            controller.AddParameter("AnimateOut", AnimatorControllerParameterType.Trigger);
+            controller.AddState("Hidden");
+            controller.AddState("In").AddEvent(1f, "OnAnimateIn").length = 0.1f;
+            controller.AddState("Out").AddEvent(1f, "OnAnimateOut").length = 0.1f;
+            controller.AddTransition(null, "In", "AnimateIn");
+            controller.AddTransition(null, "Out", "AnimateOut");
+            return controller;
+        }
+
+        private static Transform Canvas(string name, int order)
+        {
+            var go = Ui(name, null, typeof(Canvas), typeof(CanvasScaler), typeof(GraphicRaycaster));
+            go.GetComponent<Canvas>().sortingOrder = order;
+            return go.transform;
+        }
+
+        /// <summary>A UI object filling its parent.</summary>
+        private static GameObject Ui(string name, Transform parent, params Type[] components)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            var rect = (RectTransform)go.transform;
+            rect.SetParent(parent, false);
+            rect.anchorMin = Vector2.zero;
+            rect.anchorMax = Vector2.one;
+            rect.sizeDelta = Vector2.zero;
+            foreach (var type in components)
+                go.AddComponent(type);
+            return go;
+        }
+
+        private static TextMeshProUGUI Label(string name, Transform parent, string text)
+        {
+            var label = Ui(name, parent, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            label.text = text;
+            return label;
+        }
+
+        private static Button Btn(string name, Transform parent, string label, UnityAction onClick)
+        {
+            var button = Ui(name, parent, typeof(Image), typeof(Button)).GetComponent<Button>();
+            Label("Label", button.transform, label).raycastTarget = false;
+            if (onClick != null)
+                button.onClick.AddListener(onClick);
+            return button;
+        }
+
+        /// <summary>A bar of the given width, 20 high, at the left of its parent.</summary>
+        private RectTransform Bar(string name, Transform parent, float width)
+        {
+            var bar = (RectTransform)Ui(name, parent, typeof(Image)).transform;
+            bar.anchorMin = bar.anchorMax = bar.pivot = new Vector2(0f, 0.5f);
+            bar.sizeDelta = new Vector2(width, 20);
+            bar.GetComponent<Image>().sprite = blank;
+            return bar;
+        }
+
+        /// <summary>Sets a serialized field the code keeps private or protected, as the scene file does.</summary>
+        private static void Set(object target, string field, object value)
+        {
+            for (var type = target.GetType(); type != null; type = type.BaseType)
+            {
+                var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (info != null)
+                {
+                    info.SetValue(target, value);
+                    return;
+                }
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+    }
+}

@@ -1,0 +1,42 @@
+// Stand-in for UnityEngine.Time: frame timing advanced by the player loop, written for this project's callers.
+namespace UnityEngine
+{
+    public static class Time
+    {
+        static float s_TimeScale = 1f;
+
+        public static float time { get; private set; }
+
+        public static float deltaTime { get; private set; }
+
+        public static float unscaledTime { get; private set; }
+
+        public static float unscaledDeltaTime { get; private set; }
+
+        public static float realtimeSinceStartup => unscaledTime;
+
+        public static int frameCount { get; private set; }
+
+        public static float timeScale
+        {
+            get => s_TimeScale;
+            set => s_TimeScale = value < 0f ? 0f : value;
+        }
+
+        internal static void Advance(float delta)
+        {
+            frameCount++;
+            unscaledDeltaTime = delta;
+            unscaledTime += delta;
+            deltaTime = delta * s_TimeScale;
+            time += deltaTime;
+        }
+
+        internal static void Reset()
+        {
+            time = deltaTime = unscaledTime = unscaledDeltaTime = 0f;
+            frameCount = 0;
+            s_TimeScale = 1f;
+        }
+    }
+}

@@ -1,0 +1,101 @@
+// Stand-in for UnityEngine.AudioSource, AudioClip, AudioBehaviour and UnityEngine.Audio (AudioMixer, AudioMixerSnapshot): a sound device that keeps its settings and plays nothing aloud.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// A sound asset.
+    /// </summary>
+    public class AudioClip : Object
+    {
+    }
+
+    public class AudioBehaviour : Behaviour
+    {
+    }
+
+    /// <summary>
+    /// A sound player: it keeps its clip and levels; nothing is heard.
+    /// </summary>
+    public class AudioSource : AudioBehaviour
+    {
+        [SerializeField] private AudioClip _clip;
+        [SerializeField] private bool _mute;
+        [SerializeField] private float _pitch = 1f;
+        [SerializeField] private float _volume = 1f;
+
+        public AudioClip clip
+        {
+            get { return _clip; }
+            set { _clip = value; }
+        }
+
+        public bool mute
+        {
+            get { return _mute; }
+            set { _mute = value; }
+        }
+
+        public float pitch
+        {
+            get { return _pitch; }
+            set { _pitch = value; }
+        }
+
+        public float volume
+        {
+            get { return _volume; }
+            set { _volume = Mathf.Clamp01(value); }
+        }
+
+        public void Play()
+        {
+        }
+
+        public void PlayOneShot(AudioClip clip)
+        {
+        }
+
+        public void Stop()
+        {
+        }
+    }
+}
+
+namespace UnityEngine.Audio
+{
+    /// <summary>
+    /// A mixer: it keeps the values of its exposed parameters by name.
+    /// </summary>
+    public class AudioMixer : Object
+    {
+        private readonly Dictionary<string, float> _parameters = new Dictionary<string, float>();
+
+        public bool SetFloat(string name, float value)
+        {
+            _parameters[name] = value;
+            return true;
+        }
+
+        /// <summary>
+        /// False, with 0, for a parameter that was never set.
+        /// </summary>
+        public bool GetFloat(string name, out float value)
+        {
+            return _parameters.TryGetValue(name, out value);
+        }
+    }
+
+    /// <summary>
+    /// A stored state of a mixer; the last one transitioned to is the active one.
+    /// </summary>
+    public class AudioMixerSnapshot : Object
+    {
+        internal static AudioMixerSnapshot Active { get; private set; }
+
+        public void TransitionTo(float timeToReach)
+        {
+            Active = this;
+        }
+    }
+}
