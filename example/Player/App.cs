@@ -19,7 +19,7 @@ namespace Player
     public class App
     {
         private ContentServer.Server server;
-        private Scenes scenes;
+        private AppScenes scenes;
         private int urlsSeen;
         private int errorsSeen;
 
@@ -49,7 +49,7 @@ namespace Player
                 Host.MapHost(host.Key, server.BaseUrl + host.Value);
             }
 
-            scenes = new Scenes();
+            scenes = new AppScenes { DbixSettings = Dbix.DbixScenes.Register() };
             Host.RegisterScene("Start", scenes.BuildStart);
             Host.RegisterScene("Main", scenes.BuildMain);
             UnityEngine.SceneManagement.SceneManager.LoadScene("Start");

@@ -33,7 +33,7 @@ namespace ContentServer
     /// dev.config.example                     "/dev"  the same, for the development backend
     /// assets.example                         ""      GET /images/{file}, /pdf/{file} (signed: X-Amz-Date and
     ///                                                X-Amz-Expires, 403 once expired); the building-instruction
-    ///                                                service ("dbixservice", under /api/v1)
+    ///                                                service ("dbixservice", under /api/v1; see DbixFile)
     /// image-resizer.example                  ""      GET /resize?width=&amp;imageUrl= (the image, unscaled)
     /// connectivity-check.example             ""      GET /
     /// </code>
@@ -284,7 +284,39 @@ namespace ContentServer
             {
                 return SignedFile(segments[0], segments[1], query);
             }
-            return NotFound();
+            return DbixFile(path, segments, query) ?? NotFound();
+        }
+
+        /// <summary>
+        /// The building-instruction service on the assets host, from dbix/ laid out as the player's StreamingAssets:
+        /// /api/v1/buildinginstructions?ProductNumber= (the SKU recipe), /api/v1/stickersrotations,
+        /// /api/v1/assetbundles/manifest, /api/v1/bricks/{id}?Revision=&amp;Platform= (a zipped brick bundle) and
+        /// /dbix/{path} (the LXFML and images a recipe names). Null when the path is none of these or the file is missing.
+        /// </summary>
+        private Response DbixFile(string path, string[] segments, Dictionary<string, string> query)
+        {
+            query.TryGetValue("ProductNumber", out string sku);
+            query.TryGetValue("Revision", out string revision);
+            query.TryGetValue("Platform", out string platform);
+            string file = path == "/api/v1/buildinginstructions" ? Path.Combine("Skus", sku ?? "", sku + ".xml")
+                : path == "/api/v1/stickersrotations" ? Path.Combine("Text", "sticker_rotations.xml")
+                : path == "/api/v1/assetbundles/manifest" ? Path.Combine("AssetBundles", "manifest.xml")
+                : segments.Length == 4 && path.StartsWith("/api/v1/bricks/", StringComparison.Ordinal)
+                    ? Path.Combine("AssetBundles", "BrickGeometryAsset", (platform ?? "android").ToLowerInvariant(), segments[3] + "_" + revision)
+                : segments[0] == "dbix" ? Path.Combine(segments.Skip(1).ToArray()) : null;
+            if (file == null || segments.Any(s => s == ".." || s.Contains('\\')) || (sku != null && sku != Path.GetFileName(sku)))
+            {
+                return null;
+            }
+            string full = Path.Combine(dataFolder, "dbix", file);
+            if (!File.Exists(full))
+            {
+                return null;
+            }
+            string type = full.EndsWith(".png", StringComparison.Ordinal) ? "image/png"
+                : full.EndsWith(".xml", StringComparison.Ordinal) || full.EndsWith(".lxfml", StringComparison.Ordinal) ? "application/xml"
+                : "application/octet-stream";
+            return new Response { ContentType = type, Body = File.ReadAllBytes(full) };
         }
 
         /// <summary>A missing platform is taken as Android; any other than Android or iOS is unknown.</summary>

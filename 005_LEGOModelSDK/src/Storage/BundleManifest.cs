@@ -108,9 +108,9 @@ namespace LEGO.ModelSDK.Storage
             // that no cached copy can match.
             string bundleHash = Guid.NewGuid().ToString();
 
-            if (!String.IsNullOrEmpty(asset.Args.Revision))
+            // A bundle asked for without a revision is the one the manifest lists as "latest".
             {
-                string revision = asset.Args.Revision;
+                string revision = String.IsNullOrEmpty(asset.Args.Revision) ? "latest" : asset.Args.Revision;
                 bundleName += "_" + revision;
         
                 Dictionary<string, Dictionary<string, string>> checksumMap = null;
@@ -154,10 +154,6 @@ namespace LEGO.ModelSDK.Storage
                 {
                     LEGOLogger.LogInfo("No checksum map exists for BundleAsset type '{0}'", asset.GetType().FullName);
                 }
-            }
-            else
-            {
-            bundleName += "_" + "latest";
             }
             
             

@@ -82,7 +82,8 @@ namespace LEGO.CollectAndBuild
                 configurationManager = new ConfigurationManager(networkManager, this.resourcesManager, settingsStorage);
 
 				// Init runs on a successful configuration download or, through
-				// AppConfigDownloadError, on a failed one, so Initialized becomes true either way.
+				// AppConfigDownloadError, on a failed one when a configuration is kept from an
+				// earlier start.
 				configurationManager.ApplicationConfigurationChanged += Init;
                 configurationManager.ApplicationConfigurationDownloadError += this.AppConfigDownloadError;
 
@@ -124,6 +125,13 @@ namespace LEGO.CollectAndBuild
         {
             // Offline is set only for the duration of Init, which resets it to false at its end.
             Offline = true;
+            // Without a configuration kept from an earlier start there is no endpoint to work
+            // with, so the user is asked to retry the download instead.
+            if (!configurationManager.applicationConfiguration.Endpoints.ContainsKey(productRegistrationConfigurationKey))
+            {
+                RetryConfigDownload();
+                return;
+            }
             Init();
         }
 
@@ -156,8 +164,8 @@ namespace LEGO.CollectAndBuild
 			trackingService = new TrackingService(networkManager, configurationManager, authenticationProvider, lifeCycleService, resourcesManager.LegoSettings._hubInfo, resourcesManager.UiConfiguration.useTrackingService);
             IntegrationHubTracking.Instance.TrackingService = trackingService;
 
-            // Reads the "productregistration" endpoint from the application configuration; this
-            // needs that key to be present, including when Init runs after a failed download.
+            // Reads the "productregistration" endpoint from the application configuration, the
+            // downloaded one or, offline, the one kept from an earlier start.
             productRegistrationURL = configurationManager.applicationConfiguration.Endpoints[productRegistrationConfigurationKey].ToString();
             productRegistrationService = new ProductRegistrationChinaService(networkManager, session, productRegistrationURL);
 

@@ -39,10 +39,45 @@ namespace LEGO.Core.Localization
     }
 
     /// <summary>
-    /// Base of the components that show localized text on a TextMeshPro label.
+    /// Base of the components that show localized text on a TextMeshPro label: the label on the same
+    /// object shows the text of Term in the current language, and again after each language change,
+    /// before the other listeners of the change hear of it. An empty Term leaves the label as it is.
     /// </summary>
     public class Localize : MonoBehaviour
     {
+        public string Term = "";
+
+        private void Awake()
+        {
+            LocalizationManager.Instance.OnLanguageChangedEvent += OnLanguageChanged;
+            OnLocalize();
+        }
+
+        private void Start()
+        {
+            OnLocalize();
+        }
+
+        private void OnDestroy()
+        {
+            LocalizationManager.Instance.OnLanguageChangedEvent -= OnLanguageChanged;
+        }
+
+        private void OnLanguageChanged(Locale locale)
+        {
+            OnLocalize();
+        }
+
+        /// <summary>Puts the text of Term on the label, unless the label already shows it (inside a style tag, say).</summary>
+        public void OnLocalize()
+        {
+            var label = GetComponent<TMPro.TMP_Text>();
+            string text = string.IsNullOrEmpty(Term) ? null : LocalizationManager.Instance.GetText(Term);
+            if (label != null && text != null && !label.text.Contains(text))
+            {
+                label.text = text;
+            }
+        }
     }
 }
 

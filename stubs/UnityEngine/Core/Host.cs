@@ -35,6 +35,9 @@ namespace UnityEngine
         /// <summary>Every URL passed to Application.OpenURL, in order.</summary>
         public static List<string> OpenedUrls { get; } = new List<string>();
 
+        /// <summary>The name of every clip an AudioSource played, in order.</summary>
+        public static List<string> PlayedSounds { get; } = new List<string>();
+
         /// <summary>Every exception the engine caught from project code (messages, coroutines, callbacks) and logged.</summary>
         public static List<Exception> Exceptions { get; } = new List<Exception>();
 
@@ -58,6 +61,7 @@ namespace UnityEngine
             Android.Permission.GrantOnRequest = true;
             QuitRequested = false;
             OpenedUrls.Clear();
+            PlayedSounds.Clear();
             Exceptions.Clear();
         }
 

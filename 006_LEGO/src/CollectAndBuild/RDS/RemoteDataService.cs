@@ -651,10 +651,10 @@ namespace LEGO.CollectAndBuild.RDS
 
             MakeSureImageUrlsAreValid(product, refreshed =>
             {
-                // Read after the refresh so the new URL is used; buildIndex and imageIndex are not
-                // range-checked here.
-                InspirationBuildModel inspirationBuild =
-                    product.info.header.productInfoModel.InspirationalBuilds[buildIndex];
+                // Read after the refresh so the new URL is used; buildIndex counts only the builds
+                // with images, as the packed header counts do. Indices are not range-checked here.
+                InspirationBuildModel inspirationBuild = Array.FindAll(product.info.header.productInfoModel.InspirationalBuilds,
+                    build => build.Images != null && build.Images.Length > 0)[buildIndex];
                 productProvider.GetImageAsync(productNumber,inspirationBuild.Images[imageIndex].Url, (id, img) =>
                 {
                     inspBuild.SetImage(imageIndex, img);

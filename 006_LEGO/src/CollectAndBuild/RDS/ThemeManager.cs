@@ -390,6 +390,7 @@ namespace LEGO.CollectAndBuild.RDS
                 requestedThemesCount++;
             }
 
+            int imagesCount = requestedThemesCount;
             if (requestedThemesCount == 0)
             {
                 onCompleted();
@@ -441,6 +442,7 @@ namespace LEGO.CollectAndBuild.RDS
 
                     requestedThemesCount--;
                     startedDownloads--;
+                    remoteDataService.onLoadThemesProgress?.Invoke(imagesCount - requestedThemesCount, imagesCount);
                 }, false, triggerError);
             }
 

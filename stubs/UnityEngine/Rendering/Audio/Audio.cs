@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.AudioSource, AudioClip, AudioBehaviour and UnityEngine.Audio (AudioMixer, AudioMixerSnapshot): a sound device that keeps its settings and plays nothing aloud.
+// Stand-in for UnityEngine.AudioSource, AudioClip, AudioBehaviour and UnityEngine.Audio (AudioMixer, AudioMixerSnapshot): a sound device that keeps its settings and plays nothing aloud, noting each clip played in Host.PlayedSounds.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -54,6 +54,7 @@ namespace UnityEngine
 
         public void PlayOneShot(AudioClip clip)
         {
+            Host.PlayedSounds.Add(clip.name);
         }
 
         public void Stop()

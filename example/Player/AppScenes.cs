@@ -10,6 +10,7 @@ using LEGO.Core.Localization;
 using LEGO.DBIX;
 using LEGO.ModelSDK;
 using LEGO.ModelSDK.Assets;
+using Paroxe.PdfRenderer;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -24,7 +25,7 @@ namespace Player
     /// What the app's Start and Main scenes held, built in code: objects, components, the references between them,
     /// button bindings, the screen-state controller and the prefabs the controllers instantiate.
     /// </summary>
-    public class Scenes
+    public class AppScenes
     {
         public const string ConfigurationUrl = "https://config-api.example/prod/api/v1/applicationconfiguration";
 
@@ -33,11 +34,14 @@ namespace Player
         {
             [State.HOME] = "Home", [State.CAMERA] = "Camera", [State.CATALOG] = "Catalog",
             [State.CONFIRMATION] = "Confirmation", [State.CATEGORY] = "Category", [State.PRODUCT_DETAILS] = "ProductDetails",
-            [State.BUILDING_IDEAS] = "BuildingIdeas", [State.SETTINGS] = "Settings", [State.PDF_VIEWER] = "PDFViewer",
+            [State.BUILDING_IDEAS] = "BuildingIdeas", [State.SETTINGS] = "Settings", [State.PDF_VIEWER] = "PdfViewer",
             [State.PDF_INSTRUCTIONS] = "PdfInstructions", [State.WELCOME] = "Welcome", [State.VERSION] = "Version"
         };
 
         private StateManager stateManager;
+
+        /// <summary>The building-instruction player's settings, which the app's DBIXIntegrationManager hands to it.</summary>
+        public DBIXAppSettings DbixSettings { get; set; }
         private Sprite blank;
 
         /// <summary>The animator state of the screen-state machine, or null before the Main scene.</summary>
@@ -113,7 +117,7 @@ namespace Player
 
             // Screens, then the overlay drawn above them
             var screens = new List<AppScreen>();
-            var overlayObject = Ui("Overlay", null);
+            var overlayObject = Ui("Overlay", canvas);
             var overlay = overlayObject.AddComponent<Overlay>();
             AppScreen NewScreen(State state, BottomStrip.BottomButtonSelectionOption selected, bool strip)
             {
@@ -131,7 +135,6 @@ namespace Player
                 go.SetActive(false);
                 return screen;
             }
-            overlayObject.transform.SetParent(canvas, false);
 
             var welcome = NewScreen(State.WELCOME, BottomStrip.BottomButtonSelectionOption.NONE, true);
             Label("Title", welcome.transform, "Welcome");
@@ -141,13 +144,18 @@ namespace Player
 
             var noInternet = Ui("NoInternetPopUp", overlayObject.transform, typeof(Image)).AddComponent<NoInternetPopUp>();
             var catalog = BuildCatalog(NewScreen(State.CATALOG, BottomStrip.BottomButtonSelectionOption.CATALOG, true), dataManager, rds, noInternet);
-            BuildHome(NewScreen(State.HOME, BottomStrip.BottomButtonSelectionOption.HOME, true), dataManager, rds, eventSystem);
             BuildCamera(NewScreen(State.CAMERA, BottomStrip.BottomButtonSelectionOption.CAMERA, true), dataManager, noInternet, decoder, camera, scanner);
             BuildSettings(NewScreen(State.SETTINGS, BottomStrip.BottomButtonSelectionOption.SETTINGS, true), canvas.GetComponent<Canvas>());
-            foreach (State state in new[] { State.CATEGORY, State.PRODUCT_DETAILS, State.CONFIRMATION, State.BUILDING_IDEAS, State.PDF_INSTRUCTIONS, State.PDF_VIEWER, State.VERSION })
-            {
-                Label("Title", NewScreen(state, BottomStrip.BottomButtonSelectionOption.DONT_TOUCH, true).transform, StateNames[state]);
-            }
+            var categoryButton = CategoryButtonPrefab(false);
+            BuildCategory(NewScreen(State.CATEGORY, BottomStrip.BottomButtonSelectionOption.CATALOG, true), dataManager, rds, categoryButton);
+            BuildHome(NewScreen(State.HOME, BottomStrip.BottomButtonSelectionOption.HOME, true), dataManager, rds, eventSystem, categoryButton);
+            var dbix = new GameObject("DBIXIntegrationManager").AddComponent<DBIXIntegrationManager>();
+            BuildProductDetails(NewScreen(State.PRODUCT_DETAILS, BottomStrip.BottomButtonSelectionOption.DONT_TOUCH, false), dataManager, rds, dbix);
+            BuildConfirmation(NewScreen(State.CONFIRMATION, BottomStrip.BottomButtonSelectionOption.CAMERA, false), dataManager, rds);
+            BuildBuildingIdeas(NewScreen(State.BUILDING_IDEAS, BottomStrip.BottomButtonSelectionOption.DONT_TOUCH, false), dataManager, rds, noInternet);
+            BuildPdfInstructions(NewScreen(State.PDF_INSTRUCTIONS, BottomStrip.BottomButtonSelectionOption.DONT_TOUCH, false), dataManager, rds, scaler);
+            BuildPdfViewer(NewScreen(State.PDF_VIEWER, BottomStrip.BottomButtonSelectionOption.DONT_TOUCH, false), dataManager, scaler);
+            BuildVersion(NewScreen(State.VERSION, BottomStrip.BottomButtonSelectionOption.SETTINGS, true));
             overlayObject.transform.SetAsLastSibling();
 
             // Overlay: bottom strip, no-internet pop-up, additional-downloads dialog
@@ -208,15 +216,14 @@ namespace Player
             managers.AddComponent<SpriteResources>();
             managers.AddComponent<DeviceTypeModifier>().canvasScaler = scaler;
             managers.AddComponent<OptimizedRendering>();
-            var dbix = managers.AddComponent<DBIXIntegrationManager>();
             Set(dbix, "bottomStrip", strip);
             Set(dbix, "LoadMethod", LoadMethod.WEB);
             Set(dbix, "environment", WebBackend.LIVE);
-            Set(dbix, "dbixAppConfig", ScriptableObject.CreateInstance<DBIXAppSettings>());
+            Set(dbix, "dbixAppConfig", DbixSettings);
             Set(dbix, "llcCamera", new GameObject("MainCamera", typeof(Camera)));
             Set(dbix, "llcEventSystem", eventSystem.gameObject);
             Set(dbix, "llcUIRaycaster", canvas.GetComponent<GraphicRaycaster>());
-            Set(dbix, "llcDbixStartScreen", loading);
+            Set(dbix, "llcDbixStartScreen", canvas.gameObject);
         }
 
         private TMP_InputField BuildCatalog(AppScreen screen, DataManager dataManager, RemoteDataService rds, NoInternetPopUp noInternet)
@@ -249,7 +256,7 @@ namespace Player
             return search;
         }
 
-        private void BuildHome(AppScreen screen, DataManager dataManager, RemoteDataService rds, EventSystem eventSystem)
+        private void BuildHome(AppScreen screen, DataManager dataManager, RemoteDataService rds, EventSystem eventSystem, CategoryButton categoryButton)
         {
             var go = screen.gameObject;
             go.AddComponent<UIGestures>();
@@ -268,6 +275,248 @@ namespace Player
             controller.favouriteHolder = (RectTransform)Ui("Favourites", content.transform).transform;
             controller.NoMySetsProductsButton = Host.BuildAsset(() => Btn("NoMySetsButton", null, "Scan your first set", null));
             controller.NoFavouriteProductsButton = Host.BuildAsset(() => Btn("NoFavouritesButton", null, "Find sets you like in the catalogue", null));
+            controller.HomeShelf = ShelfPrefab();
+            controller.registeredProductButton = categoryButton;
+            controller.FavouriteGalleryPrefab = Host.BuildAsset(() =>
+            {
+                var gallery = Ui("FavouriteGallery", null, typeof(Image)).AddComponent<FavouriteGallery>();
+                gallery.GetComponent<Image>().sprite = blank;
+                gallery.holder = (RectTransform)Ui("Holder", gallery.transform).transform;
+                gallery.ButtonPrefab = CategoryButtonPrefab(true);
+                gallery.elementWidth = gallery.elementHeight = 400;
+                gallery.spacing = 40;
+                var swipe = gallery.gameObject.AddComponent<SwipeDetect>();
+                swipe.OnSwipe = new SwipeDetect.SwipeEvent();
+                swipe.OnSwipe.AddListener(gallery.OnSwipePerformed);
+                return gallery;
+            });
+        }
+
+        private void BuildCategory(AppScreen screen, DataManager dataManager, RemoteDataService rds, CategoryButton categoryButton)
+        {
+            var go = screen.gameObject;
+            var controller = go.AddComponent<CategoryScreenController>();
+            controller.dataManager = dataManager;
+            controller.stateManager = stateManager;
+            controller.remoteDataService = rds;
+            controller.regularBackground = Ui("RegularBackground", go.transform, typeof(Image)).GetComponent<Image>();
+            controller.customBackground = Ui("CustomBackground", go.transform, typeof(Image)).AddComponent<CustomBackground>();
+            controller.customBackground.image = controller.customBackground.GetComponent<Image>();
+            controller.themeLogo = Ui("ThemeLogo", go.transform, typeof(Image), typeof(AspectRatioFitter)).GetComponent<Image>();
+            controller.defaultLogo = blank;
+            controller.sprites = new List<Sprite>();
+            controller.scrollRect = Ui("Products", go.transform).AddComponent<ScrollRect>();
+            controller.shelfHolder = Ui("Content", controller.scrollRect.transform, typeof(VerticalLayoutGroup)).transform;
+            controller.scrollRect.content = (RectTransform)controller.shelfHolder;
+            controller.shelfPrefab = ShelfPrefab();
+            controller.categoryButtonPrefab = categoryButton;
+            controller.loadingPanel = LoadingPanel(go.transform);
+            BackButton(go, controller.BackButtonPressed);
+        }
+
+        private void BuildProductDetails(AppScreen screen, DataManager dataManager, RemoteDataService rds, DBIXIntegrationManager dbix)
+        {
+            var go = screen.gameObject;
+            var controller = go.AddComponent<ProductDetailsScreenController>();
+            controller.dataManager = dataManager;
+            controller.stateManager = stateManager;
+            controller.remoteDataService = rds;
+            controller.dbixIntegration = dbix;
+            controller.backButton = BackButton(go, controller.OnBackButtonPressed);
+            controller.scrollRect = Ui("Details", go.transform).AddComponent<ScrollRect>();
+            var content = Ui("Content", controller.scrollRect.transform, typeof(VerticalLayoutGroup), typeof(ContentSizeFitter));
+            controller.scrollRect.content = (RectTransform)content.transform;
+            controller.middleVerticalLayout = content.GetComponent<VerticalLayoutGroup>();
+            controller.productImageGallery = Gallery(content.transform);
+            controller.topArea = Ui("TopArea", content.transform);
+            controller.favouriteButton = Btn("FavouriteButton", controller.topArea.transform, "Favourite", controller.ToggleFavourite).gameObject.AddComponent<LikeButton>();
+            controller.middleArea = Ui("MiddleArea", content.transform);
+            controller.productNameText = Label("ProductName", controller.middleArea.transform, "");
+            controller.productNumberText = Label("ProductNumber", controller.middleArea.transform, "");
+            controller.productDescriptionText = Label("ProductDescription", controller.middleArea.transform, "");
+            controller.bottomArea = Ui("BottomArea", content.transform);
+            var build = Btn("BuildButton", controller.bottomArea.transform, null, controller.BuildProduct);
+            controller.buildButton = build.gameObject.AddComponent<BuildButton>();
+            controller.buildButton.buildButtonLabel = build.GetComponentInChildren<TextMeshProUGUI>();
+            controller.progressBar = Ui("ProgressBar", controller.bottomArea.transform, typeof(Image));
+            controller.progressImage = Ui("Progress", controller.progressBar.transform, typeof(Image)).GetComponent<Image>();
+            controller.buildingCompleteCheckmark = Ui("BuildingCompleteCheckmark", controller.bottomArea.transform, typeof(Image));
+            controller.addToMySetsButton = Btn("AddToMySetsButton", controller.bottomArea.transform, "Add to my sets", controller.OnAddToMySetsButtonPressed);
+            controller.registerProductResultImage = Ui("RegisterResultImage", controller.bottomArea.transform, typeof(Image));
+            controller.registerProductResultText = Label("RegisterResultText", controller.bottomArea.transform, "");
+            controller.pdfInstructionsButton = Btn("PdfInstructionsButton", controller.bottomArea.transform, "Building instructions", controller.OnPdfInstructionsButtonPressed);
+            controller.buildingIdeasButton = Btn("BuildingIdeasButton", controller.bottomArea.transform, "Building ideas", controller.OnBuildingIdeasButtonPressed);
+            controller.loadingPanel = LoadingPanel(go.transform);
+            controller.inputBlockerOverlay = Ui("InputBlocker", go.transform, typeof(Image));
+        }
+
+        private void BuildConfirmation(AppScreen screen, DataManager dataManager, RemoteDataService rds)
+        {
+            var go = screen.gameObject;
+            var controller = go.AddComponent<ConfirmationScreenController>();
+            controller.dataManager = dataManager;
+            controller.remoteDataService = rds;
+            controller.image = Ui("ProductImage", go.transform, typeof(Image), typeof(AspectRatioFitter)).GetComponent<Image>();
+            controller.ProductImage = controller.image;
+            controller.checkmark = Ui("Checkmark", go.transform, typeof(Image));
+            controller.imageErrorIcon = Ui("ImageErrorIcon", go.transform, typeof(Image));
+            controller.productNameText = Label("ProductName", go.transform, "");
+            controller.productNumberText = Label("ProductNumber", go.transform, "");
+            controller.congratulationsMessage = Label("CongratulationsMessage", go.transform, "Great! The set is now in My sets.");
+            controller.errorMessage = Label("ErrorMessage", go.transform, "This set could not be added.");
+            controller.soundPlayer = go.AddComponent<SoundPlayer>();
+            controller.loadingPanel = LoadingPanel(go.transform);
+            BackButton(go, stateManager.Back);
+        }
+
+        private void BuildBuildingIdeas(AppScreen screen, DataManager dataManager, RemoteDataService rds, NoInternetPopUp noInternet)
+        {
+            var go = screen.gameObject;
+            var controller = go.AddComponent<BuildingIdeasScreenController>();
+            controller.dataManager = dataManager;
+            controller.stateManager = stateManager;
+            controller.remoteDataService = rds;
+            controller.noInternetConnectionPopup = noInternet.gameObject;
+            controller.imageGallery = Gallery(go.transform);
+            BackButton(go, controller.CloseScreen);
+        }
+
+        private void BuildPdfInstructions(AppScreen screen, DataManager dataManager, RemoteDataService rds, CanvasScaler scaler)
+        {
+            var go = screen.gameObject;
+            var controller = go.AddComponent<PDFInstructionsScreenController>();
+            controller.dataManager = dataManager;
+            controller.stateManager = stateManager;
+            controller.remoteDataService = rds;
+            controller.canvasScaler = scaler;
+            controller.productNameText = Label("ProductName", go.transform, "");
+            controller.productNumberText = Label("ProductNumber", go.transform, "");
+            controller.scrollRect = Ui("Booklets", go.transform).AddComponent<ScrollRect>();
+            controller.pdfInstructionsContainer = Ui("Content", controller.scrollRect.transform, typeof(VerticalLayoutGroup)).transform;
+            controller.scrollRect.content = (RectTransform)controller.pdfInstructionsContainer;
+            controller.overlayCanvasGroup = Ui("FadeOverlay", go.transform, typeof(Image), typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+            controller.pdfInstructionsButtonPrefab = Host.BuildAsset(() =>
+            {
+                var button = Btn("PDFInstructionsButton", null, null, null);
+                var booklet = button.gameObject.AddComponent<PDFInstructionsButton>();
+                booklet.stateManager = stateManager;
+                booklet.button = button;
+                booklet.image = Ui("Image", button.transform, typeof(Image)).GetComponent<Image>();
+                booklet.defaultImage = blank;
+                booklet.loadingPanel = LoadingPanel(button.transform);
+                return button.gameObject;
+            });
+            BackButton(go, stateManager.Back);
+        }
+
+        private void BuildPdfViewer(AppScreen screen, DataManager dataManager, CanvasScaler scaler)
+        {
+            var go = screen.gameObject;
+            var downloader = go.AddComponent<CachedFileDownloader>();
+            var controller = go.AddComponent<PDFViewerScreenController>();
+            controller.dataManager = dataManager;
+            controller.stateManager = stateManager;
+            controller.canvasScaler = scaler;
+            var viewerObject = Ui("PDFViewer", go.transform);
+            var viewer = viewerObject.AddComponent<PDFViewer>();
+            viewer.m_Internal.m_ScrollRect = viewerObject.AddComponent<ScrollRect>();
+            viewerObject.AddComponent<SaveResumePDF>();
+            controller.pdfTemplatePageView = (RectTransform)Ui("PageTemplate", viewerObject.transform).transform;
+            Set(controller, "pDFViewer", viewer);
+            var backToTop = Btn("BackToTopButton", go.transform, "Back to top", null).gameObject.AddComponent<BackToTop>();
+            Set(backToTop, "pdfViewer", viewer);
+            backToTop.GetComponent<Button>().onClick.AddListener(backToTop.ResetPDFProgress);
+            Set(controller, "backToTop", backToTop);
+            controller.progressBar = Ui("DownloadProgress", go.transform);
+            var pieces = controller.progressBar.AddComponent<LoadingProgressBar>();
+            pieces.progressBarContainer = controller.progressBar;
+            pieces.progressPieces = Enumerable.Range(0, 5).Select(i => Ui("Piece" + i, controller.progressBar.transform, typeof(Image)).GetComponent<Image>()).ToArray();
+            pieces.fileDownloader = downloader;
+            BackButton(go, controller.OnClickCloseScreenButton);
+        }
+
+        private void BuildVersion(AppScreen screen)
+        {
+            var go = screen.gameObject;
+            var controller = go.AddComponent<VersionScreenController>();
+            controller.versionInformation = ScriptableObject.CreateInstance<VersionInformation>();
+            controller.versionInformation.AppVersionAndroid = Application.version;
+            controller.appVersionTextfield = Label("AppVersion", go.transform, "");
+            controller.dbixVersionTextfield = Label("DBIXVersion", go.transform, "");
+            BackButton(go, stateManager.Back);
+        }
+
+        /// <summary>The screen's back arrow, which also answers the device's back key.</summary>
+        private Button BackButton(GameObject screen, UnityAction onClick)
+        {
+            var button = Btn("BackButton", screen.transform, "Back", onClick);
+            screen.GetComponent<BackButtonFunctionality>().backButtonOverride = button;
+            return button;
+        }
+
+        private Shelf ShelfPrefab()
+        {
+            return Host.BuildAsset(() =>
+            {
+                var shelf = Ui("Shelf", null, typeof(HorizontalLayoutGroup)).AddComponent<Shelf>();
+                shelf.productsHolder = (RectTransform)Ui("Products", shelf.transform, typeof(HorizontalLayoutGroup)).transform;
+                return shelf;
+            });
+        }
+
+        /// <summary>A product tile: picture, name, number, favourite toggle, panels, and the progress children Home looks up by name.</summary>
+        private CategoryButton CategoryButtonPrefab(bool movable)
+        {
+            return Host.BuildAsset(() =>
+            {
+                var go = Ui("CategoryButton", null, typeof(Image), typeof(Button), typeof(CanvasGroup), typeof(SoundPlayer), typeof(UIGestures));
+                if (movable)
+                    go.AddComponent<ElementMover>();
+                var button = go.AddComponent<CategoryButton>();
+                button.image = Ui("Image", go.transform, typeof(Image), typeof(AspectRatioFitter)).GetComponent<Image>();
+                button.productNameTextfield = Label("ProductName", go.transform, "");
+                button.productNumberTextfield = Label("ProductNumber", go.transform, "");
+                button.DbixIndicator = Ui("DbixIndicator", go.transform, typeof(Image));
+                button.DbixIndicator.GetComponent<Image>().sprite = blank;
+                var favourite = Ui("FavouriteToggle", go.transform, typeof(Image), typeof(Button)).AddComponent<FavouriteToggle>();
+                favourite.Active = Ui("Active", favourite.transform, typeof(Image)).GetComponent<Image>();
+                favourite.InActive = Ui("Inactive", favourite.transform, typeof(Image)).GetComponent<Image>();
+                favourite.onToggle = new FavouriteToggleEvent();
+                favourite.onToggle.AddListener(button.ToggleFavourite);
+                button.favouriteToggle = favourite;
+                button.removePanel = Ui("RemovePanel", go.transform, typeof(Image), typeof(CanvasGroup));
+                Btn("RemoveSetButton", button.removePanel.transform, "Remove", button.OnRemoveSetButtonPressed);
+                Btn("CloseRemovePanelButton", button.removePanel.transform, "Keep", button.OnCloseRemovePanelButtonPressed);
+                button.removePanel.SetActive(false);
+                button.loadingPanel = LoadingPanel(go.transform);
+                button.productNotAvailablePanel = Ui("ProductNotAvailable", go.transform, typeof(Image));
+                button.productNotAvailableText = Label("Text", button.productNotAvailablePanel.transform, "");
+                button.productNotAvailablePanel.SetActive(false);
+                var progress = Ui("ProgressBar", go.transform, typeof(Image));
+                Ui("Progress", progress.transform, typeof(Image)).GetComponent<Image>().sprite = blank;
+                progress.SetActive(false);
+                Ui("BuildingCompleteCheckmark", go.transform, typeof(Image)).SetActive(false);
+                return button;
+            });
+        }
+
+        /// <summary>A swipeable image gallery with previous/next buttons and navigation points.</summary>
+        private ProductImageGallery Gallery(Transform parent)
+        {
+            var go = Ui("ImageGallery", parent, typeof(UIGestures));
+            var gallery = go.AddComponent<ProductImageGallery>();
+            gallery.mainImageHolder = (RectTransform)Ui("MainImageHolder", go.transform).transform;
+            gallery.mainImage = Ui("MainImage", gallery.mainImageHolder, typeof(Image), typeof(AspectRatioFitter)).GetComponent<Image>();
+            gallery.mainLoadingPanel = LoadingPanel(gallery.mainImageHolder);
+            gallery.nextImageHolder = (RectTransform)Ui("NextImageHolder", go.transform).transform;
+            gallery.nextImage = Ui("NextImage", gallery.nextImageHolder, typeof(Image), typeof(AspectRatioFitter)).GetComponent<Image>();
+            gallery.nextLoadingPanel = LoadingPanel(gallery.nextImageHolder);
+            gallery.previousImageButton = Btn("PreviousImageButton", go.transform, "<", gallery.OnPreviousImageButtonPressed);
+            gallery.nextImageButton = Btn("NextImageButton", go.transform, ">", gallery.OnNextImageButtonPressed);
+            gallery.UseNavigationPoints = true;
+            gallery.navigationPointsHolder = Ui("NavigationPoints", go.transform, typeof(HorizontalLayoutGroup)).transform;
+            gallery.navigationPointPrefab = Host.BuildAsset(() => Ui("NavigationPoint", null, typeof(Image), typeof(ImageGaleryNavigationPoint)));
+            return gallery;
         }
 
         private void BuildCamera(AppScreen screen, DataManager dataManager, NoInternetPopUp noInternet, QRCodeDecodeController decoder,
@@ -314,6 +563,7 @@ namespace Player
             controller.soundButton.switchEvent.AddListener(controller.OnSoundSwitch);
             sound.GetComponent<Button>().onClick.AddListener(controller.soundButton.Toggle);
             Label("Label", sound.transform, "Sound");
+            Btn("VersionButton", go.transform, "Version", stateManager.GoToVersion);
         }
 
         private LoadingPanel LoadingPanel(Transform parent)

@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using Player;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The start: terms of use, loading and the Welcome screen, driven as the program does.</summary>
+    [Collection("Engine")]
+    public class StartTests
+    {
+        private static string NewDataFolder() => Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N"));
+
+        [Fact]
+        public void AcceptedTermsLoadToWelcomeAndAreNotAskedAgain()
+        {
+            string data = NewDataFolder();
+            var app = new App();
+            app.Start(data);
+            Assert.True(app.Shows("TermsOfUsePanel/AcceptButton"));
+            app.Execute("tap AcceptButton");
+            bool sawProgress = false;
+            Assert.True(Host.RunUntil(() => (sawProgress |= app.Shows("SplashProgressBar/FullBar/Progress")) && app.State == "Welcome", 10f));
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+
+            app = new App();
+            app.Start(data);
+            Assert.False(app.Shows("TermsOfUsePanel"));
+            Assert.True(Host.RunUntil(() => app.State == "Welcome", 10f));
+            app.Stop();
+        }
+
+        [Fact]
+        public void WithoutTheServerTheRetryPopUpShowsAndRetryReachesWelcome()
+        {
+            var app = new App();
+            app.Start(NewDataFolder());
+            app.Execute("server stop");
+            app.Execute("tap AcceptButton");
+            Assert.True(Host.RunUntil(() => app.Shows("NoInternetPopUp/RetryButton"), 10f));
+            Assert.Null(app.State);
+            app.Execute("server start");
+            app.Execute("tap RetryButton");
+            Assert.True(Host.RunUntil(() => app.State == "Welcome", 10f));
+            Assert.False(app.Shows("NoInternetPopUp"));
+            app.Stop();
+        }
+
+        [Fact]
+        public void DenyingTheTermsQuits()
+        {
+            var app = new App();
+            app.Start(NewDataFolder());
+            Assert.Contains("the app quit", app.Execute("tap DenyButton"));
+            Assert.True(app.Quit);
+            app.Stop();
+        }
+    }
+}
