@@ -179,8 +179,8 @@ namespace LEGO.AVPROBRIDGE
         {
             _videoURL = videoURL;
 
-            // The listener is added on every load and never removed here, so loading twice on one
-            // component delivers each event twice.
+            // Removed before it is added, so loading twice on one component delivers each event once.
+            playerAVPro.Events.RemoveListener(OnVideoEvent);
             playerAVPro.Events.AddListener(OnVideoEvent);
             playerAVPro.OpenMedia((MediaPlayer.FileLocation)fileLocation, videoURL, false);
 

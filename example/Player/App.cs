@@ -21,6 +21,8 @@ namespace Player
         private ContentServer.Server server;
         private AppScenes scenes;
         private int urlsSeen;
+        private int soundsSeen;
+        private int vibrationsSeen;
         private int errorsSeen;
 
         /// <summary>Set once the app asked to quit or the user typed quit.</summary>
@@ -69,9 +71,12 @@ namespace Player
                     GameObject target = Find(argument);
                     if (target == null)
                         output.AppendLine("no active object " + argument);
-                    else if (!Host.Click(target))
+                    else if (!Host.Click(target) && !(argument.StartsWith("\"") && target.GetComponentsInParent<Selectable>().Any(s => Host.Click(s.gameObject))))
                         output.AppendLine(argument + " did not take the tap");
                     Host.RunFor(0.2f);
+                    break;
+                case "hold":
+                    output.Append(Hold(argument));
                     break;
                 case "type":
                     string[] field = argument.Split(new[] { ' ' }, 2);
@@ -114,7 +119,7 @@ namespace Player
                     Quit = true;
                     break;
                 default:
-                    output.AppendLine("commands: tap <name|path>, type <field> <text>, swipe left|right|up|down, back, wait <s>, qr <png>, deeplink <url>, server stop|start, screen, quit");
+                    output.AppendLine("commands: tap <name|path|\"text\">, hold <name> [s], type <field> <text>, swipe left|right|up|down, back, wait <s>, qr <png>, deeplink <url>, server stop|start, screen, quit");
                     break;
             }
             return output.Append(Events()).ToString();
@@ -169,7 +174,8 @@ namespace Player
             {
                 Walk(root, t =>
                 {
-                    if (t.name == nameOrPath || PathOf(t).EndsWith("/" + nameOrPath, StringComparison.Ordinal))
+                    if (t.name == nameOrPath || PathOf(t).EndsWith("/" + nameOrPath, StringComparison.Ordinal) ||
+                        (t.GetComponent<TMP_Text>() is TMP_Text label && label.enabled && "\"" + Shown(label.text) + "\"" == nameOrPath))
                         found = t.gameObject;
                     return true;
                 });
@@ -226,17 +232,54 @@ namespace Player
             return text.ToString();
         }
 
+        /// <summary>A text as the user reads it: bold marked with *, other tags left out.</summary>
+        private static string Shown(string text) => Regex.Replace(Regex.Replace(text, "</?b>", "*"), "<[^>]*>", "").Trim();
+
+        /// <summary>A finger held still on the object for the given seconds (default 1), as a long press.</summary>
+        private string Hold(string argument)
+        {
+            int space = argument.LastIndexOf(' ');
+            float seconds = 1f;
+            if (space > 0 && float.TryParse(argument.Substring(space + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out float given))
+            {
+                seconds = given;
+                argument = argument.Substring(0, space);
+            }
+            GameObject target = Find(argument);
+            if (target == null)
+                return "no active object " + argument + "\n";
+            var corners = new Vector3[4];
+            ((RectTransform)target.transform).GetWorldCorners(corners);
+            Vector2 position = (corners[0] + corners[2]) / 2f;
+            Host.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = position });
+            Host.Step();
+            Host.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Stationary, position = position });
+            Host.RunFor(seconds);
+            Host.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Ended, position = position });
+            Host.Step();
+            Host.SetTouches();
+            Host.RunFor(0.2f);
+            return "";
+        }
+
         private static string Item(GameObject go)
         {
+            var switchButton = go.GetComponent<LEGO.CollectAndBuild.SwitchButton>();
+            if (switchButton != null)
+                return "[" + go.name + "] " + (switchButton.active ? "on" : "off");
             var toggle = go.GetComponent<Toggle>();
             if (toggle != null)
                 return "[" + go.name + "] " + (toggle.isOn ? "on" : "off");
+            var slider = go.GetComponent<Slider>();
+            if (slider != null && slider.wholeNumbers)
+                return "[" + go.name + "] " + (slider.value - slider.minValue + 1) + " of " + (slider.maxValue - slider.minValue + 1);
             var button = go.GetComponent<Button>();
             if (button != null)
-                return "[" + go.name + "]" + (button.enabled && button.IsInteractable() ? "" : " (inactive)");
+                return "[" + go.name + "]" + (go.GetComponent<LEGO.CollectAndBuild.ThemeButton>() is LEGO.CollectAndBuild.ThemeButton theme ? " " + theme.themeName : "") +
+                       (button.enabled && button.IsInteractable() ? "" : " (inactive)");
             var label = go.GetComponent<TMP_Text>();
             if (label != null && label.enabled && !string.IsNullOrWhiteSpace(label.text))
-                return "\"" + Regex.Replace(label.text, "<[^>]*>", "").Trim() + "\"";
+                return "\"" + Shown(label.text) + "\"";
             var field = go.GetComponent<TMP_InputField>();
             if (field != null)
                 return "{" + go.name + ": " + field.text + "}";
@@ -246,12 +289,16 @@ namespace Player
             return null;
         }
 
-        /// <summary>URLs opened, the app's quit request and errors since the last command.</summary>
+        /// <summary>URLs opened, sounds played, vibrations, the app's quit request and errors since the last command.</summary>
         private string Events()
         {
             var text = new StringBuilder();
             for (; urlsSeen < Host.OpenedUrls.Count; urlsSeen++)
                 text.AppendLine("opened URL: " + Host.OpenedUrls[urlsSeen]);
+            for (; soundsSeen < Host.PlayedSounds.Count; soundsSeen++)
+                text.AppendLine("sound: " + Host.PlayedSounds[soundsSeen]);
+            for (; vibrationsSeen < Host.Vibrations; vibrationsSeen++)
+                text.AppendLine("vibrated");
             for (; errorsSeen < Host.Exceptions.Count; errorsSeen++)
                 text.AppendLine("error: " + Host.Exceptions[errorsSeen].GetType().Name + ": " + Host.Exceptions[errorsSeen].Message);
             if (Host.QuitRequested && !Quit)

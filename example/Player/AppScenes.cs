@@ -25,7 +25,7 @@ namespace Player
     /// What the app's Start and Main scenes held, built in code: objects, components, the references between them,
     /// button bindings, the screen-state controller and the prefabs the controllers instantiate.
     /// </summary>
-    public class AppScenes
+    public partial class AppScenes
     {
         public const string ConfigurationUrl = "https://config-api.example/prod/api/v1/applicationconfiguration";
 
@@ -145,11 +145,11 @@ namespace Player
             var noInternet = Ui("NoInternetPopUp", overlayObject.transform, typeof(Image)).AddComponent<NoInternetPopUp>();
             var catalog = BuildCatalog(NewScreen(State.CATALOG, BottomStrip.BottomButtonSelectionOption.CATALOG, true), dataManager, rds, noInternet);
             BuildCamera(NewScreen(State.CAMERA, BottomStrip.BottomButtonSelectionOption.CAMERA, true), dataManager, noInternet, decoder, camera, scanner);
-            BuildSettings(NewScreen(State.SETTINGS, BottomStrip.BottomButtonSelectionOption.SETTINGS, true), canvas.GetComponent<Canvas>());
+            var policies = BuildSettings(NewScreen(State.SETTINGS, BottomStrip.BottomButtonSelectionOption.SETTINGS, true), canvas.GetComponent<Canvas>());
             var categoryButton = CategoryButtonPrefab(false);
             BuildCategory(NewScreen(State.CATEGORY, BottomStrip.BottomButtonSelectionOption.CATALOG, true), dataManager, rds, categoryButton);
-            BuildHome(NewScreen(State.HOME, BottomStrip.BottomButtonSelectionOption.HOME, true), dataManager, rds, eventSystem, categoryButton);
             var dbix = new GameObject("DBIXIntegrationManager").AddComponent<DBIXIntegrationManager>();
+            BuildHome(NewScreen(State.HOME, BottomStrip.BottomButtonSelectionOption.HOME, true), dataManager, rds, eventSystem, categoryButton);
             BuildProductDetails(NewScreen(State.PRODUCT_DETAILS, BottomStrip.BottomButtonSelectionOption.DONT_TOUCH, false), dataManager, rds, dbix);
             BuildConfirmation(NewScreen(State.CONFIRMATION, BottomStrip.BottomButtonSelectionOption.CAMERA, false), dataManager, rds);
             BuildBuildingIdeas(NewScreen(State.BUILDING_IDEAS, BottomStrip.BottomButtonSelectionOption.DONT_TOUCH, false), dataManager, rds, noInternet);
@@ -167,11 +167,14 @@ namespace Player
             strip.highlightableButtons = new[] { "Catalog", "Home", "Camera", "Settings" }.Select((name, i) =>
             {
                 var button = Btn(name + "Button", stripObject.transform, name, stripActions[i]);
+                button.GetComponentInChildren<TextMeshProUGUI>(true).gameObject.AddComponent<LocalizeAndStyle>().Term = "BottomStrip/" + name;
                 return button.gameObject.AddComponent<HighlightableButton>();
             }).ToArray();
+            RecentlyAddedCounter(strip.highlightableButtons[1], dataManager);
             overlay.stateManager = stateManager;
             overlay.remoteDataService = rds;
             overlay.bottomStrip = strip;
+            policies.buttomStrip = strip;
             overlay.noInternetPopup = noInternet;
             noInternet.overlay = strip;
             noInternet.searchField = catalog;
@@ -212,8 +215,9 @@ namespace Player
             main.loadingScreen = loading;
             main.progressBar = progressBar;
             managers.AddComponent<AudioSource>();
-            Set(managers.AddComponent<SoundManager>(), "_dbixAudioData", ScriptableObject.CreateInstance<DBIXAudioData>());
-            managers.AddComponent<SpriteResources>();
+            Set(managers.AddComponent<SoundManager>(), "_dbixAudioData", AudioData());
+            var sprites = managers.AddComponent<SpriteResources>();
+            sprites.sprImageNavigationCurrent = sprites.sprImageNavigationNext = sprites.sprImageNavigationPrevious = blank;
             managers.AddComponent<DeviceTypeModifier>().canvasScaler = scaler;
             managers.AddComponent<OptimizedRendering>();
             Set(dbix, "bottomStrip", strip);
@@ -236,7 +240,7 @@ namespace Player
             Set(controller, "remoteDataService", rds);
             Set(controller, "noInternetPopUp", noInternet);
             controller.searchContainer = Ui("SearchContainer", go.transform);
-            var search = Ui("SearchField", controller.searchContainer.transform).AddComponent<TMP_InputField>();
+            var search = BuildSearch(screen, controller.searchContainer.transform, dataManager);
             controller.themesScrollRect = Ui("Themes", go.transform).AddComponent<ScrollRect>();
             var content = Ui("Content", controller.themesScrollRect.transform, typeof(GridLayoutGroup));
             controller.themesScrollRect.content = (RectTransform)content.transform;
@@ -264,7 +268,7 @@ namespace Player
             controller.dataManager = dataManager;
             controller.stateManager = stateManager;
             controller.remoteDataService = rds;
-            controller.dbixIntegration = null;
+            controller.dbixIntegration = DBIXIntegrationManager.Instance;
             controller.eventSystem = eventSystem;
             controller.scrollRect = Ui("Scroll", go.transform).AddComponent<ScrollRect>();
             var content = Ui("Content", controller.scrollRect.transform, typeof(VerticalLayoutGroup));
@@ -276,7 +280,8 @@ namespace Player
             controller.NoMySetsProductsButton = Host.BuildAsset(() => Btn("NoMySetsButton", null, "Scan your first set", null));
             controller.NoFavouriteProductsButton = Host.BuildAsset(() => Btn("NoFavouritesButton", null, "Find sets you like in the catalogue", null));
             controller.HomeShelf = ShelfPrefab();
-            controller.registeredProductButton = categoryButton;
+            controller.registeredProductButton = CategoryButtonPrefab(false);
+            controller.registeredProductButton.favouriteToggle.gameObject.SetActive(false);
             controller.FavouriteGalleryPrefab = Host.BuildAsset(() =>
             {
                 var gallery = Ui("FavouriteGallery", null, typeof(Image)).AddComponent<FavouriteGallery>();
@@ -329,7 +334,12 @@ namespace Player
             controller.middleVerticalLayout = content.GetComponent<VerticalLayoutGroup>();
             controller.productImageGallery = Gallery(content.transform);
             controller.topArea = Ui("TopArea", content.transform);
-            controller.favouriteButton = Btn("FavouriteButton", controller.topArea.transform, "Favourite", controller.ToggleFavourite).gameObject.AddComponent<LikeButton>();
+            var like = Btn("FavouriteButton", controller.topArea.transform, "Favourite", controller.ToggleFavourite);
+            controller.favouriteButton = like.gameObject.AddComponent<LikeButton>();
+            controller.favouriteButton.ActiveGameObject = Ui("Liked", like.transform, typeof(Image));
+            controller.favouriteButton.InactiveGameObject = Ui("NotLiked", like.transform, typeof(Image));
+            controller.favouriteButton.ActiveGameObject.GetComponent<Image>().sprite = controller.favouriteButton.InactiveGameObject.GetComponent<Image>().sprite = blank;
+            like.onClick.AddListener(controller.favouriteButton.Toggle);
             controller.middleArea = Ui("MiddleArea", content.transform);
             controller.productNameText = Label("ProductName", controller.middleArea.transform, "");
             controller.productNumberText = Label("ProductNumber", controller.middleArea.transform, "");
@@ -337,13 +347,13 @@ namespace Player
             controller.bottomArea = Ui("BottomArea", content.transform);
             var build = Btn("BuildButton", controller.bottomArea.transform, null, controller.BuildProduct);
             controller.buildButton = build.gameObject.AddComponent<BuildButton>();
-            controller.buildButton.buildButtonLabel = build.GetComponentInChildren<TextMeshProUGUI>();
+            controller.buildButton.buildButtonLabel = build.GetComponentInChildren<TextMeshProUGUI>(true);
             controller.progressBar = Ui("ProgressBar", controller.bottomArea.transform, typeof(Image));
             controller.progressImage = Ui("Progress", controller.progressBar.transform, typeof(Image)).GetComponent<Image>();
             controller.buildingCompleteCheckmark = Ui("BuildingCompleteCheckmark", controller.bottomArea.transform, typeof(Image));
-            controller.addToMySetsButton = Btn("AddToMySetsButton", controller.bottomArea.transform, "Add to my sets", controller.OnAddToMySetsButtonPressed);
-            controller.registerProductResultImage = Ui("RegisterResultImage", controller.bottomArea.transform, typeof(Image));
-            controller.registerProductResultText = Label("RegisterResultText", controller.bottomArea.transform, "");
+            controller.addToMySetsButton = Btn("AddToMySetsButton", controller.middleArea.transform, "Add to my sets", controller.OnAddToMySetsButtonPressed);
+            controller.registerProductResultImage = Ui("RegisterResultImage", controller.middleArea.transform, typeof(Image));
+            controller.registerProductResultText = Label("RegisterResultText", controller.middleArea.transform, "This set is in My sets");
             controller.pdfInstructionsButton = Btn("PdfInstructionsButton", controller.bottomArea.transform, "Building instructions", controller.OnPdfInstructionsButtonPressed);
             controller.buildingIdeasButton = Btn("BuildingIdeasButton", controller.bottomArea.transform, "Building ideas", controller.OnBuildingIdeasButtonPressed);
             controller.loadingPanel = LoadingPanel(go.transform);
@@ -359,12 +369,15 @@ namespace Player
             controller.image = Ui("ProductImage", go.transform, typeof(Image), typeof(AspectRatioFitter)).GetComponent<Image>();
             controller.ProductImage = controller.image;
             controller.checkmark = Ui("Checkmark", go.transform, typeof(Image));
+            controller.checkmark.GetComponent<Image>().sprite = blank;
             controller.imageErrorIcon = Ui("ImageErrorIcon", go.transform, typeof(Image));
+            controller.imageErrorIcon.GetComponent<Image>().sprite = blank;
             controller.productNameText = Label("ProductName", go.transform, "");
             controller.productNumberText = Label("ProductNumber", go.transform, "");
             controller.congratulationsMessage = Label("CongratulationsMessage", go.transform, "Great! The set is now in My sets.");
             controller.errorMessage = Label("ErrorMessage", go.transform, "This set could not be added.");
             controller.soundPlayer = go.AddComponent<SoundPlayer>();
+            controller.soundPlayer.sound = SoundPlayer.Sound.CHECKMARK;
             controller.loadingPanel = LoadingPanel(go.transform);
             BackButton(go, stateManager.Back);
         }
@@ -402,6 +415,7 @@ namespace Player
                 booklet.stateManager = stateManager;
                 booklet.button = button;
                 booklet.image = Ui("Image", button.transform, typeof(Image)).GetComponent<Image>();
+                booklet.image.rectTransform.anchorMin = booklet.image.rectTransform.anchorMax = new Vector2(0.5f, 0.5f);
                 booklet.defaultImage = blank;
                 booklet.loadingPanel = LoadingPanel(button.transform);
                 return button.gameObject;
@@ -423,6 +437,16 @@ namespace Player
             viewerObject.AddComponent<SaveResumePDF>();
             controller.pdfTemplatePageView = (RectTransform)Ui("PageTemplate", viewerObject.transform).transform;
             Set(controller, "pDFViewer", viewer);
+            // The viewer's own toolbar: page number and page buttons.
+            var page = Label("PageNumber", viewerObject.transform, "");
+            void ShowPage(PDFViewer shown) =>
+                page.text = shown.Document == null ? "" : "Page " + (shown.CurrentPageIndex + 1) + " / " + shown.Document.GetPageCount();
+            viewer.OnDocumentLoaded += (shown, document) => ShowPage(shown);
+            viewer.OnDocumentUnloaded += (shown, document) => ShowPage(shown);
+            viewer.OnCurrentPageChanged += (shown, from, to) => ShowPage(shown);
+            Btn("PreviousPageButton", viewerObject.transform, "<", () => viewer.GoToPage(viewer.CurrentPageIndex - 1));
+            Btn("NextPageButton", viewerObject.transform, ">", () => viewer.GoToPage(viewer.CurrentPageIndex + 1));
+            new GameObject("CachedFileLifeTimeMonitor").AddComponent<CachedFileLifeTimeMonitor>().cachedFileDownloader = downloader;
             var backToTop = Btn("BackToTopButton", go.transform, "Back to top", null).gameObject.AddComponent<BackToTop>();
             Set(backToTop, "pdfViewer", viewer);
             backToTop.GetComponent<Button>().onClick.AddListener(backToTop.ResetPDFProgress);
@@ -435,15 +459,18 @@ namespace Player
             BackButton(go, controller.OnClickCloseScreenButton);
         }
 
-        private void BuildVersion(AppScreen screen)
+        /// <summary>The Home button's badge: how many sets were added since My sets was last shown.</summary>
+        private void RecentlyAddedCounter(HighlightableButton home, DataManager dataManager)
         {
-            var go = screen.gameObject;
-            var controller = go.AddComponent<VersionScreenController>();
-            controller.versionInformation = ScriptableObject.CreateInstance<VersionInformation>();
-            controller.versionInformation.AppVersionAndroid = Application.version;
-            controller.appVersionTextfield = Label("AppVersion", go.transform, "");
-            controller.dbixVersionTextfield = Label("DBIXVersion", go.transform, "");
-            BackButton(go, stateManager.Back);
+            home.gameObject.SetActive(false);
+            home.ActiveGameObject = Ui("Selected", home.transform);
+            home.InactiveGameObject = Ui("NotSelected", home.transform);
+            var counter = home.gameObject.AddComponent<RecentlyAddedProductsCounter>();
+            counter.dataManager = dataManager;
+            counter.counterGO = Ui("RecentlyAdded", home.transform, typeof(Image));
+            counter.counterGO.GetComponent<Image>().sprite = blank;
+            counter.counterText = Label("Count", counter.counterGO.transform, "");
+            home.gameObject.SetActive(true);
         }
 
         /// <summary>The screen's back arrow, which also answers the device's back key.</summary>
@@ -469,18 +496,22 @@ namespace Player
         {
             return Host.BuildAsset(() =>
             {
-                var go = Ui("CategoryButton", null, typeof(Image), typeof(Button), typeof(CanvasGroup), typeof(SoundPlayer), typeof(UIGestures));
+                var go = Ui("CategoryButton", null, typeof(Image), typeof(Button), typeof(CanvasGroup), typeof(SoundPlayer));
                 if (movable)
                     go.AddComponent<ElementMover>();
+                else
+                    go.AddComponent<UIGestures>();
                 var button = go.AddComponent<CategoryButton>();
                 button.image = Ui("Image", go.transform, typeof(Image), typeof(AspectRatioFitter)).GetComponent<Image>();
                 button.productNameTextfield = Label("ProductName", go.transform, "");
                 button.productNumberTextfield = Label("ProductNumber", go.transform, "");
                 button.DbixIndicator = Ui("DbixIndicator", go.transform, typeof(Image));
                 button.DbixIndicator.GetComponent<Image>().sprite = blank;
+                button.DbixIndicator.SetActive(false);
                 var favourite = Ui("FavouriteToggle", go.transform, typeof(Image), typeof(Button)).AddComponent<FavouriteToggle>();
-                favourite.Active = Ui("Active", favourite.transform, typeof(Image)).GetComponent<Image>();
-                favourite.InActive = Ui("Inactive", favourite.transform, typeof(Image)).GetComponent<Image>();
+                favourite.Active = Ui("Favourite", favourite.transform, typeof(Image)).GetComponent<Image>();
+                favourite.InActive = Ui("NotFavourite", favourite.transform, typeof(Image)).GetComponent<Image>();
+                favourite.Active.sprite = favourite.InActive.sprite = blank;
                 favourite.onToggle = new FavouriteToggleEvent();
                 favourite.onToggle.AddListener(button.ToggleFavourite);
                 button.favouriteToggle = favourite;
@@ -529,41 +560,17 @@ namespace Player
             controller.crosshair = Ui("Crosshair", go.transform, typeof(Image)).AddComponent<CameraCrosshair>();
             controller.crosshair.image = controller.crosshair.GetComponent<Image>();
             controller.crosshair.image.sprite = blank;
+            controller.crosshair.DefaultColor = Color.white;
+            controller.crosshair.ValidColor = Color.green;
+            controller.crosshair.InvalidColor = Color.red;
+            controller.crosshair.colorResetDelay = 1f;
+            controller.crosshair.colorResetRate = 0.1f;
             controller.dataManager = dataManager;
             controller.stateManager = stateManager;
             controller.loadingPanel = LoadingPanel(go.transform);
             Set(controller, "noInternetPopUp", noInternet);
             controller.qrCameraScanner = scanner;
             Label("Hint", go.transform, "Point the camera at the code on your box");
-        }
-
-        private void BuildSettings(AppScreen screen, Canvas canvas)
-        {
-            var go = screen.gameObject;
-            var controller = go.AddComponent<SettingsScreenController>();
-            controller.canvas = canvas;
-            Label("Title", go.transform, "Settings");
-            controller.LanguagesToggles = new List<Toggle>();
-            var group = Ui("Languages", go.transform);
-            foreach (var (name, language, action) in new (string, string, UnityAction)[]
-                     { ("English", "en", controller.TglChangeLanguageToEnglish), ("Chinese", "zh_hans", controller.TglChangeLanguageToChinese) })
-            {
-                var toggle = Ui(name, group.transform, typeof(Image), typeof(Toggle)).GetComponent<Toggle>();
-                toggle.gameObject.AddComponent<ToggleLanguage>().Language = language;
-                toggle.gameObject.AddComponent<SoundPlayer>();
-                toggle.onValueChanged.AddListener(on => { if (on) action(); });
-                Label("Label", toggle.transform, name);
-                controller.LanguagesToggles.Add(toggle);
-            }
-            var sound = Ui("SoundSwitch", go.transform, typeof(Image), typeof(Button));
-            controller.soundButton = sound.AddComponent<SwitchButton>();
-            controller.soundButton.Groove = sound.GetComponent<Image>();
-            controller.soundButton.Handle = Ui("Handle", sound.transform, typeof(Image)).GetComponent<Image>();
-            controller.soundButton.switchEvent = new SwitchEvent();
-            controller.soundButton.switchEvent.AddListener(controller.OnSoundSwitch);
-            sound.GetComponent<Button>().onClick.AddListener(controller.soundButton.Toggle);
-            Label("Label", sound.transform, "Sound");
-            Btn("VersionButton", go.transform, "Version", stateManager.GoToVersion);
         }
 
         private LoadingPanel LoadingPanel(Transform parent)

@@ -68,7 +68,7 @@ namespace ContentServer
         public string BaseUrl => "http://127.0.0.1:" + Port;
         public bool IsRunning => listener != null && listener.IsListening;
 
-        /// <summary>How long a signed image or PDF URL stays valid, counted from the last Start.</summary>
+        /// <summary>How long a signed image or PDF URL stays valid, counted from the answer that carried it.</summary>
         public TimeSpan UrlLifetime { get; set; } = TimeSpan.FromDays(1);
 
         public Catalogue Catalogue { get; }
@@ -77,7 +77,6 @@ namespace ContentServer
         private readonly List<string> requests = new List<string>();
         private readonly Dictionary<string, string> registrations = new Dictionary<string, string>();
         private HttpListener listener;
-        private DateTime signedAt;
 
         public Server(string dataFolder, int port = 0)
         {
@@ -112,7 +111,6 @@ namespace ContentServer
                 Port = ((IPEndPoint)probe.LocalEndpoint).Port;
                 probe.Stop();
             }
-            signedAt = DateTime.UtcNow;
             listener = new HttpListener();
             listener.Prefixes.Add(BaseUrl + "/");
             listener.Start();
@@ -151,7 +149,7 @@ namespace ContentServer
         private string SignedUrl(string folder, string file)
         {
             return AssetsHost + folder + Uri.EscapeDataString(file) +
-                   "?X-Amz-Date=" + signedAt.ToString("yyyyMMdd'T'HHmmss'Z'", CultureInfo.InvariantCulture) +
+                   "?X-Amz-Date=" + DateTime.UtcNow.ToString("yyyyMMdd'T'HHmmss'Z'", CultureInfo.InvariantCulture) +
                    "&X-Amz-Expires=" + (int)UrlLifetime.TotalSeconds + "&X-Amz-SignedHeaders=host";
         }
 

@@ -200,7 +200,7 @@ namespace LEGO.DBIX.UI
             exitBiButton.onClick.RemoveAllListeners();
             exitBiButton.onClick.AddListener(ExitPath);
             
-            Button b = fakeTopRightPanel.GetComponentInChildren<Button>();
+            Button b = fakeTopRightPanel.GetComponentInChildren<Button>(true);
             b.onClick.RemoveAllListeners();
             b.onClick.AddListener(ExitPath);
 

@@ -429,7 +429,9 @@ namespace LEGO.CollectAndBuild
                 Locale = localeString,
                 SkuId = skuNumber,
                 Franchise = franchise,
-                SoundEnabled = soundState
+                SoundEnabled = soundState,
+                // A set the build button offers to continue reopens the path left last.
+                Continue = GetBuildingProgress(skuNumber) >= 0.001f
             };
 
             this.dbixSubmodel = submodelName;

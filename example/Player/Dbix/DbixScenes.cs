@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using LEGO.DBIX.UI.EOP;
 using LEGO.DBIX;
 using LEGO.DBIX.UI;
 using UnityEngine;
@@ -117,22 +119,104 @@ namespace Player.Dbix
             ""
         };
 
-        /// <summary>DBIXMain: the step camera, the player's UI (DbixUI and its step panel) and the input and rendering singletons.</summary>
+        /// <summary>DBIXMain: the step camera, the player's UI (DbixUI, its step panel and the parts panel) and the input and rendering singletons.</summary>
         private static void BuildMain()
         {
             var wiring = new Wiring();
             var camera = new GameObject("StepCamera", typeof(Camera));
+            var light = new GameObject("Light", typeof(Light));
+            light.transform.SetParent(camera.transform, false);
+            wiring.Add<DbixRenderingCamera>(camera, ("defaultLight", light.GetComponent<Light>()));
             wiring.Add<StepCamera>(camera);
             wiring.Add<InputManager>("InputManager", null);
             wiring.Add<OnDemandRenderingController>("OnDemandRenderingController", null);
-            wiring.Add<ElementListController>("ElementList", null).gameObject.AddComponent<GameObjectLinkSetter>();
-            Wiring.Set(UnityEngine.Object.FindObjectOfType<GameObjectLinkSetter>(), ("gameObjectLink", Wiring.Asset<GameObjectLink>("elementListLink")));
+            var listCamera = wiring.Add<ElementListRenderingCamera>("ElementListCamera", null);
+            Link(wiring.Add<ElementListController>("ElementList", null, ("renderingCamera", listCamera)).gameObject, "elementListLink");
+            Link(wiring.Add<LEGO.DBIX.PayAttention.PayAttentionWidgetController>("PayAttentionWidget", null).gameObject, "payAttentionControllerLink");
 
             var canvas = wiring.Add<Canvas>("DbixCanvas", null);
             wiring.Add<CanvasGroupSOSetter>("RestrictedArea", canvas.transform, ("canvasGroupSO", Wiring.Asset<CanvasGroupSO>("restrictedAreaCanvas")))
                 .gameObject.AddComponent<CanvasGroup>();
-            var stepPanel = Host.BuildAsset(() => new Wiring().Add<StepPanelUI>("StepPanelUI", null).gameObject);
-            wiring.Add<DbixUI>("DbixUI", canvas.transform, ("stepPanelUiPrefab", stepPanel));
+            EopManager eop = BuildEop(wiring, canvas.transform);
+            var stepPanel = Host.BuildAsset(BuildStepPanel);
+            wiring.Add<DbixUI>("DbixUI", canvas.transform, ("stepPanelUiPrefab", stepPanel), ("eopManager", eop));
+        }
+
+        /// <summary>
+        /// The parts panel: its canvas (the fullscreen canvas group), the collapse and zoom buttons with their arrow
+        /// animators, and the manager's camera object, saved inactive until a path starts.
+        /// </summary>
+        private static EopManager BuildEop(Wiring wiring, Transform parent)
+        {
+            var go = new GameObject("EopManager", typeof(RectTransform), typeof(Camera));
+            go.transform.SetParent(parent, false);
+            go.SetActive(false);
+            var eopCanvas = wiring.Add<CanvasGroupSOSetter>("EopCanvas", go.transform, ("canvasGroupSO", Wiring.Asset<CanvasGroupSO>("fullscreenCanvasGroup")));
+            eopCanvas.gameObject.AddComponent<Canvas>();
+            eopCanvas.gameObject.AddComponent<CanvasGroup>();
+            var zoom = EopButton(wiring, "EopZoomButton", eopCanvas.transform, 2);
+            var collapse = EopButton(wiring, "EopCollapseButton", eopCanvas.transform, 1);
+            wiring.Add<EopCollapseController>(collapse.gameObject, ("zoomButtonController", zoom));
+            Link(collapse.gameObject, "collapseButtonCanvasGroup");
+
+            var eop = wiring.Add<EopManager>(go, ("eopCanvas", eopCanvas.GetComponent<Canvas>()), ("eopCollapseButton", collapse), ("eopZoomButton", zoom));
+            Wiring.Set(go.GetComponent<EopUIElementFactory>(), ("parent", eopCanvas.transform),
+                ("counterText2DPrefab", Host.BuildAsset(() =>
+                {
+                    var counter = new Wiring().Add<EopCounterText>("BrickCounter", null);
+                    new GameObject("Count", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI)).transform.SetParent(counter.transform, false);
+                    return counter.gameObject;
+                })),
+                ("stickerNumberPrefab", Host.BuildAsset(() => new Wiring().Add<EopStickerNumber>("StickerNumber", null).gameObject)));
+            Wiring.Set(go.GetComponent<EopCreator>(), ("eopBrickPrefab", Host.BuildAsset(() => new Wiring().Add<EopBrick>("EopBrick", null))));
+            Wiring.Set(go.GetComponent<EopCamera>(), ("uiCanvas", eopCanvas.GetComponent<Canvas>()),
+                ("collapseButtonRectTransform", collapse.GetComponent<RectTransform>()), ("zoomButtonRectTransform", zoom.GetComponent<RectTransform>()));
+            return eop;
+        }
+
+        /// <summary>A parts-panel button whose arrow images turn with the panel (one animator per arrow).</summary>
+        private static EopButtonSizeController EopButton(Wiring wiring, string name, Transform parent, int arrows)
+        {
+            var button = wiring.Add<EopButtonSizeController>(name, parent);
+            button.gameObject.AddComponent<Image>();
+            button.gameObject.AddComponent<CanvasGroup>();
+            var turn = new RuntimeAnimatorController("EopArrow");
+            foreach (string trigger in new[] { "Rotate", "RotateBack", "RotateImmediately", "RotateBackImmediately" })
+            {
+                turn.AddParameter(trigger, AnimatorControllerParameterType.Trigger);
+            }
+            turn.AddState("Idle");
+            button.imageAnimators = new List<Animator>();
+            for (int i = 0; i < arrows; i++)
+            {
+                var arrow = new GameObject("Arrow" + i, typeof(RectTransform), typeof(Image), typeof(Animator));
+                arrow.transform.SetParent(button.transform, false);
+                arrow.GetComponent<Animator>().runtimeAnimatorController = turn;
+                button.imageAnimators.Add(arrow.GetComponent<Animator>());
+            }
+            return button;
+        }
+
+        /// <summary>The step panel prefab DbixUI instantiates; its information panel opens only on request.</summary>
+        private static GameObject BuildStepPanel()
+        {
+            var wiring = new Wiring();
+            var bagSelector = Host.BuildAsset(() =>
+            {
+                var bag = Host.BuildAsset(() => new Wiring().Add<BrickBag>("BrickBag", null).gameObject);
+                return new Wiring().Add<BrickBagSelector>("BrickBagSelector", null, ("brickBagPrefab", bag)).gameObject;
+            });
+            var panel = wiring.Add<StepPanelUI>("StepPanelUI", null, ("brickBagSelectorPrefab", bagSelector));
+            Wiring.Get<GameObject>(panel, "infoPanel").SetActive(false);
+            Wiring.Get<Slider>(Wiring.Get<Component>(panel, "playerUIController"), "stepsSlider").wholeNumbers = true;
+            wiring.Add<Button>("ExitButton", Wiring.Get<GameObject>(panel, "fakeTopRightPanel").transform).gameObject.AddComponent<Image>();
+            return panel.gameObject;
+        }
+
+        /// <summary>Points a GameObjectLink asset at the object when it wakes, as the scene's link setters do.</summary>
+        private static void Link(GameObject go, string link)
+        {
+            Wiring.Set(go.AddComponent<GameObjectLinkSetter>(), ("gameObjectLink", Wiring.Asset<GameObjectLink>(link)));
         }
 
         /// <summary>DBIX_BRITERO: the choose-path screen with its submodel and path cards.</summary>
@@ -148,10 +232,9 @@ namespace Player.Dbix
             var scrollRect = choosePath.GetComponentInChildren<ScrollRect>();
             scrollRect.content = Wiring.Get<RectTransform>(choosePath, "contentParentRect");
             scrollRect.viewport = (RectTransform)scrollRect.transform;
-            foreach (TrashcanController trashcan in choosePath.GetComponentsInChildren<TrashcanController>(true))
-            {
-                trashcan.gameObject.AddComponent<Image>();
-            }
+            Component deleteProgress = Wiring.Get<Component>(choosePath, "scrollViewContentsDeleteProgress");
+            UnityEngine.Object.DestroyImmediate(Wiring.Get<Component>(deleteProgress, "scrollViewController").gameObject);
+            Wiring.Set(deleteProgress, ("scrollViewController", Wiring.Get<ScrollViewController>(choosePath, "scrollViewController")));
         }
 
         /// <summary>A card prefab of the choose-path screen; saved inactive, the screen shows each card once it is set up.</summary>

@@ -44,7 +44,7 @@ namespace Player.Dbix
         {
             ["BaseElement"] = new[] { typeof(Animator), typeof(BoxCollider2D) },
             ["BaseElement.button"] = new[] { typeof(Image) },
-            ["BaseVideoPlayer.videoPlayer"] = new[] { typeof(RawImage), typeof(AspectRatioFitter) },
+            ["BaseVideoPlayer.videoPlayer"] = new[] { typeof(RawImage), typeof(AspectRatioFitter), typeof(ImageWithRoundedCorners) },
             ["BaseVideoPlayer.videoProgressBar"] = new[] { typeof(Slider) },
             ["BaseVideoPlayer.fullscreenButton"] = new[] { typeof(Image) },
             ["BaseVideoPlayer.loadingContainer"] = new[] { typeof(Image) },
@@ -73,7 +73,7 @@ namespace Player.Dbix
             ["InformationPanel.choosePathBackground"] = new[] { typeof(Image) },
             ["LoadingBricks"] = new[] { typeof(VideoPlayer) },
             ["ModularElement"] = new[] { typeof(CheckMarkDragController) },
-            ["PathElement"] = new[] { typeof(CheckMarkDragController), typeof(ModularElement) },
+            ["PathElement"] = new[] { typeof(CheckMarkDragController) },
             ["PathElement.checkMarkButton"] = new[] { typeof(Image) },
             ["PathElement.completedModularShadow"] = new[] { typeof(Image) },
             ["PlayerUIController.bookmarkImage"] = new[] { typeof(Animator) },
@@ -82,6 +82,7 @@ namespace Player.Dbix
             ["Popup"] = new[] { typeof(CanvasGroup) },
             ["PressButton"] = new[] { typeof(Animator) },
             ["ProgressDeleteAnimator"] = new[] { typeof(Animator) },
+            ["RenderingCamera"] = new[] { typeof(Camera) },
             ["ScrollViewContentsAnimator"] = new[] { typeof(HorizontalLayoutGroup) },
             ["ScrollViewContentsDeleteProgress"] = new[] { typeof(HorizontalLayoutGroup), typeof(ScrollViewContentsModular) },
             ["ScrollViewController"] = new[] { typeof(ScrollRect) },
@@ -90,10 +91,12 @@ namespace Player.Dbix
             ["SnowController"] = new[] { typeof(Camera) },
             ["StepCamera"] = new[] { typeof(Camera), typeof(DbixRenderingCamera) },
             ["StepPanelUI"] = new[] { typeof(CanvasGroup) },
+            ["StepPanelUI.animator"] = new[] { typeof(UIAnimationController) },
+            ["StepPanelUI.resetPositionButton"] = new[] { typeof(CanvasGroup) },
             ["StepPanelUI.alwaysOnEOPAnimator"] = new[] { typeof(Image) },
             ["StepPanelUI.infoPanel"] = new[] { typeof(InformationPanel) },
             ["ToggleButton"] = new[] { typeof(Animator) },
-            ["TrashcanController"] = new[] { typeof(BoxCollider2D) },
+            ["TrashcanController"] = new[] { typeof(BoxCollider2D), typeof(Image) },
             ["UIAnimationController.collapseButtonCanvasGroup"] = new[] { typeof(CanvasGroup) },
         };
 
@@ -239,6 +242,10 @@ namespace Player.Dbix
             if (typeof(IList).IsAssignableFrom(type) && type.IsGenericType)
             {
                 return Activator.CreateInstance(type);
+            }
+            if (type == typeof(Renderer))
+            {
+                type = typeof(MeshRenderer);
             }
             if (type.IsAbstract || type.IsInterface || type.IsGenericTypeDefinition)
             {

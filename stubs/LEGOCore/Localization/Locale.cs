@@ -1,4 +1,4 @@
-// Stand-in for LEGO.Core.Localization.Locale, PolicyType and LanguageItem: the SDK's locale and text records, written for this project's callers.
+// Stand-in for LEGO.Core.Localization.Locale, Localize, PolicyType and LanguageItem: the SDK's locale, localized label and text records, written for this project's callers.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -60,6 +60,11 @@ namespace RenderHeads.Media.AVProVideo
             _listeners.Add(call);
         }
 
+        public void RemoveListener(Action<MediaPlayer, EventType, ErrorCode> call)
+        {
+            _listeners.Remove(call);
+        }
+
         internal void Invoke(MediaPlayer player, EventType eventType, ErrorCode errorCode)
         {
             foreach (var listener in _listeners.ToArray())

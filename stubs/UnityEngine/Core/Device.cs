@@ -11,7 +11,9 @@ namespace UnityEngine
 
         public static string deviceName => Environment.MachineName;
 
-        public static string operatingSystem => Environment.OSVersion.ToString();
+        /// <summary>The system of the device the start runs as: Unity's form of it on a phone, the host's otherwise.</summary>
+        public static string operatingSystem => Application.platform == RuntimePlatform.Android ? "Android OS 13 / API-33 (TQ3A/1)"
+            : Application.platform == RuntimePlatform.IPhonePlayer ? "iOS 17.0" : Environment.OSVersion.ToString();
 
         public static string graphicsDeviceName => "Null Device";
 
@@ -28,6 +30,7 @@ namespace UnityEngine
     {
         public static void Vibrate()
         {
+            Host.Vibrations++;
         }
     }
 

@@ -38,6 +38,9 @@ namespace UnityEngine
         /// <summary>The name of every clip an AudioSource played, in order.</summary>
         public static List<string> PlayedSounds { get; } = new List<string>();
 
+        /// <summary>How many times Handheld.Vibrate shook the phone.</summary>
+        public static int Vibrations { get; set; }
+
         /// <summary>Every exception the engine caught from project code (messages, coroutines, callbacks) and logged.</summary>
         public static List<Exception> Exceptions { get; } = new List<Exception>();
 
@@ -62,6 +65,7 @@ namespace UnityEngine
             QuitRequested = false;
             OpenedUrls.Clear();
             PlayedSounds.Clear();
+            Vibrations = 0;
             Exceptions.Clear();
         }
 

@@ -159,6 +159,20 @@ namespace UnityEngine.UI
 
         public Graphic graphic;
 
+        private ToggleGroup m_Group;
+
+        /// <summary>The group of which at most one toggle is on; turning this one on turns the others off.</summary>
+        public ToggleGroup group
+        {
+            get { return m_Group; }
+            set
+            {
+                m_Group?.m_Toggles.Remove(this);
+                m_Group = value;
+                m_Group?.m_Toggles.Add(this);
+            }
+        }
+
         public ToggleEvent onValueChanged = new ToggleEvent();
 
         [SerializeField] private bool m_IsOn;
@@ -184,6 +198,8 @@ namespace UnityEngine.UI
             if (m_IsOn == value)
                 return;
             m_IsOn = value;
+            if (m_IsOn && group != null)
+                group.NotifyToggleOn(this, sendCallback);
             if (sendCallback)
                 onValueChanged.Invoke(m_IsOn);
         }
@@ -191,6 +207,8 @@ namespace UnityEngine.UI
         private void InternalToggle()
         {
             if (!IsActive() || !IsInteractable())
+                return;
+            if (isOn && group != null && !group.allowSwitchOff)
                 return;
             isOn = !isOn;
         }
