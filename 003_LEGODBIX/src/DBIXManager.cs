@@ -325,7 +325,9 @@ namespace LEGO.DBIX
         /// <param name="finishAction"></param>
         private void LoadSubmodelLXFML(Submodel submodel, EntityResultHandler finishAction)
         {
-            submodel.LxfmlAsset = DbixApplication.Instance.Provider.SubmodelAsset(_loadedSkuDraft.SkuId + "_" + submodel.Name + ".lxfml", _loadedSkuDraft.SkuId ) as XmlAsset;
+            // Named as the SKU draft names it: by file in bundles, else by the recipe's URL.
+            string lxfml = DbixApplication.Instance.Provider.RecipesMethod == LoadMethod.ASSETBUNDLE ? _loadedSkuDraft.SkuId + "_" + submodel.Name + ".lxfml" : submodel.LxfmlURL;
+            submodel.LxfmlAsset = DbixApplication.Instance.Provider.SubmodelAsset(lxfml, _loadedSkuDraft.SkuId ) as XmlAsset;
             RequestOperator.Instance.ScheduleSingle(submodel.LxfmlAsset, finishAction, 1);
         }
         

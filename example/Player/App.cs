@@ -67,6 +67,10 @@ namespace Player
             var output = new StringBuilder();
             switch (parts[0].ToLowerInvariant())
             {
+                case "tap" when argument.Length == 0:
+                    TouchKit.SimulateTap(new Vector2(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f));
+                    Host.RunFor(0.2f);
+                    break;
                 case "tap":
                     GameObject target = Find(argument);
                     if (target == null)
@@ -89,6 +93,13 @@ namespace Player
                     break;
                 case "swipe":
                     output.Append(Swipe(argument));
+                    break;
+                case "drag":
+                    output.Append(Drag(argument));
+                    break;
+                case "pinch":
+                    TouchKit.SimulatePinch(new Vector2(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f), argument == "out" ? 0.5f : -0.5f);
+                    Host.RunFor(0.2f);
                     break;
                 case "back":
                     Host.PressKey(KeyCode.Escape);
@@ -119,7 +130,7 @@ namespace Player
                     Quit = true;
                     break;
                 default:
-                    output.AppendLine("commands: tap <name|path|\"text\">, hold <name> [s], type <field> <text>, swipe left|right|up|down, back, wait <s>, qr <png>, deeplink <url>, server stop|start, screen, quit");
+                    output.AppendLine("commands: tap [name|path|\"text\"], hold <name> [s], type <field> <text>, swipe left|right|up|down, drag <name> <dx> <dy>, pinch in|out, back, wait <s>, qr <png>, deeplink <url>, server stop|start, screen, quit");
                     break;
             }
             return output.Append(Events()).ToString();
@@ -162,13 +173,43 @@ namespace Player
                 Host.Step();
             }
             Host.SetTouches();
+            TouchKit.SimulatePan(from, to - from);
             Host.RunFor(0.2f);
             return "";
         }
 
-        /// <summary>The last active object, in drawing order, whose name or path ends with nameOrPath.</summary>
+        /// <summary>A finger pressing the object and moving by dx, dy pixels before it lifts: the pointer's drag and the gesture readers' pan.</summary>
+        private string Drag(string argument)
+        {
+            string[] parts = argument.Split(' ');
+            GameObject target = parts.Length == 3 ? Find(parts[0]) : null;
+            if (target == null)
+                return "drag <name> <dx> <dy>\n";
+            var delta = new Vector2(float.Parse(parts[1], CultureInfo.InvariantCulture), float.Parse(parts[2], CultureInfo.InvariantCulture));
+            var corners = new Vector3[4];
+            ((RectTransform)target.transform).GetWorldCorners(corners);
+            Host.Drag(target, delta);
+            TouchKit.SimulatePan((corners[0] + corners[2]) / 2f, delta);
+            Host.RunFor(0.2f);
+            return "";
+        }
+
+        /// <summary>
+        /// The last active object, in drawing order, whose name or path ends with nameOrPath; "name#n/child" takes the
+        /// child of the n-th of several objects with that name (PathElement(Clone)#1/button).
+        /// </summary>
         private GameObject Find(string nameOrPath)
         {
+            Match nth = Regex.Match(nameOrPath, @"^(.+)#(\d+)(?:/(.+))?$");
+            if (nth.Success)
+            {
+                var all = new List<Transform>();
+                foreach (Transform root in Roots())
+                    Walk(root, t => { if (t.name == nth.Groups[1].Value) all.Add(t); return true; });
+                int n = int.Parse(nth.Groups[2].Value);
+                Transform one = n >= 1 && n <= all.Count ? all[n - 1] : null;
+                return (nth.Groups[3].Success ? one?.Find(nth.Groups[3].Value) : one)?.gameObject;
+            }
             GameObject found = null;
             foreach (Transform root in Roots())
             {
@@ -252,10 +293,12 @@ namespace Player
             ((RectTransform)target.transform).GetWorldCorners(corners);
             Vector2 position = (corners[0] + corners[2]) / 2f;
             Host.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = position });
+            Host.PointerDown(target);
             Host.Step();
             Host.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Stationary, position = position });
             Host.RunFor(seconds);
             Host.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Ended, position = position });
+            Host.PointerUp(target);
             Host.Step();
             Host.SetTouches();
             Host.RunFor(0.2f);
@@ -267,6 +310,9 @@ namespace Player
             var switchButton = go.GetComponent<LEGO.CollectAndBuild.SwitchButton>();
             if (switchButton != null)
                 return "[" + go.name + "] " + (switchButton.active ? "on" : "off");
+            var toggleButton = go.GetComponent<LEGO.DBIX.UI.ToggleButton>();
+            if (toggleButton != null)
+                return "[" + go.name + "] " + (toggleButton.IsOn() ? "on" : "off");
             var toggle = go.GetComponent<Toggle>();
             if (toggle != null)
                 return "[" + go.name + "] " + (toggle.isOn ? "on" : "off");

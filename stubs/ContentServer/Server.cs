@@ -288,7 +288,9 @@ namespace ContentServer
         /// <summary>
         /// The building-instruction service on the assets host, from dbix/ laid out as the player's StreamingAssets:
         /// /api/v1/buildinginstructions?ProductNumber= (the SKU recipe), /api/v1/stickersrotations,
-        /// /api/v1/assetbundles/manifest, /api/v1/bricks/{id}?Revision=&amp;Platform= (a zipped brick bundle) and
+        /// /api/v1/assetbundles/manifest, /api/v1/bricks/{id}?Revision=&amp;Platform= (a zipped brick bundle),
+        /// /api/v1/difficultsteps?ProductNumber=&amp;ModelId=&amp;Revision= (a model's difficult steps),
+        /// /api/v1/conflictingelements and /api/v1/alignmentelements (the look-alike and measured parts) and
         /// /dbix/{path} (the LXFML and images a recipe names). Null when the path is none of these or the file is missing.
         /// </summary>
         private Response DbixFile(string path, string[] segments, Dictionary<string, string> query)
@@ -296,13 +298,18 @@ namespace ContentServer
             query.TryGetValue("ProductNumber", out string sku);
             query.TryGetValue("Revision", out string revision);
             query.TryGetValue("Platform", out string platform);
+            query.TryGetValue("ModelId", out string model);
             string file = path == "/api/v1/buildinginstructions" ? Path.Combine("Skus", sku ?? "", sku + ".xml")
                 : path == "/api/v1/stickersrotations" ? Path.Combine("Text", "sticker_rotations.xml")
                 : path == "/api/v1/assetbundles/manifest" ? Path.Combine("AssetBundles", "manifest.xml")
+                : path == "/api/v1/conflictingelements" ? Path.Combine("Text", "DBIXConflictingElements.json")
+                : path == "/api/v1/alignmentelements" ? Path.Combine("Text", "LayouterSettings.xml")
+                : path == "/api/v1/difficultsteps" ? Path.Combine("DifficultStepsData", model + "_" + revision + ".json")
                 : segments.Length == 4 && path.StartsWith("/api/v1/bricks/", StringComparison.Ordinal)
                     ? Path.Combine("AssetBundles", "BrickGeometryAsset", (platform ?? "android").ToLowerInvariant(), segments[3] + "_" + revision)
                 : segments[0] == "dbix" ? Path.Combine(segments.Skip(1).ToArray()) : null;
-            if (file == null || segments.Any(s => s == ".." || s.Contains('\\')) || (sku != null && sku != Path.GetFileName(sku)))
+            if (file == null || segments.Any(s => s == ".." || s.Contains('\\')) || (sku != null && sku != Path.GetFileName(sku))
+                || (model + "_" + revision) != Path.GetFileName(model + "_" + revision))
             {
                 return null;
             }
@@ -313,6 +320,7 @@ namespace ContentServer
             }
             string type = full.EndsWith(".png", StringComparison.Ordinal) ? "image/png"
                 : full.EndsWith(".xml", StringComparison.Ordinal) || full.EndsWith(".lxfml", StringComparison.Ordinal) ? "application/xml"
+                : full.EndsWith(".json", StringComparison.Ordinal) ? "application/json"
                 : "application/octet-stream";
             return new Response { ContentType = type, Body = File.ReadAllBytes(full) };
         }

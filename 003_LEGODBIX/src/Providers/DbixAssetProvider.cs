@@ -98,8 +98,9 @@ namespace LEGO.DBIX.Providers
 				// StreamingAssets.
 				case LoadMethod.Disk:
 					return LoadFromDisk(loadMethod);
-				// Web and any other method return null, so callers must handle a missing asset.
 				case LoadMethod.Web:
+					return LoadFromWeb(endpoints);
+				// Any other method returns null, so callers must handle a missing asset.
 				default:
 					return null;
 			}

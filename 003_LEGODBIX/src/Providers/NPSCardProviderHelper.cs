@@ -14,6 +14,7 @@ namespace LEGO.DBIX.Providers
         {
             switch (loadMethod) {
                 case LoadMethod.Web:
+                case LoadMethod.AssetDatabase:
                     return LoadFromWeb(absPath);
                 case LoadMethod.Resources:
                     throw new System.NotSupportedException();

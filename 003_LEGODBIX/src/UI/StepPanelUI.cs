@@ -244,9 +244,10 @@ namespace LEGO.DBIX.UI
             alwaysShowEOPButton.SetUserSetting(new EOPSetting());
             ToggleAutoEopButton(DbixApplication.Instance.IsFourPlusSku());
 
-            // Adds a new lambda on every Init and never removes it, so the hold handler is invoked
-            // once for each path entered.
-            settingsButton.HoldEvent += () => ToggleInfoPanel(true);
+            // Removed before it is added, so the hold opens the info panel once however many paths
+            // were entered.
+            settingsButton.HoldEvent -= OpenInfoPanel;
+            settingsButton.HoldEvent += OpenInfoPanel;
 
             // This handler is added without a prior removal. ExitPlayerCallback removes it, so
             // each Init needs a matching exit, or the callback will fire twice.
@@ -1007,6 +1008,11 @@ namespace LEGO.DBIX.UI
             DbixApplication.Instance.AudioManager.ToggleHiddenButtons(on);
             DbixApplication.Instance.AudioManager.ToggleAudio(on);
             TrackingDBIX.Instance.TrackCustomSoundEffect(on);
+        }
+
+        private void OpenInfoPanel()
+        {
+            ToggleInfoPanel(true);
         }
 
         private void ToggleInfoPanel(bool enable)

@@ -26,9 +26,8 @@ namespace LEGO.ModelSDK.Providers
                     // RESOURCES is not supported for bundles and throws.
                     throw new NotImplementedException();
                 case LoadMethod.FILESYSTEM:
-                    // The filesystem path ignores url and uses a fixed "BrickData" root with the
-                    // id only.
-                    return LoadFromFileSystem<T>(description);
+                    // The bundle is the file named by the id in the type's folder.
+                    return LoadFromFileSystem<T>(url, description);
                 case LoadMethod.STREAMING_ASSETS:
                     return LoadFromStreamingAssets<T>(url, description, bundleId, revision);
                 default:
@@ -128,11 +127,11 @@ namespace LEGO.ModelSDK.Providers
 
             return url;
         }
-        static Asset LoadFromFileSystem<T>(Tuple<string, string> description) where T : BundleAsset
+        static Asset LoadFromFileSystem<T>(string url, Tuple<string, string> description) where T : BundleAsset
         {
             Asset assetLoader = AssetFactory<BundleLoader<T>>.Create(new AssetArgs
             {
-                FullUrl = "BrickData",
+                FullUrl = Path.Combine(url, description.Item1),
                 ID = description.Item1,
             }, LoadMethod.FILESYSTEM);
 

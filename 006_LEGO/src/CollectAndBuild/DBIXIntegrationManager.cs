@@ -159,6 +159,7 @@ namespace LEGO.CollectAndBuild
                 // Both the configuration and the SKU exception requests are answered with the same
                 // downloaded text.
                 this.dbixManager.GetDBIXSKUExceptionXmlEvent -= this.GetDBIXConfig;
+                this.dbixManager.OnDBIXAudioStateChangedEvent -= SoundManager.Instance.SetSoundState;
 
                 //Subscribe to events
                 TrackingDBIX.Instance.TrackStateEvent += this.TrackState;
@@ -166,6 +167,8 @@ namespace LEGO.CollectAndBuild
                 this.dbixManager.DBIXExitEvent += this.OnDBIXExit;
                 this.dbixManager.GetDBIXConfigurationXmlEvent += this.GetDBIXConfig;
                 this.dbixManager.GetDBIXSKUExceptionXmlEvent += this.GetDBIXConfig;
+                // The sound turned on or off in the guide is the app's sound too.
+                this.dbixManager.OnDBIXAudioStateChangedEvent += SoundManager.Instance.SetSoundState;
             }
             else
             {
@@ -455,12 +458,18 @@ namespace LEGO.CollectAndBuild
         /// <summary> DBIX Initialization callback function </summary>
         private void DbixInitializationDone(bool success)
         {
-            // The app camera is turned off and loading continues even when success is false.
+            // The app camera is turned off; a failed load stops here, where the guide's error pop-up
+            // leads back to the app.
             Debug.Log("DbixInitialization success: " + success);
 
             if (this.llcCamera)
             {
                 this.llcCamera.SetActive(false);
+            }
+
+            if (!success)
+            {
+                return;
             }
 
             if (this.jumpToSubmodelBuilding)

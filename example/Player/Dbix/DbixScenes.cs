@@ -21,6 +21,7 @@ namespace Player.Dbix
             Wiring.ResetAssets();
             Host.RegisterResource(PopupManager.PrefabName, Host.BuildAsset(BuildPopupManager));
             RegisterMaterials();
+            Editing.RegisterPrefabs();
             Host.RegisterScene(Scenes.SCENE_DBIX_MAIN, BuildMain);
             Host.RegisterScene(Scenes.SCENE_DBIX_BRITERO, BuildChoosePath);
 
@@ -28,8 +29,9 @@ namespace Player.Dbix
             settings.name = "DBIXAppSettings";
             settings.AppName = "Player";
             settings.LoadScenesAdditively = true;
-            settings.DisableBags = true;
             settings.DbixApplicationPrefab = Host.BuildAsset(BuildApplication);
+            Extras.Configure(settings);
+            Parts.Configure(settings);
             return settings;
         }
 
@@ -78,7 +80,7 @@ namespace Player.Dbix
             return root;
         }
 
-        /// <summary>The error pop-ups: one PopupData a type, found by the linker under Resources PopupData/.</summary>
+        /// <summary>The error pop-ups: one PopupData a type, found by the linker under Resources PopupData/; their texts are I2 terms.</summary>
         private static GameObject BuildPopupManager()
         {
             var wiring = new Wiring();
@@ -90,9 +92,9 @@ namespace Player.Dbix
                 var data = ScriptableObject.CreateInstance<PopupData>();
                 data.name = type.ToString();
                 data.PopupPrefab = popup;
-                data.ConfirmTerm = "OK";
-                data.Title = PopupTitles[(int)type];
-                data.Description = PopupDescriptions[(int)type];
+                data.ConfirmTerm = "Popup/OK";
+                data.Title = "Popup/" + type + "/Title";
+                data.Description = "Popup/" + type + "/Description";
                 Host.RegisterResource("PopupData/" + type, data);
                 links.Add(new PopupLinker.PopupLink { type = type, path = type.ToString() });
             }
@@ -103,22 +105,6 @@ namespace Player.Dbix
             return canvas.gameObject;
         }
 
-        private static readonly string[] PopupTitles =
-        {
-            "No internet connection", "Could not load this build", "No internet connection",
-            "Could not load these instructions", "Update the app", "Debug"
-        };
-
-        private static readonly string[] PopupDescriptions =
-        {
-            "Connect to the internet to load the bricks of this build.",
-            "The bricks of this build could not be loaded.",
-            "Connect to the internet to load the building instructions.",
-            "The building instructions for this set could not be loaded.",
-            "These instructions need a newer version of the app.",
-            ""
-        };
-
         /// <summary>DBIXMain: the step camera, the player's UI (DbixUI, its step panel and the parts panel) and the input and rendering singletons.</summary>
         private static void BuildMain()
         {
@@ -127,17 +113,20 @@ namespace Player.Dbix
             var light = new GameObject("Light", typeof(Light));
             light.transform.SetParent(camera.transform, false);
             wiring.Add<DbixRenderingCamera>(camera, ("defaultLight", light.GetComponent<Light>()));
-            wiring.Add<StepCamera>(camera);
+            wiring.Add<StepCamera>(camera, ("brickSwapper", Parts.BuildBag(wiring, camera.GetComponent<Camera>())));
             wiring.Add<InputManager>("InputManager", null);
             wiring.Add<OnDemandRenderingController>("OnDemandRenderingController", null);
             var listCamera = wiring.Add<ElementListRenderingCamera>("ElementListCamera", null);
-            Link(wiring.Add<ElementListController>("ElementList", null, ("renderingCamera", listCamera)).gameObject, "elementListLink");
-            Link(wiring.Add<LEGO.DBIX.PayAttention.PayAttentionWidgetController>("PayAttentionWidget", null).gameObject, "payAttentionControllerLink");
+            Link(Parts.BuildElementList(wiring, listCamera).gameObject, "elementListLink");
+            Extras.BuildWidget(wiring, camera.GetComponent<DbixRenderingCamera>());
 
             var canvas = wiring.Add<Canvas>("DbixCanvas", null);
             wiring.Add<CanvasGroupSOSetter>("RestrictedArea", canvas.transform, ("canvasGroupSO", Wiring.Asset<CanvasGroupSO>("restrictedAreaCanvas")))
                 .gameObject.AddComponent<CanvasGroup>();
             EopManager eop = BuildEop(wiring, canvas.transform);
+            Steps.WireEop(eop);
+            Steps.BuildConflictingElements(wiring, canvas.transform);
+            Parts.BuildEopWidgets(wiring, canvas.transform, eop);
             var stepPanel = Host.BuildAsset(BuildStepPanel);
             wiring.Add<DbixUI>("DbixUI", canvas.transform, ("stepPanelUiPrefab", stepPanel), ("eopManager", eop));
         }
@@ -203,18 +192,22 @@ namespace Player.Dbix
             var wiring = new Wiring();
             var bagSelector = Host.BuildAsset(() =>
             {
-                var bag = Host.BuildAsset(() => new Wiring().Add<BrickBag>("BrickBag", null).gameObject);
+                var bag = Host.BuildAsset(Parts.BuildBrickBag);
                 return new Wiring().Add<BrickBagSelector>("BrickBagSelector", null, ("brickBagPrefab", bag)).gameObject;
             });
             var panel = wiring.Add<StepPanelUI>("StepPanelUI", null, ("brickBagSelectorPrefab", bagSelector));
             Wiring.Get<GameObject>(panel, "infoPanel").SetActive(false);
             Wiring.Get<Slider>(Wiring.Get<Component>(panel, "playerUIController"), "stepsSlider").wholeNumbers = true;
             wiring.Add<Button>("ExitButton", Wiring.Get<GameObject>(panel, "fakeTopRightPanel").transform).gameObject.AddComponent<Image>();
+            Extras.WireSettings(panel);
+            Steps.WireStepPanel(panel);
+            Parts.WireBagHint(panel);
+            Editing.Build(wiring, panel);
             return panel.gameObject;
         }
 
         /// <summary>Points a GameObjectLink asset at the object when it wakes, as the scene's link setters do.</summary>
-        private static void Link(GameObject go, string link)
+        internal static void Link(GameObject go, string link)
         {
             Wiring.Set(go.AddComponent<GameObjectLinkSetter>(), ("gameObjectLink", Wiring.Asset<GameObjectLink>(link)));
         }
@@ -235,6 +228,9 @@ namespace Player.Dbix
             Component deleteProgress = Wiring.Get<Component>(choosePath, "scrollViewContentsDeleteProgress");
             UnityEngine.Object.DestroyImmediate(Wiring.Get<Component>(deleteProgress, "scrollViewController").gameObject);
             Wiring.Set(deleteProgress, ("scrollViewController", Wiring.Get<ScrollViewController>(choosePath, "scrollViewController")));
+            Extras.WireSurvey(choosePath);
+            Steps.AnimateCard(Wiring.Get<PathElement>(choosePath, "pathElementPrefab"));
+            Extras.FadeSurveyCard(Wiring.Get<NpsElement>(choosePath, "npsElementPrefab"));
         }
 
         /// <summary>A card prefab of the choose-path screen; saved inactive, the screen shows each card once it is set up.</summary>

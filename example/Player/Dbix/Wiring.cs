@@ -42,6 +42,15 @@ namespace Player.Dbix
         /// </summary>
         private static readonly Dictionary<string, Type[]> Beside = new Dictionary<string, Type[]>
         {
+            ["AlignmentLayoutElement.brickImage"] = new[] { typeof(LEGO.DBIX.AlignmentElements.AlignmentBrickImage) },
+            ["AlignmentLayoutElement.brickLengthBubble"] = new[] { typeof(CanvasGroup) },
+            ["AlignmentLayoutElement.checkmarkPanel"] = new[] { typeof(CanvasGroup) },
+            ["AlignmentLayoutElement.rulerBrickBlueprint"] = new[] { typeof(RectTransform), typeof(CanvasGroup) },
+            ["AlignmentLayoutElement.rulerBrickGreenSizeMetric"] = new[] { typeof(CanvasGroup) },
+            ["AlignmentLayoutElement.rulerGreenSizeMetric"] = new[] { typeof(CanvasGroup) },
+            ["AlignmentLayoutElement.scalePanel"] = new[] { typeof(CanvasGroup) },
+            ["AlignmentLayoutElement.sizePanel"] = new[] { typeof(RectTransform), typeof(CanvasGroup) },
+            ["AlignmentLayoutElement.unitSelector"] = new[] { typeof(CanvasGroup), typeof(Image), typeof(Button), typeof(LEGO.DBIX.AlignmentElements.AlignmentUnitSelector) },
             ["BaseElement"] = new[] { typeof(Animator), typeof(BoxCollider2D) },
             ["BaseElement.button"] = new[] { typeof(Image) },
             ["BaseVideoPlayer.videoPlayer"] = new[] { typeof(RawImage), typeof(AspectRatioFitter), typeof(ImageWithRoundedCorners) },
@@ -49,6 +58,10 @@ namespace Player.Dbix
             ["BaseVideoPlayer.fullscreenButton"] = new[] { typeof(Image) },
             ["BaseVideoPlayer.loadingContainer"] = new[] { typeof(Image) },
             ["BaseVideoPlayer.muteButton"] = new[] { typeof(Image) },
+            ["BrickImage"] = new[] { typeof(Animator) },
+            ["BrickImage.backgroundImage"] = new[] { typeof(Image) },
+            ["BrickImage.checkmarkContainer"] = new[] { typeof(CanvasGroup) },
+            ["BrickImage.countContainer"] = new[] { typeof(CanvasGroup) },
             ["ChoosePathUI.scrollViewController"] = new[] { typeof(ScrollRect) },
             ["ChoosePathUI.scrollViewContentsDeleteProgress"] = new[] { typeof(ScrollViewContentsModular) },
             ["ChoosePathUI.snowPanel"] = new[] { typeof(RawImage) },
@@ -69,17 +82,27 @@ namespace Player.Dbix
             ["EopUILayerManager.eopCamera"] = new[] { typeof(Camera) },
             ["FranchisableImage"] = new[] { typeof(Image) },
             ["FranchisableImageColor"] = new[] { typeof(Image) },
+            ["FocusConfigManager"] = new[] { typeof(LEGO.DBIX.EditMode.ToggleGroupC) },
+            ["FocusManager.mainViewFocusAreaCircleUIContainer"] = new[] { typeof(LEGO.DBIX.EditMode.ToggleGroupC), typeof(AutoContentScroller) },
+            ["FocusManager.widgetViewFocusAreaCircleUIContainer"] = new[] { typeof(LEGO.DBIX.EditMode.ToggleGroupC), typeof(AutoContentScroller) },
             ["FXController"] = new[] { typeof(Camera) },
             ["InformationPanel.choosePathBackground"] = new[] { typeof(Image) },
+            ["LineDesignerContentCreator"] = new[] { typeof(LEGO.DBIX.EditMode.ColliderController) },
+            ["LinesManager"] = new[] { typeof(LEGO.DBIX.EditMode.ToggleGroupC) },
             ["LoadingBricks"] = new[] { typeof(VideoPlayer) },
             ["ModularElement"] = new[] { typeof(CheckMarkDragController) },
             ["PathElement"] = new[] { typeof(CheckMarkDragController) },
             ["PathElement.checkMarkButton"] = new[] { typeof(Image) },
             ["PathElement.completedModularShadow"] = new[] { typeof(Image) },
+            ["PayAttentionContentCreator"] = new[] { typeof(LEGO.DBIX.EditMode.ColliderController) },
+            ["PointsManager"] = new[] { typeof(LEGO.DBIX.EditMode.ToggleGroupC) },
             ["PlayerUIController.bookmarkImage"] = new[] { typeof(Animator) },
             ["PlayerUIController.stepsSlider"] = new[] { typeof(ClickSlider) },
             ["PlayerUIController.prevStepButton"] = new[] { typeof(DisableButton) },
             ["Popup"] = new[] { typeof(CanvasGroup) },
+            ["Popup.confirmLocalize"] = new[] { typeof(TMPro.TextMeshProUGUI) },
+            ["Popup.title"] = new[] { typeof(TMPro.TextMeshProUGUI) },
+            ["Popup.description"] = new[] { typeof(TMPro.TextMeshProUGUI) },
             ["PressButton"] = new[] { typeof(Animator) },
             ["ProgressDeleteAnimator"] = new[] { typeof(Animator) },
             ["RenderingCamera"] = new[] { typeof(Camera) },
@@ -98,6 +121,8 @@ namespace Player.Dbix
             ["ToggleButton"] = new[] { typeof(Animator) },
             ["TrashcanController"] = new[] { typeof(BoxCollider2D), typeof(Image) },
             ["UIAnimationController.collapseButtonCanvasGroup"] = new[] { typeof(CanvasGroup) },
+            ["VisibilityManager.mainViewBrickVisibilityButtonContainer"] = new[] { typeof(LEGO.DBIX.EditMode.ToggleGroupC), typeof(AutoContentScroller) },
+            ["VisibilityManager.widgetBrickVisibilityButtonContainer"] = new[] { typeof(LEGO.DBIX.EditMode.ToggleGroupC), typeof(AutoContentScroller) },
         };
 
         private readonly Dictionary<Type, Component> singletons = new Dictionary<Type, Component>();
@@ -306,6 +331,10 @@ namespace Player.Dbix
                     return go.transform;
                 }
                 Component made = go.GetComponent(type) ?? go.AddComponent(type);
+                if (made is Renderer renderer)
+                {
+                    renderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = name };
+                }
                 AddBeside(go, type, null, depth);
                 Fill(made, go.transform, depth + 1);
                 return made;

@@ -5,7 +5,6 @@ namespace LEGO.Core.Network
 {
     public interface IHTTPService
     {
-        IAuthenticationProvider AuthenticationProvider { get; }
         void SetAuthentificationProvider(IAuthenticationProvider provider);
     }
 

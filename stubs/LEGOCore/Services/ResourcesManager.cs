@@ -38,20 +38,16 @@ namespace LEGO.Core
     [Serializable]
     public class SessionSettings
     {
-        public string clientId = "";
     }
 
     [Serializable]
     public class LEGOIDSettings
     {
-        public string signInUrl = "";
     }
 
     /// <summary>Identifies the app to the tracking service.</summary>
     [Serializable]
     public class HubInfo
     {
-        public string appName = "";
-        public string appVersion = "";
     }
 }

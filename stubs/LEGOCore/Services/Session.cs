@@ -9,7 +9,6 @@ namespace LEGO.LEGOID
 {
     public interface ISession
     {
-        bool IsLoggedIn { get; }
     }
 
     /// <summary>A session nobody has signed in to.</summary>
@@ -20,8 +19,6 @@ namespace LEGO.LEGOID
         public ConfigurationManager ConfigurationManager { get; }
         public LEGOIDSettings LegoIdSettings { get; }
         public ISettingsStorage Storage { get; }
-
-        public bool IsLoggedIn => false;
 
         public Session(IHTTPService httpService, SessionSettings sessionSettings, ConfigurationManager configurationManager,
             LEGOIDSettings legoIdSettings, ISettingsStorage storage)
@@ -39,7 +36,6 @@ namespace LEGO.Core.Authentication
 {
     public interface IAuthenticationProvider
     {
-        ISession Session { get; }
     }
 
     public class AuthenticationProvider : IAuthenticationProvider

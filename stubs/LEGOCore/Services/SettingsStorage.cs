@@ -8,7 +8,6 @@ namespace LEGO.Core.IO
         bool HasKey(string key);
         string GetString(string key);
         void SetString(string key, string value);
-        void DeleteKey(string key);
         void Save();
     }
 
@@ -20,8 +19,6 @@ namespace LEGO.Core.IO
         public string GetString(string key) => PlayerPrefs.GetString(key, "");
 
         public void SetString(string key, string value) => PlayerPrefs.SetString(key, value);
-
-        public void DeleteKey(string key) => PlayerPrefs.DeleteKey(key);
 
         public void Save() => PlayerPrefs.Save();
     }

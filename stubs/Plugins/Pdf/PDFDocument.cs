@@ -41,10 +41,6 @@ namespace Paroxe.PdfRenderer
             }
         }
 
-        public PDFDocument(string filePath) : this(File.ReadAllBytes(filePath), "")
-        {
-        }
-
         public bool IsValid { get; }
 
         public int GetPageCount() => pageWidths.Length;

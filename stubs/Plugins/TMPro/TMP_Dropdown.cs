@@ -39,12 +39,6 @@ namespace TMPro
         [SerializeField] private int m_Value;
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-        public List<OptionData> options
-        {
-            get { return m_Options; }
-            set { m_Options = value; }
-        }
-
         public DropdownEvent onValueChanged
         {
             get { return m_OnValueChanged; }

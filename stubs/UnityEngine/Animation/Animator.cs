@@ -11,31 +11,18 @@ namespace UnityEngine
     {
         private int m_FullPath;
         private int m_Name;
-        private int m_Tag;
-        private float m_NormalizedTime;
         private float m_Length;
-        private float m_Speed;
-        private bool m_Loop;
 
-        internal AnimatorStateInfo(RuntimeAnimatorController.State state, float normalizedTime, float speedMultiplier)
+        internal AnimatorStateInfo(RuntimeAnimatorController.State state)
         {
             m_FullPath = state.fullPathHash;
             m_Name = state.shortNameHash;
-            m_Tag = Animator.StringToHash(state.tag);
-            m_NormalizedTime = normalizedTime;
             m_Length = state.length;
-            m_Speed = state.speed * speedMultiplier;
-            m_Loop = state.loop;
         }
 
         public int fullPathHash => m_FullPath;
         public int shortNameHash => m_Name;
-        public int nameHash => m_FullPath;
-        public int tagHash => m_Tag;
-        public float normalizedTime => m_NormalizedTime;
         public float length => m_Length;
-        public float speed => m_Speed;
-        public bool loop => m_Loop;
 
         /// <summary>True for the state's name, with or without the layer ("Base Layer.Home" or "Home").</summary>
         public bool IsName(string name)
@@ -43,8 +30,6 @@ namespace UnityEngine
             int hash = Animator.StringToHash(name);
             return m_FullPath != 0 && (hash == m_FullPath || hash == m_Name);
         }
-
-        public bool IsTag(string tag) => Animator.StringToHash(tag) == m_Tag;
     }
 
     /// <summary>
@@ -115,13 +100,7 @@ namespace UnityEngine
         public bool GetBool(string name) => GetValue(StringToHash(name), name) != 0f;
         public bool GetBool(int id) => GetValue(id, null) != 0f;
         public void SetInteger(string name, int value) => SetValue(StringToHash(name), value, name);
-        public void SetInteger(int id, int value) => SetValue(id, value, null);
         public int GetInteger(string name) => (int)GetValue(StringToHash(name), name);
-        public int GetInteger(int id) => (int)GetValue(id, null);
-        public void SetFloat(string name, float value) => SetValue(StringToHash(name), value, name);
-        public void SetFloat(int id, float value) => SetValue(id, value, null);
-        public float GetFloat(string name) => (float)GetValue(StringToHash(name), name);
-        public float GetFloat(int id) => (float)GetValue(id, null);
 
         /// <summary>Values are kept as doubles so that any int (such as a state hash) is kept exactly.</summary>
         private void SetValue(int id, double value, string name)
@@ -178,7 +157,7 @@ namespace UnityEngine
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            return m_Current == null ? default : new AnimatorStateInfo(m_Current, m_Time, speed);
+            return m_Current == null ? default : new AnimatorStateInfo(m_Current);
         }
 
         /// <summary>Leaves recorder playback; the animator never records, so there is nothing to stop.</summary>
@@ -306,7 +285,7 @@ namespace UnityEngine
                 return;
             }
 
-            var info = new AnimatorStateInfo(m_Current, m_Time, speed);
+            var info = new AnimatorStateInfo(m_Current);
             foreach (StateMachineBehaviour behaviour in BehavioursOf(m_Current))
             {
                 behaviour.OnStateUpdate(this, info, 0);
@@ -364,10 +343,10 @@ namespace UnityEngine
         private void ChangeState(RuntimeAnimatorController.State state, float normalizedTime)
         {
             RuntimeAnimatorController.State old = m_Current;
-            var oldInfo = old == null ? default : new AnimatorStateInfo(old, m_Time, speed);
+            var oldInfo = old == null ? default : new AnimatorStateInfo(old);
             m_Current = state;
             m_Time = normalizedTime;
-            var info = new AnimatorStateInfo(state, normalizedTime, speed);
+            var info = new AnimatorStateInfo(state);
             foreach (StateMachineBehaviour behaviour in BehavioursOf(state))
             {
                 behaviour.OnStateEnter(this, info, 0);

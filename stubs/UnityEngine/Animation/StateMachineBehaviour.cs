@@ -19,10 +19,6 @@ namespace UnityEngine
         {
         }
 
-        public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash)
-        {
-        }
-
         public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash)
         {
         }
@@ -36,10 +32,6 @@ namespace UnityEngine
         }
 
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex, Animations.AnimatorControllerPlayable controller)
-        {
-        }
-
-        public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash, Animations.AnimatorControllerPlayable controller)
         {
         }
 

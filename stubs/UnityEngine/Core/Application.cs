@@ -25,8 +25,6 @@ namespace UnityEngine
 
         public static bool isMobilePlatform => Host.Platform == RuntimePlatform.Android || Host.Platform == RuntimePlatform.IPhonePlayer;
 
-        public static bool isPlaying => true;
-
         public static string version => Host.Version;
 
         public static int targetFrameRate { get; set; } = -1;

@@ -23,18 +23,12 @@ namespace UnityEngine
         /// <summary>Whether the work is over; a subclass whose work finishes elsewhere overrides this.</summary>
         internal virtual bool IsDoneCore() => m_Done;
 
-        internal virtual float ProgressCore() => allowSceneActivation ? 0f : 0.9f;
-
         /// <summary>Marks the operation finished; completed is raised by the next frame (or at once when handlers are added later).</summary>
         internal void SetDone() => m_Done = true;
 
         public bool isDone => m_Done || (m_Done = IsDoneCore());
 
-        public float progress => isDone ? 1f : ProgressCore();
-
         public bool allowSceneActivation { get; set; } = true;
-
-        public int priority { get; set; }
 
         public event Action<AsyncOperation> completed
         {

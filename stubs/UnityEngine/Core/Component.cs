@@ -45,11 +45,7 @@ namespace UnityEngine
 
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>(false);
 
-        public T GetComponentInParent<T>(bool includeInactive) => m_GameObject.GetComponentInParent<T>(includeInactive);
-
         public T[] GetComponentsInParent<T>() => m_GameObject.GetComponentsInParent<T>(false);
-
-        public T[] GetComponentsInParent<T>(bool includeInactive) => m_GameObject.GetComponentsInParent<T>(includeInactive);
     }
 
     public class Behaviour : Component

@@ -75,8 +75,6 @@ namespace UnityEngine
             set => m_Layer = value;
         }
 
-        internal SceneManagement.Scene scene => new SceneManagement.Scene(m_Transform.root.m_GameObject.m_SceneHandle);
-
         internal void SetScene(int handle)
         {
             m_SceneHandle = handle;
@@ -264,8 +262,6 @@ namespace UnityEngine
                 CollectInChildren(child, list, includeInactive);
             }
         }
-
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
 
         public T GetComponentInParent<T>(bool includeInactive)
         {

@@ -48,8 +48,6 @@ namespace UnityEngine
 
         public static Vector3 mousePosition => new Vector3(s_MousePosition.x, s_MousePosition.y, 0f);
 
-        public static bool GetKeyDown(KeyCode key) => s_Pressed.Contains(key);
-
         public static bool GetKeyUp(KeyCode key) => s_Pressed.Contains(key);
 
         public static bool GetMouseButton(int button) => button == 0 && s_MouseDown;

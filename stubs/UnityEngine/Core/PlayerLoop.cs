@@ -618,18 +618,5 @@ namespace UnityEngine
                 }
             }
         }
-
-        internal static List<GameObject> RootObjects(int handle)
-        {
-            var list = new List<GameObject>();
-            foreach (GameObject go in s_GameObjects)
-            {
-                if (!go.m_Destroyed && go.m_Transform.m_Parent == null && go.m_SceneHandle == handle)
-                {
-                    list.Add(go);
-                }
-            }
-            return list;
-        }
     }
 }

@@ -25,8 +25,6 @@ namespace UnityEngine.SceneManagement
 
         public bool IsValid() => SceneManager.Find(m_Handle) != null;
 
-        public GameObject[] GetRootGameObjects() => PlayerLoop.RootObjects(m_Handle).ToArray();
-
         public override bool Equals(object other) => other is Scene s && s.m_Handle == m_Handle;
 
         public override int GetHashCode() => m_Handle;
@@ -112,8 +110,6 @@ namespace UnityEngine.SceneManagement
         {
             Queue(sceneName, mode);
         }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Queue(sceneName, mode)?.Operation;
 

@@ -32,7 +32,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>A colour ramp blended linearly between keys; new gradients are opaque white.</summary>
+    /// <summary>A colour ramp: colour and alpha keys kept in time order; new gradients are opaque white.</summary>
     [Serializable]
     public class Gradient
     {
@@ -58,59 +58,6 @@ namespace UnityEngine
         {
             m_ColorKeys = Sorted(colorKeys);
             this.alphaKeys = alphaKeys;
-        }
-
-        public Color Evaluate(float time)
-        {
-            Color c = EvaluateColor(time);
-            c.a = EvaluateAlpha(time);
-            return c;
-        }
-
-        private Color EvaluateColor(float time)
-        {
-            if (m_ColorKeys.Length == 0)
-            {
-                return Color.white;
-            }
-            if (time <= m_ColorKeys[0].time)
-            {
-                return m_ColorKeys[0].color;
-            }
-            for (int i = 1; i < m_ColorKeys.Length; i++)
-            {
-                if (time <= m_ColorKeys[i].time)
-                {
-                    GradientColorKey a = m_ColorKeys[i - 1];
-                    GradientColorKey b = m_ColorKeys[i];
-                    float span = b.time - a.time;
-                    return span <= 0f ? b.color : Color.Lerp(a.color, b.color, (time - a.time) / span);
-                }
-            }
-            return m_ColorKeys[m_ColorKeys.Length - 1].color;
-        }
-
-        private float EvaluateAlpha(float time)
-        {
-            if (m_AlphaKeys.Length == 0)
-            {
-                return 1f;
-            }
-            if (time <= m_AlphaKeys[0].time)
-            {
-                return m_AlphaKeys[0].alpha;
-            }
-            for (int i = 1; i < m_AlphaKeys.Length; i++)
-            {
-                if (time <= m_AlphaKeys[i].time)
-                {
-                    GradientAlphaKey a = m_AlphaKeys[i - 1];
-                    GradientAlphaKey b = m_AlphaKeys[i];
-                    float span = b.time - a.time;
-                    return span <= 0f ? b.alpha : Mathf.Lerp(a.alpha, b.alpha, (time - a.time) / span);
-                }
-            }
-            return m_AlphaKeys[m_AlphaKeys.Length - 1].alpha;
         }
 
         private static GradientColorKey[] Sorted(GradientColorKey[] keys)

@@ -13,8 +13,6 @@ namespace UnityEngine
         public float m02, m12, m22, m32;
         public float m03, m13, m23, m33;
 
-        public static Matrix4x4 zero => new Matrix4x4();
-
         public static Matrix4x4 identity
         {
             get
@@ -125,11 +123,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector3 lossyScale => new Vector3(
-            new Vector3(m00, m10, m20).magnitude,
-            new Vector3(m01, m11, m21).magnitude,
-            new Vector3(m02, m12, m22).magnitude);
-
         /// <summary>Quaternion of an orthonormal basis given by its columns.</summary>
         internal static Quaternion FromRotationColumns(Vector3 c0, Vector3 c1, Vector3 c2)
         {
@@ -200,17 +193,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Transforms a point with the projective divide.</summary>
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            float x = m00 * p.x + m01 * p.y + m02 * p.z + m03;
-            float y = m10 * p.x + m11 * p.y + m12 * p.z + m13;
-            float z = m20 * p.x + m21 * p.y + m22 * p.z + m23;
-            float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-            w = 1f / w;
-            return new Vector3(x * w, y * w, z * w);
-        }
-
         /// <summary>Transforms a point by the affine part only.</summary>
         public Vector3 MultiplyPoint3x4(Vector3 p)
         {
@@ -227,19 +209,6 @@ namespace UnityEngine
                 m00 * v.x + m01 * v.y + m02 * v.z,
                 m10 * v.x + m11 * v.y + m12 * v.z,
                 m20 * v.x + m21 * v.y + m22 * v.z);
-        }
-
-        /// <summary>OpenGL-style perspective projection (fov in degrees, vertical).</summary>
-        public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
-        {
-            float f = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad * 0.5f);
-            var m = new Matrix4x4();
-            m.m00 = f / aspect;
-            m.m11 = f;
-            m.m22 = (zFar + zNear) / (zNear - zFar);
-            m.m23 = 2f * zFar * zNear / (zNear - zFar);
-            m.m32 = -1f;
-            return m;
         }
 
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)

@@ -169,8 +169,6 @@ namespace UnityEngine
         public int right { get => m_Right; set => m_Right = value; }
         public int top { get => m_Top; set => m_Top = value; }
         public int bottom { get => m_Bottom; set => m_Bottom = value; }
-        public int horizontal => m_Left + m_Right;
-        public int vertical => m_Top + m_Bottom;
 
         public override string ToString()
         {

@@ -47,15 +47,6 @@ namespace UnityEngine
         public float sqrMagnitude => x * x + y * y;
         public float magnitude => (float)Math.Sqrt(x * x + y * y);
 
-        public Vector2 normalized
-        {
-            get
-            {
-                float m = magnitude;
-                return m > 1e-5f ? this / m : zero;
-            }
-        }
-
         public void Set(float newX, float newY)
         {
             x = newX;
@@ -118,11 +109,6 @@ namespace UnityEngine
 
         public int x { get => m_X; set => m_X = value; }
         public int y { get => m_Y; set => m_Y = value; }
-
-        public static Vector2Int zero => new Vector2Int(0, 0);
-        public static Vector2Int one => new Vector2Int(1, 1);
-
-        public static implicit operator Vector2(Vector2Int v) => new Vector2(v.x, v.y);
 
         public static bool operator ==(Vector2Int a, Vector2Int b) => a.x == b.x && a.y == b.y;
         public static bool operator !=(Vector2Int a, Vector2Int b) => !(a == b);

@@ -93,21 +93,6 @@ namespace UnityEngine
             }
         }
 
-        public string[] GetAllAssetNames()
-        {
-            return m_Entries.Select(e => e.Key.ToLowerInvariant()).ToArray();
-        }
-
-        public bool Contains(string name)
-        {
-            return m_Entries.Any(e => Matches(e.Key, name));
-        }
-
-        public Object LoadAsset(string name)
-        {
-            return LoadAsset(name, typeof(Object));
-        }
-
         public T LoadAsset<T>(string name) where T : Object
         {
             return (T)LoadAsset(name, typeof(T));

@@ -8,12 +8,6 @@ namespace UnityEngine
 {
     public struct CachedAssetBundle
     {
-        public CachedAssetBundle(string name, Hash128 hash)
-        {
-            this.name = name;
-            this.hash = hash;
-        }
-
         public string name { get; set; }
         public Hash128 hash { get; set; }
     }

@@ -18,8 +18,6 @@ namespace UnityEngine.Networking
         public UnityWebRequest webRequest { get; internal set; }
 
         internal override bool IsDoneCore() => webRequest == null || webRequest.Poll();
-
-        internal override float ProgressCore() => webRequest != null ? webRequest.downloadProgress : 0f;
     }
 
     public class UnityWebRequest : IDisposable
@@ -138,15 +136,6 @@ namespace UnityEngine.Networking
         }
 
         public long responseCode { get { return Interlocked.Read(ref m_ResponseCode); } }
-
-        public ulong downloadedBytes
-        {
-            get
-            {
-                Poll();
-                return m_DownloadedBytes;
-            }
-        }
 
         /// <summary>
         /// 0 before sending, 1 when done; in between the handler's own progress when it reports one, else the share

@@ -22,7 +22,6 @@ namespace UnityEngine
         public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
         public int sortingOrder { get; set; }
-        public bool overrideSorting { get; set; }
         public bool pixelPerfect { get; set; }
 
         public float scaleFactor

@@ -33,15 +33,7 @@ namespace UnityEngine.EventSystems
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
 
-    public abstract class AbstractEventData
-    {
-        protected bool m_Used;
-
-        public virtual bool used { get { return m_Used; } }
-        public virtual void Use() { m_Used = true; }
-    }
-
-    public class BaseEventData : AbstractEventData
+    public class BaseEventData
     {
         public BaseEventData(EventSystem eventSystem) { }
     }
@@ -243,8 +235,6 @@ namespace UnityEngine.EventSystems
 
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
 
-        public virtual Camera eventCamera { get { return null; } }
-
         protected override void OnEnable()
         {
             base.OnEnable();
@@ -264,8 +254,6 @@ namespace UnityEngine.EventSystems
     public class PhysicsRaycaster : BaseRaycaster
     {
         public LayerMask eventMask { get; set; } = -1;
-
-        public override Camera eventCamera { get { return GetComponent<Camera>(); } }
 
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
     }

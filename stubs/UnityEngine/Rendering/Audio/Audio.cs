@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.AudioSource, AudioClip, AudioBehaviour and UnityEngine.Audio (AudioMixer, AudioMixerSnapshot): a sound device that keeps its settings and plays nothing aloud, noting each clip played in Host.PlayedSounds.
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -66,24 +65,17 @@ namespace UnityEngine
 namespace UnityEngine.Audio
 {
     /// <summary>
-    /// A mixer: it keeps the values of its exposed parameters by name.
+    /// A mixer whose exposed parameters are never set.
     /// </summary>
     public class AudioMixer : Object
     {
-        private readonly Dictionary<string, float> _parameters = new Dictionary<string, float>();
-
-        public bool SetFloat(string name, float value)
-        {
-            _parameters[name] = value;
-            return true;
-        }
-
         /// <summary>
         /// False, with 0, for a parameter that was never set.
         /// </summary>
         public bool GetFloat(string name, out float value)
         {
-            return _parameters.TryGetValue(name, out value);
+            value = 0f;
+            return false;
         }
     }
 

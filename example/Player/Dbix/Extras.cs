@@ -1,0 +1,170 @@
+using System.Collections.Generic;
+using LEGO.AVPROBRIDGE;
+using LEGO.DBIX;
+using LEGO.DBIX.PayAttention;
+using LEGO.DBIX.UI;
+using RenderHeads.Media.AVProVideo;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Player.Dbix
+{
+    /// <summary>
+    /// The player's extras as its scenes and prefabs hold them: the video players on the AVPro plug-in that the
+    /// settings name, the settings menu of the step panel, the survey panel with its parental gate and the survey
+    /// card's fade on the choose-path screen, and the difficult-step widget with its prefabs.
+    /// </summary>
+    internal static class Extras
+    {
+        /// <summary>Turns the survey and the difficult-step widget on and hands the settings their video players.</summary>
+        public static void Configure(DBIXAppSettings settings)
+        {
+            settings.EnableNPS = true;
+            settings.PayAttentionEnabled = true;
+            settings.stepsPanelAVProPrefab = Host.BuildAsset(BuildStepsVideo);
+            settings.NPSPanelAVProPrefab = Host.BuildAsset(BuildNpsVideo);
+        }
+
+        /// <summary>
+        /// The step panel's video: a window over the steps whose close and mute buttons take the places of the
+        /// panel's exit and settings buttons while it plays.
+        /// </summary>
+        private static GameObject BuildStepsVideo()
+        {
+            var player = new Wiring().Add<VideoPlayerAVProSteps>(new GameObject("StepsVideoPlayer", typeof(RectTransform)));
+            VideoScreen(Wiring.Get<GameObject>(player, "videoScreen"));
+            Wiring.Get<GameObject>(player, "videoBorder").AddComponent<Image>().gameObject.AddComponent<ImageWithRoundedCorners>();
+            Wiring.Get<GameObject>(player, "loadingContainer").AddComponent<Image>().gameObject.AddComponent<AspectRatioFitter>();
+            Wiring.Get<GameObject>(player, "fullscreenButton").AddComponent<Image>();
+            Wiring.Get<GameObject>(player, "videoProgressBar").AddComponent<Slider>();
+            Wiring.Get<GameObject>(player, "videoContainer").SetActive(false);
+            foreach (string button in new[] { "closeButton", "muteButton" })
+            {
+                var go = new GameObject(button, typeof(RectTransform), typeof(Image), typeof(Button));
+                go.transform.SetParent(player.transform, false);
+                DbixScenes.Link(go, button + "Link");
+            }
+            return player.gameObject;
+        }
+
+        /// <summary>The survey's video, shown in the survey panel's video area.</summary>
+        private static GameObject BuildNpsVideo()
+        {
+            var player = new Wiring().Add<VideoPlayerAVProNPS>(new GameObject("NpsVideoPlayer", typeof(RectTransform)));
+            VideoScreen(Wiring.Get<GameObject>(player, "videoScreen"));
+            Wiring.Get<GameObject>(player, "muteButton").AddComponent<Image>();
+            return player.gameObject;
+        }
+
+        /// <summary>The surface a video is drawn on, kept at the video's aspect.</summary>
+        private static void VideoScreen(GameObject screen)
+        {
+            screen.AddComponent<DisplayUGUI>();
+            screen.AddComponent<AspectRatioFitter>();
+            screen.AddComponent<ImageWithRoundedCorners>();
+        }
+
+        /// <summary>
+        /// The step panel's settings: the more-settings button also toggles the settings menu open and shut, holding
+        /// the settings button opens the info panel (its own canvas group, so it takes touches while the panel is
+        /// locked), and the exit and more-settings buttons are the places the step video's buttons take.
+        /// </summary>
+        public static void WireSettings(StepPanelUI panel)
+        {
+            var menu = new Wiring().Add<Settings>("SettingsMenu", panel.transform);
+            var slide = new RuntimeAnimatorController("SettingsMenu");
+            slide.AddParameter("ShowSettings", AnimatorControllerParameterType.Trigger);
+            slide.AddParameter("HideSettings", AnimatorControllerParameterType.Trigger);
+            slide.AddState("Hidden");
+            slide.AddState("Shown");
+            slide.AddTransition(null, "Shown", "ShowSettings");
+            slide.AddTransition(null, "Hidden", "HideSettings");
+            Wiring.Get<Animator>(menu, "animator").runtimeAnimatorController = slide;
+
+            GameObject more = Wiring.Get<Button>(panel, "moreSettingsButton").gameObject;
+            more.AddComponent<Toggle>().onValueChanged.AddListener(menu.ShowSettingsMenu);
+            Wiring.Get<HoldButton>(panel, "settingsButton").gameObject.AddComponent<Image>();
+            Wiring.Get<GameObject>(panel, "infoPanel").AddComponent<CanvasGroup>().ignoreParentGroups = true;
+            DbixScenes.Link(more, "stepPaneSettingsButtonLink");
+            DbixScenes.Link(Wiring.Get<Button>(panel, "exitBiButton").gameObject, "stepPanelExitButtonLink");
+        }
+
+        /// <summary>
+        /// The survey panel of the choose-path screen: the video area, the "get a parent" page and the parents' page,
+        /// which is the parental gate itself; hidden until a survey card is tapped.
+        /// </summary>
+        public static void WireSurvey(ChoosePathUI choosePath)
+        {
+            var survey = Wiring.Get<NpsController>(choosePath, "npsController");
+            var gate = Wiring.Get<ParentalGate>(survey, "parentalGate");
+            UnityEngine.Object.DestroyImmediate(Wiring.Get<RectTransform>(survey, "forParentsPanel").gameObject);
+            Wiring.Set(survey, ("forParentsPanel", gate.GetComponent<RectTransform>()));
+            Wiring.Get<TMP_InputField>(gate, "inputField").name = "AnswerField";
+
+            var videoArea = new GameObject("VideoArea", typeof(RectTransform));
+            videoArea.transform.SetParent(survey.transform, false);
+            Wiring.Get<RectTransform>(survey, "videoPanel").SetParent(videoArea.transform, false);
+            survey.gameObject.SetActive(false);
+        }
+
+        /// <summary>A done survey card fades out and then tells the card so.</summary>
+        public static void FadeSurveyCard(NpsElement card)
+        {
+            var fade = new RuntimeAnimatorController("NpsCard");
+            fade.AddParameter("FadeNps", AnimatorControllerParameterType.Trigger);
+            fade.AddState("Shown");
+            fade.AddState("Fade").AddEvent(1f, "NpsFadeFinished");
+            fade.AddTransition(null, "Fade", "FadeNps");
+            card.GetComponent<Animator>().runtimeAnimatorController = fade;
+        }
+
+        /// <summary>
+        /// The difficult-step widget on its own canvas, with one button, window and focus-circle prefab, and the
+        /// canvas of the step camera's UI camera that the widget's snapshot draws.
+        /// </summary>
+        public static void BuildWidget(Wiring wiring, DbixRenderingCamera renderingCamera)
+        {
+            var canvas = wiring.Add<Canvas>("PayAttentionCanvas", null);
+            wiring.Add<CanvasGroupSOSetter>(canvas.gameObject, ("canvasGroupSO", Wiring.Asset<CanvasGroupSO>("stepsCanvasSO")))
+                .gameObject.AddComponent<CanvasGroup>();
+            var widget = wiring.Add<PayAttentionWidgetController>("PayAttentionWidget", canvas.transform, ("canvas", canvas));
+            Wiring.Get<GameObject>(widget, "rootObject").AddComponent<CanvasGroup>();
+            DbixScenes.Link(widget.gameObject, "payAttentionControllerLink");
+
+            var prefabs = Wiring.Asset<PayAttentionSO>();
+            prefabs.buttonPrefabs = new List<GameObject> { Host.BuildAsset(() => UiObject("ImportantPartButton", typeof(Toggle), typeof(Image), typeof(CanvasGroup))) };
+            prefabs.windowPrefabs = new List<GameObject>
+            {
+                Host.BuildAsset(() =>
+                {
+                    GameObject window = UiObject("WidgetWindow", typeof(CanvasGroup));
+                    UiObject("Snapshot", typeof(RawImage)).transform.SetParent(window.transform, false);
+                    return window;
+                })
+            };
+            prefabs.focusAreaPrefabs = new List<GameObject>
+            {
+                Host.BuildAsset(() =>
+                {
+                    GameObject circle = UiObject("FocusCircle", typeof(PayAttentionUIWorldPosition));
+                    UiObject("HighlightImage", typeof(Image)).transform.SetParent(circle.transform, false);
+                    return circle;
+                })
+            };
+
+            var uiCamera = renderingCamera.UICamera;
+            wiring.Add<Canvas>("UICanvas", uiCamera.transform);
+        }
+
+        private static GameObject UiObject(string name, params System.Type[] components)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            foreach (System.Type component in components)
+            {
+                go.AddComponent(component);
+            }
+            return go;
+        }
+    }
+}
