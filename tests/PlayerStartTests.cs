@@ -1,15 +1,143 @@
+using System;
 using System.IO;
+using System.Linq;
+using System.Text;
+using LEGO.CollectAndBuild.DeepLink;
+using LEGO.DBIX;
+using LEGO.DBIX.Providers;
+using LEGO.DBIX.UI;
+using LEGO.ModelSDK;
 using LEGO.ModelSDK.Assets;
 using LEGO.ModelSDK.Storage;
+using Player;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
 {
-    /// <summary>The building-instruction player's start: the asset rules its brick downloads rest on.</summary>
+    /// <summary>The building-instruction player's start: from the app or a deep link to a path, back, and the asset rules its downloads rest on.</summary>
     [Collection("Engine")]
     public class PlayerStartTests
     {
+        private static App StartApp()
+        {
+            var app = new App();
+            app.Start(Path.Combine(Path.GetTempPath(), "dbix-" + Guid.NewGuid().ToString("N")));
+            app.Execute("tap AcceptButton");
+            Assert.True(Host.RunUntil(() => app.State == "Welcome", 10f));
+            return app;
+        }
+
+        private static PathElement PathCard(string name) =>
+            UnityEngine.Object.FindObjectsOfType<PathElement>().FirstOrDefault(p => p.SubmodelPath?.PathName == name);
+
+        private static Slider StepSlider() =>
+            UnityEngine.Object.FindObjectsOfType<Slider>().FirstOrDefault(s => s.name == "stepsSlider");
+
+        [Fact]
+        public void BuildShowsThePathsAndAPathPlaysFromStepOneThenBackLeadsToTheApp()
+        {
+            App app = StartApp();
+            app.Execute("tap CameraButton");
+            app.Execute("qr " + Path.Combine("Data", "dbix", "ferry_qr.png"));
+            Assert.True(Host.RunUntil(() => app.State == "Confirmation", 10f));
+            app.Execute("wait 1");
+            app.Execute("tap BackButton");
+            app.Execute("tap HomeButton");
+            Assert.True(Host.RunUntil(() => app.Shows("CategoryButton(Clone)"), 10f), app.Execute("screen"));
+            app.Execute("tap CategoryButton(Clone)");
+            Assert.True(Host.RunUntil(() => app.Shows("BuildButton"), 10f));
+            app.Execute("tap BuildButton");
+            Assert.True(Host.RunUntil(() => PathCard("Hull") != null && PathCard("Mast") != null, 20f));
+            Assert.Equal(ScreenOrientation.LandscapeLeft, Screen.orientation);
+
+            app.Execute("tap " + Path.Combine(PathCard("Mast").name, "button"));
+            Assert.True(Host.RunUntil(() => StepSlider() != null && StepSlider().IsActive(), 20f));
+            Assert.Contains("[stepsSlider] 1 of 4", app.Execute("screen"));
+
+            app.Execute("back");
+            Assert.True(Host.RunUntil(() => PathCard("Mast") != null && PathCard("Mast").isActiveAndEnabled, 10f));
+            app.Execute("back");
+            Assert.True(Host.RunUntil(() => app.State == "ProductDetails" && app.Shows("BuildButton"), 10f));
+            Assert.Equal(ScreenOrientation.Portrait, Screen.orientation);
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+        }
+
+        [Fact]
+        public void DeepLinkBuildOpensThePathAndExitingReturnsItsProgress()
+        {
+            App app = StartApp();
+            string link = JsonUtility.ToJson(new PayloadVO { action = "build", returnURLScheme = "partner://", sku = "30101", model = "Boat", path = "Mast" });
+            app.Execute("wait 2");
+            app.Execute("deeplink buildapp://" + Convert.ToBase64String(Encoding.UTF8.GetBytes(link)));
+            Assert.True(Host.RunUntil(() => StepSlider() != null && StepSlider().IsActive(), 20f));
+            app.Execute("back");
+            Assert.True(Host.RunUntil(() => Host.OpenedUrls.Count > 0, 10f));
+
+            string url = Host.OpenedUrls.Last();
+            Assert.StartsWith("partner://", url);
+            var answer = JsonUtility.FromJson<ResponsePayload>(Encoding.ASCII.GetString(Convert.FromBase64String(url.Substring("partner://".Length))));
+            Assert.Equal("30101", answer.sku);
+            Assert.True(answer.success);
+            Assert.Equal(4, answer.totalSteps);
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+        }
+
+        [Fact]
+        public void ASetWhoseInstructionsTheServerLacksEndsInTheErrorPopUpWhoseOkLeadsBack()
+        {
+            App app = StartApp();
+            app.Execute("tap CatalogButton");
+            Assert.True(Host.RunUntil(() => app.Shows("SearchField"), 10f));
+            app.Execute("type SearchField 40201");
+            app.Execute("tap Result(Clone)");
+            Assert.True(Host.RunUntil(() => app.Shows("AddToMySetsButton"), 10f));
+            app.Execute("tap AddToMySetsButton");
+            app.Execute("back");
+            app.Execute("back");
+            app.Execute("tap HomeButton");
+            Assert.True(Host.RunUntil(() => app.Shows("CategoryButton(Clone)"), 10f));
+            app.Execute("tap CategoryButton(Clone)");
+            Assert.True(Host.RunUntil(() => app.Shows("BuildButton"), 10f));
+            app.Execute("tap BuildButton");
+
+            Assert.True(Host.RunUntil(() => app.Shows("confirmButton"), 20f));
+            string popUp = app.Execute("screen");
+            Assert.Contains("\"Could not load these instructions\"", popUp);
+            Assert.Contains("\"The building instructions for this set could not be loaded.\"", popUp);
+            Assert.Contains(app.Server.Requests, r => r.StartsWith("GET /api/v1/buildinginstructions?ProductNumber=40201"));
+            app.Execute("tap confirmButton");
+            Assert.True(Host.RunUntil(() => app.State == "ProductDetails" && app.Shows("BuildButton"), 10f));
+            Assert.Equal(ScreenOrientation.Portrait, Screen.orientation);
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+        }
+
+        [Fact]
+        public void AStreamingAssetsSetReadsItsRecipeFromItsSkuFolderAndItsBricksByRevisionFromThePlatformFolder()
+        {
+            Host.Reset();
+            string folder = Path.GetFullPath(Path.Combine("ContentServerData", "dbix"));
+            Host.SetFolders(Path.GetTempPath(), folder, folder, null);
+            var provider = new DbixAssetProvider(LoadMethod.StreamingAssets, LoadMethod.StreamingAssets, LoadMethod.STREAMING_ASSETS, WebBackend.NONE, null, new DbixEndpoints(), true);
+
+            var recipe = (XmlAsset)provider.SkuRecipeAsset("30101");
+            var brick = (BrickGeometryAsset)provider.BundleAsset<BrickGeometryAsset>(Tuple.Create("3004", "1"), true);
+            var missing = provider.BundleAsset<BrickGeometryAsset>(Tuple.Create("3004", "2"), true);
+            var results = new EntityStatus?[3];
+            RequestOperator.Instance.ScheduleSingle(recipe, (status, caller) => results[0] = status);
+            RequestOperator.Instance.ScheduleSingle(brick, (status, caller) => results[1] = status);
+            RequestOperator.Instance.ScheduleSingle(missing, (status, caller) => results[2] = status);
+            Assert.True(Host.RunUntil(() => results.All(r => r != null), 10f));
+
+            Assert.Equal(new EntityStatus?[] { EntityStatus.Complete, EntityStatus.Complete, EntityStatus.FailedData }, results);
+            Assert.Contains("<model name=\"Boat\"", recipe.XmlText);
+            Assert.Equal("3004", brick.FbxGeometry.name);
+        }
+
         [Fact]
         public void BrickWithoutRevisionTakesTheManifestsLatestChecksum()
         {

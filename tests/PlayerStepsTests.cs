@@ -3,52 +3,147 @@ using System.IO;
 using System.Linq;
 using LEGO.DBIX;
 using LEGO.DBIX.UI;
+using LEGO.ModelSDK;
 using Player;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Tests
 {
+    /// <summary>Stepping through a path with its progress saved: next, back, the slider and its bookmark, resuming, completing and deleting.</summary>
     [Collection("Engine")]
     public class PlayerStepsTests
     {
-        private readonly ITestOutputHelper output;
-
-        public PlayerStepsTests(ITestOutputHelper output)
-        {
-            this.output = output;
-        }
+        private const string SavedKey = "DBIX_BIPROGRESS_SKU_30101";
 
         private static PathElement PathCard(string name) =>
             UnityEngine.Object.FindObjectsOfType<PathElement>().FirstOrDefault(p => p.SubmodelPath?.PathName == name);
 
-        private static Slider StepSlider() =>
-            UnityEngine.Object.FindObjectsOfType<Slider>().FirstOrDefault(s => s.name == "stepsSlider");
+        private static void StepShown(App app, string step) =>
+            Assert.True(Host.RunUntil(() => app.Execute("screen").Contains("[stepsSlider] " + step), 10f), app.Execute("screen"));
 
-        [Fact]
-        public void Scratch()
+        private static PathProgress Saved(string path) =>
+            PlayerPrefsSerializer.Load<SkuProgress>(SavedKey).submodelsProgressList[0].pathsProgressList.Find(p => p.pathName == path);
+
+        /// <summary>Registers the set by its code and opens its paths from My Sets.</summary>
+        private static App OpenSet()
         {
             var app = new App();
             app.Start(Path.Combine(Path.GetTempPath(), "dbix-" + Guid.NewGuid().ToString("N")));
             app.Execute("tap AcceptButton");
             Assert.True(Host.RunUntil(() => app.State == "Welcome", 10f));
-            LEGO.CollectAndBuild.DBIXIntegrationManager.Instance.StartDBIX("30101", "");
-            Assert.True(Host.RunUntil(() => PathCard("Hull") != null && PathCard("Mast") != null, 20f));
-            output.WriteLine(app.Execute("tap " + Path.Combine(PathCard("Mast").name, "button")));
-            Host.RunUntil(() => StepSlider() != null && StepSlider().IsActive(), 20f);
-            output.WriteLine(app.Execute("screen"));
-            foreach (string c in new[] { "tap nextStepButton", "wait 3", "screen", "tap nextStepButton", "wait 3", "screen", "tap prevStepButton", "wait 3", "screen" })
-            {
-                output.WriteLine("> " + c);
-                output.WriteLine(app.Execute(c));
-                var pl = DbixApplication.Instance.Player;
-                output.WriteLine($"target {pl.TargetStep} current {pl.CurrentStep} eop {DbixApplication.Instance.DbixUI.EopManager.State} anim {DbixApplication.Instance.DbixUI.EopManager.IsAnimating} exc {Host.Exceptions.Count}");
-            }
-            foreach (var e in Host.Exceptions.Take(10))
-                output.WriteLine(e.ToString());
+            app.Execute("tap CameraButton");
+            app.Execute("qr " + Path.Combine("Data", "dbix", "ferry_qr.png"));
+            Assert.True(Host.RunUntil(() => app.State == "Confirmation", 10f));
+            app.Execute("wait 1");
+            app.Execute("tap BackButton");
+            app.Execute("tap HomeButton");
+            Assert.True(Host.RunUntil(() => app.Shows("CategoryButton(Clone)"), 10f));
+            app.Execute("tap CategoryButton(Clone)");
+            Assert.True(Host.RunUntil(() => app.Shows("BuildButton"), 10f));
+            return app;
+        }
+
+        [Fact]
+        public void StepsAreSavedAndBuildingAgainContinuesWhereThePathWasLeft()
+        {
+            App app = OpenSet();
+            app.Execute("tap BuildButton");
+            Assert.True(Host.RunUntil(() => PathCard("Mast") != null, 20f));
+            var transitions = new Transitions();
+            DbixMessageManager.Instance.Register(transitions, DbixMessages.MessageType.MSG_ANIMATED_TRANSITION_STARTED);
+            app.Execute("tap " + PathCard("Mast").name + "/button");
+            StepShown(app, "1 of 4");
+            app.Execute("wait 1");
+            app.Execute("tap nextStepButton");
+            app.Execute("wait 1");
+            app.Execute("tap alwaysShowEOPButton");
+
+            app.Execute("tap nextStepButton");
+            StepShown(app, "2 of 4");
+            Assert.Contains(AnimatedTransition.Subbuild, transitions.Started);
+            app.Execute("tap nextStepButton");
+            StepShown(app, "3 of 4");
+            app.Execute("tap prevStepButton");
+            StepShown(app, "2 of 4");
+            app.Execute("drag stepsSlider/handle 200 0");
+            StepShown(app, "3 of 4");
+            Assert.True(app.Shows("bookmarkImage"));
+            Assert.Equal((2, 1), (Saved("Mast").SavedStep, Saved("Mast").BookmarkStep));
+            Transform camera = DbixApplication.Instance.StepCamera.transform;
+            Quaternion stepView = camera.rotation;
+            app.Execute("swipe left");
+            Assert.NotEqual(stepView, camera.rotation);
+            app.Execute("tap resetPositionButton");
+            Assert.True(Host.RunUntil(() => camera.rotation == DbixApplication.Instance.Player.CurrentStepInfo.CameraData.rotation, 5f));
+
+            app.Execute("tap exitBiButton");
+            Assert.True(Host.RunUntil(() => PathCard("Mast") != null && PathCard("Mast").isActiveAndEnabled, 10f));
+            app.Execute("tap backButton");
+            Assert.True(Host.RunUntil(() => app.State == "ProductDetails" && app.Shows("BuildButton"), 10f));
+            Assert.Contains("\"Continue building\"", app.Execute("screen"));
+
+            app.Execute("tap BuildButton");
+            StepShown(app, "3 of 4");
+            Assert.True(app.Shows("bookmarkImage"));
+            app.Execute("tap nextStepButton");
+            StepShown(app, "4 of 4");
+            app.Execute("tap exitBiButton");
+            Assert.True(Host.RunUntil(() => PathCard("Mast") != null && PathCard("Mast").isActiveAndEnabled && Saved("Mast").completed, 10f));
+            app.Execute("tap " + PathCard("Mast").name + "/checkMarkButton");
+            app.Execute("wait 1");
+            app.Execute("drag " + PathCard("Mast").name + "/checkMark 0 -1500");
+            Assert.False(Saved("Mast").started);
+            Assert.Equal(0, Saved("Mast").SavedStep);
+            Assert.Empty(Host.Exceptions);
             app.Stop();
+        }
+
+        [Fact]
+        public void DeleteAllClearsEveryPathOnceAllAreComplete()
+        {
+            App app = OpenSet();
+            string path(string name, int step) => "{\"pathName\":\"" + name + "\",\"savedStep\":" + step + ",\"completed\":true,\"started\":true}";
+            PlayerPrefs.SetString(SavedKey, "{\"skuId\":\"30101\",\"submodelsProgressList\":[{\"submodelName\":\"Boat\",\"pathsProgressList\":[" +
+                path("Deck", 1) + "," + path("Hull", 1) + "," + path("Mast", 3) + "]}]}");
+            app.Execute("tap BuildButton");
+            Assert.True(Host.RunUntil(() => app.Shows("deleteButton"), 20f), app.Execute("screen"));
+
+            app.Execute("tap deleteButton");
+            Assert.True(Host.RunUntil(() => PathCard("Mast").CheckMarkController.enabled, 10f), app.Execute("screen") + string.Join("\n", Host.Exceptions));
+            app.Execute("drag " + PathCard("Mast").name + "/checkMark trashcanController");
+            Assert.True(Host.RunUntil(() => !Saved("Deck").completed && !Saved("Hull").completed && !Saved("Mast").completed, 5f));
+            Assert.False(app.Shows("deleteButton"));
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+        }
+
+        [Fact]
+        public void MySetsShowsThePartlyBuiltRecentModelElseTheAverageOfAllPaths()
+        {
+            Host.Reset();
+            var integration = new GameObject("DBIXIntegration").AddComponent<LEGO.CollectAndBuild.DBIXIntegrationManager>();
+            Assert.Equal(0f, integration.GetBuildingProgress("30101"));
+
+            string path(int saved, bool done) => "{\"pathName\":\"p" + saved + "\",\"savedStep\":" + saved + ",\"totalSteps\":4,\"completed\":" + done.ToString().ToLowerInvariant() + "}";
+            string model(string name, params string[] paths) => "{\"submodelName\":\"" + name + "\",\"pathsProgressList\":[" + string.Join(",", paths) + "]}";
+            string record(string recent) => "{\"recentSubmodel\":\"" + recent + "\",\"submodelsProgressList\":[" +
+                model("Boat", path(1, false), path(3, false)) + "," + model("Dock", path(4, true)) + "]}";
+            PlayerPrefs.SetString(SavedKey, record("Boat"));
+            Assert.Equal(0.5f, integration.GetBuildingProgress("30101"), 3);
+            PlayerPrefs.SetString(SavedKey, record("Dock"));
+            Assert.Equal(2f / 3f, integration.GetBuildingProgress("30101"), 3);
+        }
+
+        private class Transitions : IDbixMessageReceiver
+        {
+            public readonly System.Collections.Generic.List<AnimatedTransition> Started = new System.Collections.Generic.List<AnimatedTransition>();
+
+            public void OnMessageReceived(object sender, DbixMessages.MessageType message, params object[] args) => Started.Add((AnimatedTransition)args[0]);
+
+            public object[] OnGetMessageReceivedMany(object sender, DbixMessages.GetMessageType message, params object[] args) => null;
+
+            public object OnGetMessageReceived(object sender, DbixMessages.GetMessageType message, params object[] args) => null;
         }
     }
 }

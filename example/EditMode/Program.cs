@@ -28,9 +28,11 @@ namespace EditMode
             Host.RunUntil(() => Card("Hull") != null, 20f);
             Host.Click(Card("Hull").transform.Find("button").gameObject);
             Host.RunUntil(() => app.Shows("stepsSlider"), 20f);
+            Run(app, "wait 2", "tap nextStepButton");  // Next closes the full-screen list of the step's parts
+            Host.RunUntil(() => DbixApplication.Instance.Player.CurrentStepInfo.Parent != null, 10f);
             Host.QuietLog = false;
             Run(app, "tap EditButton", "tap PayAttentionButton", "screen", "tap NextButton", "tap ImportantPartButton(Clone)",
-                "hold TouchCapturePanel 0.1", "tap NextButton", "tap NextButton", "tap NextButton", "tap NextButton");
+                "hold TouchCapturePanel 0.1", "tap NextButton", "tap NextButton", "tap NextButton", "tap NextButton", "screen");
             Host.QuietLog = true;
 
             StepInfo step = DbixApplication.Instance.Player.CurrentStepInfo;

@@ -130,7 +130,7 @@ namespace Player
                     Quit = true;
                     break;
                 default:
-                    output.AppendLine("commands: tap [name|path|\"text\"], hold <name> [s], type <field> <text>, swipe left|right|up|down, drag <name> <dx> <dy>, pinch in|out, back, wait <s>, qr <png>, deeplink <url>, server stop|start, screen, quit");
+                    output.AppendLine("commands: tap [name|path|\"text\"], hold <name> [s], type <field> <text>, swipe left|right|up|down, drag <name> <dx> <dy>|<onto>, pinch in|out, back, wait <s>, qr <png>, deeplink <url>, server stop|start, screen, quit");
                     break;
             }
             return output.Append(Events()).ToString();
@@ -178,20 +178,31 @@ namespace Player
             return "";
         }
 
-        /// <summary>A finger pressing the object and moving by dx, dy pixels before it lifts: the pointer's drag and the gesture readers' pan.</summary>
+        /// <summary>
+        /// A finger pressing the object and moving by dx, dy pixels, or onto another object, before it lifts: the
+        /// pointer's drag and the gesture readers' pan.
+        /// </summary>
         private string Drag(string argument)
         {
             string[] parts = argument.Split(' ');
-            GameObject target = parts.Length == 3 ? Find(parts[0]) : null;
-            if (target == null)
-                return "drag <name> <dx> <dy>\n";
-            var delta = new Vector2(float.Parse(parts[1], CultureInfo.InvariantCulture), float.Parse(parts[2], CultureInfo.InvariantCulture));
-            var corners = new Vector3[4];
-            ((RectTransform)target.transform).GetWorldCorners(corners);
+            GameObject target = parts.Length == 2 || parts.Length == 3 ? Find(parts[0]) : null;
+            GameObject onto = parts.Length == 2 ? Find(parts[1]) : null;
+            if (target == null || (parts.Length == 2 && onto == null))
+                return "drag <name> <dx> <dy> | drag <name> <onto name>\n";
+            Vector2 start = Centre(target);
+            Vector2 delta = onto != null ? Centre(onto) - start :
+                new Vector2(float.Parse(parts[1], CultureInfo.InvariantCulture), float.Parse(parts[2], CultureInfo.InvariantCulture));
             Host.Drag(target, delta);
-            TouchKit.SimulatePan((corners[0] + corners[2]) / 2f, delta);
+            TouchKit.SimulatePan(start, delta);
             Host.RunFor(0.2f);
             return "";
+        }
+
+        private static Vector2 Centre(GameObject go)
+        {
+            var corners = new Vector3[4];
+            ((RectTransform)go.transform).GetWorldCorners(corners);
+            return (corners[0] + corners[2]) / 2f;
         }
 
         /// <summary>

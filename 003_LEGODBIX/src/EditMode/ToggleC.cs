@@ -66,10 +66,14 @@ namespace LEGO.DBIX.EditMode
         }
 
         /// <summary>
-        /// Sets the state without asking the group and raises onValueChanged on every call.
+        /// Sets the state without asking the group and raises onValueChanged when the state changes.
         /// </summary>
         public void internalToggleOn(bool on)
         {
+            if (isOn == on)
+            {
+                return;
+            }
             isOn = on;
             ApplyState();
             onValueChanged.Invoke(on);

@@ -409,7 +409,9 @@ namespace LEGO.DBIX.PayAttention
             yield return new WaitForSeconds(waitBeforeShowing);
 
             //show the widget window
-            _frameContainer.GetComponentInChildren<RawImage>().texture = _renderTexture;
+            // The root is still hidden here, so the window's image is looked up among inactive
+            // objects too.
+            _frameContainer.GetComponentInChildren<RawImage>(true).texture = _renderTexture;
             UpdateWidgetPosition();
             UpdateWidgetPivot();
             // Taken after positioning, this is the reference for the 100-unit drift test in

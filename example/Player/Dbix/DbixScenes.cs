@@ -128,7 +128,7 @@ namespace Player.Dbix
             Steps.BuildConflictingElements(wiring, canvas.transform);
             Parts.BuildEopWidgets(wiring, canvas.transform, eop);
             var stepPanel = Host.BuildAsset(BuildStepPanel);
-            wiring.Add<DbixUI>("DbixUI", canvas.transform, ("stepPanelUiPrefab", stepPanel), ("eopManager", eop));
+            Steps.Stretch((RectTransform)wiring.Add<DbixUI>("DbixUI", canvas.transform, ("stepPanelUiPrefab", stepPanel), ("eopManager", eop)).transform);
         }
 
         /// <summary>
@@ -230,7 +230,8 @@ namespace Player.Dbix
             Wiring.Set(deleteProgress, ("scrollViewController", Wiring.Get<ScrollViewController>(choosePath, "scrollViewController")));
             Extras.WireSurvey(choosePath);
             Steps.AnimateCard(Wiring.Get<PathElement>(choosePath, "pathElementPrefab"));
-            Extras.FadeSurveyCard(Wiring.Get<NpsElement>(choosePath, "npsElementPrefab"));
+            Steps.WireDeleteProgress(choosePath);
+            Extras.WireCards(choosePath);
         }
 
         /// <summary>A card prefab of the choose-path screen; saved inactive, the screen shows each card once it is set up.</summary>

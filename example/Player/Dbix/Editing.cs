@@ -13,7 +13,7 @@ namespace Player.Dbix
 {
     /// <summary>
     /// The step panel's edit mode: the edit button (shown only when the host turned DbixApplication.EditMode on), the
-    /// features menu with a button a content creator, and the pay-attention wizard and line designer they launch. Each
+    /// features menu with one button per content creator, and the pay-attention wizard and line designer they launch. Each
     /// creator's object is its own root UI, so its parts show only while it runs.
     /// </summary>
     internal static class Editing
@@ -31,6 +31,7 @@ namespace Player.Dbix
             Host.RegisterResource("Prefabs/Line", Host.BuildAsset(() => new Wiring().Add<LEGO.DBIX.LineConfigureRenderer>("Line", null).gameObject));
         }
 
+        /// <summary>Builds the edit mode into the step panel prefab.</summary>
         public static void Build(Wiring wiring, StepPanelUI panel)
         {
             var root = Stretched(wiring.Add<RectTransform>("EditMode", panel.transform));
@@ -38,10 +39,12 @@ namespace Player.Dbix
             editButton.gameObject.AddComponent<CanvasGroup>();
             var menu = wiring.Add<RectTransform>("FeaturesMenu", root);
             var features = Stretched(wiring.Add<RectTransform>("Features", root));
-            var lines = Panel("LineDesigner", features);
+            var lines = Stretched(wiring.Add<RectTransform>("LineDesigner", features)).gameObject;
+            var lineButton = Prefab("LineButton", new[] { typeof(ToggleC) }, "Label", typeof(TextMeshProUGUI));
+            var pointButton = Prefab("PointButton", new[] { typeof(ToggleC) }, "Label", typeof(TextMeshProUGUI));
             var lineDesigner = wiring.Add<LineDesignerContentCreator>(lines, ("rootUI", lines),
-                ("linesManager", wiring.Add<LinesManager>("Lines", lines.transform, ("lineButtonPrefab", Prefab("LineButton", new[] { typeof(ToggleC) }, "Label", typeof(TextMeshProUGUI))))),
-                ("pointsManager", wiring.Add<PointsManager>("Points", lines.transform, ("pointButtonPrefab", Prefab("PointButton", new[] { typeof(ToggleC) }, "Label", typeof(TextMeshProUGUI))))),
+                ("linesManager", wiring.Add<LinesManager>("Lines", lines.transform, ("lineButtonPrefab", lineButton))),
+                ("pointsManager", wiring.Add<PointsManager>("Points", lines.transform, ("pointButtonPrefab", pointButton))),
                 ("pointPrefab", Prefab("Point", Type.EmptyTypes)), ("worldAxisPrefab", Prefab("WorldAxis", Type.EmptyTypes)));
             wiring.Add<EditModeController>(root.gameObject,
                 ("editButtonCanvasGroup", editButton.GetComponent<CanvasGroup>()), ("editButton", editButton),
@@ -68,17 +71,18 @@ namespace Player.Dbix
         }
 
         /// <summary>
-        /// The pay-attention wizard: its pages, a title a state, and the main/widget view toggles its visibility, focus
+        /// The pay-attention wizard: its pages, a title per state, and the main/widget view toggles its visibility, focus
         /// and camera panels share. The widget's own prefabs are the difficult-step widget's.
         /// </summary>
         private static PayAttentionContentCreator PayAttention(Wiring wiring, Transform parent)
         {
-            var ui = Panel("PayAttention", parent).transform;
+            var ui = Stretched(wiring.Add<RectTransform>("PayAttention", parent));
             var visibility = wiring.Add<RectTransform>("Visibility", ui);
             var views = wiring.Add<ToggleGroupC>("Views", visibility);
             var main = wiring.Add<ToggleC>("MainView", views.transform);
             var widget = wiring.Add<ToggleC>("WidgetView", views.transform);
-            (string, object)[] Views(params (string, object)[] more) => new (string, object)[] { ("mainViewToggle", main), ("widgetViewToggle", widget) }.Concat(more).ToArray();
+            (string, object)[] Views(params (string, object)[] more) =>
+                new (string, object)[] { ("mainViewToggle", main), ("widgetViewToggle", widget) }.Concat(more).ToArray();
 
             var choices = wiring.Add<RectTransform>("WidgetButtonChoice", ui);
             var creator = wiring.Add<PayAttentionContentCreator>(ui.gameObject,
@@ -87,14 +91,16 @@ namespace Player.Dbix
                 ("widgetUI", Stretched(wiring.Add<RectTransform>("WidgetUI", ui)).gameObject),
                 ("touchCapturePanel", Stretched(Part<TouchCapture>(wiring, "TouchCapturePanel", ui).GetComponent<RectTransform>()).gameObject),
                 ("visibilityRoot", visibility.gameObject),
-                ("visibilityManager", wiring.Add<VisibilityManager>("VisibilityManager", visibility, Views(("brickVisibilityButtonPrefab", ListEntry<BrickVisibilityButton>("BrickButton", "toggler"))))),
+                ("visibilityManager", wiring.Add<VisibilityManager>("VisibilityManager", visibility,
+                    Views(("brickVisibilityButtonPrefab", ListEntry<BrickVisibilityButton>("BrickButton", "toggler"))))),
                 ("focusManager", wiring.Add<FocusManager>("FocusManager", visibility, Views(
                     ("focusAreaPrefab", Prefab("FocusArea", new[] { typeof(Image), typeof(PayAttentionUIWorldPosition) }, "HighlightImage", typeof(Image))),
                     ("focusAreaCircleUIButtonPrefab", ListEntry<PayAttentionCircleButton>("FocusAreaButton", null))))),
                 ("widgetCameraTransform", wiring.Add<WidgetCameraTransform>("WidgetCamera", visibility, Views())),
                 ("setWidgetButtonParametersPanel", choices.gameObject),
                 ("widgetButtonsContainer", wiring.Add<RectTransform>("WidgetButtons", choices).gameObject),
-                ("stepInfo", wiring.Add<EditStepInfo>("StepInfo", ui, ("title", Part<TextMeshProUGUI>(wiring, "Title", ui)), ("description", Part<TextMeshProUGUI>(wiring, "Description", ui))).gameObject),
+                ("stepInfo", wiring.Add<EditStepInfo>("StepInfo", ui, ("title", Part<TextMeshProUGUI>(wiring, "Title", ui)),
+                    ("description", Part<TextMeshProUGUI>(wiring, "Description", ui))).gameObject),
                 ("framePrefab", Prefab("Frame", new[] { typeof(Image) })),
                 ("nextButton", Part<Button>(wiring, "NextButton", ui)),
                 ("previousButton", Part<Button>(wiring, "PreviousButton", ui)));
@@ -119,15 +125,6 @@ namespace Player.Dbix
                 part.gameObject.AddComponent<Image>();
             }
             return part;
-        }
-
-        /// <summary>A full-screen panel under the parent.</summary>
-        private static GameObject Panel(string name, Transform parent)
-        {
-            var panel = new GameObject(name, typeof(RectTransform));
-            panel.transform.SetParent(parent, false);
-            Stretched((RectTransform)panel.transform);
-            return panel;
         }
 
         private static RectTransform Stretched(RectTransform rect)

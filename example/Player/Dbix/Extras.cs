@@ -23,6 +23,7 @@ namespace Player.Dbix
             settings.EnableNPS = true;
             settings.PayAttentionEnabled = true;
             settings.stepsPanelAVProPrefab = Host.BuildAsset(BuildStepsVideo);
+            settings.chooseYourPathAVProPrefab = Host.BuildAsset(BuildPathVideo);
             settings.NPSPanelAVProPrefab = Host.BuildAsset(BuildNpsVideo);
         }
 
@@ -45,6 +46,24 @@ namespace Player.Dbix
                 go.transform.SetParent(player.transform, false);
                 DbixScenes.Link(go, button + "Link");
             }
+            return player.gameObject;
+        }
+
+        /// <summary>The choose-path screen's video of a path, played from the path card, with its close and mute buttons.</summary>
+        private static GameObject BuildPathVideo()
+        {
+            var player = new Wiring().Add<VideoPlayerAVProBRITERO>(new GameObject("PathVideoPlayer", typeof(RectTransform)));
+            VideoScreen(Wiring.Get<GameObject>(player, "videoScreen"));
+            Wiring.Get<GameObject>(player, "videoBorder").AddComponent<Image>().gameObject.AddComponent<ImageWithRoundedCorners>();
+            Wiring.Get<GameObject>(player, "loadingContainer").AddComponent<Image>().gameObject.AddComponent<AspectRatioFitter>();
+            Wiring.Get<GameObject>(player, "fullscreenButton").AddComponent<Image>();
+            Wiring.Get<GameObject>(player, "videoProgressBar").AddComponent<Slider>();
+            Wiring.Get<GameObject>(player, "videoContainer").SetActive(false);
+            Wiring.Get<GameObject>(player, "closeButton").AddComponent<Button>().onClick.AddListener(player.OnVideoCloseEvent);
+            Wiring.Get<GameObject>(player, "muteButton").AddComponent<Button>().onClick.AddListener(player.OnVideoMuteEvent);
+            Wiring.Get<GameObject>(player, "muteButton").AddComponent<Image>();
+            Wiring.Get<GameObject>(player, "muteButton").SetActive(false);
+            Wiring.Get<GameObject>(player, "closeButton").SetActive(false);
             return player.gameObject;
         }
 
@@ -108,15 +127,24 @@ namespace Player.Dbix
             survey.gameObject.SetActive(false);
         }
 
-        /// <summary>A done survey card fades out and then tells the card so.</summary>
-        public static void FadeSurveyCard(NpsElement card)
+        /// <summary>
+        /// The cards' video button is saved hidden (a card with a video shows it), the screen's back button is the one
+        /// a path's video hides, and a done survey card fades out and then tells the card so.
+        /// </summary>
+        public static void WireCards(ChoosePathUI choosePath)
         {
+            DbixScenes.Link(Wiring.Get<Button>(choosePath, "backButton").gameObject, "pathUIBackButtonLink");
+            foreach (string card in new[] { "pathElementPrefab", "modularElementPrefab", "npsElementPrefab" })
+            {
+                Wiring.Get<Button>(Wiring.Get<PathElement>(choosePath, card), "playVideoButton").gameObject.SetActive(false);
+            }
+
             var fade = new RuntimeAnimatorController("NpsCard");
             fade.AddParameter("FadeNps", AnimatorControllerParameterType.Trigger);
             fade.AddState("Shown");
             fade.AddState("Fade").AddEvent(1f, "NpsFadeFinished");
             fade.AddTransition(null, "Fade", "FadeNps");
-            card.GetComponent<Animator>().runtimeAnimatorController = fade;
+            Wiring.Get<NpsElement>(choosePath, "npsElementPrefab").GetComponent<Animator>().runtimeAnimatorController = fade;
         }
 
         /// <summary>

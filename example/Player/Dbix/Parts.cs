@@ -58,7 +58,7 @@ namespace Player.Dbix
             var image = Host.BuildAsset(() => new Wiring().Add<LooseBrickImage>(new GameObject("LooseBrickImage", typeof(RectTransform))).gameObject);
             wiring.Add<BagScreenController>("BagScreen", null, ("bagObject", bag), ("stepCamera", stepCamera), ("looseBricksCanvas", canvas),
                 ("looseBricksPanel", panel.GetComponent<RectTransform>()), ("plusSignRectTransform", plus.GetComponent<RectTransform>()), ("looseBrickImagePrefab", image));
-            wiring.Add<MultiBuildAnimationController>("MultiBuildAnimation", canvas.transform);
+            wiring.Add<MultiBuildAnimationController>("MultiBuildAnimation", null);
             canvas.gameObject.SetActive(false);
             return swapper;
         }
@@ -103,7 +103,8 @@ namespace Player.Dbix
 
         /// <summary>
         /// The parts panel's markers (look-alike parts, alignment rulers), the look-alike widget laid out under its
-        /// root panel and closed by tapping its background, and the alignment ruler with its unit selector.
+        /// root panel and closed by tapping its background (the widget is the one the steps' wiring added to the
+        /// canvas), and the alignment ruler with its unit selector.
         /// </summary>
         public static void BuildEopWidgets(Wiring wiring, Transform parent, EopManager eop)
         {

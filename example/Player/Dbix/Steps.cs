@@ -46,6 +46,16 @@ namespace Player.Dbix
             Wiring.Set(Wiring.Get<Button>(controls, "prevStepButton").gameObject.AddComponent<CanvasGroupSOSetter>(),
                 ("canvasGroupSO", Wiring.Asset<CanvasGroupSO>("previousButtonCanvasGroup")));
 
+            // The panel covers the screen with its bottom strip along the lower edge; the model's gestures are read
+            // above the strip.
+            Stretch((RectTransform)panel.transform);
+            var bottom = Wiring.Get<RectTransform>(panel, "bottomPanel");
+            bottom.anchorMin = Vector2.zero;
+            bottom.anchorMax = new Vector2(1f, 0f);
+            bottom.pivot = new Vector2(0.5f, 0f);
+            bottom.sizeDelta = new Vector2(0f, 150f);
+            bottom.anchoredPosition = Vector2.zero;
+
             var slider = Wiring.Get<Slider>(controls, "stepsSlider");
             var handle = (RectTransform)Wiring.Get<Transform>(controls, "handle");
             handle.SetParent(slider.transform, false);
@@ -53,6 +63,15 @@ namespace Player.Dbix
             handle.sizeDelta = new Vector2(40f, 40f);
             handle.gameObject.AddComponent<Image>();
             slider.handleRect = handle;
+        }
+
+        /// <summary>Makes the object cover its parent.</summary>
+        public static void Stretch(RectTransform rect)
+        {
+            rect.anchorMin = Vector2.zero;
+            rect.anchorMax = Vector2.one;
+            rect.sizeDelta = Vector2.zero;
+            rect.anchoredPosition = Vector2.zero;
         }
 
         /// <summary>The parts panel: the previous button it fades in auto mode, and its background, which the step panel fades.</summary>
@@ -68,6 +87,24 @@ namespace Player.Dbix
         {
             var widget = wiring.Add<ConflictingElementsController>("ConflictingElements", parent);
             Wiring.Get<GameObject>(widget, "mainPanel").AddComponent<CanvasGroup>();
+        }
+
+        /// <summary>
+        /// The choose-path screen's scroll content: the object the cards are made under carries the delete-progress
+        /// view, which gathers its children as the cards; the trash can and the other parts it was made with go
+        /// beside it.
+        /// </summary>
+        public static void WireDeleteProgress(ChoosePathUI choosePath)
+        {
+            var content = (RectTransform)Wiring.Get<Component>(choosePath, "scrollViewContentsDeleteProgress").transform;
+            while (content.childCount > 0)
+            {
+                content.GetChild(0).SetParent(choosePath.transform, false);
+            }
+            var scrollRect = choosePath.GetComponentInChildren<ScrollRect>();
+            content.SetParent(scrollRect.transform, false);
+            scrollRect.content = content;
+            Wiring.Set(choosePath, ("contentParentRect", content));
         }
 
         /// <summary>

@@ -36,13 +36,11 @@ namespace LEGO.Core.Configuration
 
         public ApplicationConfiguration applicationConfiguration;
 
-        private readonly INetworkManager networkManager;
         private readonly ResourcesManager resourcesManager;
         private readonly ISettingsStorage storage;
 
         public ConfigurationManager(INetworkManager networkManager, ResourcesManager resourcesManager, ISettingsStorage storage)
         {
-            this.networkManager = networkManager;
             this.resourcesManager = resourcesManager;
             this.storage = storage;
             applicationConfiguration = Parse(storage.HasKey(StorageKey) ? storage.GetString(StorageKey) : null) ??
@@ -107,17 +105,12 @@ namespace LEGO.Core.Configuration
     }
 
     /// <summary>
-    /// Watches a ConfigurationManager and tells whether a configuration has arrived this session.
+    /// A guard on a ConfigurationManager's configuration; no caller asks it anything.
     /// </summary>
     public class ApplicationConfigurationGuard
     {
-        public ConfigurationManager ConfigurationManager { get; }
-        public bool HasFreshConfiguration { get; private set; }
-
         public ApplicationConfigurationGuard(ConfigurationManager configurationManager)
         {
-            ConfigurationManager = configurationManager;
-            configurationManager.ApplicationConfigurationChanged += configuration => HasFreshConfiguration = true;
         }
     }
 }

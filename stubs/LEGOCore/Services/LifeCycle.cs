@@ -1,22 +1,14 @@
-// Stand-in for LEGO.Core.LifeCycle (ILifeCycleService, LifeCycleManager): the SDK's app pause and resume notices, a plain stand-in.
-using System;
+// Stand-in for LEGO.Core.LifeCycle (ILifeCycleService, LifeCycleManager): the SDK's app life-cycle service, a plain stand-in.
 using UnityEngine;
 
 namespace LEGO.Core.LifeCycle
 {
     public interface ILifeCycleService
     {
-        event Action<bool> ApplicationPaused;
     }
 
-    /// <summary>Passes the engine's pause message on to the SDK services.</summary>
+    /// <summary>The SDK's life-cycle component; nothing listens to it.</summary>
     public class LifeCycleManager : MonoBehaviour, ILifeCycleService
     {
-        public event Action<bool> ApplicationPaused;
-
-        private void OnApplicationPause(bool paused)
-        {
-            ApplicationPaused?.Invoke(paused);
-        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for LEGO.Core.Network (INetworkManager, NetworkManager, IHTTPService): the SDK's HTTP front, a plain stand-in that keeps values.
+// Stand-in for LEGO.Core.Network (INetworkManager, NetworkManager, IHTTPService): the SDK's HTTP front, a plain stand-in that sends nothing.
 using LEGO.Core.Authentication;
 
 namespace LEGO.Core.Network
@@ -15,20 +15,17 @@ namespace LEGO.Core.Network
 
     public class HTTPService : IHTTPService
     {
-        public IAuthenticationProvider AuthenticationProvider { get; private set; }
-
-        public void SetAuthentificationProvider(IAuthenticationProvider provider) => AuthenticationProvider = provider;
+        public void SetAuthentificationProvider(IAuthenticationProvider provider)
+        {
+        }
     }
 
     public class NetworkManager : INetworkManager
     {
-        public bool VerboseLogging { get; }
-
         public IHTTPService HTTPService { get; } = new HTTPService();
 
         public NetworkManager(bool verboseLogging)
         {
-            VerboseLogging = verboseLogging;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for LEGO.LEGOID.ISession/Session and LEGO.Core.Authentication (IAuthenticationProvider, AuthenticationProvider): sign-in, a plain stand-in that keeps values.
+// Stand-in for LEGO.LEGOID.ISession/Session and LEGO.Core.Authentication (IAuthenticationProvider, AuthenticationProvider): sign-in, a plain stand-in where nobody signs in.
 using LEGO.Core;
 using LEGO.Core.Configuration;
 using LEGO.Core.IO;
@@ -14,20 +14,9 @@ namespace LEGO.LEGOID
     /// <summary>A session nobody has signed in to.</summary>
     public class Session : ISession
     {
-        public IHTTPService HttpService { get; }
-        public SessionSettings SessionSettings { get; }
-        public ConfigurationManager ConfigurationManager { get; }
-        public LEGOIDSettings LegoIdSettings { get; }
-        public ISettingsStorage Storage { get; }
-
         public Session(IHTTPService httpService, SessionSettings sessionSettings, ConfigurationManager configurationManager,
             LEGOIDSettings legoIdSettings, ISettingsStorage storage)
         {
-            HttpService = httpService;
-            SessionSettings = sessionSettings;
-            ConfigurationManager = configurationManager;
-            LegoIdSettings = legoIdSettings;
-            Storage = storage;
         }
     }
 }
@@ -40,13 +29,8 @@ namespace LEGO.Core.Authentication
 
     public class AuthenticationProvider : IAuthenticationProvider
     {
-        public ISession Session { get; }
-        public ISettingsStorage Storage { get; }
-
         public AuthenticationProvider(ISession session, ISettingsStorage storage)
         {
-            Session = session;
-            Storage = storage;
         }
     }
 }

@@ -22,13 +22,11 @@ namespace LEGO.Tracking
         public readonly List<KeyValuePair<string, Dictionary<string, string>>> Events =
             new List<KeyValuePair<string, Dictionary<string, string>>>();
 
-        public HubInfo HubInfo { get; }
         public bool Enabled { get; }
 
         public TrackingService(INetworkManager networkManager, ConfigurationManager configurationManager,
             IAuthenticationProvider authenticationProvider, ILifeCycleService lifeCycleService, HubInfo hubInfo, bool enabled)
         {
-            HubInfo = hubInfo;
             Enabled = enabled;
         }
 

@@ -1,6 +1,5 @@
 // Stand-in for Paroxe.PdfRenderer.PDFDocument, PDFPage and PDFRenderer: the PDF renderer plug-in's document model, reading documents with PdfPig; pages draw nothing.
 using System;
-using System.IO;
 using UnityEngine;
 using PdfPigDocument = UglyToad.PdfPig.PdfDocument;
 
@@ -12,8 +11,7 @@ namespace Paroxe.PdfRenderer
     /// </summary>
     public class PDFDocument
     {
-        private readonly float[] pageWidths = new float[0];
-        private readonly float[] pageHeights = new float[0];
+        private readonly int pageCount;
 
         public PDFDocument(byte[] buffer, string password)
         {
@@ -23,16 +21,13 @@ namespace Paroxe.PdfRenderer
                            ? PdfPigDocument.Open(buffer)
                            : PdfPigDocument.Open(buffer, new UglyToad.PdfPig.ParsingOptions { Password = password }))
                 {
-                    int count = document.NumberOfPages;
-                    pageWidths = new float[count];
-                    pageHeights = new float[count];
-                    for (int i = 0; i < count; i++)
+                    pageCount = document.NumberOfPages;
+                    // Every page is read, so a document with a broken page is not valid.
+                    for (int i = 0; i < pageCount; i++)
                     {
-                        var page = document.GetPage(i + 1);
-                        pageWidths[i] = (float)page.Width;
-                        pageHeights[i] = (float)page.Height;
+                        document.GetPage(i + 1);
                     }
-                    IsValid = count > 0;
+                    IsValid = pageCount > 0;
                 }
             }
             catch (Exception e)
@@ -43,31 +38,24 @@ namespace Paroxe.PdfRenderer
 
         public bool IsValid { get; }
 
-        public int GetPageCount() => pageWidths.Length;
+        public int GetPageCount() => pageCount;
 
         public PDFPage GetPage(int pageIndex)
         {
-            if (pageIndex < 0 || pageIndex >= pageWidths.Length)
+            if (pageIndex < 0 || pageIndex >= pageCount)
             {
                 throw new ArgumentOutOfRangeException(nameof(pageIndex));
             }
-            return new PDFPage(this, pageIndex, new Vector2(pageWidths[pageIndex], pageHeights[pageIndex]));
+            return new PDFPage();
         }
     }
 
-    /// <summary>One page of a document, with its size in points.</summary>
+    /// <summary>One page of a document.</summary>
     public class PDFPage
     {
-        internal PDFPage(PDFDocument document, int pageIndex, Vector2 size)
+        internal PDFPage()
         {
-            Document = document;
-            PageIndex = pageIndex;
-            Size = size;
         }
-
-        public PDFDocument Document { get; }
-        public int PageIndex { get; }
-        public Vector2 Size { get; }
     }
 
     /// <summary>Renders pages into textures of the asked size; the textures stay blank.</summary>

@@ -17,9 +17,7 @@ namespace Paroxe.PdfRenderer
     {
         public enum PageFittingType
         {
-            ViewerWidth,
-            ViewerHeight,
-            WholePage
+            ViewerWidth
         }
 
         public delegate void DocumentEventHandler(PDFViewer sender, PDFDocument document);

@@ -1,4 +1,4 @@
-// Part of the QR-code scanner asset stand-in: reads the grey levels of a PNG frame for decoding (8-bit grey, grey+alpha, RGB and RGBA, not interlaced).
+// Stand-in for the QR-code scanner asset's frame reading: the grey levels of a PNG frame for decoding (8-bit grey, grey+alpha, RGB and RGBA, not interlaced).
 using System;
 using System.IO;
 using System.IO.Compression;

@@ -96,7 +96,6 @@ namespace RenderHeads.Media.AVProVideo
         private const int Height = 720;
 
         [SerializeField] private FileLocation m_VideoLocation = FileLocation.RelativeToStreamingAssetsFolder;
-        [SerializeField] private string m_VideoPath;
 
         private readonly MediaPlayerEvent _events = new MediaPlayerEvent();
         private UnityWebRequest _probe;
@@ -108,8 +107,6 @@ namespace RenderHeads.Media.AVProVideo
         private bool _playing;
         private bool _finished;
         private double _time;
-        private bool _muted;
-        private float _volume = 1f;
         private ErrorCode _lastError;
 
         public FileLocation VideoLocation
@@ -136,7 +133,6 @@ namespace RenderHeads.Media.AVProVideo
         {
             CloseMedia();
             m_VideoLocation = location;
-            m_VideoPath = path;
             _playWhenReady = autoPlay;
             _opening = true;
             _framesToWait = 1;
@@ -296,12 +292,10 @@ namespace RenderHeads.Media.AVProVideo
 
         void IMediaControl.MuteAudio(bool mute)
         {
-            _muted = mute;
         }
 
         void IMediaControl.SetVolume(float volume)
         {
-            _volume = volume;
         }
 
         double IMediaControl.GetCurrentTime()

@@ -14,28 +14,11 @@ namespace TMPro
     public class TMP_Dropdown : Selectable
     {
         [Serializable]
-        public class OptionData
-        {
-            [SerializeField] private string m_Text;
-
-            public OptionData(string text)
-            {
-                m_Text = text;
-            }
-
-            public string text
-            {
-                get { return m_Text; }
-                set { m_Text = value; }
-            }
-        }
-
-        [Serializable]
         public class DropdownEvent : UnityEvent<int>
         {
         }
 
-        [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
+        [SerializeField] private List<string> m_Options = new List<string>();
         [SerializeField] private int m_Value;
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
 
@@ -57,10 +40,7 @@ namespace TMPro
 
         public void AddOptions(List<string> options)
         {
-            foreach (string option in options)
-            {
-                m_Options.Add(new OptionData(option));
-            }
+            m_Options.AddRange(options);
         }
 
         public void ClearOptions()

@@ -38,8 +38,6 @@ namespace TMPro
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] private SelectionEvent m_OnSelect = new SelectionEvent();
 
-        private bool _focused;
-
         public string text
         {
             get { return m_Text; }
@@ -84,10 +82,9 @@ namespace TMPro
             get { return m_OnSelect; }
         }
 
-        /// <summary>Gives the field the focus, so that typing goes into it.</summary>
+        /// <summary>Gives the field the focus; nothing here depends on which field has it.</summary>
         public void ActivateInputField()
         {
-            _focused = true;
         }
 
         public void OnPointerClick(PointerEventData eventData)

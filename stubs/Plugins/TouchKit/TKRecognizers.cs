@@ -137,22 +137,12 @@ public class TKTapRecognizer : TKAbstractGestureRecognizer
     }
 }
 
-/// <summary>One finger held still; recognized when it has been down for the minimum duration.</summary>
+/// <summary>One finger held still for the minimum duration; no simulated gesture plays one.</summary>
 public class TKLongPressRecognizer : TKAbstractGestureRecognizer
 {
     public float minimumPressDuration = 0.5f;
     public int requiredTouchesCount = 1;
     public event Action<TKLongPressRecognizer> gestureRecognizedEvent;
-
-    internal void Feed(Vector2 position, float seconds)
-    {
-        if (requiredTouchesCount != 1 || seconds < minimumPressDuration)
-        {
-            return;
-        }
-        location = position;
-        gestureRecognizedEvent?.Invoke(this);
-    }
 }
 
 /// <summary>Reports a touch coming down in its frame and the touch leaving, with the point where it left.</summary>

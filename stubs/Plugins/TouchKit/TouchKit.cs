@@ -7,7 +7,6 @@
 //   TouchKit.SimulatePinch(Vector2 center, float scaleChange, int steps = 5)
 //                                                                 two fingers 2 cm apart spreading by scaleChange
 //                                                                 (0.5 = half as far apart again, -0.5 = half as far)
-//   TouchKit.SimulateLongPress(Vector2 position, float seconds = 1.5f)
 // Positions are screen pixels. A recognizer takes part when its boundary frame (none: the whole screen) holds the
 // point where the gesture starts. Any-touch recognizers report the touch entering first and leaving last, the
 // others fire in the order they were added. Distances given to recognizers in centimetres are taken at 160 dpi.
@@ -54,11 +53,6 @@ public class TouchKit : MonoBehaviour
     public static void SimulatePinch(Vector2 center, float scaleChange, int steps = 5)
     {
         Play(center, center, recognizer => (recognizer as TKPinchRecognizer)?.Feed(center, scaleChange, Mathf.Max(steps, 1)));
-    }
-
-    public static void SimulateLongPress(Vector2 position, float seconds = 1.5f)
-    {
-        Play(position, position, recognizer => (recognizer as TKLongPressRecognizer)?.Feed(position, seconds));
     }
 
     private static void Play(Vector2 start, Vector2 end, System.Action<TKAbstractGestureRecognizer> feed)

@@ -371,15 +371,9 @@ namespace UnityEngine
         {
             foreach (KeyValuePair<float, string> e in state.events)
             {
-                int firstCycle = state.loop && !float.IsNegativeInfinity(from) ? (int)Math.Floor(from) : 0;
-                int lastCycle = state.loop ? (int)Math.Floor(to) : 0;
-                for (int cycle = firstCycle; cycle <= lastCycle; cycle++)
+                if (e.Key > from && e.Key <= to)
                 {
-                    float at = e.Key + cycle;
-                    if (at > from && at <= to)
-                    {
-                        SendEvent(e.Value);
-                    }
+                    SendEvent(e.Value);
                 }
             }
         }

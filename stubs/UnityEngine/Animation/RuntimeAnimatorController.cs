@@ -8,11 +8,10 @@
 //   home.length = 0.5f;                            // seconds for normalizedTime 0 -> 1 (default 1)
 //   home.AddEvent(1f, "OnAnimateIn");              // at normalizedTime 1, sends OnAnimateIn to the object's scripts
 //   c.AddTransition(null, "Home", "GoToHome");     // null = from any state
-//   c.AddTransition("Home", "Camera", "GoToCamera", "!Locked", "Count==2", "Speed>0.5");
+//   c.AddTransition("Home", "Camera", "GoToCamera", "!Locked", "Count==2");
 //   c.AddTransition("In", "Idle").exitTime = 1f;   // fires once normalizedTime reaches 1
-//   c.defaultState = "Idle";                       // optional
 //   animator.runtimeAnimatorController = c;
-// Conditions: "P" = trigger set or bool true; "!P" = bool false; "P==n", "P!=n", "P>x", "P<x" for ints and floats.
+// Conditions: "P" = trigger set or bool true; "!P" = bool false; "P==n", "P!=n", "P>n", "P<n" for ints.
 // A transition fires when all its conditions hold (and its exit time is reached, if set); triggers it names are
 // consumed. Any-state transitions are tried first, then the current state's, in the order they were added.
 // A state's behaviours are templates: each Animator runs its own copies.
@@ -25,7 +24,6 @@ namespace UnityEngine
     /// <summary>The type of an animator parameter (values as Unity's).</summary>
     public enum AnimatorControllerParameterType
     {
-        Float = 1,
         Int = 3,
         Bool = 4,
         Trigger = 9
@@ -39,7 +37,6 @@ namespace UnityEngine
         internal readonly List<Parameter> m_Parameters = new List<Parameter>();
         internal readonly List<State> m_States = new List<State>();
         internal readonly List<Transition> m_AnyStateTransitions = new List<Transition>();
-        private string m_DefaultState;
 
         public RuntimeAnimatorController()
         {
@@ -50,12 +47,8 @@ namespace UnityEngine
             this.name = name;
         }
 
-        /// <summary>The state entered first; the first state added unless set.</summary>
-        public string defaultState
-        {
-            get => m_DefaultState ?? (m_States.Count > 0 ? m_States[0].name : null);
-            set => m_DefaultState = value;
-        }
+        /// <summary>The state entered first: the first state added.</summary>
+        public string defaultState => m_States.Count > 0 ? m_States[0].name : null;
 
         public void AddParameter(string name, AnimatorControllerParameterType type, float defaultValue = 0f)
         {
@@ -172,8 +165,6 @@ namespace UnityEngine
 
             /// <summary>A looping state sends its events again on every cycle.</summary>
             public bool loop;
-
-            public string tag = "";
 
             /// <summary>Sends functionName to the animator object's scripts when normalizedTime passes time.</summary>
             public State AddEvent(float time, string functionName)

@@ -32,7 +32,5 @@ namespace UnityEngine
         public static void OpenURL(string url) => Host.OpenedUrls.Add(url);
 
         public static void Quit() => Host.QuitRequested = true;
-
-        internal static void RaiseLowMemory() => lowMemory?.Invoke();
     }
 }

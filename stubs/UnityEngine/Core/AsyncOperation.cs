@@ -28,7 +28,7 @@ namespace UnityEngine
 
         public bool isDone => m_Done || (m_Done = IsDoneCore());
 
-        public bool allowSceneActivation { get; set; } = true;
+        public bool allowSceneActivation { get; } = true;
 
         public event Action<AsyncOperation> completed
         {

@@ -50,8 +50,6 @@ namespace UnityEngine
     {
         static TouchScreenKeyboard s_Current;
 
-        public string text { get; set; }
-
         public bool active
         {
             get => s_Current == this;
@@ -62,16 +60,16 @@ namespace UnityEngine
 
         public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType, bool autocorrection, bool multiline, bool secure, bool alert)
         {
-            s_Current = new TouchScreenKeyboard { text = text };
+            s_Current = new TouchScreenKeyboard();
             return s_Current;
         }
     }
 
     public class QualitySettings : Object
     {
-        internal static int s_Level;
-
-        public static void SetQualityLevel(int index) => s_Level = index;
+        public static void SetQualityLevel(int index)
+        {
+        }
     }
 
     public static class Random
@@ -90,10 +88,7 @@ namespace UnityEngine
     {
         public AndroidJavaObject(string className, params object[] args)
         {
-            this.className = className;
         }
-
-        internal string className { get; }
 
         public void Call(string methodName, params object[] args)
         {

@@ -154,9 +154,6 @@ namespace UnityEngine
             Resources.Register(path, asset);
         }
 
-        /// <summary>Sends OnApplicationPause(paused) to every active behaviour, as the device does on leaving or coming back.</summary>
-        public static void Pause(bool paused) => PlayerLoop.Broadcast("OnApplicationPause", paused);
-
         /// <summary>Whether the user grants the permissions the app asks for (Android.Permission.RequestUserPermission).</summary>
         public static bool GrantPermissionRequests
         {
@@ -164,22 +161,16 @@ namespace UnityEngine
             set => Android.Permission.GrantOnRequest = value;
         }
 
-        /// <summary>Raises Application.lowMemory.</summary>
-        public static void LowMemory() => Application.RaiseLowMemory();
-
         /// <summary>Sets the touches that Input reports from the next frame on (none: no finger down).</summary>
         public static void SetTouches(params Touch[] touches) => Input.SetTouches(touches);
 
-        /// <summary>Presses and releases a key: GetKeyDown and GetKeyUp answer true during the next frame.</summary>
+        /// <summary>Presses and releases a key: GetKeyUp answers true during the next frame.</summary>
         public static void PressKey(KeyCode key) => Input.PressKey(key);
 
         /// <summary>Moves the mouse and sets its left button from the next frame on.</summary>
         public static void SetMouse(Vector2 position, bool down) => Input.SetMouse(position, down);
 
-        /// <summary>Sets the screen size in pixels (and dpi when given); safeArea follows unless set.</summary>
+        /// <summary>Sets the screen size in pixels (and dpi when given); safeArea follows.</summary>
         public static void SetScreen(int width, int height, float dpi = 0f) => Screen.Set(width, height, dpi);
-
-        /// <summary>Sets the area Screen.safeArea answers (null: the whole screen).</summary>
-        public static void SetSafeArea(Rect? area) => Screen.SetSafeArea(area);
     }
 }

@@ -415,17 +415,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void Broadcast(string name, params object[] args)
-        {
-            foreach (Component c in s_Components.ToArray())
-            {
-                if (c is Behaviour b && b.isActiveAndEnabled)
-                {
-                    SendMessage(c, name, args);
-                }
-            }
-        }
-
         // ---- frame ----
 
         internal static void Step(float deltaTime)

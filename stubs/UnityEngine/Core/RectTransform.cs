@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.RectTransform: rectangle layout against the parent's rect and anchors, written for this project's callers.
-using System;
 
 namespace UnityEngine
 {

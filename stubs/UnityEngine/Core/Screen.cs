@@ -12,7 +12,6 @@ namespace UnityEngine
 
     public static class Screen
     {
-        static Rect? s_SafeArea;
 
         static Screen()
         {
@@ -25,7 +24,7 @@ namespace UnityEngine
 
         public static float dpi { get; private set; }
 
-        public static Rect safeArea => s_SafeArea ?? new Rect(0f, 0f, width, height);
+        public static Rect safeArea => new Rect(0f, 0f, width, height);
 
         static ScreenOrientation s_Orientation;
 
@@ -65,12 +64,9 @@ namespace UnityEngine
             }
         }
 
-        internal static void SetSafeArea(Rect? area) => s_SafeArea = area;
-
         internal static void Reset()
         {
             Set(1080, 1920, 420f);
-            s_SafeArea = null;
             s_Orientation = ScreenOrientation.Portrait;
             sleepTimeout = SleepTimeout.SystemSetting;
         }

@@ -11,8 +11,6 @@ namespace UnityEngine
 
         public static float unscaledTime { get; private set; }
 
-        public static float unscaledDeltaTime { get; private set; }
-
         public static float realtimeSinceStartup => unscaledTime;
 
         public static int frameCount { get; private set; }
@@ -26,7 +24,6 @@ namespace UnityEngine
         internal static void Advance(float delta)
         {
             frameCount++;
-            unscaledDeltaTime = delta;
             unscaledTime += delta;
             deltaTime = delta * s_TimeScale;
             time += deltaTime;
@@ -34,7 +31,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            time = deltaTime = unscaledTime = unscaledDeltaTime = 0f;
+            time = deltaTime = unscaledTime = 0f;
             frameCount = 0;
             s_TimeScale = 1f;
         }

@@ -27,10 +27,10 @@ namespace UnityEngine
             m_OutTangent = outTangent;
         }
 
-        public float time { get => m_Time; set => m_Time = value; }
-        public float value { get => m_Value; set => m_Value = value; }
-        public float inTangent { get => m_InTangent; set => m_InTangent = value; }
-        public float outTangent { get => m_OutTangent; set => m_OutTangent = value; }
+        public float time => m_Time;
+        public float value => m_Value;
+        public float inTangent => m_InTangent;
+        public float outTangent => m_OutTangent;
     }
 
     /// <summary>

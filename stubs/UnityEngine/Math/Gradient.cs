@@ -8,13 +8,8 @@ namespace UnityEngine
     [Serializable]
     public struct GradientColorKey
     {
-        public Color color;
-        public float time;
-
         public GradientColorKey(Color col, float time)
         {
-            color = col;
-            this.time = time;
         }
     }
 
@@ -32,16 +27,10 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>A colour ramp: colour and alpha keys kept in time order; new gradients are opaque white.</summary>
+    /// <summary>A colour ramp that keeps its alpha keys in time order (opaque by default); its colours are never read.</summary>
     [Serializable]
     public class Gradient
     {
-        [SerializeField] private GradientColorKey[] m_ColorKeys =
-        {
-            new GradientColorKey(Color.white, 0f),
-            new GradientColorKey(Color.white, 1f)
-        };
-
         [SerializeField] private GradientAlphaKey[] m_AlphaKeys =
         {
             new GradientAlphaKey(1f, 0f),
@@ -56,13 +45,7 @@ namespace UnityEngine
 
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
         {
-            m_ColorKeys = Sorted(colorKeys);
             this.alphaKeys = alphaKeys;
-        }
-
-        private static GradientColorKey[] Sorted(GradientColorKey[] keys)
-        {
-            return (keys ?? new GradientColorKey[0]).OrderBy(k => k.time).ToArray();
         }
 
         private static GradientAlphaKey[] Sorted(GradientAlphaKey[] keys)

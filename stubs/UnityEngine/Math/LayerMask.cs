@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    /// <summary>A bit mask of layers; layer names are Unity's built-in ones plus those the host defines.</summary>
+    /// <summary>A bit mask of layers; layer names are Unity's built-in ones.</summary>
     [Serializable]
     public struct LayerMask
     {
@@ -24,8 +24,6 @@ namespace UnityEngine
                 LayerNames[i] = i < BuiltInLayers.Length ? BuiltInLayers[i] : "";
             }
         }
-
-        public int value { get => m_Mask; set => m_Mask = value; }
 
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
 
@@ -58,14 +56,5 @@ namespace UnityEngine
     {
         World = 0,
         Self = 1
-    }
-
-    public static partial class Host
-    {
-        /// <summary>Names a project layer, as the project's tag manager would (indices 8 to 31).</summary>
-        public static void DefineLayer(int index, string name)
-        {
-            LayerMask.LayerNames[index] = name ?? "";
-        }
     }
 }

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Ray: the engine's half-line with origin and unit direction, written for this project's callers.
-using System;
 using System.Globalization;
 
 namespace UnityEngine
@@ -16,8 +15,8 @@ namespace UnityEngine
             m_Direction = direction.normalized;
         }
 
-        public Vector3 origin { get => m_Origin; set => m_Origin = value; }
-        public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
+        public Vector3 origin => m_Origin;
+        public Vector3 direction => m_Direction;
 
         public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
 

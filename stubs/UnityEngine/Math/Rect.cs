@@ -59,11 +59,6 @@ namespace UnityEngine
         public Vector2 center
         {
             get => new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f);
-            set
-            {
-                m_XMin = value.x - m_Width / 2f;
-                m_YMin = value.y - m_Height / 2f;
-            }
         }
 
         /// <summary>Setting xMin keeps xMax where it is (and so for the other edges).</summary>
@@ -104,21 +99,11 @@ namespace UnityEngine
         public Vector2 min
         {
             get => new Vector2(xMin, yMin);
-            set
-            {
-                xMin = value.x;
-                yMin = value.y;
-            }
         }
 
         public Vector2 max
         {
             get => new Vector2(xMax, yMax);
-            set
-            {
-                xMax = value.x;
-                yMax = value.y;
-            }
         }
 
         /// <summary>True for a point inside; the minimum edges are inside, the maximum edges are not.</summary>
@@ -168,7 +153,7 @@ namespace UnityEngine
         public int left { get => m_Left; set => m_Left = value; }
         public int right { get => m_Right; set => m_Right = value; }
         public int top { get => m_Top; set => m_Top = value; }
-        public int bottom { get => m_Bottom; set => m_Bottom = value; }
+        public int bottom => m_Bottom;
 
         public override string ToString()
         {

@@ -107,8 +107,8 @@ namespace UnityEngine
             m_Y = y;
         }
 
-        public int x { get => m_X; set => m_X = value; }
-        public int y { get => m_Y; set => m_Y = value; }
+        public int x => m_X;
+        public int y => m_Y;
 
         public static bool operator ==(Vector2Int a, Vector2Int b) => a.x == b.x && a.y == b.y;
         public static bool operator !=(Vector2Int a, Vector2Int b) => !(a == b);

@@ -10,11 +10,9 @@ namespace UnityEngine.Networking
     public class DownloadHandler : IDisposable
     {
         internal bool m_IsDone;
-        internal string m_Error;
         private bool? m_ReportsOwnProgress;
 
         public bool isDone { get { return m_IsDone; } }
-        public string error { get { return m_Error; } }
         public byte[] data { get { return GetData(); } }
         public string text { get { return GetText(); } }
 
@@ -190,7 +188,7 @@ namespace UnityEngine.Networking
         internal byte[] m_Data;
 
         public byte[] data { get { return m_Data; } }
-        public string contentType { get; set; }
+        public string contentType { get; }
 
         public virtual void Dispose() { }
     }

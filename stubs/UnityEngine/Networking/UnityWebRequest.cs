@@ -269,7 +269,6 @@ namespace UnityEngine.Networking
             if (downloadHandler != null)
             {
                 downloadHandler.m_IsDone = true;
-                downloadHandler.m_Error = outcome == Result.Success || outcome == Result.ProtocolError ? null : errorText;
             }
         }
 

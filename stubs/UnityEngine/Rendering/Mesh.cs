@@ -330,7 +330,6 @@ namespace UnityEngine
         public Mesh sharedMesh
         {
             get { return _sharedMesh; }
-            set { _sharedMesh = value; }
         }
 
         public bool updateWhenOffscreen { get; set; }
@@ -396,7 +395,6 @@ namespace UnityEngine
         public Sprite sprite
         {
             get { return _sprite; }
-            set { _sprite = value; }
         }
     }
 }

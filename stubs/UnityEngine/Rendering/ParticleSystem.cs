@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.ParticleSystem and its modules: the settings are kept, no particle is simulated or drawn.
+// Stand-in for UnityEngine.ParticleSystem and its modules: the settings read back are kept, no particle is simulated or drawn.
 namespace UnityEngine
 {
     /// <summary>
@@ -10,8 +10,6 @@ namespace UnityEngine
         [SerializeField] private float _duration = 5f;
         [SerializeField] private float _startDelay;
         [SerializeField] private float _startLifetime = 5f;
-        [SerializeField] private float _rateOverTime = 10f;
-        private MinMaxGradient _startColor;
 
         public MainModule main
         {
@@ -20,7 +18,7 @@ namespace UnityEngine
 
         public EmissionModule emission
         {
-            get { return new EmissionModule(this); }
+            get { return new EmissionModule(); }
         }
 
         public struct MainModule
@@ -50,22 +48,15 @@ namespace UnityEngine
 
             public MinMaxGradient startColor
             {
-                set { _system._startColor = value; }
+                set { }
             }
         }
 
         public struct EmissionModule
         {
-            private readonly ParticleSystem _system;
-
-            internal EmissionModule(ParticleSystem system)
-            {
-                _system = system;
-            }
-
             public MinMaxCurve rateOverTime
             {
-                set { _system._rateOverTime = value.constant; }
+                set { }
             }
         }
 
@@ -92,11 +83,8 @@ namespace UnityEngine
         /// </summary>
         public struct MinMaxGradient
         {
-            private readonly Gradient _gradient;
-
             public MinMaxGradient(Gradient gradient)
             {
-                _gradient = gradient;
                 mode = ParticleSystemGradientMode.Gradient;
             }
 
@@ -104,5 +92,5 @@ namespace UnityEngine
         }
     }
 
-    public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2, TwoGradients = 3, RandomColor = 4 }
+    public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, RandomColor = 4 }
 }

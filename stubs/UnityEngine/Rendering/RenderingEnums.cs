@@ -11,33 +11,33 @@ namespace UnityEngine
         PVRTC_RGBA2 = 31, PVRTC_RGBA4 = 33, ETC2_RGBA1 = 46, ETC2_RGBA8 = 47
     }
 
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
+    public enum FilterMode { Point = 0, Bilinear = 1 }
 
     public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
 
-    public enum SpriteMeshType { FullRect = 0, Tight = 1 }
+    public enum SpriteMeshType { FullRect = 0 }
 
     public enum LineTextureMode { Stretch = 0, Tile = 1 }
 
-    public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
+    public enum PrimitiveType { Sphere = 0, Plane = 4 }
 
     public enum MotionVectorGenerationMode { Camera = 0, Object = 1, ForceNoMotion = 2 }
 
-    public enum TransparencySortMode { Default = 0, Perspective = 1, Orthographic = 2, CustomAxis = 3 }
+    public enum TransparencySortMode { Default = 0, Orthographic = 2 }
 }
 
 namespace UnityEngine.Rendering
 {
     [System.Flags]
-    public enum ColorWriteMask { Alpha = 1, Blue = 2, Green = 4, Red = 8, All = 15 }
+    public enum ColorWriteMask { Blue = 2, Green = 4, Red = 8 }
 
-    public enum BlendMode { Zero = 0, One = 1, SrcAlpha = 5, OneMinusSrcAlpha = 10 }
+    public enum BlendMode { Zero = 0, SrcAlpha = 5, OneMinusSrcAlpha = 10 }
 
-    public enum RenderQueue { Background = 1000, Geometry = 2000, AlphaTest = 2450, Transparent = 3000, Overlay = 4000 }
+    public enum RenderQueue { Geometry = 2000, Transparent = 3000 }
 
-    public enum CompareFunction { Disabled = 0, Never = 1, Always = 8 }
+    public enum CompareFunction { Disabled = 0, Always = 8 }
 
-    public enum StencilOp { Keep = 0, Zero = 1, Replace = 2 }
+    public enum StencilOp { Keep = 0 }
 
     public enum LightProbeUsage { Off = 0, BlendProbes = 1 }
 
@@ -45,5 +45,5 @@ namespace UnityEngine.Rendering
 
     public enum ShadowCastingMode { Off = 0, On = 1 }
 
-    public enum GraphicsTier { Tier1 = 0, Tier2 = 1, Tier3 = 2 }
+    public enum GraphicsTier { Tier1 = 0, Tier3 = 2 }
 }

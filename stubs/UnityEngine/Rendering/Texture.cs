@@ -14,13 +14,11 @@ namespace UnityEngine
         public int width
         {
             get { return m_Width; }
-            set { m_Width = value; }
         }
 
         public int height
         {
             get { return m_Height; }
-            set { m_Height = value; }
         }
 
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
@@ -311,13 +309,12 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// A region of a texture with its pivot, in texture pixels.
+    /// A region of a texture, in texture pixels.
     /// </summary>
     public class Sprite : Object
     {
         private Texture2D _texture;
         private Rect _rect;
-        private Vector2 _pivot;
         private float _pixelsPerUnit;
 
         private Sprite()
@@ -355,7 +352,6 @@ namespace UnityEngine
             {
                 _texture = texture,
                 _rect = rect,
-                _pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
                 _pixelsPerUnit = pixelsPerUnit
             };
         }

@@ -6,7 +6,6 @@ namespace UnityEngine
     public enum RenderMode
     {
         ScreenSpaceOverlay = 0,
-        ScreenSpaceCamera = 1,
         WorldSpace = 2
     }
 
@@ -19,8 +18,8 @@ namespace UnityEngine
     {
         [SerializeField] private float m_ScaleFactor = 1f;
 
-        public RenderMode renderMode { get; set; }
-        public Camera worldCamera { get; set; }
+        public RenderMode renderMode { get; }
+        public Camera worldCamera { get; }
         public int sortingOrder { get; set; }
         public bool pixelPerfect { get; set; }
 
@@ -167,7 +166,7 @@ namespace UnityEngine
     /// </summary>
     public sealed class CanvasRenderer : Component
     {
-        public bool cull { get; set; }
+        public bool cull { get; }
     }
 
     /// <summary>

@@ -40,14 +40,12 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+        public enum InputButton { Left = 0 }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-        public int pointerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
         public InputButton button { get; set; }
         public bool dragging { get; set; }
         public bool eligibleForClick { get; set; }
@@ -55,8 +53,6 @@ namespace UnityEngine.EventSystems
         public GameObject pointerPress { get; set; }
         public GameObject rawPointerPress { get; set; }
         public GameObject pointerDrag { get; set; }
-        public RaycastResult pointerCurrentRaycast { get; set; }
-        public RaycastResult pointerPressRaycast { get; set; }
     }
 
     public struct RaycastResult
@@ -64,10 +60,8 @@ namespace UnityEngine.EventSystems
         private GameObject m_GameObject;
 
         public GameObject gameObject { get { return m_GameObject; } set { m_GameObject = value; } }
-        public BaseRaycaster module;
         public int depth;
         public int sortingOrder;
-        public Vector2 screenPosition;
     }
 
     /// <summary>
@@ -210,7 +204,7 @@ namespace UnityEngine.EventSystems
                 if (!found)
                     return false;
             }
-            var eventData = new PointerEventData(this) { pointerId = pointerId, position = position };
+            var eventData = new PointerEventData(this) { position = position };
             var results = new List<RaycastResult>();
             RaycastAll(eventData, results);
             return results.Count > 0;
@@ -234,6 +228,8 @@ namespace UnityEngine.EventSystems
         internal static readonly List<BaseRaycaster> s_Raycasters = new List<BaseRaycaster>();
 
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
+
+        public virtual Camera eventCamera { get { return null; } }
 
         protected override void OnEnable()
         {

@@ -53,10 +53,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual void SetAllDirty() { }
-        public virtual void SetLayoutDirty() { }
-        public virtual void SetVerticesDirty() { }
-        public virtual void SetMaterialDirty() { }
         public virtual void SetNativeSize() { }
 
         /// <summary>
@@ -82,20 +78,17 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
-        public enum FillMethod { Horizontal = 0, Vertical = 1, Radial90 = 2, Radial180 = 3, Radial360 = 4 }
+        public enum Type { Simple = 0, Tiled = 2 }
 
         [SerializeField] private float m_FillAmount = 1f;
 
         public Sprite sprite { get; set; }
         public Sprite overrideSprite { get; set; }
         public Type type { get; set; }
-        public FillMethod fillMethod { get; set; }
         public bool preserveAspect { get; set; }
 
         public float fillAmount
@@ -123,7 +116,7 @@ namespace UnityEngine.UI
     public class RawImage : MaskableGraphic
     {
         public Texture texture { get; set; }
-        public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
+        public Rect uvRect { get; } = new Rect(0f, 0f, 1f, 1f);
 
         public override void SetNativeSize()
         {
@@ -179,10 +172,8 @@ namespace UnityEngine.UI
                 hits.Add(new RaycastResult
                 {
                     gameObject = g.gameObject,
-                    module = this,
                     depth = i,
-                    sortingOrder = canvas.sortingOrder,
-                    screenPosition = eventData.position
+                    sortingOrder = canvas.sortingOrder
                 });
             }
             hits.Reverse();

@@ -32,17 +32,12 @@ namespace UnityEngine
             if (hit == null)
                 return false;
             var position = RectTransformUtility.ScreenCenter(target);
-            var raycast = new RaycastResult { gameObject = hit, screenPosition = position };
             var eventData = new PointerEventData(EventSystem.current)
             {
-                pointerId = 0,
                 button = PointerEventData.InputButton.Left,
                 position = position,
-                pressPosition = position,
                 delta = Vector2.zero,
                 eligibleForClick = true,
-                pointerCurrentRaycast = raycast,
-                pointerPressRaycast = raycast,
                 pointerEnter = hit
             };
             for (var t = hit.transform; t != null; t = t.parent)
@@ -75,7 +70,7 @@ namespace UnityEngine
                 if (hit == null)
                     return false;
                 var position = RectTransformUtility.ScreenCenter(target);
-                eventData = new PointerEventData(EventSystem.current) { pointerId = 0, position = position, pressPosition = position };
+                eventData = new PointerEventData(EventSystem.current) { position = position };
                 ExecuteEvents.ExecuteHierarchy(hit, eventData, ExecuteEvents.pointerUpHandler);
                 return false;
             }

@@ -68,11 +68,7 @@ namespace UnityEngine.UI
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
-        public float spacing { get; set; }
-        public bool childForceExpandWidth { get; set; } = true;
-        public bool childForceExpandHeight { get; set; } = true;
-        public bool childControlWidth { get; set; } = true;
-        public bool childControlHeight { get; set; } = true;
+        public float spacing { get; }
 
         public override void CalculateLayoutInputVertical() { }
         public override void SetLayoutHorizontal() { }
@@ -85,7 +81,7 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
+        public enum Constraint { Flexible = 0, FixedColumnCount = 1 }
 
         [SerializeField] private int m_ConstraintCount = 2;
 
@@ -107,32 +103,20 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class ContentSizeFitter : UIBehaviour
     {
-        public enum FitMode { Unconstrained = 0, MinSize = 1, PreferredSize = 2 }
-
-        public FitMode horizontalFit { get; set; }
-        public FitMode verticalFit { get; set; }
-
-        public virtual void SetLayoutHorizontal() { }
         public virtual void SetLayoutVertical() { }
     }
 
     [RequireComponent(typeof(RectTransform))]
     public class AspectRatioFitter : UIBehaviour
     {
-        public enum AspectMode { None = 0, WidthControlsHeight = 1, HeightControlsWidth = 2, FitInParent = 3, EnvelopeParent = 4 }
-
-        public AspectMode aspectMode { get; set; }
         public float aspectRatio { get; set; } = 1f;
     }
 
     [RequireComponent(typeof(RectTransform))]
     public class LayoutElement : UIBehaviour
     {
-        public bool ignoreLayout { get; set; }
-        public float minWidth { get; set; } = -1f;
+        public bool ignoreLayout { get; }
         public float minHeight { get; set; } = -1f;
-        public float preferredWidth { get; set; } = -1f;
-        public float preferredHeight { get; set; } = -1f;
     }
 
     public static class LayoutRebuilder
@@ -141,8 +125,6 @@ namespace UnityEngine.UI
         /// No automatic layout pass runs in this stand-in; the rects keep the sizes and positions they were given.
         /// </summary>
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
     }
 
     /// <summary>
@@ -152,7 +134,7 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(Canvas))]
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize = 0, ScaleWithScreenSize = 1, ConstantPhysicalSize = 2 }
+        public enum ScaleMode { ConstantPixelSize = 0, ScaleWithScreenSize = 1 }
         public enum ScreenMatchMode { MatchWidthOrHeight = 0, Expand = 1, Shrink = 2 }
 
         [SerializeField] private ScaleMode m_UiScaleMode;
@@ -164,8 +146,6 @@ namespace UnityEngine.UI
         private Canvas m_Canvas;
 
         public ScaleMode uiScaleMode { get { return m_UiScaleMode; } set { m_UiScaleMode = value; Handle(); } }
-        public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = Mathf.Max(0.01f, value); Handle(); } }
-        public ScreenMatchMode screenMatchMode { get { return m_ScreenMatchMode; } set { m_ScreenMatchMode = value; Handle(); } }
 
         public Vector2 referenceResolution
         {

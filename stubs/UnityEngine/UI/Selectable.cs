@@ -36,12 +36,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public Graphic targetGraphic
-        {
-            get { return m_TargetGraphic; }
-            set { m_TargetGraphic = value; }
-        }
-
         protected SelectionState currentSelectionState
         {
             get
@@ -134,7 +128,6 @@ namespace UnityEngine.UI
         public ButtonClickedEvent onClick
         {
             get { return m_OnClick; }
-            set { m_OnClick = value; }
         }
 
         private void Press()
@@ -156,8 +149,6 @@ namespace UnityEngine.UI
     {
         [Serializable]
         public class ToggleEvent : UnityEvent<bool> { }
-
-        public Graphic graphic;
 
         private ToggleGroup m_Group;
 
@@ -243,15 +234,13 @@ namespace UnityEngine.UI
 
         private Vector2 m_Offset;
 
-        public RectTransform fillRect { get { return m_FillRect; } set { m_FillRect = value; UpdateVisuals(); } }
+        public RectTransform fillRect { get { return m_FillRect; } }
         public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; UpdateVisuals(); } }
-        public Direction direction { get { return m_Direction; } set { m_Direction = value; UpdateVisuals(); } }
-        public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+        public SliderEvent onValueChanged { get { return m_OnValueChanged; } }
 
         public float minValue
         {
             get { return m_MinValue; }
-            set { m_MinValue = value; Set(m_Value); UpdateVisuals(); }
         }
 
         public float maxValue
@@ -276,11 +265,6 @@ namespace UnityEngine.UI
         {
             get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value); }
             set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
-        }
-
-        public virtual void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
         }
 
         private bool horizontal { get { return m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft; } }
@@ -402,9 +386,7 @@ namespace UnityEngine.UI
         [SerializeField] private float m_Size = 0.2f;
         [SerializeField] private ScrollEvent m_OnValueChanged = new ScrollEvent();
 
-        public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; UpdateVisuals(); } }
-        public Direction direction { get { return m_Direction; } set { m_Direction = value; UpdateVisuals(); } }
-        public ScrollEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+        public ScrollEvent onValueChanged { get { return m_OnValueChanged; } }
 
         public float value
         {
@@ -416,11 +398,6 @@ namespace UnityEngine.UI
         {
             get { return m_Size; }
             set { m_Size = Mathf.Clamp01(value); UpdateVisuals(); }
-        }
-
-        public virtual void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
         }
 
         private bool horizontal { get { return m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft; } }

@@ -80,15 +80,12 @@ namespace UnityEngine.Audio
     }
 
     /// <summary>
-    /// A stored state of a mixer; the last one transitioned to is the active one.
+    /// A stored state of a mixer; there is no sound to change.
     /// </summary>
     public class AudioMixerSnapshot : Object
     {
-        internal static AudioMixerSnapshot Active { get; private set; }
-
         public void TransitionTo(float timeToReach)
         {
-            Active = this;
         }
     }
 }

@@ -29,7 +29,7 @@ namespace UnityEngine
                 if (collider.IntersectLocal(origin, direction, out distance) && distance < nearest)
                 {
                     nearest = distance;
-                    hitInfo = new RaycastHit(collider, ray.GetPoint(distance), distance);
+                    hitInfo = new RaycastHit(collider, ray.GetPoint(distance));
                 }
             }
             return hitInfo.collider != null;
@@ -37,22 +37,19 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// The nearest collider a ray met, where, and how far along the ray.
+    /// The nearest collider a ray met, and where.
     /// </summary>
     public struct RaycastHit
     {
-        internal RaycastHit(Collider collider, Vector3 point, float distance)
+        internal RaycastHit(Collider collider, Vector3 point)
         {
             this.collider = collider;
             this.point = point;
-            this.distance = distance;
         }
 
         public Collider collider { get; }
 
         public Vector3 point { get; }
-
-        public float distance { get; }
     }
 
     /// <summary>
@@ -204,7 +201,7 @@ namespace UnityEngine
         }
     }
 
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+    public enum ForceMode { Force = 0, Impulse = 1 }
 
     /// <summary>
     /// Base of the 2D colliders: world bounds from the local shape and the transform.

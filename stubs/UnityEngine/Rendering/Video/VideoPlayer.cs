@@ -1,11 +1,11 @@
 // Stand-in for UnityEngine.Video (VideoPlayer, VideoClip and their enums): a video device that prepares, plays and reaches its end in loop time, and decodes nothing.
 namespace UnityEngine.Video
 {
-    public enum VideoSource { VideoClip = 0, Url = 1 }
+    public enum VideoSource { VideoClip = 0 }
 
-    public enum VideoRenderMode { CameraFarPlane = 0, CameraNearPlane = 1, RenderTexture = 2, MaterialOverride = 3, APIOnly = 4 }
+    public enum VideoRenderMode { CameraFarPlane = 0, RenderTexture = 2, MaterialOverride = 3 }
 
-    public enum VideoAudioOutputMode { None = 0, AudioSource = 1, Direct = 2, APIOnly = 3 }
+    public enum VideoAudioOutputMode { None = 0, AudioSource = 1, Direct = 2 }
 
     /// <summary>
     /// A video asset. Whoever creates it (a scene or resource builder) sets its length and size;
@@ -13,13 +13,13 @@ namespace UnityEngine.Video
     /// </summary>
     public class VideoClip : Object
     {
-        public double length { get; set; } = 1.0;
+        public double length { get; } = 1.0;
 
-        public uint width { get; set; } = 1280;
+        public uint width { get; } = 1280;
 
-        public uint height { get; set; } = 720;
+        public uint height { get; } = 720;
 
-        public double frameRate { get; set; } = 30.0;
+        public double frameRate { get; } = 30.0;
     }
 
     /// <summary>

@@ -1,0 +1,135 @@
+using System;
+using System.IO;
+using System.Linq;
+using LEGO.DBIX;
+using LEGO.DBIX.AlignmentElements;
+using LEGO.DBIX.ConflictingElements;
+using LEGO.DBIX.UI;
+using LEGO.DBIX.UI.EOP;
+using Player;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The parts of a path: its bag, the parts panel of each step, the list of every part, look-alike parts and alignment rulers.</summary>
+    [Collection("Engine")]
+    public class PlayerPartsTests
+    {
+        private const string BagHint = "\"Tap the bag to open it\"";
+
+        private static EopManager Eop => DbixApplication.Instance.DbixUI.EopManager;
+
+        /// <summary>Starts the app on its data folder (registering the set by its code on a first start) and opens the set's paths.</summary>
+        private static App OpenPaths(string data, bool first = true)
+        {
+            // The player's message manager lives as long as the process; a new start of the app finds it empty.
+            DbixMessageManager.Instance.UnregisterAll();
+            var app = new App();
+            app.Start(data);
+            if (first)
+            {
+                app.Execute("tap AcceptButton");
+                Assert.True(Host.RunUntil(() => app.State == "Welcome", 10f));
+                app.Execute("tap CameraButton");
+                app.Execute("qr " + Path.Combine("Data", "dbix", "ferry_qr.png"));
+                Assert.True(Host.RunUntil(() => app.State == "Confirmation", 10f));
+                app.Execute("wait 1");
+                app.Execute("tap BackButton");
+            }
+            Assert.True(Host.RunUntil(() => app.Shows("HomeButton"), 10f));
+            app.Execute("tap HomeButton");
+            Assert.True(Host.RunUntil(() => app.Shows("CategoryButton(Clone)"), 10f));
+            app.Execute("tap CategoryButton(Clone)");
+            Assert.True(Host.RunUntil(() => app.Shows("BuildButton"), 10f));
+            app.Execute("tap BuildButton");
+            Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectsOfType<PathElement>().Any(p => p.SubmodelPath?.PathName == "Deck" && p.isActiveAndEnabled), 20f));
+            app.Execute("wait 1");
+            return app;
+        }
+
+        /// <summary>Opens the Deck path (the first card), whose first step brings bag 1, and opens the bag.</summary>
+        private static App OpenDeck(string data = null)
+        {
+            App app = OpenPaths(data ?? Path.Combine(Path.GetTempPath(), "dbix-" + Guid.NewGuid().ToString("N")));
+            app.Execute("tap PathElement(Clone)#1/button");
+            Assert.True(Host.RunUntil(() => app.Execute("screen").Contains(BagHint), 20f));
+            app.Execute("wait 1");
+            app.Execute("tap");
+            Assert.True(Host.RunUntil(() => Eop.State == EopManager.EopState.FULLSCREEN, 10f));
+            app.Execute("wait 1");
+            return app;
+        }
+
+        [Fact]
+        public void BagIsShownBeforeItsFirstStepAndTheOpenedBagAndTheCollapsedPartsPanelAreKeptAfterARestart()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "dbix-" + Guid.NewGuid().ToString("N"));
+            App app = OpenDeck(data);
+            string screen = app.Execute("screen");
+            Assert.DoesNotContain(BagHint, screen);
+            Assert.Contains("\"x2\"", screen);
+            Assert.Contains("\"x1\"", screen);
+            app.Execute("tap eopButton");
+            Assert.True(Host.RunUntil(() => Eop.State == EopManager.EopState.SMALL, 5f));
+            app.Execute("tap EopCollapseButton");
+            Assert.True(Host.RunUntil(() => !Eop.EopCollapseController.ShowEop, 5f));
+            app.Stop();
+
+            app = OpenPaths(data, false);
+            app.Execute("tap PathElement(Clone)#1/button");
+            Assert.True(Host.RunUntil(() => app.Execute("screen").Contains("[stepsSlider] 1 of 3"), 20f));
+            app.Execute("wait 2");
+            Assert.DoesNotContain(BagHint, app.Execute("screen"));
+            Assert.True(DbixApplication.Instance.BiProgressTracker.IsBagOpened(1));
+            Assert.False(Eop.EopCollapseController.ShowEop);
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+        }
+
+        [Fact]
+        public void ElementListShowsEveryPartOfTheSetWithItsCountAndBackReturnsToThePaths()
+        {
+            App app = OpenPaths(Path.Combine(Path.GetTempPath(), "dbix-" + Guid.NewGuid().ToString("N")));
+            app.Execute("tap elementsButton");
+            Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectsOfType<ElementInfo>().Length == 6, 20f));
+            var counts = UnityEngine.Object.FindObjectsOfType<ElementInfo>()
+                .Select(info => info.transform.Find("Count").GetComponent<TMPro.TextMeshPro>().text).OrderBy(c => c).ToList();
+            Assert.Equal(new[] { "1x", "1x", "1x", "1x", "1x", "4x" }, counts);
+
+            app.Execute("tap ElementListBackButton");
+            Assert.True(Host.RunUntil(() => app.Shows("elementsButton") && !UnityEngine.Object.FindObjectsOfType<ElementInfo>().Any(), 10f));
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+        }
+
+        [Fact]
+        public void LookAlikePartsAndAlignmentRulerOpenFromTheFullscreenPanelAndCloseBackToIt()
+        {
+            App app = OpenDeck();
+            app.Execute("tap ConflictButton");
+            Assert.True(Host.RunUntil(() => app.Shows("widgetBackground") && app.Execute("screen").Contains("\"2x\""), 10f));
+            app.Execute("wait 3");
+            app.Execute("tap widgetBackground");
+            Assert.True(Host.RunUntil(() => !ConflictingElementsController.Instance.Visible, 10f));
+
+            app.Execute("tap AlignmentIndicator(Clone)");
+            Assert.True(Host.RunUntil(() => app.Shows("unitSelector"), 10f));
+            app.Execute("tap unitSelector");
+            Assert.Equal(AlignmentLayoutElement.MetricUnits.Inches, AlignmentElementsController.Instance.CurrentMetricUnits);
+            app.Execute("tap eopButton");
+            Assert.True(Host.RunUntil(() => Eop.State == EopManager.EopState.SMALL && !app.Shows("unitSelector"), 10f));
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+        }
+
+        [Fact]
+        public void LookAlikesComeFromTheDefaultConfigurationWhateverTheSet()
+        {
+            var model = JsonUtility.FromJson<ConflictingElementsModel>(File.ReadAllText(Path.Combine("Data", "dbix", "conflicting_elements.json")));
+
+            Assert.Equal(new[] { "3001", "3010" }, model.GetConflictingBricks("30101", "3020").Select(b => b.Id));
+            Assert.Null(model.GetConflictingBricks("30101", "3004"));
+        }
+    }
+}
