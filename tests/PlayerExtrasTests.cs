@@ -111,6 +111,30 @@ namespace Tests
             app.Stop();
         }
 
+        [Fact]
+        public void AStepWithTwoVariantsOffersTheOtherOneAndSwapsTheModelToIt()
+        {
+            App app = OpenBoat();
+            OpenPath(app, "Mast");
+            for (int i = 0; i < 10 && !app.Shows("showSwapButton"); i++)
+            {
+                app.Execute("tap nextStepButton");
+                Host.RunFor(2f);
+            }
+            string screen = app.Execute("screen");
+            Assert.Contains("[stepsSlider] 3 of 4", screen);
+            Assert.DoesNotContain("[doSwapButton]", screen);
+            app.Execute("tap showSwapButton");
+            app.Execute("tap doSwapButton");
+            Assert.Equal(1, DbixApplication.Instance.Player.GetCurrentView());
+            app.Execute("tap closeButton");
+            app.Execute("tap prevStepButton");
+            Assert.True(Host.RunUntil(() => !app.Shows("showSwapButton"), 5f));
+            Assert.Equal(0, DbixApplication.Instance.Player.GetCurrentView());
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+        }
+
         /// <summary>Types the answer to the gate's question, or a wrong one of as many digits, and waits for the gate to close.</summary>
         private static void Answer(App app, bool right)
         {

@@ -23,8 +23,6 @@ namespace Tests
         /// <summary>Starts the app on its data folder (registering the set by its code on a first start) and opens the set's paths.</summary>
         private static App OpenPaths(string data, bool first = true)
         {
-            // The player's message manager lives as long as the process; a new start of the app finds it empty.
-            DbixMessageManager.Instance.UnregisterAll();
             var app = new App();
             app.Start(data);
             if (first)
@@ -48,17 +46,26 @@ namespace Tests
             return app;
         }
 
-        /// <summary>Opens the Deck path (the first card), whose first step brings bag 1, and opens the bag.</summary>
+        /// <summary>Opens the Deck path (the first card), whose first step brings bag 1 and a loose part, shows the loose part's snapshot and opens the bag.</summary>
         private static App OpenDeck(string data = null)
         {
             App app = OpenPaths(data ?? Path.Combine(Path.GetTempPath(), "dbix-" + Guid.NewGuid().ToString("N")));
             app.Execute("tap PathElement(Clone)#1/button");
             Assert.True(Host.RunUntil(() => app.Execute("screen").Contains(BagHint), 20f));
-            app.Execute("wait 1");
-            app.Execute("tap");
+            OpenBag(app);
             Assert.True(Host.RunUntil(() => Eop.State == EopManager.EopState.FULLSCREEN, 10f));
             app.Execute("wait 1");
             return app;
+        }
+
+        /// <summary>Taps the bag shown: the first tap brings the loose part's snapshot beside it, the second opens the bag.</summary>
+        private static void OpenBag(App app)
+        {
+            app.Execute("wait 1");
+            app.Execute("tap");
+            Assert.True(Host.RunUntil(() => app.Execute("screen").Contains("\"1x\""), 10f));
+            Assert.IsType<RenderTexture>(UnityEngine.Object.FindObjectOfType<LooseBrickImage>().GetComponentInChildren<UnityEngine.UI.RawImage>().texture);
+            app.Execute("tap");
         }
 
         [Fact]
@@ -80,9 +87,11 @@ namespace Tests
             app.Execute("tap PathElement(Clone)#1/button");
             Assert.True(Host.RunUntil(() => app.Execute("screen").Contains("[stepsSlider] 1 of 3"), 20f));
             app.Execute("wait 2");
-            Assert.DoesNotContain(BagHint, app.Execute("screen"));
+            // A path with loose parts shows its bag again on its first step, even once opened; the panel comes back collapsed.
+            Assert.Contains(BagHint, app.Execute("screen"));
             Assert.True(DbixApplication.Instance.BiProgressTracker.IsBagOpened(1));
-            Assert.False(Eop.EopCollapseController.ShowEop);
+            OpenBag(app);
+            Assert.True(Host.RunUntil(() => !app.Execute("screen").Contains(BagHint) && !Eop.EopCollapseController.ShowEop, 10f));
             Assert.Empty(Host.Exceptions);
             app.Stop();
         }

@@ -4,6 +4,7 @@ using System.Linq;
 using LEGO.DBIX;
 using LEGO.DBIX.UI;
 using LEGO.ModelSDK;
+using LEGO.ModelSDK.Model;
 using Player;
 using UnityEngine;
 using Xunit;
@@ -95,6 +96,32 @@ namespace Tests
             app.Execute("drag " + PathCard("Mast").name + "/checkMark 0 -1500");
             Assert.False(Saved("Mast").started);
             Assert.Equal(0, Saved("Mast").SavedStep);
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+        }
+
+        [Fact]
+        public void TheFlagStepPeelsItsStickerAndTheBackKeyLeavesAfterTheSubBuildTransition()
+        {
+            App app = OpenSet();
+            app.Execute("tap BuildButton");
+            Assert.True(Host.RunUntil(() => PathCard("Mast") != null, 20f));
+            app.Execute("tap " + PathCard("Mast").name + "/button");
+            StepShown(app, "1 of 4");
+            app.Execute("wait 1");
+            app.Execute("tap nextStepButton");
+            StickerAnimationController sticker() => UnityEngine.Object.FindObjectOfType<StickerAnimationController>();
+            Assert.True(Host.RunUntil(() => sticker() != null && sticker().IsAnimated(), 5f));
+            Assert.True(Host.RunUntil(() => !sticker().IsAnimated(), 5f));
+            var draft = (StickerDraft)sticker().GetComponentInParent<SceneBrick>().Draft;
+            Assert.Equal(90f, DbixApplication.Instance.GetStickerDiecutOrientationDelta(draft.GetStickerSheetId(), draft.StickerNumber));
+
+            app.Execute("tap alwaysShowEOPButton");
+            app.Execute("tap nextStepButton");
+            StepShown(app, "2 of 4");
+            app.Execute("wait 3");
+            app.Execute("back");
+            Assert.True(Host.RunUntil(() => PathCard("Mast") != null && PathCard("Mast").isActiveAndEnabled, 10f), app.Execute("screen"));
             Assert.Empty(Host.Exceptions);
             app.Stop();
         }

@@ -5,7 +5,7 @@ namespace Player
 {
     /// <summary>
     /// Runs the app: <c>dotnet run --project example/Player [-- --data folder] [--commands file] [--platform ios]</c>.
-    /// Reads one command a line from the file or stdin and prints what the app shows (see COMMANDS.md).
+    /// Reads one command a line from the file or stdin and prints what the app shows (see the README).
     /// </summary>
     public static class Program
     {

@@ -289,6 +289,7 @@ namespace ContentServer
         /// The building-instruction service on the assets host, from dbix/ laid out as the player's StreamingAssets:
         /// /api/v1/buildinginstructions?ProductNumber= (the SKU recipe), /api/v1/stickersrotations,
         /// /api/v1/assetbundles/manifest, /api/v1/bricks/{id}?Revision=&amp;Platform= (a zipped brick bundle),
+        /// /api/v1/stickersheets/{id}?Revision=&amp;Platform= (a zipped sticker sheet),
         /// /api/v1/difficultsteps?ProductNumber=&amp;ModelId=&amp;Revision= (a model's difficult steps),
         /// /api/v1/conflictingelements and /api/v1/alignmentelements (the look-alike and measured parts) and
         /// /dbix/{path} (the LXFML and images a recipe names). Null when the path is none of these or the file is missing.
@@ -307,6 +308,8 @@ namespace ContentServer
                 : path == "/api/v1/difficultsteps" ? Path.Combine("DifficultStepsData", model + "_" + revision + ".json")
                 : segments.Length == 4 && path.StartsWith("/api/v1/bricks/", StringComparison.Ordinal)
                     ? Path.Combine("AssetBundles", "BrickGeometryAsset", (platform ?? "android").ToLowerInvariant(), segments[3] + "_" + revision)
+                : segments.Length == 4 && path.StartsWith("/api/v1/stickersheets/", StringComparison.Ordinal)
+                    ? Path.Combine("AssetBundles", "StickerSheetAsset", (platform ?? "android").ToLowerInvariant(), segments[3] + "_" + revision)
                 : segments[0] == "dbix" ? Path.Combine(segments.Skip(1).ToArray()) : null;
             if (file == null || segments.Any(s => s == ".." || s.Contains('\\')) || (sku != null && sku != Path.GetFileName(sku))
                 || (model + "_" + revision) != Path.GetFileName(model + "_" + revision))

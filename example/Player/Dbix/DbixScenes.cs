@@ -35,7 +35,7 @@ namespace Player.Dbix
             return settings;
         }
 
-        /// <summary>The brick colours of the sets served (white, tan, red) and a base material for each surface shader.</summary>
+        /// <summary>The brick colours of the sets served (white, tan, red), a base material for each surface shader and one for stickers.</summary>
         private static void RegisterMaterials()
         {
             var colours = new[] { ("1", Color.white), ("5", new Color(0.87f, 0.78f, 0.61f)), ("21", Color.red) };
@@ -48,6 +48,7 @@ namespace Player.Dbix
                 Host.RegisterResource("PhysicalMaterials/" + shader, new Material(Shader.Find("Standard")) { name = shader });
                 Host.RegisterResource("PhysicalMaterials/Standard/" + shader + "Std", new Material(Shader.Find("Standard")) { name = shader + "Std" });
             }
+            Host.RegisterResource(LEGO.ModelSDK.Model.MaterialFactory.SPEC_MATS + "Decoration", new Material(Shader.Find("Standard")) { name = "Decoration" });
         }
 
         /// <summary>The player's root object: the application, its loading screen and the assets it shares with the scenes.</summary>
@@ -150,12 +151,7 @@ namespace Player.Dbix
 
             var eop = wiring.Add<EopManager>(go, ("eopCanvas", eopCanvas.GetComponent<Canvas>()), ("eopCollapseButton", collapse), ("eopZoomButton", zoom));
             Wiring.Set(go.GetComponent<EopUIElementFactory>(), ("parent", eopCanvas.transform),
-                ("counterText2DPrefab", Host.BuildAsset(() =>
-                {
-                    var counter = new Wiring().Add<EopCounterText>("BrickCounter", null);
-                    new GameObject("Count", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI)).transform.SetParent(counter.transform, false);
-                    return counter.gameObject;
-                })),
+                ("counterText2DPrefab", Host.BuildAsset(() => new Wiring().Add<EopCounterText>("BrickCounter", null).gameObject)),
                 ("stickerNumberPrefab", Host.BuildAsset(() => new Wiring().Add<EopStickerNumber>("StickerNumber", null).gameObject)));
             Wiring.Set(go.GetComponent<EopCreator>(), ("eopBrickPrefab", Host.BuildAsset(() => new Wiring().Add<EopBrick>("EopBrick", null))));
             Wiring.Set(go.GetComponent<EopCamera>(), ("uiCanvas", eopCanvas.GetComponent<Canvas>()),
@@ -200,6 +196,7 @@ namespace Player.Dbix
             Wiring.Get<Slider>(Wiring.Get<Component>(panel, "playerUIController"), "stepsSlider").wholeNumbers = true;
             wiring.Add<Button>("ExitButton", Wiring.Get<GameObject>(panel, "fakeTopRightPanel").transform).gameObject.AddComponent<Image>();
             Extras.WireSettings(panel);
+            Extras.WireVariants(panel);
             Steps.WireStepPanel(panel);
             Parts.WireBagHint(panel);
             Editing.Build(wiring, panel);

@@ -34,12 +34,7 @@ namespace Player.Dbix
         private static GameObject BuildStepsVideo()
         {
             var player = new Wiring().Add<VideoPlayerAVProSteps>(new GameObject("StepsVideoPlayer", typeof(RectTransform)));
-            VideoScreen(Wiring.Get<GameObject>(player, "videoScreen"));
-            Wiring.Get<GameObject>(player, "videoBorder").AddComponent<Image>().gameObject.AddComponent<ImageWithRoundedCorners>();
-            Wiring.Get<GameObject>(player, "loadingContainer").AddComponent<Image>().gameObject.AddComponent<AspectRatioFitter>();
-            Wiring.Get<GameObject>(player, "fullscreenButton").AddComponent<Image>();
-            Wiring.Get<GameObject>(player, "videoProgressBar").AddComponent<Slider>();
-            Wiring.Get<GameObject>(player, "videoContainer").SetActive(false);
+            VideoWindow(player);
             foreach (string button in new[] { "closeButton", "muteButton" })
             {
                 var go = new GameObject(button, typeof(RectTransform), typeof(Image), typeof(Button));
@@ -53,12 +48,7 @@ namespace Player.Dbix
         private static GameObject BuildPathVideo()
         {
             var player = new Wiring().Add<VideoPlayerAVProBRITERO>(new GameObject("PathVideoPlayer", typeof(RectTransform)));
-            VideoScreen(Wiring.Get<GameObject>(player, "videoScreen"));
-            Wiring.Get<GameObject>(player, "videoBorder").AddComponent<Image>().gameObject.AddComponent<ImageWithRoundedCorners>();
-            Wiring.Get<GameObject>(player, "loadingContainer").AddComponent<Image>().gameObject.AddComponent<AspectRatioFitter>();
-            Wiring.Get<GameObject>(player, "fullscreenButton").AddComponent<Image>();
-            Wiring.Get<GameObject>(player, "videoProgressBar").AddComponent<Slider>();
-            Wiring.Get<GameObject>(player, "videoContainer").SetActive(false);
+            VideoWindow(player);
             Wiring.Get<GameObject>(player, "closeButton").AddComponent<Button>().onClick.AddListener(player.OnVideoCloseEvent);
             Wiring.Get<GameObject>(player, "muteButton").AddComponent<Button>().onClick.AddListener(player.OnVideoMuteEvent);
             Wiring.Get<GameObject>(player, "muteButton").AddComponent<Image>();
@@ -74,6 +64,17 @@ namespace Player.Dbix
             VideoScreen(Wiring.Get<GameObject>(player, "videoScreen"));
             Wiring.Get<GameObject>(player, "muteButton").AddComponent<Image>();
             return player.gameObject;
+        }
+
+        /// <summary>A video window's parts: its screen, rounded border, cover, buttons' images and progress bar, hidden until a video loads.</summary>
+        private static void VideoWindow(Component player)
+        {
+            VideoScreen(Wiring.Get<GameObject>(player, "videoScreen"));
+            Wiring.Get<GameObject>(player, "videoBorder").AddComponent<Image>().gameObject.AddComponent<ImageWithRoundedCorners>();
+            Wiring.Get<GameObject>(player, "loadingContainer").AddComponent<Image>().gameObject.AddComponent<AspectRatioFitter>();
+            Wiring.Get<GameObject>(player, "fullscreenButton").AddComponent<Image>();
+            Wiring.Get<GameObject>(player, "videoProgressBar").AddComponent<Slider>();
+            Wiring.Get<GameObject>(player, "videoContainer").SetActive(false);
         }
 
         /// <summary>The surface a video is drawn on, kept at the video's aspect.</summary>
@@ -107,6 +108,24 @@ namespace Player.Dbix
             Wiring.Get<GameObject>(panel, "infoPanel").AddComponent<CanvasGroup>().ignoreParentGroups = true;
             DbixScenes.Link(more, "stepPaneSettingsButtonLink");
             DbixScenes.Link(Wiring.Get<Button>(panel, "exitBiButton").gameObject, "stepPanelExitButtonLink");
+        }
+
+        /// <summary>
+        /// The step variants' panel: the small button showing the other variant and the button opening the swap panel,
+        /// which holds both variants' pictures, the swap button and its close button.
+        /// </summary>
+        public static void WireVariants(StepPanelUI panel)
+        {
+            var variants = Wiring.Get<ChooseCustomize>(panel, "customization");
+            Transform buttons = Wiring.Get<GameObject>(variants, "buttonPanel").transform;
+            Transform swap = Wiring.Get<GameObject>(variants, "swapPanel").transform;
+            Wiring.Get<Button>(variants, "showSwapButton").transform.SetParent(buttons, false);
+            Wiring.Get<Button>(variants, "smallDoSwapButton").transform.SetParent(buttons, false);
+            Wiring.Get<RawImage>(variants, "imageButton").transform.SetParent(Wiring.Get<Button>(variants, "smallDoSwapButton").transform, false);
+            foreach (string part in new[] { "image1", "image2", "doSwapButton", "closeButton" })
+            {
+                Wiring.Get<Component>(variants, part).transform.SetParent(swap, false);
+            }
         }
 
         /// <summary>
@@ -181,8 +200,7 @@ namespace Player.Dbix
                 })
             };
 
-            var uiCamera = renderingCamera.UICamera;
-            wiring.Add<Canvas>("UICanvas", uiCamera.transform);
+            wiring.Add<Canvas>("UICanvas", renderingCamera.UICamera.transform);
         }
 
         private static GameObject UiObject(string name, params System.Type[] components)

@@ -158,16 +158,18 @@ namespace Player.Dbix
             {
                 c.AddParameter(flag, AnimatorControllerParameterType.Bool);
             }
-            c.AddState("Default", State<DefaultEopState>());
+            // The resting states free the input on entering (which also frees the back key) and lock it all on leaving,
+            // so the moves between them play with the input locked.
+            c.AddState("Default", State<DefaultEopState>(), State<EopLockUnlockInputStateConditions>());
             c.AddState("Enlarging", State<EopEnlargingState>()).length = 0.5f;
-            c.AddState("FullEop");
+            c.AddState("FullEop", State<EopLockUnlockInputStateConditions>());
             c.AddState("Shrinking", State<EopShrinkState>()).length = 0.5f;
             c.AddState("NewStep", State<EopNewStepState>()).length = 0.3f;
             c.AddState("Collapsing", State<EopCollapseState>()).length = 0.3f;
-            c.AddState("CollapsedEop");
+            c.AddState("CollapsedEop", State<EopLockUnlockInputStateConditions>());
             c.AddState("Restoring", State<EopRestoreState>()).length = 0.3f;
             c.AddState("Hiding", State<EopHideState>()).length = 0.4f;
-            c.AddState("HiddenUI");
+            c.AddState("HiddenUI", State<EopLockUnlockInputStateConditions>());
             c.AddState("Unhiding", State<EopUnhideState>()).length = 0.4f;
             c.AddState("HideInstant", State<EopHideInstantState>());
             c.AddState("UnhideInstant", State<EopUnhideInstantState>());

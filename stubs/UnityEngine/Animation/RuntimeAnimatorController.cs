@@ -163,9 +163,6 @@ namespace UnityEngine
 
             public float speed = 1f;
 
-            /// <summary>A looping state sends its events again on every cycle.</summary>
-            public bool loop;
-
             /// <summary>Sends functionName to the animator object's scripts when normalizedTime passes time.</summary>
             public State AddEvent(float time, string functionName)
             {

@@ -47,7 +47,7 @@ namespace UnityEngine
         /// <summary>When true, Debug.Log and LogWarning print nothing (errors still print).</summary>
         public static bool QuietLog { get; set; }
 
-        /// <summary>Clears every object, scene, coroutine, registered asset, PlayerPrefs cache, input and time.</summary>
+        /// <summary>Destroys every object (OnDisable, OnDestroy, as when the process ends), then clears every scene, coroutine, registered asset, PlayerPrefs cache, input and time.</summary>
         public static void Reset()
         {
             PlayerLoop.Reset();

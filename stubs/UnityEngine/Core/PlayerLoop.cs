@@ -32,6 +32,13 @@ namespace UnityEngine
         {
             foreach (GameObject go in s_GameObjects.ToArray())
             {
+                if (go.m_Transform.m_Parent == null)
+                {
+                    DestroyNow(go);
+                }
+            }
+            foreach (GameObject go in s_GameObjects.ToArray())
+            {
                 go.m_Destroyed = true;
                 foreach (Component c in go.m_Components)
                 {

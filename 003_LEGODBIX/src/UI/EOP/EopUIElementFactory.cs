@@ -55,7 +55,7 @@ namespace LEGO.DBIX.UI.EOP
                 case Type.BrickCounter:
                     gameObject = Instantiate(counterText2DPrefab, parent);
                     viewportPoint = brickGroup.Brick.Bounds.min;
-                    gameObject.GetComponentInChildren<TextMeshProUGUI>().text = $"x{brickGroup.Brick.Count}";
+                    gameObject.GetComponentInChildren<TextMeshProUGUI>(true).text = $"x{brickGroup.Brick.Count}";
                     break;
                 case Type.ConflictIndicator:
                     gameObject = Instantiate(conflictButtonPrefab, parent);
