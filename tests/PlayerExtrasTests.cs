@@ -135,6 +135,33 @@ namespace Tests
             app.Stop();
         }
 
+        [Fact]
+        public void ARightVsWrongStepShowsBothSnapshotsAndKeepsTheStepButtonsLockedUntilItsPanelHasFadedIn()
+        {
+            App app = OpenBoat();
+            OpenPath(app, "Deck");
+            // The Deck's first step brings its bag: tapped once for the loose part, again to open it.
+            app.Execute("wait 1");
+            app.Execute("tap");
+            Assert.True(Host.RunUntil(() => app.Execute("screen").Contains("\"1x\""), 10f));
+            app.Execute("tap");
+            Assert.True(Host.RunUntil(() => DbixApplication.Instance.DbixUI.EopManager.State == LEGO.DBIX.UI.EOP.EopManager.EopState.FULLSCREEN, 10f));
+            app.Execute("tap eopButton");
+            for (int i = 0; i < 5 && !app.Shows("imageWrong"); i++)
+            {
+                app.Execute("tap nextStepButton");
+                Host.RunUntil(() => app.Shows("imageWrong"), 1f);
+            }
+            Assert.Contains("<imageRight 1920x544>", app.Execute("screen"));
+            Assert.DoesNotContain("[exitBiButton]", app.Execute("screen"));
+            Assert.True(InputManager.Instance.LockedZone.HasFlag(InputManager.Zone.PREVNEXT));
+            Assert.True(Host.RunUntil(() => !InputManager.Instance.LockedZone.HasFlag(InputManager.Zone.PREVNEXT), 5f));
+            app.Execute("tap prevStepButton");
+            Assert.True(Host.RunUntil(() => !app.Shows("imageWrong") && app.Shows("exitBiButton"), 5f));
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+        }
+
         /// <summary>Types the answer to the gate's question, or a wrong one of as many digits, and waits for the gate to close.</summary>
         private static void Answer(App app, bool right)
         {

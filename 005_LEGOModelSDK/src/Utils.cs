@@ -9,7 +9,7 @@ using UnityEngine;
 namespace LEGO.ModelSDK
 {
     /// <summary>
-    /// Small shared helpers: URLs and strings, colour and geometry maths, screen measures and
+    /// Small shared functions: URLs and strings, colour and geometry maths, screen measures and
     /// coroutine waits.
     /// </summary>
     public static class Utils

@@ -343,6 +343,9 @@ namespace Player
             var image = go.GetComponent<Image>();
             if (image != null && image.enabled && image.sprite != null)
                 return "<" + go.name + " " + Mathf.RoundToInt(image.rectTransform.rect.width) + "x" + Mathf.RoundToInt(image.rectTransform.rect.height) + ">";
+            var picture = go.GetComponent<RawImage>();
+            if (picture != null && picture.enabled && picture.texture != null)
+                return "<" + go.name + " " + picture.texture.width + "x" + picture.texture.height + ">";
             return null;
         }
 

@@ -115,6 +115,7 @@ namespace Player.Dbix
             light.transform.SetParent(camera.transform, false);
             wiring.Add<DbixRenderingCamera>(camera, ("defaultLight", light.GetComponent<Light>()));
             wiring.Add<StepCamera>(camera, ("brickSwapper", Parts.BuildBag(wiring, camera.GetComponent<Camera>())));
+            Extras.WireAlignmentBackground(camera.GetComponent<StepCamera>());
             wiring.Add<InputManager>("InputManager", null);
             wiring.Add<OnDemandRenderingController>("OnDemandRenderingController", null);
             var listCamera = wiring.Add<ElementListRenderingCamera>("ElementListCamera", null);
@@ -197,6 +198,7 @@ namespace Player.Dbix
             wiring.Add<Button>("ExitButton", Wiring.Get<GameObject>(panel, "fakeTopRightPanel").transform).gameObject.AddComponent<Image>();
             Extras.WireSettings(panel);
             Extras.WireVariants(panel);
+            Extras.WireRightVsWrong(panel);
             Steps.WireStepPanel(panel);
             Parts.WireBagHint(panel);
             Editing.Build(wiring, panel);

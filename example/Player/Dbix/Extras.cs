@@ -128,6 +128,34 @@ namespace Player.Dbix
             }
         }
 
+        /// <summary>The alignment backdrop sits in front of the step camera's far plane, hidden until a step validates alignment.</summary>
+        public static void WireAlignmentBackground(StepCamera stepCamera)
+        {
+            AlignmentBackground background = stepCamera.alignmentBackground;
+            UnityEngine.Object.DestroyImmediate(Wiring.Get<Camera>(background, "stepCamera").gameObject);
+            Wiring.Set(background, ("stepCamera", stepCamera.GetComponent<Camera>()));
+            background.gameObject.SetActive(false);
+        }
+
+        /// <summary>
+        /// The right-versus-wrong panel fades in once the bricks have faded out ("visible"); the end of its fade
+        /// unlocks the previous and next buttons.
+        /// </summary>
+        public static void WireRightVsWrong(StepPanelUI panel)
+        {
+            var rightVsWrong = Wiring.Get<RightVsWrong>(panel, "rightVsWrong");
+            var fade = new RuntimeAnimatorController("RightVsWrong");
+            fade.AddParameter("visible", AnimatorControllerParameterType.Bool);
+            fade.AddState("Hidden");
+            fade.AddState("Shown").AddEvent(1f, "PanelFadeAnimationDone").length = 0.5f;
+            fade.AddTransition("Hidden", "Shown", "visible");
+            fade.AddTransition("Shown", "Hidden", "!visible");
+            var animator = rightVsWrong.gameObject.AddComponent<Animator>();
+            animator.runtimeAnimatorController = fade;
+            Wiring.Set(rightVsWrong, ("animator", animator));
+            rightVsWrong.gameObject.SetActive(false);
+        }
+
         /// <summary>
         /// The survey panel of the choose-path screen: the video area, the "get a parent" page and the parents' page,
         /// which is the parental gate itself; hidden until a survey card is tapped.

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Mathf: the engine's float math helpers, written for this project's callers.
+// Stand-in for UnityEngine.Mathf: the engine's float math functions, written for this project's callers.
 using System;
 
 namespace UnityEngine
