@@ -17,20 +17,7 @@ namespace Tests
         /// <summary>The app started on a fresh phone, with the boat set registered and its choose-path screen open.</summary>
         private static App OpenBoat()
         {
-            var app = new App();
-            app.Start(Path.Combine(Path.GetTempPath(), "dbix-" + Guid.NewGuid().ToString("N")));
-            app.Execute("tap AcceptButton");
-            Assert.True(Host.RunUntil(() => app.State == "Welcome", 10f));
-            app.Execute("tap CameraButton");
-            app.Execute("wait 1");
-            app.Execute("qr " + Path.Combine("Data", "dbix", "ferry_qr.png"));
-            Assert.True(Host.RunUntil(() => app.State == "Confirmation", 10f));
-            app.Execute("wait 1");
-            app.Execute("tap BackButton");
-            app.Execute("tap HomeButton");
-            Assert.True(Host.RunUntil(() => app.Shows("CategoryButton(Clone)"), 10f));
-            app.Execute("tap CategoryButton(Clone)");
-            Assert.True(Host.RunUntil(() => app.Shows("BuildButton"), 10f));
+            App app = Phone.OpenBoatPage();
             app.Execute("tap BuildButton");
             Assert.True(Host.RunUntil(() => PathCard("Hull") != null, 20f));
             return app;

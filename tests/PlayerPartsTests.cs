@@ -29,17 +29,9 @@ namespace Tests
             {
                 app.Execute("tap AcceptButton");
                 Assert.True(Host.RunUntil(() => app.State == "Welcome", 10f));
-                app.Execute("tap CameraButton");
-                app.Execute("qr " + Path.Combine("Data", "dbix", "ferry_qr.png"));
-                Assert.True(Host.RunUntil(() => app.State == "Confirmation", 10f));
-                app.Execute("wait 1");
-                app.Execute("tap BackButton");
+                Phone.RegisterBoat(app);
             }
-            Assert.True(Host.RunUntil(() => app.Shows("HomeButton"), 10f));
-            app.Execute("tap HomeButton");
-            Assert.True(Host.RunUntil(() => app.Shows("CategoryButton(Clone)"), 10f));
-            app.Execute("tap CategoryButton(Clone)");
-            Assert.True(Host.RunUntil(() => app.Shows("BuildButton"), 10f));
+            Phone.OpenFromMySets(app);
             app.Execute("tap BuildButton");
             Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectsOfType<PathElement>().Any(p => p.SubmodelPath?.PathName == "Deck" && p.isActiveAndEnabled), 20f));
             app.Execute("wait 1");

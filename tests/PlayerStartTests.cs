@@ -20,15 +20,6 @@ namespace Tests
     [Collection("Engine")]
     public class PlayerStartTests
     {
-        private static App StartApp()
-        {
-            var app = new App();
-            app.Start(Path.Combine(Path.GetTempPath(), "dbix-" + Guid.NewGuid().ToString("N")));
-            app.Execute("tap AcceptButton");
-            Assert.True(Host.RunUntil(() => app.State == "Welcome", 10f));
-            return app;
-        }
-
         private static PathElement PathCard(string name) =>
             UnityEngine.Object.FindObjectsOfType<PathElement>().FirstOrDefault(p => p.SubmodelPath?.PathName == name);
 
@@ -38,7 +29,7 @@ namespace Tests
         [Fact]
         public void BuildShowsThePathsAndAPathPlaysFromStepOneThenBackLeadsToTheApp()
         {
-            App app = StartApp();
+            App app = Phone.StartAccepted();
             app.Execute("tap CameraButton");
             app.Execute("qr " + Path.Combine("Data", "dbix", "ferry_qr.png"));
             Assert.True(Host.RunUntil(() => app.State == "Confirmation", 10f));
@@ -68,7 +59,7 @@ namespace Tests
         [Fact]
         public void DeepLinkBuildOpensThePathAndExitingReturnsItsProgress()
         {
-            App app = StartApp();
+            App app = Phone.StartAccepted();
             string link = JsonUtility.ToJson(new PayloadVO { action = "build", returnURLScheme = "partner://", sku = "30101", model = "Boat", path = "Mast" });
             app.Execute("wait 2");
             app.Execute("deeplink buildapp://" + Convert.ToBase64String(Encoding.UTF8.GetBytes(link)));
@@ -89,7 +80,7 @@ namespace Tests
         [Fact]
         public void ASetWhoseInstructionsTheServerLacksEndsInTheErrorPopUpWhoseOkLeadsBack()
         {
-            App app = StartApp();
+            App app = Phone.StartAccepted();
             app.Execute("tap CatalogButton");
             Assert.True(Host.RunUntil(() => app.Shows("SearchField"), 10f));
             app.Execute("type SearchField 40201");

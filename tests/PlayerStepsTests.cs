@@ -26,29 +26,11 @@ namespace Tests
         private static PathProgress Saved(string path) =>
             PlayerPrefsSerializer.Load<SkuProgress>(SavedKey).submodelsProgressList[0].pathsProgressList.Find(p => p.pathName == path);
 
-        /// <summary>Registers the set by its code and opens its paths from My Sets.</summary>
-        private static App OpenSet()
-        {
-            var app = new App();
-            app.Start(Path.Combine(Path.GetTempPath(), "dbix-" + Guid.NewGuid().ToString("N")));
-            app.Execute("tap AcceptButton");
-            Assert.True(Host.RunUntil(() => app.State == "Welcome", 10f));
-            app.Execute("tap CameraButton");
-            app.Execute("qr " + Path.Combine("Data", "dbix", "ferry_qr.png"));
-            Assert.True(Host.RunUntil(() => app.State == "Confirmation", 10f));
-            app.Execute("wait 1");
-            app.Execute("tap BackButton");
-            app.Execute("tap HomeButton");
-            Assert.True(Host.RunUntil(() => app.Shows("CategoryButton(Clone)"), 10f));
-            app.Execute("tap CategoryButton(Clone)");
-            Assert.True(Host.RunUntil(() => app.Shows("BuildButton"), 10f));
-            return app;
-        }
 
         [Fact]
         public void StepsAreSavedAndBuildingAgainContinuesWhereThePathWasLeft()
         {
-            App app = OpenSet();
+            App app = Phone.OpenBoatPage();
             app.Execute("tap BuildButton");
             Assert.True(Host.RunUntil(() => PathCard("Mast") != null, 20f));
             var transitions = new Transitions();
@@ -103,7 +85,7 @@ namespace Tests
         [Fact]
         public void TheFlagStepPeelsItsStickerAndTheBackKeyLeavesAfterTheSubBuildTransition()
         {
-            App app = OpenSet();
+            App app = Phone.OpenBoatPage();
             app.Execute("tap BuildButton");
             Assert.True(Host.RunUntil(() => PathCard("Mast") != null, 20f));
             app.Execute("tap " + PathCard("Mast").name + "/button");
@@ -129,7 +111,7 @@ namespace Tests
         [Fact]
         public void DeleteAllClearsEveryPathOnceAllAreComplete()
         {
-            App app = OpenSet();
+            App app = Phone.OpenBoatPage();
             string path(string name, int step) => "{\"pathName\":\"" + name + "\",\"savedStep\":" + step + ",\"completed\":true,\"started\":true}";
             PlayerPrefs.SetString(SavedKey, "{\"skuId\":\"30101\",\"submodelsProgressList\":[{\"submodelName\":\"Boat\",\"pathsProgressList\":[" +
                 path("Deck", 1) + "," + path("Hull", 1) + "," + path("Mast", 3) + "]}]}");
