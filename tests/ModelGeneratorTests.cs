@@ -1,10 +1,5 @@
 using System;
 using System.IO;
-using System.IO.Compression;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
 using LEGO.ModelSDK;
 using LEGO.ModelSDK.Assets;
 using LEGO.ModelSDK.Model;
@@ -14,25 +9,19 @@ using Xunit;
 [Collection("Engine")]
 public class ModelGeneratorTests : IDisposable
 {
-    private static readonly string DataFolder = Path.Combine(AppContext.BaseDirectory, "Data", "modelgen");
+    private readonly ContentServer.Server _server = new ContentServer.Server(ContentServer.Server.DefaultDataFolder);
 
-    private readonly HttpListener _server = new HttpListener();
-    private readonly string _baseUrl;
-
+    /// <summary>The host's part, as example/ModelGenerator does it: the shipped resources, the content server, the prefab.</summary>
     public ModelGeneratorTests()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        _baseUrl = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}";
-        probe.Stop();
-        _server.Prefixes.Add(_baseUrl + "/");
         _server.Start();
-        Task.Run(Serve);
-
         Host.Reset();
         var temp = Path.Combine(Path.GetTempPath(), "modelgen-tests");
-        Host.SetFolders(temp, temp, temp, Path.Combine(DataFolder, "Resources"));
-        Host.MapHost("assets.example", _baseUrl);
+        Host.SetFolders(temp, temp, temp, Path.Combine(AppContext.BaseDirectory, "Resources"));
+        foreach (var host in ContentServer.Server.HostPrefixes)
+        {
+            Host.MapHost(host.Key, _server.BaseUrl + host.Value);
+        }
         Host.RegisterResource("ModelSDK/LEGOModelGenerator", Host.BuildAsset(() =>
         {
             var prefab = new GameObject("LEGOModelGenerator");
@@ -43,65 +32,14 @@ public class ModelGeneratorTests : IDisposable
         Host.RegisterResource("LEGOMaterials/1", new Material(Shader.Find("Standard")));
     }
 
-    public void Dispose() => _server.Close();
+    public void Dispose() => _server.Dispose();
 
-    /// <summary>
-    /// Files of the data folder by path; /bricks/{id} is a bundle holding the brick's geometry as the asset "{id}".
-    /// </summary>
-    private async Task Serve()
-    {
-        while (_server.IsListening)
-        {
-            HttpListenerContext context;
-            try
-            {
-                context = await _server.GetContextAsync();
-            }
-            catch (Exception)
-            {
-                return;
-            }
-            var path = context.Request.Url.AbsolutePath;
-            var file = Path.Combine(DataFolder, path.TrimStart('/'));
-            byte[] body = null;
-            if (path.StartsWith("/bricks/"))
-            {
-                body = BrickBundle(path.Substring("/bricks/".Length));
-            }
-            else if (File.Exists(file))
-            {
-                body = File.ReadAllBytes(file);
-            }
-            context.Response.StatusCode = body == null ? 404 : 200;
-            await context.Response.OutputStream.WriteAsync(body ?? Array.Empty<byte>());
-            context.Response.Close();
-        }
-    }
-
-    private static byte[] BrickBundle(string id)
-    {
-        var memory = new MemoryStream();
-        using (var zip = new ZipArchive(memory, ZipArchiveMode.Create, true))
-        using (var writer = new StreamWriter(zip.CreateEntry(id + ".prefab.json").Open()))
-        {
-            writer.Write("{\"name\": \"" + id + "\", \"children\": [{\"name\": \"Shell\", " +
-                "\"mesh\": {\"vertices\": [0,0,0, 1,0,0, 0,1,0], \"triangles\": [0,1,2]}}]}");
-        }
-        return memory.ToArray();
-    }
-
-    private static ModelGeneratorService StartService()
+    private static (GameObject model, ModelErrorLoadCode error) Build(ModelGeneratorService.ModelOrder order)
     {
         bool? initialized = null;
         var service = ModelGeneratorService.CreateInstance(new ModelGeneratorConfiguration(), success => initialized = success);
         Assert.True(Host.RunUntil(() => initialized != null, 10f));
         Assert.True(initialized);
-        return service;
-    }
-
-    private static (GameObject model, ModelErrorLoadCode error) Build(ModelGeneratorService.ModelOrder order)
-    {
-        var service = StartService();
         (GameObject, ModelErrorLoadCode)? result = null;
         order.FinishedModelCallback = (model, error) => result = (model, error);
         service.PlaceModelOrder(order);
@@ -111,24 +49,19 @@ public class ModelGeneratorTests : IDisposable
     }
 
     [Fact]
-    public void ModelFromLxfmlTextHasOneSceneBrickPerBrick()
+    public void ModelFromLxfmlUrlHasOneSceneBrickPerBrickInItsPlace()
     {
-        var (model, error) = Build(new ModelGeneratorService.ModelOrder { Lxfml = File.ReadAllText(Path.Combine(DataFolder, "model.lxfml")) });
+        var (model, error) = Build(new ModelGeneratorService.ModelOrder
+        {
+            Url = "https://assets.example/dbix/Skus/30101/30101_Boat.lxfml", Method = LoadMethod.WEB
+        });
 
         Assert.Equal(ModelErrorLoadCode.None, error);
-        Assert.Equal("Tower", model.name);
+        Assert.Equal("Boat", model.name);
         var bricks = model.GetComponentsInChildren<SceneBrick>();
-        Assert.Equal(new[] { "3001", "3001", "3003" }, Array.ConvertAll(bricks, b => b.Id));
-        Assert.Equal(1.92f, bricks[2].transform.position.y, 3);
-    }
-
-    [Fact]
-    public void ModelFromLxfmlUrlHasOneSceneBrickPerBrick()
-    {
-        var (model, error) = Build(new ModelGeneratorService.ModelOrder { Url = "https://assets.example/model.lxfml", Method = LoadMethod.WEB });
-
-        Assert.Equal(ModelErrorLoadCode.None, error);
-        Assert.Equal(3, model.GetComponentsInChildren<SceneBrick>().Length);
+        Assert.Equal(new[] { "3001", "3001", "3003", "3004", "3004", "3001", "3001", "3010", "3020" }, Array.ConvertAll(bricks, b => b.Id));
+        Assert.Equal(-2f, bricks[8].transform.position.x, 3);
+        Assert.Equal(2.88f, bricks[8].transform.position.y, 3);
     }
 
     [Fact]
@@ -143,7 +76,7 @@ public class ModelGeneratorTests : IDisposable
     [Fact]
     public void MissingLxfmlUrlIsReportedAsAMissingRecipe()
     {
-        var (model, error) = Build(new ModelGeneratorService.ModelOrder { Url = "https://assets.example/none.lxfml", Method = LoadMethod.WEB });
+        var (model, error) = Build(new ModelGeneratorService.ModelOrder { Url = "https://assets.example/dbix/none.lxfml", Method = LoadMethod.WEB });
 
         Assert.Equal(ModelErrorLoadCode.MissingModelRecipe, error);
         Assert.Null(model);

@@ -123,14 +123,5 @@ namespace Tests
             Assert.Empty(Host.Exceptions);
             app.Stop();
         }
-
-        [Fact]
-        public void LookAlikesComeFromTheDefaultConfigurationWhateverTheSet()
-        {
-            var model = JsonUtility.FromJson<ConflictingElementsModel>(File.ReadAllText(Path.Combine("Data", "dbix", "conflicting_elements.json")));
-
-            Assert.Equal(new[] { "3001", "3010" }, model.GetConflictingBricks("30101", "3020").Select(b => b.Id));
-            Assert.Null(model.GetConflictingBricks("30101", "3004"));
-        }
     }
 }

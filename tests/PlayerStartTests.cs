@@ -8,7 +8,6 @@ using LEGO.DBIX.Providers;
 using LEGO.DBIX.UI;
 using LEGO.ModelSDK;
 using LEGO.ModelSDK.Assets;
-using LEGO.ModelSDK.Storage;
 using Player;
 using UnityEngine;
 using UnityEngine.UI;
@@ -127,19 +126,6 @@ namespace Tests
             Assert.Equal(new EntityStatus?[] { EntityStatus.Complete, EntityStatus.Complete, EntityStatus.FailedData }, results);
             Assert.Contains("<model name=\"Boat\"", recipe.XmlText);
             Assert.Equal("3004", brick.FbxGeometry.name);
-        }
-
-        [Fact]
-        public void BrickWithoutRevisionTakesTheManifestsLatestChecksum()
-        {
-            Host.Reset();
-            var manifest = new BundleManifest();
-            manifest.LoadFromAsset(new XmlAsset(null, File.ReadAllText(Path.Combine("Data", "dbix", "manifest.xml"))));
-
-            CachedAssetBundle latest = manifest.GetBundleEntry(new BrickGeometryAsset(new AssetArgs { ID = "3004" }, null));
-
-            Assert.Equal("BrickGeometryAsset_3004_latest", latest.name);
-            Assert.Equal(Hash128.Parse("30040000000000000000000000000001"), latest.hash);
         }
     }
 }

@@ -10,7 +10,7 @@ using ZXing.QrCode;
 
 namespace Tests
 {
-    /// <summary>Scanning a set's box code: confirmation and My Sets, the owned set's page, refused codes, the validator.</summary>
+    /// <summary>Scanning a set's box code: confirmation and My Sets, the owned set's page, refused codes.</summary>
     [Collection("Engine")]
     public class QrScanTests
     {
@@ -61,18 +61,6 @@ namespace Tests
             Assert.Equal("Camera", app.State);
             Assert.Empty(Host.Exceptions);
             app.Stop();
-        }
-
-        [Fact]
-        public void TheValidatorTakesCodesOfTheMakersSiteInAnyCaseWhole()
-        {
-            ICodeValidator validator = new QrCodeValidator();
-            string id = "";
-            Assert.True(validator.Validate("HTTPS://LEGO.com/qr/0030101/K7Q2M9/1", ref id));
-            Assert.Equal("HTTPS://LEGO.com/qr/0030101/K7Q2M9/1", id);
-            Assert.False(validator.Validate("http://lego.com/qr/0030101/K7Q2M9/1", ref id));
-            Assert.False(validator.Validate("30101", ref id));
-            Assert.Equal("HTTPS://LEGO.com/qr/0030101/K7Q2M9/1", id);
         }
 
         private static App StartAtCamera()

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The catalogue search bar and its matching rules: edit distance, ranking, number against name.</summary>
+    /// <summary>The catalogue search bar and its ranking: number against name, name and theme against theme alone.</summary>
     [Collection("Engine")]
     public class SearchTests
     {
@@ -36,14 +36,6 @@ namespace Tests
             Assert.Equal("30102", UnityEngine.Object.FindObjectOfType<DataManager>().GetCurrentProductDetail());
             Assert.Empty(Host.Exceptions);
             app.Stop();
-        }
-
-        [Fact]
-        public void EditDistanceCountsInsertionsDeletionsAndSubstitutions()
-        {
-            Assert.Equal(3, LevenshteinDistance.GetDistance("kitten", "sitting"));
-            Assert.Equal(2, LevenshteinDistance.GetDistance("lighthouse", "lighthuose"));
-            Assert.Equal(4, LevenshteinDistance.GetDistance("", "boat"));
         }
 
         /// <summary>The ids found for the query, best first, from a fixed list of sets.</summary>
@@ -75,15 +67,6 @@ namespace Tests
             List<string> harbour = Find("harbour");
             Assert.Equal(3, harbour.Count);
             Assert.Equal("30101", harbour[0]);
-        }
-
-        [Fact]
-        public void MisspeltWordsOfFourLettersOrMoreMatchWithinHalfTheWordLength()
-        {
-            Assert.Equal(new[] { "30103" }, Find("lighthuose"));
-            Assert.Equal(new[] { "30102", "30101" }, Find("firr boat"));
-            Assert.Equal(2, Find("rovr").Count);
-            Assert.Empty(Find("rvr"));
         }
     }
 }

@@ -33,7 +33,8 @@ namespace ContentServer
     /// dev.config.example                     "/dev"  the same, for the development backend
     /// assets.example                         ""      GET /images/{file}, /pdf/{file} (signed: X-Amz-Date and
     ///                                                X-Amz-Expires, 403 once expired); the building-instruction
-    ///                                                service ("dbixservice", under /api/v1; see DbixFile)
+    ///                                                service ("dbixservice", under /api/v1, and at the root for the
+    ///                                                model SDK, whose endpoints add no version; see DbixFile)
     /// image-resizer.example                  ""      GET /resize?width=&amp;imageUrl= (the image, unscaled)
     /// connectivity-check.example             ""      GET /
     /// </code>
@@ -282,7 +283,8 @@ namespace ContentServer
             {
                 return SignedFile(segments[0], segments[1], query);
             }
-            return DbixFile(path, segments, query) ?? NotFound();
+            return DbixFile(path, segments, query)
+                   ?? DbixFile("/api/v1" + path, new[] { "api", "v1" }.Concat(segments).ToArray(), query) ?? NotFound();
         }
 
         /// <summary>
