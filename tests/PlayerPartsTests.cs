@@ -64,15 +64,20 @@ namespace Tests
         public void BagIsShownBeforeItsFirstStepAndTheOpenedBagAndTheCollapsedPartsPanelAreKeptAfterARestart()
         {
             string data = Path.Combine(Path.GetTempPath(), "dbix-" + Guid.NewGuid().ToString("N"));
-            App app = OpenDeck(data);
+            App app = OpenPaths(data);
+            app.Execute("tap PathElement(Clone)#1/button");
+            Assert.True(Host.RunUntil(() => app.Execute("screen").Contains(BagHint), 20f));
+            // With the panel no longer shown full screen at each step, it stays small beside its collapse button.
+            app.Execute("tap alwaysShowEOPButton");
+            OpenBag(app);
+            Assert.True(Host.RunUntil(() => Eop.State == EopManager.EopState.SMALL && app.Execute("screen").Contains("\"x2\""), 10f));
+            app.Execute("wait 1");
             string screen = app.Execute("screen");
             Assert.DoesNotContain(BagHint, screen);
-            Assert.Contains("\"x2\"", screen);
             Assert.Contains("\"x1\"", screen);
-            app.Execute("tap eopButton");
-            Assert.True(Host.RunUntil(() => Eop.State == EopManager.EopState.SMALL, 5f));
             app.Execute("tap EopCollapseButton");
-            Assert.True(Host.RunUntil(() => !Eop.EopCollapseController.ShowEop, 5f));
+            Assert.True(Host.RunUntil(() => !Eop.EopCollapseController.ShowEop && !app.Execute("screen").Contains("\"x2\""), 5f));
+            Assert.Contains("[EopCollapseButton]", app.Execute("screen"));
             app.Stop();
 
             app = OpenPaths(data, false);
@@ -84,19 +89,24 @@ namespace Tests
             Assert.True(DbixApplication.Instance.BiProgressTracker.IsBagOpened(1));
             OpenBag(app);
             Assert.True(Host.RunUntil(() => !app.Execute("screen").Contains(BagHint) && !Eop.EopCollapseController.ShowEop, 10f));
+            app.Execute("wait 2");
+            Assert.DoesNotContain("\"x2\"", app.Execute("screen"));
             Assert.Empty(Host.Exceptions);
             app.Stop();
         }
 
         [Fact]
-        public void ElementListShowsEveryPartOfTheSetWithItsCountAndBackReturnsToThePaths()
+        public void ElementListShowsEveryPartOfTheSetWithItsCountAndPartNumberAndBackReturnsToThePaths()
         {
             App app = OpenPaths(Path.Combine(Path.GetTempPath(), "dbix-" + Guid.NewGuid().ToString("N")));
             app.Execute("tap elementsButton");
             Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectsOfType<ElementInfo>().Length == 6, 20f));
-            var counts = UnityEngine.Object.FindObjectsOfType<ElementInfo>()
-                .Select(info => info.transform.Find("Count").GetComponent<TMPro.TextMeshPro>().text).OrderBy(c => c).ToList();
-            Assert.Equal(new[] { "1x", "1x", "1x", "1x", "1x", "4x" }, counts);
+            app.Execute("wait 1");
+            // Each part's count is shown with its part number under it.
+            var lines = app.Execute("screen").Split('\n').Select(line => line.Trim()).ToList();
+            var parts = Enumerable.Range(0, lines.Count - 1).Where(i => lines[i].EndsWith("x\"", StringComparison.Ordinal))
+                .Select(i => lines[i] + " " + lines[i + 1]).OrderBy(part => part, StringComparer.Ordinal);
+            Assert.Equal(new[] { "\"1x\" \"300301\"", "\"1x\" \"300401\"", "\"1x\" \"300405\"", "\"1x\" \"301001\"", "\"1x\" \"302021\"", "\"4x\" \"300121\"" }, parts);
 
             app.Execute("tap ElementListBackButton");
             Assert.True(Host.RunUntil(() => app.Shows("elementsButton") && !UnityEngine.Object.FindObjectsOfType<ElementInfo>().Any(), 10f));
@@ -114,10 +124,19 @@ namespace Tests
             app.Execute("tap widgetBackground");
             Assert.True(Host.RunUntil(() => !ConflictingElementsController.Instance.Visible, 10f));
 
+            // The 4-stud brick measures 3.2 cm: its picture over a ruler marked 0 to 3, then 1.3 inches over one marked 0 to 1.
             app.Execute("tap AlignmentIndicator(Clone)");
-            Assert.True(Host.RunUntil(() => app.Shows("unitSelector"), 10f));
+            Assert.True(Host.RunUntil(() => app.Execute("screen").Contains("\"3.2 cm\""), 10f));
+            app.Execute("wait 3");
+            string screen = app.Execute("screen");
+            Assert.Contains("<brickImage ", screen);
+            Assert.All(new[] { "\"0\"", "\"1\"", "\"2\"", "\"3\"" }, mark => Assert.Contains(mark, screen));
             app.Execute("tap unitSelector");
-            Assert.Equal(AlignmentLayoutElement.MetricUnits.Inches, AlignmentElementsController.Instance.CurrentMetricUnits);
+            screen = app.Execute("screen");
+            Assert.Contains("\"1.3 inches\"", screen);
+            Assert.Contains("\"1\"", screen);
+            Assert.DoesNotContain("\"2\"", screen);
+            Assert.DoesNotContain("\"3.2 cm\"", screen);
             app.Execute("tap eopButton");
             Assert.True(Host.RunUntil(() => Eop.State == EopManager.EopState.SMALL && !app.Shows("unitSelector"), 10f));
             Assert.Empty(Host.Exceptions);

@@ -265,6 +265,8 @@ namespace Player
         {
             var text = new StringBuilder();
             text.AppendLine("state: " + (State ?? "-"));
+            foreach (TextMeshPro label in ListLabels())
+                text.AppendLine(Item(label.gameObject));
             var depth = new Dictionary<Transform, int>();
             foreach (Transform root in Roots())
             {
@@ -282,6 +284,21 @@ namespace Player
                 });
             }
             return text.ToString();
+        }
+
+        /// <summary>
+        /// The labels the element list's camera draws in the world beside its parts while the list is open (under the
+        /// canvases), left to right and top down.
+        /// </summary>
+        private static IEnumerable<TextMeshPro> ListLabels()
+        {
+            Camera camera = UnityEngine.Object.FindObjectOfType<LEGO.DBIX.ElementListRenderingCamera>()?.LocalCamera;
+            if (camera == null)
+                return Enumerable.Empty<TextMeshPro>();
+            return UnityEngine.Object.FindObjectsOfType<TextMeshPro>()
+                .Select(label => (label, at: camera.WorldToViewportPoint(label.transform.position)))
+                .Where(l => !string.IsNullOrWhiteSpace(l.label.text) && l.at.z > 0f && l.at.x >= 0f && l.at.x <= 1f && l.at.y >= 0f && l.at.y <= 1f)
+                .OrderBy(l => l.at.x).ThenByDescending(l => l.at.y).Select(l => l.label).ToList();
         }
 
         /// <summary>A text as the user reads it: bold marked with *, other tags left out.</summary>
@@ -343,6 +360,9 @@ namespace Player
             var image = go.GetComponent<Image>();
             if (image != null && image.enabled && image.sprite != null)
                 return "<" + go.name + " " + Mathf.RoundToInt(image.rectTransform.rect.width) + "x" + Mathf.RoundToInt(image.rectTransform.rect.height) + ">";
+            var video = go.GetComponent<RenderHeads.Media.AVProVideo.DisplayUGUI>();
+            if (video != null && video.enabled && video.mainTexture != null)
+                return "<" + go.name + " " + video.mainTexture.width + "x" + video.mainTexture.height + ">";
             var picture = go.GetComponent<RawImage>();
             if (picture != null && picture.enabled && picture.texture != null)
                 return "<" + go.name + " " + picture.texture.width + "x" + picture.texture.height + ">";

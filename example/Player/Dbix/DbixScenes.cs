@@ -134,24 +134,30 @@ namespace Player.Dbix
         }
 
         /// <summary>
-        /// The parts panel: its canvas (the fullscreen canvas group), the collapse and zoom buttons with their arrow
-        /// animators, and the manager's camera object, saved inactive until a path starts.
+        /// The parts panel: its canvas (the fullscreen canvas group), the group of its counters and markers (which the
+        /// step panel fades when the panel collapses), the collapse and zoom buttons with their arrow animators, and
+        /// the manager's orthographic camera object, saved inactive until a path starts.
         /// </summary>
         private static EopManager BuildEop(Wiring wiring, Transform parent)
         {
             var go = new GameObject("EopManager", typeof(RectTransform), typeof(Camera));
+            go.GetComponent<Camera>().orthographic = true;
             go.transform.SetParent(parent, false);
             go.SetActive(false);
             var eopCanvas = wiring.Add<CanvasGroupSOSetter>("EopCanvas", go.transform, ("canvasGroupSO", Wiring.Asset<CanvasGroupSO>("fullscreenCanvasGroup")));
             eopCanvas.gameObject.AddComponent<Canvas>();
             eopCanvas.gameObject.AddComponent<CanvasGroup>();
+            var elements = new GameObject("EopElements", typeof(RectTransform), typeof(CanvasGroup));
+            elements.transform.SetParent(eopCanvas.transform, false);
+            Steps.Stretch((RectTransform)elements.transform);
+            Link(elements, "eopElementsCanvasGroup");
             var zoom = EopButton(wiring, "EopZoomButton", eopCanvas.transform, 2);
             var collapse = EopButton(wiring, "EopCollapseButton", eopCanvas.transform, 1);
             wiring.Add<EopCollapseController>(collapse.gameObject, ("zoomButtonController", zoom));
             Link(collapse.gameObject, "collapseButtonCanvasGroup");
 
             var eop = wiring.Add<EopManager>(go, ("eopCanvas", eopCanvas.GetComponent<Canvas>()), ("eopCollapseButton", collapse), ("eopZoomButton", zoom));
-            Wiring.Set(go.GetComponent<EopUIElementFactory>(), ("parent", eopCanvas.transform),
+            Wiring.Set(go.GetComponent<EopUIElementFactory>(), ("parent", elements.transform),
                 ("counterText2DPrefab", Host.BuildAsset(() => new Wiring().Add<EopCounterText>("BrickCounter", null).gameObject)),
                 ("stickerNumberPrefab", Host.BuildAsset(() => new Wiring().Add<EopStickerNumber>("StickerNumber", null).gameObject)));
             Wiring.Set(go.GetComponent<EopCreator>(), ("eopBrickPrefab", Host.BuildAsset(() => new Wiring().Add<EopBrick>("EopBrick", null))));
@@ -160,11 +166,15 @@ namespace Player.Dbix
             return eop;
         }
 
-        /// <summary>A parts-panel button whose arrow images turn with the panel (one animator per arrow).</summary>
+        /// <summary>
+        /// A parts-panel button whose arrow images turn with the panel (one animator per arrow); the button and its
+        /// arrows show a blank placeholder sprite, which the panel's background effect reads.
+        /// </summary>
         private static EopButtonSizeController EopButton(Wiring wiring, string name, Transform parent, int arrows)
         {
+            var blank = Blank(name);
             var button = wiring.Add<EopButtonSizeController>(name, parent);
-            button.gameObject.AddComponent<Image>();
+            button.gameObject.AddComponent<Image>().sprite = blank;
             button.gameObject.AddComponent<CanvasGroup>();
             var turn = new RuntimeAnimatorController("EopArrow");
             foreach (string trigger in new[] { "Rotate", "RotateBack", "RotateImmediately", "RotateBackImmediately" })
@@ -178,12 +188,16 @@ namespace Player.Dbix
                 var arrow = new GameObject("Arrow" + i, typeof(RectTransform), typeof(Image), typeof(Animator));
                 arrow.transform.SetParent(button.transform, false);
                 arrow.GetComponent<Animator>().runtimeAnimatorController = turn;
+                arrow.GetComponent<Image>().sprite = blank;
                 button.imageAnimators.Add(arrow.GetComponent<Animator>());
             }
             return button;
         }
 
-        /// <summary>The step panel prefab DbixUI instantiates; its information panel opens only on request.</summary>
+        /// <summary>
+        /// The step panel prefab DbixUI instantiates; its information panel opens only on request, and collapsing the
+        /// parts panel fades the parts panel's counters and markers.
+        /// </summary>
         private static GameObject BuildStepPanel()
         {
             var wiring = new Wiring();
@@ -195,6 +209,7 @@ namespace Player.Dbix
             var panel = wiring.Add<StepPanelUI>("StepPanelUI", null, ("brickBagSelectorPrefab", bagSelector));
             Wiring.Get<GameObject>(panel, "infoPanel").SetActive(false);
             Wiring.Get<Slider>(Wiring.Get<Component>(panel, "playerUIController"), "stepsSlider").wholeNumbers = true;
+            Wiring.Set(panel.animator.GetComponent<UIAnimationController>(), ("canvasGroupsLinksToFade", new List<GameObjectLink> { Wiring.Asset<GameObjectLink>("eopElementsCanvasGroup") }));
             wiring.Add<Button>("ExitButton", Wiring.Get<GameObject>(panel, "fakeTopRightPanel").transform).gameObject.AddComponent<Image>();
             Extras.WireSettings(panel);
             Extras.WireVariants(panel);
@@ -202,7 +217,20 @@ namespace Player.Dbix
             Steps.WireStepPanel(panel);
             Parts.WireBagHint(panel);
             Editing.Build(wiring, panel);
-            return panel.gameObject;
+
+            // The prefab's root holds the panel, which hides itself until a path is shown, and beside it the panel's
+            // state machine, which starts with the scene and so hears the first path's setup.
+            var root = new GameObject("StepPanel", typeof(RectTransform));
+            Steps.Stretch((RectTransform)root.transform);
+            panel.transform.SetParent(root.transform, false);
+            panel.animator.transform.SetParent(root.transform, false);
+            return root;
+        }
+
+        /// <summary>A blank placeholder sprite for art the scenes don't have.</summary>
+        internal static Sprite Blank(string name)
+        {
+            return Sprite.Create(new Texture2D(2, 2) { name = name }, new Rect(0f, 0f, 2f, 2f), new Vector2(0.5f, 0.5f));
         }
 
         /// <summary>Points a GameObjectLink asset at the object when it wakes, as the scene's link setters do.</summary>

@@ -61,7 +61,7 @@ namespace Player.Dbix
         private static GameObject BuildNpsVideo()
         {
             var player = new Wiring().Add<VideoPlayerAVProNPS>(new GameObject("NpsVideoPlayer", typeof(RectTransform)));
-            VideoScreen(Wiring.Get<GameObject>(player, "videoScreen"));
+            VideoScreen(player);
             Wiring.Get<GameObject>(player, "muteButton").AddComponent<Image>();
             return player.gameObject;
         }
@@ -69,7 +69,7 @@ namespace Player.Dbix
         /// <summary>A video window's parts: its screen, rounded border, cover, buttons' images and progress bar, hidden until a video loads.</summary>
         private static void VideoWindow(Component player)
         {
-            VideoScreen(Wiring.Get<GameObject>(player, "videoScreen"));
+            VideoScreen(player);
             Wiring.Get<GameObject>(player, "videoBorder").AddComponent<Image>().gameObject.AddComponent<ImageWithRoundedCorners>();
             Wiring.Get<GameObject>(player, "loadingContainer").AddComponent<Image>().gameObject.AddComponent<AspectRatioFitter>();
             Wiring.Get<GameObject>(player, "fullscreenButton").AddComponent<Image>();
@@ -77,10 +77,11 @@ namespace Player.Dbix
             Wiring.Get<GameObject>(player, "videoContainer").SetActive(false);
         }
 
-        /// <summary>The surface a video is drawn on, kept at the video's aspect.</summary>
-        private static void VideoScreen(GameObject screen)
+        /// <summary>The surface the player's video is drawn on, kept at the video's aspect.</summary>
+        private static void VideoScreen(Component player)
         {
-            screen.AddComponent<DisplayUGUI>();
+            var screen = Wiring.Get<GameObject>(player, "videoScreen");
+            screen.AddComponent<DisplayUGUI>().CurrentMediaPlayer = Wiring.Get<MediaPlayer>(player, "playerAVPro");
             screen.AddComponent<AspectRatioFitter>();
             screen.AddComponent<ImageWithRoundedCorners>();
         }

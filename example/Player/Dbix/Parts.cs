@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using LEGO.DBIX;
 using LEGO.DBIX.AlignmentElements;
@@ -104,7 +105,8 @@ namespace Player.Dbix
         /// <summary>
         /// The parts panel's markers (look-alike parts, alignment rulers), the look-alike widget laid out under its
         /// root panel and closed by tapping its background (the widget is the one the steps' wiring added to the
-        /// canvas), and the alignment ruler with its unit selector.
+        /// canvas), and the alignment ruler: its zero mark, the length text in its bubble, the unit selector showing
+        /// the unit and the brick picture filling the brick image.
         /// </summary>
         public static void BuildEopWidgets(Wiring wiring, Transform parent, EopManager eop)
         {
@@ -137,11 +139,14 @@ namespace Player.Dbix
             Wiring.Get<GameObject>(conflicts, "bricksPanel").transform.SetParent(Wiring.Get<GameObject>(conflicts, "mainPanel").transform, false);
             Wiring.Set(conflicts, ("brickImagePrefab", Host.BuildAsset(() => new Wiring().Add<BrickImage>(new GameObject("BrickImage", typeof(RectTransform))).gameObject)));
 
-            var ruler = wiring.Add<AlignmentLayoutElement>("AlignmentRuler", parent);
-            foreach (Transform piece in new[] { Wiring.Get<GameObject>(ruler, "rulerBrickBlueprint").transform, Wiring.Get<RectTransform>(ruler, "rulerText") })
-            {
-                Child("Number", piece, typeof(TextMeshProUGUI));
-            }
+            var ruler = wiring.Add<AlignmentLayoutElement>("AlignmentRuler", parent,
+                ("unitsIconImages", new List<Sprite> { DbixScenes.Blank("MetricIcon"), DbixScenes.Blank("LegoIcon") }));
+            Child("Number", Wiring.Get<GameObject>(ruler, "rulerBrickBlueprint").transform, typeof(TextMeshProUGUI));
+            Child("Number", Wiring.Get<RectTransform>(ruler, "rulerText"), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>().text = "0";
+            Wiring.Get<TextMeshProUGUI>(ruler, "brickLengthBubbleText").transform.SetParent(Wiring.Get<RectTransform>(ruler, "brickLengthBubble"), false);
+            Wiring.Get<TextMeshProUGUI>(ruler, "unitsText").transform.SetParent(Wiring.Get<RectTransform>(ruler, "unitSelector"), false);
+            Wiring.Get<Image>(ruler, "unitsIconImage").transform.SetParent(Wiring.Get<RectTransform>(ruler, "unitSelector"), false);
+            Steps.Stretch(Wiring.Get<RectTransform>(ruler, "brickImage").GetComponent<AlignmentBrickImage>().Image.rectTransform);
             ruler.gameObject.SetActive(false);
             wiring.Add<AlignmentElementsController>("AlignmentElements", parent, ("layoutElement", ruler));
         }

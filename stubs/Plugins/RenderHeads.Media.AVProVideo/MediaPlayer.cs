@@ -1,5 +1,5 @@
 // Stand-in for AVPro Video's MediaPlayer (RenderHeads.Media.AVProVideo): a video device that opens media and plays
-// it on the clock; it decodes nothing.
+// it on the clock; it decodes nothing (its frame is a blank texture of the video's size).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -35,6 +35,11 @@ namespace RenderHeads.Media.AVProVideo
         int GetVideoWidth();
         int GetVideoHeight();
         double GetDuration();
+    }
+
+    public interface ITextureProducer
+    {
+        Texture GetTexture(int index = 0);
     }
 
     /// <summary>The player's events; listeners get the player, the event and the error code.</summary>
@@ -80,7 +85,7 @@ namespace RenderHeads.Media.AVProVideo
     /// opened video is 1280×720 and lasts two seconds: playing advances its time with Time.deltaTime and at the end
     /// it stops and raises FinishedPlaying. Stalled and Unstalled are never raised.
     /// </summary>
-    public class MediaPlayer : MonoBehaviour, IMediaControl, IMediaInfo
+    public class MediaPlayer : MonoBehaviour, IMediaControl, IMediaInfo, ITextureProducer
     {
         public enum FileLocation
         {
@@ -108,6 +113,7 @@ namespace RenderHeads.Media.AVProVideo
         private bool _finished;
         private double _time;
         private ErrorCode _lastError;
+        private Texture2D _frame;
 
         public FileLocation VideoLocation
         {
@@ -127,6 +133,11 @@ namespace RenderHeads.Media.AVProVideo
         public MediaPlayerEvent Events
         {
             get { return _events; }
+        }
+
+        public ITextureProducer TextureProducer
+        {
+            get { return this; }
         }
 
         public bool OpenMedia(FileLocation location, string path, bool autoPlay = true)
@@ -321,6 +332,16 @@ namespace RenderHeads.Media.AVProVideo
         double IMediaInfo.GetDuration()
         {
             return _ready ? Duration : 0;
+        }
+
+        /// <summary>The video's frame (blank, at the video's size) once the media is ready, else null.</summary>
+        Texture ITextureProducer.GetTexture(int index)
+        {
+            if (_ready && _frame == null)
+            {
+                _frame = new Texture2D(Width, Height) { name = "VideoFrame" };
+            }
+            return _ready ? _frame : null;
         }
     }
 }

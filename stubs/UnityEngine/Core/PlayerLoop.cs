@@ -1,7 +1,8 @@
-// Stand-in for the engine's player loop: object registry, engine messages, frame order and end-of-frame destruction.
+// Stand-in for the engine's player loop: object registry, engine messages, frame order, the render stage and end-of-frame destruction.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -435,6 +436,10 @@ namespace UnityEngine
             Coroutines.ResumeFrame();
             AsyncOperation.PollAll();
             ForEachActive(s_LateUpdate, "LateUpdate");
+            if (Rendering.OnDemandRendering.willCurrentFrameRender)
+            {
+                Render();
+            }
             Coroutines.ResumeEndOfFrame();
             ProcessDestroys();
             Input.EndFrame();
@@ -465,6 +470,35 @@ namespace UnityEngine
                     }
                 }
                 s_Unstarted.RemoveAll(b => b.m_Started || b.m_Destroyed);
+            }
+        }
+
+        /// <summary>
+        /// The render stage: each enabled camera, lowest depth first, draws nothing and hands the frame to its
+        /// components' OnRenderImage, with its target texture as the destination (null for the screen).
+        /// </summary>
+        static void Render()
+        {
+            var cameras = new List<Camera>();
+            foreach (Component c in s_Components)
+            {
+                if (c is Camera camera && !c.m_Destroyed && camera.isActiveAndEnabled)
+                {
+                    cameras.Add(camera);
+                }
+            }
+            foreach (Camera camera in cameras.OrderBy(c => c.depth))
+            {
+                Rect pixels = camera.pixelRect;
+                RenderTexture source = RenderTexture.GetTemporary(Mathf.Max(1, (int)pixels.width), Mathf.Max(1, (int)pixels.height));
+                foreach (Component c in camera.m_GameObject.m_Components.ToArray())
+                {
+                    if (c is MonoBehaviour mb && mb.enabled && c.m_Awoken && !c.m_Destroyed && camera.isActiveAndEnabled)
+                    {
+                        SendMessage(c, "OnRenderImage", source, camera.targetTexture);
+                    }
+                }
+                RenderTexture.ReleaseTemporary(source);
             }
         }
 
