@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The player's extras: the path-complete video, the survey behind the parental gate and the sound setting.</summary>
+    /// <summary>The player's extras: the path-complete video, the survey behind the parental gate, the settings menu and the sound setting.</summary>
     [Collection("Engine")]
     public class PlayerExtrasTests
     {
@@ -34,7 +34,7 @@ namespace Tests
         private static void OpenPath(App app, string name)
         {
             Assert.True(Host.Click(PathCard(name).transform.Find("button").gameObject));
-            Assert.True(Host.RunUntil(() => app.Shows("nextStepButton"), 20f));
+            Assert.True(Host.RunUntil(() => app.Shows("exitBiButton"), 20f));
         }
 
         /// <summary>Opens the path from its card and steps to its last step.</summary>
@@ -161,6 +161,25 @@ namespace Tests
         }
 
         [Fact]
+        public void TheBackKeyLeavesThePathOnceTheSettingsMenuIsShut()
+        {
+            App app = OpenBoat();
+            OpenPath(app, "Hull");
+            app.Execute("wait 1");
+            // Next first takes the parts panel out of full screen, whose own back action would come first.
+            app.Execute("tap nextStepButton");
+            app.Execute("wait 1");
+            app.Execute("tap moreSettingsButton");
+            Assert.Contains("[soundButton] on", app.Execute("screen"));
+            app.Execute("tap moreSettingsButton");
+            Assert.DoesNotContain("[soundButton]", app.Execute("screen"));
+            app.Execute("back");
+            Assert.True(Host.RunUntil(() => PathCard("Hull") != null, 10f), app.Execute("screen"));
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+        }
+
+        [Fact]
         public void SoundTurnedOffInThePlayerStaysOffInTheApp()
         {
             App app = OpenBoat();
@@ -169,6 +188,7 @@ namespace Tests
             app.Execute("tap soundButton");
             Assert.Contains("[soundButton] off", app.Execute("screen"));
             app.Execute("tap moreSettingsButton");
+            Assert.DoesNotContain("sound:", app.Execute("tap nextStepButton"));
             app.Execute("tap exitBiButton");
             Assert.True(Host.RunUntil(() => PathCard("Hull") != null, 10f));
             app.Execute("tap backButton");

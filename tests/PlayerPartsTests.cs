@@ -6,6 +6,7 @@ using LEGO.DBIX.AlignmentElements;
 using LEGO.DBIX.ConflictingElements;
 using LEGO.DBIX.UI;
 using LEGO.DBIX.UI.EOP;
+using LEGO.ModelSDK;
 using Player;
 using UnityEngine;
 using Xunit;
@@ -65,10 +66,10 @@ namespace Tests
         {
             string data = Path.Combine(Path.GetTempPath(), "dbix-" + Guid.NewGuid().ToString("N"));
             App app = OpenPaths(data);
+            // Shown full screen on every step, the parts panel keeps its collapse button hidden; with that off it shows small.
+            PlayerPrefsSerializer.Save("DBIX_EOP", new EOPSetting { featureOn = false });
             app.Execute("tap PathElement(Clone)#1/button");
             Assert.True(Host.RunUntil(() => app.Execute("screen").Contains(BagHint), 20f));
-            // With the panel no longer shown full screen at each step, it stays small beside its collapse button.
-            app.Execute("tap alwaysShowEOPButton");
             OpenBag(app);
             Assert.True(Host.RunUntil(() => Eop.State == EopManager.EopState.SMALL && app.Execute("screen").Contains("\"x2\""), 10f));
             app.Execute("wait 1");
@@ -82,7 +83,7 @@ namespace Tests
 
             app = OpenPaths(data, false);
             app.Execute("tap PathElement(Clone)#1/button");
-            Assert.True(Host.RunUntil(() => app.Execute("screen").Contains("[stepsSlider] 1 of 3"), 20f));
+            Assert.True(Host.RunUntil(() => app.Execute("screen").Contains(BagHint), 20f));
             app.Execute("wait 2");
             // A path with loose parts shows its bag again on its first step, even once opened; the panel comes back collapsed.
             Assert.Contains(BagHint, app.Execute("screen"));
@@ -91,6 +92,20 @@ namespace Tests
             Assert.True(Host.RunUntil(() => !app.Execute("screen").Contains(BagHint) && !Eop.EopCollapseController.ShowEop, 10f));
             app.Execute("wait 2");
             Assert.DoesNotContain("\"x2\"", app.Execute("screen"));
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+        }
+
+        [Fact]
+        public void NextWhileTheBagWaitsToBeOpenedLeavesTheBagShownUntilItIsOpened()
+        {
+            App app = OpenPaths(Path.Combine(Path.GetTempPath(), "dbix-" + Guid.NewGuid().ToString("N")));
+            app.Execute("tap PathElement(Clone)#1/button");
+            Assert.True(Host.RunUntil(() => app.Execute("screen").Contains(BagHint), 20f));
+            app.Execute("tap nextStepButton");
+            Assert.Contains(BagHint, app.Execute("screen"));
+            OpenBag(app);
+            Assert.True(Host.RunUntil(() => app.Execute("screen").Contains("[stepsSlider] 1 of 3"), 10f));
             Assert.Empty(Host.Exceptions);
             app.Stop();
         }

@@ -26,6 +26,14 @@ namespace Tests
         private static PathProgress Saved(string path) =>
             PlayerPrefsSerializer.Load<SkuProgress>(SavedKey).submodelsProgressList[0].pathsProgressList.Find(p => p.pathName == path);
 
+        /// <summary>Turns the parts panel shown full screen on every step off in the settings menu, opened and shut again.</summary>
+        private static void FullScreenPartsPanelOff(App app)
+        {
+            app.Execute("tap moreSettingsButton");
+            app.Execute("tap alwaysShowEOPButton");
+            app.Execute("tap moreSettingsButton");
+        }
+
 
         [Fact]
         public void StepsAreSavedAndBuildingAgainContinuesWhereThePathWasLeft()
@@ -40,7 +48,7 @@ namespace Tests
             app.Execute("wait 1");
             app.Execute("tap nextStepButton");
             app.Execute("wait 1");
-            app.Execute("tap alwaysShowEOPButton");
+            FullScreenPartsPanelOff(app);
 
             app.Execute("tap nextStepButton");
             StepShown(app, "2 of 4");
@@ -98,12 +106,35 @@ namespace Tests
             var draft = (StickerDraft)sticker().GetComponentInParent<SceneBrick>().Draft;
             Assert.Equal(90f, DbixApplication.Instance.GetStickerDiecutOrientationDelta(draft.GetStickerSheetId(), draft.StickerNumber));
 
-            app.Execute("tap alwaysShowEOPButton");
+            FullScreenPartsPanelOff(app);
             app.Execute("tap nextStepButton");
             StepShown(app, "2 of 4");
             app.Execute("wait 3");
             app.Execute("back");
             Assert.True(Host.RunUntil(() => PathCard("Mast") != null && PathCard("Mast").isActiveAndEnabled, 10f), app.Execute("screen"));
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+        }
+
+        [Fact]
+        public void TappingTheBookmarkJumpsBackToTheBookmarkedStep()
+        {
+            App app = Phone.OpenBoatPage();
+            app.Execute("tap BuildButton");
+            Assert.True(Host.RunUntil(() => PathCard("Mast") != null, 20f));
+            app.Execute("tap " + PathCard("Mast").name + "/button");
+            StepShown(app, "1 of 4");
+            app.Execute("wait 1");
+            // Next first takes the parts panel out of full screen.
+            app.Execute("tap nextStepButton");
+            app.Execute("wait 1");
+            app.Execute("drag stepsSlider/handle 400 0");
+            StepShown(app, "3 of 4");
+            Assert.True(app.Shows("bookmarkImage"));
+
+            app.Execute("tap bookmarkImage");
+            StepShown(app, "1 of 4");
+            Assert.True(Host.RunUntil(() => !app.Shows("bookmarkImage"), 5f));
             Assert.Empty(Host.Exceptions);
             app.Stop();
         }

@@ -15,13 +15,14 @@ namespace LEGO.DBIX.UI
 
         /// <summary>
         /// Escape first goes to popups. Only when no popup was dismissed and input is not fully
-        /// locked does the newest action run.
+        /// locked does the newest action run. A full lock holds only while every zone is still
+        /// locked, so unlocking after it frees the key.
         /// </summary>
         private void Update()
         {
             if (Input.GetKeyUp(KeyCode.Escape) && !DbixApplication.PopupManager.DismissActivePopup())
             {
-                if (!_inputLocked && _actionList.Count > 0)
+                if (!(_inputLocked && InputManager.Instance.LockedZone == InputManager.Zone.ALL) && _actionList.Count > 0)
                 {
                     // The action is invoked but stays on the stack; callers must remove it
                     // themselves.

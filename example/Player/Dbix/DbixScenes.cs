@@ -64,6 +64,7 @@ namespace Player.Dbix
             Wiring.Set(Wiring.Asset<FranchiseData>(), ("franchises", new System.Collections.Generic.List<Franchise> { franchise }));
 
             var audioManager = new Wiring().Add<DBIXAudioManager>("DBIXAudioManager", null);
+            Extras.WireAudio(audioManager);
             var root = new GameObject("DbixApplication");
             var canvas = wiring.Add<Canvas>("LoadingCanvas", root.transform);
             var loadingScreen = wiring.Add<LoadingScreen>("LoadingScreen", canvas.transform);

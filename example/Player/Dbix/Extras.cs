@@ -6,6 +6,7 @@ using LEGO.DBIX.UI;
 using RenderHeads.Media.AVProVideo;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.UI;
 
 namespace Player.Dbix
@@ -86,22 +87,44 @@ namespace Player.Dbix
             screen.AddComponent<ImageWithRoundedCorners>();
         }
 
+        /// <summary>The player's sounds play through one mixer, which its snapshots leave heard ("normal") or silent ("silence").</summary>
+        public static void WireAudio(DBIXAudioManager audioManager)
+        {
+            var mixer = new AudioMixer { name = "DBIXMixer" };
+            var master = new AudioMixerGroup(mixer) { name = "Master" };
+            Wiring.Set(Wiring.Get<DBIXAudioData>(audioManager, "_dbixAudioData"),
+                ("normal", new AudioMixerSnapshot(mixer, false) { name = "normal" }), ("silence", new AudioMixerSnapshot(mixer, true) { name = "silence" }));
+            foreach (AudioSource source in audioManager.GetComponentsInChildren<AudioSource>(true))
+            {
+                source.outputAudioMixerGroup = master;
+            }
+        }
+
         /// <summary>
-        /// The step panel's settings: the more-settings button also toggles the settings menu open and shut, holding
-        /// the settings button opens the info panel (its own canvas group, so it takes touches while the panel is
-        /// locked), and the exit and more-settings buttons are the places the step video's buttons take.
+        /// The step panel's settings: the more-settings button also toggles the settings menu open and shut, whose
+        /// slide shows its ghost-view, sound and parts-panel buttons only while it is open; holding the settings
+        /// button opens the info panel (its own canvas group, so it takes touches while the panel is locked), and
+        /// the exit and more-settings buttons are the places the step video's buttons take.
         /// </summary>
         public static void WireSettings(StepPanelUI panel)
         {
             var menu = new Wiring().Add<Settings>("SettingsMenu", panel.transform);
+            Animator animator = Wiring.Get<Animator>(menu, "animator");
+            var buttons = new GameObject("Buttons", typeof(RectTransform));
+            buttons.transform.SetParent(animator.transform, false);
+            Wiring.Get<ToggleButton>(panel, "ghostViewButton").transform.SetParent(buttons.transform, false);
+            Wiring.Get<ToggleButton>(panel, "soundButton").transform.SetParent(buttons.transform, false);
+            var partsPanel = new GameObject("PartsPanelSetting", typeof(RectTransform));
+            partsPanel.transform.SetParent(buttons.transform, false);
+            Wiring.Get<ToggleButton>(panel, "alwaysShowEOPButton").transform.SetParent(partsPanel.transform, false);
             var slide = new RuntimeAnimatorController("SettingsMenu");
             slide.AddParameter("ShowSettings", AnimatorControllerParameterType.Trigger);
             slide.AddParameter("HideSettings", AnimatorControllerParameterType.Trigger);
-            slide.AddState("Hidden");
-            slide.AddState("Shown");
+            slide.AddState("Hidden").AddActive("Buttons", false);
+            slide.AddState("Shown").AddActive("Buttons", true);
             slide.AddTransition(null, "Shown", "ShowSettings");
             slide.AddTransition(null, "Hidden", "HideSettings");
-            Wiring.Get<Animator>(menu, "animator").runtimeAnimatorController = slide;
+            animator.runtimeAnimatorController = slide;
 
             GameObject more = Wiring.Get<Button>(panel, "moreSettingsButton").gameObject;
             more.AddComponent<Toggle>().onValueChanged.AddListener(menu.ShowSettingsMenu);

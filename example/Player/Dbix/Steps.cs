@@ -34,14 +34,20 @@ namespace Player.Dbix
             "CheckmarkIdle", "BunchIn", "BunchOut", "PickupCheckmark", "ResetAllProgress"
         };
 
-        /// <summary>The step panel prefab: its state machine, the buttons the animations fade and the slider's handle.</summary>
+        /// <summary>
+        /// The step panel: its state machine; the step controls sit in the bottom area the panel hides with its
+        /// buttons; the buttons the animations fade, the slider's handle and the bookmark over the slider; the
+        /// celebration's exit button shown only while it plays.
+        /// </summary>
         public static void WireStepPanel(StepPanelUI panel)
         {
             Animator animator = Wiring.Get<Animator>(panel, "animator");
             animator.runtimeAnimatorController = PanelStates();
             Wiring.Set(animator.GetComponent<UIAnimationController>(), ("animator", animator));
+            Wiring.Get<GameObject>(panel, "fakeTopRightPanel").SetActive(false);
 
             Component controls = Wiring.Get<Component>(panel, "playerUIController");
+            controls.transform.SetParent(Wiring.Get<GameObject>(panel, "bottomAreaPanel").transform, false);
             Wiring.Get<Button>(controls, "nextStepButton").gameObject.AddComponent<CanvasGroup>();
             Wiring.Set(Wiring.Get<Button>(controls, "prevStepButton").gameObject.AddComponent<CanvasGroupSOSetter>(),
                 ("canvasGroupSO", Wiring.Asset<CanvasGroupSO>("previousButtonCanvasGroup")));
@@ -63,6 +69,7 @@ namespace Player.Dbix
             handle.sizeDelta = new Vector2(40f, 40f);
             handle.gameObject.AddComponent<Image>();
             slider.handleRect = handle;
+            Wiring.Get<Image>(controls, "bookmarkImage").transform.SetParent(slider.transform, false);
         }
 
         /// <summary>Makes the object cover its parent.</summary>
@@ -158,7 +165,7 @@ namespace Player.Dbix
             {
                 c.AddParameter(flag, AnimatorControllerParameterType.Bool);
             }
-            // The resting states free the input on entering (which also frees the back key) and lock it all on leaving,
+            // The resting states free the input on entering and lock it all on leaving,
             // so the moves between them play with the input locked.
             c.AddState("Default", State<DefaultEopState>(), State<EopLockUnlockInputStateConditions>());
             c.AddState("Enlarging", State<EopEnlargingState>()).length = 0.5f;

@@ -291,6 +291,10 @@ namespace Player.Dbix
             {
                 return new Texture2D(2, 2) { name = name };
             }
+            if (type == typeof(AudioClip))
+            {
+                return new AudioClip { name = name };
+            }
             if (type == typeof(Material))
             {
                 return new Material(Shader.Find("Standard")) { name = name };

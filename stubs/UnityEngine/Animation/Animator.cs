@@ -346,6 +346,10 @@ namespace UnityEngine
             var oldInfo = old == null ? default : new AnimatorStateInfo(old);
             m_Current = state;
             m_Time = normalizedTime;
+            foreach (KeyValuePair<string, bool> key in state.actives)
+            {
+                transform.Find(key.Key)?.gameObject.SetActive(key.Value);
+            }
             var info = new AnimatorStateInfo(state);
             foreach (StateMachineBehaviour behaviour in BehavioursOf(state))
             {

@@ -7,6 +7,7 @@
 //   var home = c.AddState("Home", smb1, smb2);     // the first state added is the default state
 //   home.length = 0.5f;                            // seconds for normalizedTime 0 -> 1 (default 1)
 //   home.AddEvent(1f, "OnAnimateIn");              // at normalizedTime 1, sends OnAnimateIn to the object's scripts
+//   home.AddActive("Panel", true);                 // the state's clip keys the child "Panel" active
 //   c.AddTransition(null, "Home", "GoToHome");     // null = from any state
 //   c.AddTransition("Home", "Camera", "GoToCamera", "!Locked", "Count==2");
 //   c.AddTransition("In", "Idle").exitTime = 1f;   // fires once normalizedTime reaches 1
@@ -145,6 +146,7 @@ namespace UnityEngine
             internal readonly StateMachineBehaviour[] behaviours;
             internal readonly List<Transition> transitions = new List<Transition>();
             internal readonly List<KeyValuePair<float, string>> events = new List<KeyValuePair<float, string>>();
+            internal readonly List<KeyValuePair<string, bool>> actives = new List<KeyValuePair<string, bool>>();
 
             internal State(string name, StateMachineBehaviour[] behaviours)
             {
@@ -167,6 +169,16 @@ namespace UnityEngine
             public State AddEvent(float time, string functionName)
             {
                 events.Add(new KeyValuePair<float, string>(time, functionName));
+                return this;
+            }
+
+            /// <summary>
+            /// Keys the object at path (below the animator's object) active or inactive, as a clip's IsActive curve
+            /// does; the animator applies it on entering the state.
+            /// </summary>
+            public State AddActive(string path, bool active)
+            {
+                actives.Add(new KeyValuePair<string, bool>(path, active));
                 return this;
             }
         }
