@@ -43,11 +43,7 @@ namespace Tests
             Assert.All(UnityEngine.Object.FindObjectsOfType<ThemeButton>(), b => Assert.Equal(336, b.image.sprite.texture.width));
 
             // Two fingers pinching in add a column, and the level is kept.
-            Host.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Moved, position = new Vector2(500, 900), deltaPosition = new Vector2(200, 0) },
-                new Touch { fingerId = 1, phase = TouchPhase.Moved, position = new Vector2(580, 900), deltaPosition = new Vector2(-200, 0) });
-            Host.Step();
-            Host.SetTouches();
-            Host.Step();
+            app.Execute("pinch in");
             Assert.Equal(4, PlayerPrefs.GetInt("zoomLevel"));
 
             app.Execute("tap ThemeButton1");
@@ -95,7 +91,7 @@ namespace Tests
             Assert.Equal(new[] { "30102", "30101" }, Data.GetRegisteredProducts());
             Assert.Equal(new[] { "30101" }, Data.GetFavouriteProducts());
             WaitFor(app, "\"Harbour Ferry\"");
-            app.Execute("hold MySets/Shelf(Clone)");
+            app.Execute("hold MySets/Shelf(Clone)/Products/CategoryButton(Clone)");
             app.Execute("tap RemoveSetButton");
             Assert.Equal(new[] { "30102" }, Data.GetRegisteredProducts());
             app.Execute("swipe right");

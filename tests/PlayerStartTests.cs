@@ -39,7 +39,7 @@ namespace Tests
             app.Execute("tap CategoryButton(Clone)");
             Assert.True(Host.RunUntil(() => app.Shows("BuildButton"), 10f));
             app.Execute("tap BuildButton");
-            Assert.True(Host.RunUntil(() => PathCard("Hull") != null && PathCard("Mast") != null, 20f));
+            Assert.True(Host.RunUntil(() => PathCard("Hull") != null && PathCard("Mast") != null && app.Shows("PathElement(Clone)/button"), 20f));
             Assert.Equal(ScreenOrientation.LandscapeLeft, Screen.orientation);
 
             app.Execute("tap " + Path.Combine(PathCard("Mast").name, "button"));

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using LEGO.CollectAndBuild.DeepLink;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -98,8 +97,7 @@ namespace Player
                     output.Append(Drag(argument));
                     break;
                 case "pinch":
-                    TouchKit.SimulatePinch(new Vector2(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f), argument == "out" ? 0.5f : -0.5f);
-                    Host.RunFor(0.2f);
+                    output.Append(Pinch(argument));
                     break;
                 case "back":
                     Host.PressKey(KeyCode.Escape);
@@ -113,7 +111,7 @@ namespace Player
                     Host.RunFor(0.5f);
                     break;
                 case "deeplink":
-                    UnityEngine.Object.FindObjectOfType<UnityDeeplinks>().onDeeplink(argument);
+                    Host.SendMessage("UnityDeeplinks", "onDeeplink", argument);
                     Host.RunFor(0.2f);
                     break;
                 case "server":
@@ -174,6 +172,33 @@ namespace Player
             }
             Host.SetTouches();
             TouchKit.SimulatePan(from, to - from);
+            Host.RunFor(0.2f);
+            return "";
+        }
+
+        /// <summary>
+        /// Two fingers above and below the middle of the screen closing to half their distance (in) or spreading by
+        /// half of it (out): touches for the gesture readers, the same pinch for the recognisers.
+        /// </summary>
+        private string Pinch(string direction)
+        {
+            if (direction != "in" && direction != "out")
+                return "pinch in|out\n";
+            var centre = new Vector2(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f);
+            var way = new Vector2(0f, 1f);
+            float change = direction == "out" ? 0.5f : -0.5f;
+            float from = UnityEngine.Screen.width * 0.3f;
+            float to = from * (1f + change);
+            var phases = new[] { (TouchPhase.Began, from), (TouchPhase.Moved, to), (TouchPhase.Ended, to) };
+            foreach (var (phase, half) in phases)
+            {
+                Vector2 moved = phase == TouchPhase.Moved ? way * (to - from) : Vector2.zero;
+                Host.SetTouches(new Touch { fingerId = 0, phase = phase, position = centre + way * half, deltaPosition = moved },
+                    new Touch { fingerId = 1, phase = phase, position = centre - way * half, deltaPosition = -moved });
+                Host.Step();
+            }
+            Host.SetTouches();
+            TouchKit.SimulatePinch(centre, change);
             Host.RunFor(0.2f);
             return "";
         }
@@ -347,6 +372,8 @@ namespace Player
             var slider = go.GetComponent<Slider>();
             if (slider != null && slider.wholeNumbers)
                 return "[" + go.name + "] " + (slider.value - slider.minValue + 1) + " of " + (slider.maxValue - slider.minValue + 1);
+            if (slider != null)
+                return "<" + go.name + " " + Mathf.RoundToInt(slider.normalizedValue * 100f) + "%>";
             var button = go.GetComponent<Button>();
             if (button != null)
                 return "[" + go.name + "]" + (go.GetComponent<LEGO.CollectAndBuild.ThemeButton>() is LEGO.CollectAndBuild.ThemeButton theme ? " " + theme.themeName : "") +
@@ -358,6 +385,8 @@ namespace Player
             if (field != null)
                 return "{" + go.name + ": " + field.text + "}";
             var image = go.GetComponent<Image>();
+            if (image != null && image.enabled && image.sprite != null && image.type == Image.Type.Filled)
+                return "<" + go.name + " " + Mathf.RoundToInt(image.fillAmount * 100f) + "%>";
             if (image != null && image.enabled && image.sprite != null)
                 return "<" + go.name + " " + Mathf.RoundToInt(image.rectTransform.rect.width) + "x" + Mathf.RoundToInt(image.rectTransform.rect.height) + ">";
             var video = go.GetComponent<RenderHeads.Media.AVProVideo.DisplayUGUI>();

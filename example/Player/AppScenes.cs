@@ -273,12 +273,12 @@ namespace Player
             controller.scrollRect = Ui("Scroll", go.transform).AddComponent<ScrollRect>();
             var content = Ui("Content", controller.scrollRect.transform, typeof(VerticalLayoutGroup));
             controller.scrollRect.content = (RectTransform)content.transform;
-            Label("MySetsTitle", content.transform, "My sets");
-            controller.productHolder = (RectTransform)Ui("MySets", content.transform).transform;
-            Label("FavouritesTitle", content.transform, "Favourites");
-            controller.favouriteHolder = (RectTransform)Ui("Favourites", content.transform).transform;
-            controller.NoMySetsProductsButton = Host.BuildAsset(() => Btn("NoMySetsButton", null, "Scan your first set", null));
-            controller.NoFavouriteProductsButton = Host.BuildAsset(() => Btn("NoFavouritesButton", null, "Find sets you like in the catalogue", null));
+            Sized(Label("MySetsTitle", content.transform, "My sets"), 1080, 100);
+            controller.productHolder = (RectTransform)Ui("MySets", content.transform, typeof(VerticalLayoutGroup), typeof(ContentSizeFitter)).transform;
+            Sized(Label("FavouritesTitle", content.transform, "Favourites"), 1080, 100);
+            controller.favouriteHolder = (RectTransform)Sized(Ui("Favourites", content.transform), 1080, 600).transform;
+            controller.NoMySetsProductsButton = Host.BuildAsset(() => Sized(Btn("NoMySetsButton", null, "Scan your first set", null), 1080, 200));
+            controller.NoFavouriteProductsButton = Host.BuildAsset(() => Sized(Btn("NoFavouritesButton", null, "Find sets you like in the catalogue", null), 1080, 200));
             controller.HomeShelf = ShelfPrefab();
             controller.registeredProductButton = CategoryButtonPrefab(false);
             controller.registeredProductButton.favouriteToggle.gameObject.SetActive(false);
@@ -332,25 +332,25 @@ namespace Player
             var content = Ui("Content", controller.scrollRect.transform, typeof(VerticalLayoutGroup), typeof(ContentSizeFitter));
             controller.scrollRect.content = (RectTransform)content.transform;
             controller.middleVerticalLayout = content.GetComponent<VerticalLayoutGroup>();
-            controller.productImageGallery = Gallery(content.transform);
-            controller.topArea = Ui("TopArea", content.transform);
+            controller.productImageGallery = Sized(Gallery(content.transform), 1080, 800);
+            controller.topArea = Sized(Ui("TopArea", content.transform), 1080, 150);
             var like = Btn("FavouriteButton", controller.topArea.transform, "Favourite", controller.ToggleFavourite);
             controller.favouriteButton = like.gameObject.AddComponent<LikeButton>();
             controller.favouriteButton.ActiveGameObject = Ui("Liked", like.transform, typeof(Image));
             controller.favouriteButton.InactiveGameObject = Ui("NotLiked", like.transform, typeof(Image));
             controller.favouriteButton.ActiveGameObject.GetComponent<Image>().sprite = controller.favouriteButton.InactiveGameObject.GetComponent<Image>().sprite = blank;
             like.onClick.AddListener(controller.favouriteButton.Toggle);
-            controller.middleArea = Ui("MiddleArea", content.transform);
+            controller.middleArea = Sized(Ui("MiddleArea", content.transform), 1080, 600);
             controller.productNameText = Label("ProductName", controller.middleArea.transform, "");
             controller.productNumberText = Label("ProductNumber", controller.middleArea.transform, "");
             controller.productDescriptionText = Label("ProductDescription", controller.middleArea.transform, "");
-            controller.bottomArea = Ui("BottomArea", content.transform);
+            controller.bottomArea = Sized(Ui("BottomArea", content.transform), 1080, 400);
             var build = Btn("BuildButton", controller.bottomArea.transform, null, controller.BuildProduct);
             controller.buildButton = build.gameObject.AddComponent<BuildButton>();
             controller.buildButton.buildButtonLabel = build.GetComponentInChildren<TextMeshProUGUI>(true);
-            controller.progressBar = Ui("ProgressBar", controller.bottomArea.transform, typeof(Image));
-            controller.progressImage = Ui("Progress", controller.progressBar.transform, typeof(Image)).GetComponent<Image>();
-            controller.buildingCompleteCheckmark = Ui("BuildingCompleteCheckmark", controller.bottomArea.transform, typeof(Image));
+            controller.progressBar = ProgressBar(controller.bottomArea.transform);
+            controller.progressImage = controller.progressBar.transform.Find("Progress").GetComponent<Image>();
+            controller.buildingCompleteCheckmark = Picture("BuildingCompleteCheckmark", controller.bottomArea.transform);
             controller.addToMySetsButton = Btn("AddToMySetsButton", controller.middleArea.transform, "Add to my sets", controller.OnAddToMySetsButtonPressed);
             controller.registerProductResultImage = Ui("RegisterResultImage", controller.middleArea.transform, typeof(Image));
             controller.registerProductResultText = Label("RegisterResultText", controller.middleArea.transform, "This set is in My sets");
@@ -410,7 +410,7 @@ namespace Player
             controller.overlayCanvasGroup = Ui("FadeOverlay", go.transform, typeof(Image), typeof(CanvasGroup)).GetComponent<CanvasGroup>();
             controller.pdfInstructionsButtonPrefab = Host.BuildAsset(() =>
             {
-                var button = Btn("PDFInstructionsButton", null, null, null);
+                var button = Sized(Btn("PDFInstructionsButton", null, null, null), 1080, 1100);
                 var booklet = button.gameObject.AddComponent<PDFInstructionsButton>();
                 booklet.stateManager = stateManager;
                 booklet.button = button;
@@ -485,7 +485,7 @@ namespace Player
         {
             return Host.BuildAsset(() =>
             {
-                var shelf = Ui("Shelf", null, typeof(HorizontalLayoutGroup)).AddComponent<Shelf>();
+                var shelf = Sized(Ui("Shelf", null, typeof(HorizontalLayoutGroup)).AddComponent<Shelf>(), 1080, 500);
                 shelf.productsHolder = (RectTransform)Ui("Products", shelf.transform, typeof(HorizontalLayoutGroup)).transform;
                 return shelf;
             });
@@ -497,10 +497,16 @@ namespace Player
             return Host.BuildAsset(() =>
             {
                 var go = Ui("CategoryButton", null, typeof(Image), typeof(Button), typeof(CanvasGroup), typeof(SoundPlayer));
+                // A shelf places its tiles side by side; the favourites gallery places its own from its left edge.
                 if (movable)
-                    go.AddComponent<ElementMover>();
+                {
+                    var rect = (RectTransform)go.AddComponent<ElementMover>().transform;
+                    rect.anchorMin = rect.anchorMax = new Vector2(0f, 0.5f);
+                }
                 else
-                    go.AddComponent<UIGestures>();
+                {
+                    Sized(go.AddComponent<UIGestures>(), 400, 480);
+                }
                 var button = go.AddComponent<CategoryButton>();
                 button.image = Ui("Image", go.transform, typeof(Image), typeof(AspectRatioFitter)).GetComponent<Image>();
                 button.productNameTextfield = Label("ProductName", go.transform, "");
@@ -523,12 +529,27 @@ namespace Player
                 button.productNotAvailablePanel = Ui("ProductNotAvailable", go.transform, typeof(Image));
                 button.productNotAvailableText = Label("Text", button.productNotAvailablePanel.transform, "");
                 button.productNotAvailablePanel.SetActive(false);
-                var progress = Ui("ProgressBar", go.transform, typeof(Image));
-                Ui("Progress", progress.transform, typeof(Image)).GetComponent<Image>().sprite = blank;
-                progress.SetActive(false);
-                Ui("BuildingCompleteCheckmark", go.transform, typeof(Image)).SetActive(false);
+                ProgressBar(go.transform).SetActive(false);
+                Picture("BuildingCompleteCheckmark", go.transform).SetActive(false);
                 return button;
             });
+        }
+
+        /// <summary>A set's building progress: a bar whose Progress image fills as far as the set is built.</summary>
+        private GameObject ProgressBar(Transform parent)
+        {
+            var bar = Picture("ProgressBar", parent);
+            var fill = Picture("Progress", bar.transform).GetComponent<Image>();
+            fill.type = Image.Type.Filled;
+            return bar;
+        }
+
+        /// <summary>An image whose art is a blank placeholder.</summary>
+        private GameObject Picture(string name, Transform parent)
+        {
+            var go = Ui(name, parent, typeof(Image));
+            go.GetComponent<Image>().sprite = blank;
+            return go;
         }
 
         /// <summary>A swipeable image gallery with previous/next buttons and navigation points.</summary>
@@ -546,7 +567,7 @@ namespace Player
             gallery.nextImageButton = Btn("NextImageButton", go.transform, ">", gallery.OnNextImageButtonPressed);
             gallery.UseNavigationPoints = true;
             gallery.navigationPointsHolder = Ui("NavigationPoints", go.transform, typeof(HorizontalLayoutGroup)).transform;
-            gallery.navigationPointPrefab = Host.BuildAsset(() => Ui("NavigationPoint", null, typeof(Image), typeof(ImageGaleryNavigationPoint)));
+            gallery.navigationPointPrefab = Host.BuildAsset(() => Sized(Ui("NavigationPoint", null, typeof(Image), typeof(ImageGaleryNavigationPoint)), 40, 40));
             return gallery;
         }
 
@@ -635,6 +656,17 @@ namespace Player
                 go.AddComponent(type);
             return go;
         }
+
+        /// <summary>A UI object of a fixed size, as a layout group's items are.</summary>
+        private static T Sized<T>(T item, float width, float height) where T : Component
+        {
+            var rect = (RectTransform)item.transform;
+            rect.anchorMin = rect.anchorMax = new Vector2(0.5f, 0.5f);
+            rect.sizeDelta = new Vector2(width, height);
+            return item;
+        }
+
+        private static GameObject Sized(GameObject item, float width, float height) => Sized(item.transform, width, height).gameObject;
 
         private static TextMeshProUGUI Label(string name, Transform parent, string text)
         {

@@ -253,21 +253,51 @@ namespace Player.Dbix
             var scrollRect = choosePath.GetComponentInChildren<ScrollRect>();
             scrollRect.content = Wiring.Get<RectTransform>(choosePath, "contentParentRect");
             scrollRect.viewport = (RectTransform)scrollRect.transform;
+            Steps.Stretch((RectTransform)choosePath.transform);
+            Steps.Stretch(scrollRect.viewport);
             Component deleteProgress = Wiring.Get<Component>(choosePath, "scrollViewContentsDeleteProgress");
             UnityEngine.Object.DestroyImmediate(Wiring.Get<Component>(deleteProgress, "scrollViewController").gameObject);
             Wiring.Set(deleteProgress, ("scrollViewController", Wiring.Get<ScrollViewController>(choosePath, "scrollViewController")));
             Extras.WireSurvey(choosePath);
             Steps.AnimateCard(Wiring.Get<PathElement>(choosePath, "pathElementPrefab"));
             Steps.WireDeleteProgress(choosePath);
+            // The cards slide in under the content they are made in, which carries the scroll view's animator.
+            var content = Wiring.Get<RectTransform>(choosePath, "contentParentRect").gameObject;
+            var scrollView = Wiring.Get<ScrollViewController>(choosePath, "scrollViewController");
+            UnityEngine.Object.DestroyImmediate(Wiring.Get<Component>(scrollView, "scrollViewContentsAnimator").gameObject);
+            Wiring.Set(scrollView, ("scrollViewContentsAnimator", wiring.Add<ScrollViewContentsAnimator>(content,
+                ("cg_Content", content.AddComponent<CanvasGroup>()), ("parentCanvas", canvas))));
+            // The trash cans a checkmark is dragged down into: each card's below the card, the one for all paths at the
+            // bottom of the screen.
+            foreach (string card in new[] { "pathElementPrefab", "modularElementPrefab", "npsElementPrefab" })
+            {
+                AtBottom(Wiring.Get<TrashcanController>(Wiring.Get<PathElement>(choosePath, card), "trashcan"), -1f);
+            }
+            AtBottom(Wiring.Get<TrashcanController>(deleteProgress, "trashcanController"), 1f);
             Extras.WireCards(choosePath);
         }
 
-        /// <summary>A card prefab of the choose-path screen; saved inactive, the screen shows each card once it is set up.</summary>
-        private static T Element<T>() where T : Component
+        /// <summary>
+        /// Centres the object that many of its own heights above the middle of its parent's bottom edge (below it when
+        /// negative).
+        /// </summary>
+        private static void AtBottom(Component item, float heights)
+        {
+            var rect = (RectTransform)item.transform;
+            rect.anchorMin = rect.anchorMax = new Vector2(0.5f, 0f);
+            rect.anchoredPosition = new Vector2(0f, rect.sizeDelta.y * heights);
+        }
+
+        /// <summary>
+        /// A card prefab of the choose-path screen, which sizes itself to its picture; saved inactive, the screen shows
+        /// each card once it is set up.
+        /// </summary>
+        private static T Element<T>() where T : BaseElement
         {
             return Host.BuildAsset(() =>
             {
-                var element = new Wiring().Add<T>(typeof(T).Name, null);
+                var card = new GameObject(typeof(T).Name, typeof(RectTransform));
+                var element = new Wiring().Add<T>(card, ("rectTransform", card.transform));
                 foreach (ProgressBar bar in element.GetComponentsInChildren<ProgressBar>(true))
                 {
                     Wiring.Set(bar, ("stumpsPositions", new[] { 0f }));

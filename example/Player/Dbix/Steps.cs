@@ -110,6 +110,7 @@ namespace Player.Dbix
             }
             var scrollRect = choosePath.GetComponentInChildren<ScrollRect>();
             content.SetParent(scrollRect.transform, false);
+            content.anchorMin = content.anchorMax = content.pivot = new Vector2(0f, 0.5f);
             scrollRect.content = content;
             Wiring.Set(choosePath, ("contentParentRect", content));
         }

@@ -110,7 +110,7 @@ namespace Player.Dbix
             ["ProgressDeleteAnimator"] = new[] { typeof(Animator) },
             ["RenderingCamera"] = new[] { typeof(Camera) },
             ["ScrollViewContentsAnimator"] = new[] { typeof(HorizontalLayoutGroup) },
-            ["ScrollViewContentsDeleteProgress"] = new[] { typeof(HorizontalLayoutGroup), typeof(ScrollViewContentsModular) },
+            ["ScrollViewContentsDeleteProgress"] = new[] { typeof(HorizontalLayoutGroup), typeof(ContentSizeFitter), typeof(ScrollViewContentsModular) },
             ["ScrollViewController"] = new[] { typeof(ScrollRect) },
             ["ScrollViewController.scrollViewContentsAnimator"] = new[] { typeof(ScrollViewContentsModular) },
             ["SnapshotCamera"] = new[] { typeof(Camera) },

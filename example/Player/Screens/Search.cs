@@ -37,7 +37,7 @@ namespace Player
             search.searchResultsScrollRect.content = (RectTransform)holder.transform;
             search.resultHolderImage = holder.GetComponent<Image>();
             search.resultHolderImage.sprite = blank;
-            search.noResultsPrefab = Host.BuildAsset(() => Label("NoResults", null, "No results found").gameObject);
+            search.noResultsPrefab = Host.BuildAsset(() => Sized(Label("NoResults", null, "No results found"), 1080, 100).gameObject);
 
             search.resultProvider = container.gameObject.AddComponent<ResultProvider>();
             search.resultProvider.searchDataProvider = container.gameObject.AddComponent<SearchDataProvider>();
@@ -48,7 +48,7 @@ namespace Player
             search.resultDisplayer.holder = holder.transform;
             search.resultDisplayer.visualResultPrefab = Host.BuildAsset(() =>
             {
-                var row = Ui("Result", null, typeof(Image), typeof(Button)).AddComponent<ResultContainer>();
+                var row = Sized(Ui("Result", null, typeof(Image), typeof(Button)).AddComponent<ResultContainer>(), 1080, 200);
                 row.image = Ui("Icon", row.transform, typeof(Image), typeof(AspectRatioFitter)).GetComponent<Image>();
                 row.nameField = Label("Name", row.transform, "");
                 row.idField = Label("Number", row.transform, "");

@@ -85,7 +85,8 @@ namespace UnityEngine
 
         /// <summary>
         /// Runs one frame: pending scene loads, time (Time.realtimeSinceStartup is the unscaled time of the frames run),
-        /// input, Start, Update, invokes, coroutines, AsyncOperation.completed, LateUpdate, end of frame, destroys.
+        /// input, Start, Update, invokes, coroutines, AsyncOperation.completed, LateUpdate, the canvases
+        /// brought up to date (layout), end of frame, destroys.
         /// </summary>
         public static void Step(float deltaTime = 1f / 30f) => PlayerLoop.Step(deltaTime);
 
@@ -172,5 +173,22 @@ namespace UnityEngine
 
         /// <summary>Sets the screen size in pixels (and dpi when given); safeArea follows.</summary>
         public static void SetScreen(int width, int height, float dpi = 0f) => Screen.Set(width, height, dpi);
+
+        /// <summary>
+        /// A message from the device to the app, as a native plug-in sends it (UnitySendMessage): the method of the
+        /// scripts on the active object with that name is called with the value; an exception it throws is logged and
+        /// the app runs on.
+        /// </summary>
+        public static void SendMessage(string objectName, string method, string value)
+        {
+            GameObject go = GameObject.Find(objectName);
+            if (go != null)
+            {
+                foreach (MonoBehaviour script in go.GetComponents<MonoBehaviour>())
+                {
+                    PlayerLoop.SendMessage(script, method, value);
+                }
+            }
+        }
     }
 }

@@ -436,6 +436,7 @@ namespace UnityEngine
             Coroutines.ResumeFrame();
             AsyncOperation.PollAll();
             ForEachActive(s_LateUpdate, "LateUpdate");
+            Canvas.ForceUpdateCanvases();
             if (Rendering.OnDemandRendering.willCurrentFrameRender)
             {
                 Render();

@@ -97,12 +97,13 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Brings every root canvas up to the current screen size.
+        /// Brings every root canvas up to the current screen size and lays out the UI, as before drawing a frame.
         /// </summary>
         public static void ForceUpdateCanvases()
         {
             foreach (var canvas in Object.FindObjectsOfType<Canvas>())
                 canvas.UpdateRootRect();
+            UI.LayoutRebuilder.RebuildAll();
         }
 
         internal void UpdateRootRect()

@@ -82,7 +82,7 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple = 0, Tiled = 2 }
+        public enum Type { Simple = 0, Tiled = 2, Filled = 3 }
 
         [SerializeField] private float m_FillAmount = 1f;
 

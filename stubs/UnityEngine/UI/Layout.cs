@@ -1,8 +1,13 @@
 // Stand-in for UnityEngine.UI layout (layout groups, fitters, LayoutElement, LayoutRebuilder) and CanvasScaler. The
-// layout components keep their settings; no automatic layout pass runs (a rebuild does nothing), while the calls a
-// derived layout group makes (rectChildren, SetChildAlongAxis) place children as the engine does. CanvasScaler sets
-// its canvas's scale factor from the screen size.
+// layout pass runs as the engine runs it, before each frame is drawn and on Canvas.ForceUpdateCanvases or
+// LayoutRebuilder.ForceRebuildLayoutImmediate: every active group places its active children (LayoutElement
+// ignoreLayout left out) from its top-left corner inside its padding, the deepest groups first. Horizontal and vertical
+// groups leave their children the sizes they have (as with child size control off) and set them side by side or one
+// under another, spacing apart; a grid gives each child its cell, row by row. A ContentSizeFitter sizes its group to
+// what the children take up along the group's axis: the width of a horizontal group, the height of a vertical or grid
+// group. CanvasScaler sets its canvas's scale factor from the screen size.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -13,6 +18,7 @@ namespace UnityEngine.UI
         [SerializeField] protected RectOffset m_Padding = new RectOffset();
 
         private readonly List<RectTransform> m_RectChildren = new List<RectTransform>();
+        private Vector2 m_TotalPreferredSize;
 
         public RectOffset padding
         {
@@ -23,6 +29,12 @@ namespace UnityEngine.UI
         protected RectTransform rectTransform { get { return transform as RectTransform; } }
 
         protected List<RectTransform> rectChildren { get { return m_RectChildren; } }
+
+        /// <summary>
+        /// The width and height the children take up with the padding, as the last layout pass worked them out.
+        /// </summary>
+        public virtual float preferredWidth { get { return m_TotalPreferredSize.x; } }
+        public virtual float preferredHeight { get { return m_TotalPreferredSize.y; } }
 
         /// <summary>
         /// Collects the active child rects that take part in layout.
@@ -47,6 +59,11 @@ namespace UnityEngine.UI
         public abstract void SetLayoutHorizontal();
         public abstract void SetLayoutVertical();
 
+        protected void SetLayoutInputForAxis(float totalPreferred, int axis)
+        {
+            m_TotalPreferredSize[axis] = totalPreferred;
+        }
+
         /// <summary>
         /// Anchors the child to the parent's top-left corner and places it pos from the left (axis 0) or top (axis 1)
         /// edge, size long on that axis.
@@ -68,17 +85,71 @@ namespace UnityEngine.UI
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
+        private readonly List<Vector2> m_ChildSizes = new List<Vector2>();
+
         public float spacing { get; }
 
-        public override void CalculateLayoutInputVertical() { }
-        public override void SetLayoutHorizontal() { }
-        public override void SetLayoutVertical() { }
+        private bool isVertical { get { return this is VerticalLayoutGroup; } }
+
+        /// <summary>
+        /// Takes the children and the sizes they have, which they keep.
+        /// </summary>
+        public override void CalculateLayoutInputHorizontal()
+        {
+            base.CalculateLayoutInputHorizontal();
+            m_ChildSizes.Clear();
+            foreach (var child in rectChildren)
+                m_ChildSizes.Add(child.rect.size);
+            CalcAlongAxis(0);
+        }
+
+        public override void CalculateLayoutInputVertical()
+        {
+            CalcAlongAxis(1);
+        }
+
+        public override void SetLayoutHorizontal()
+        {
+            SetChildrenAlongAxis(0);
+        }
+
+        public override void SetLayoutVertical()
+        {
+            SetChildrenAlongAxis(1);
+        }
+
+        private void CalcAlongAxis(int axis)
+        {
+            var along = isVertical == (axis == 1);
+            var total = 0f;
+            foreach (var size in m_ChildSizes)
+                total = along ? total + size[axis] : Mathf.Max(total, size[axis]);
+            if (along && m_ChildSizes.Count > 1)
+                total += spacing * (m_ChildSizes.Count - 1);
+            SetLayoutInputForAxis(total + (axis == 0 ? padding.left + padding.right : padding.top + padding.bottom), axis);
+        }
+
+        private void SetChildrenAlongAxis(int axis)
+        {
+            var along = isVertical == (axis == 1);
+            float pos = axis == 0 ? padding.left : padding.top;
+            for (var i = 0; i < rectChildren.Count; i++)
+            {
+                SetChildAlongAxis(rectChildren[i], axis, pos, m_ChildSizes[i][axis]);
+                if (along)
+                    pos += m_ChildSizes[i][axis] + spacing;
+            }
+        }
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
+    /// <summary>
+    /// Cells of cellSize, spacing apart, filled row by row: constraintCount columns, or (Flexible) as many as fit the
+    /// group's width.
+    /// </summary>
     public class GridLayoutGroup : LayoutGroup
     {
         public enum Constraint { Flexible = 0, FixedColumnCount = 1 }
@@ -95,15 +166,65 @@ namespace UnityEngine.UI
             set { m_ConstraintCount = Mathf.Max(1, value); }
         }
 
-        public override void CalculateLayoutInputVertical() { }
-        public override void SetLayoutHorizontal() { }
-        public override void SetLayoutVertical() { }
+        private int columns
+        {
+            get
+            {
+                if (constraint == Constraint.FixedColumnCount)
+                    return m_ConstraintCount;
+                var width = rectTransform.rect.width - padding.left - padding.right;
+                return Mathf.Max(1, Mathf.FloorToInt((width + spacing.x + 0.001f) / (cellSize.x + spacing.x)));
+            }
+        }
+
+        public override void CalculateLayoutInputHorizontal()
+        {
+            base.CalculateLayoutInputHorizontal();
+            SetLayoutInputForAxis(padding.left + padding.right + columns * cellSize.x + (columns - 1) * spacing.x, 0);
+        }
+
+        public override void CalculateLayoutInputVertical()
+        {
+            var rows = Mathf.CeilToInt(rectChildren.Count / (float)columns);
+            SetLayoutInputForAxis(padding.top + padding.bottom + rows * cellSize.y + Mathf.Max(0, rows - 1) * spacing.y, 1);
+        }
+
+        public override void SetLayoutHorizontal()
+        {
+            for (var i = 0; i < rectChildren.Count; i++)
+                SetChildAlongAxis(rectChildren[i], 0, padding.left + (cellSize.x + spacing.x) * (i % columns), cellSize.x);
+        }
+
+        public override void SetLayoutVertical()
+        {
+            for (var i = 0; i < rectChildren.Count; i++)
+                SetChildAlongAxis(rectChildren[i], 1, padding.top + (cellSize.y + spacing.y) * (i / columns), cellSize.y);
+        }
     }
 
+    /// <summary>
+    /// Sizes its rect to the preferred size of the layout group beside it, along the group's axis.
+    /// </summary>
     [RequireComponent(typeof(RectTransform))]
     public class ContentSizeFitter : UIBehaviour
     {
-        public virtual void SetLayoutVertical() { }
+        public virtual void SetLayoutHorizontal()
+        {
+            Fit(0);
+        }
+
+        public virtual void SetLayoutVertical()
+        {
+            Fit(1);
+        }
+
+        private void Fit(int axis)
+        {
+            var group = GetComponent<LayoutGroup>();
+            if (group == null || (axis == 0) != group is HorizontalLayoutGroup)
+                return;
+            ((RectTransform)transform).SetSizeWithCurrentAnchors((RectTransform.Axis)axis, axis == 0 ? group.preferredWidth : group.preferredHeight);
+        }
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -122,9 +243,49 @@ namespace UnityEngine.UI
     public static class LayoutRebuilder
     {
         /// <summary>
-        /// No automatic layout pass runs in this stand-in; the rects keep the sizes and positions they were given.
+        /// Lays out the active groups under layoutRoot, itself included.
         /// </summary>
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
+        {
+            Rebuild(layoutRoot.GetComponentsInChildren<LayoutGroup>());
+        }
+
+        /// <summary>
+        /// The engine's pass before drawing: every active group.
+        /// </summary>
+        internal static void RebuildAll()
+        {
+            Rebuild(Object.FindObjectsOfType<LayoutGroup>());
+        }
+
+        /// <summary>
+        /// The deepest groups first, so that a group fitted to its children has its size before its own group places
+        /// it; each group is fitted by the ContentSizeFitter beside it once it has placed its children.
+        /// </summary>
+        private static void Rebuild(IEnumerable<LayoutGroup> groups)
+        {
+            foreach (var group in groups.Where(g => g.isActiveAndEnabled).OrderByDescending(g => Depth(g.transform)).ToList())
+            {
+                group.CalculateLayoutInputHorizontal();
+                group.CalculateLayoutInputVertical();
+                group.SetLayoutHorizontal();
+                group.SetLayoutVertical();
+                var fitter = group.GetComponent<ContentSizeFitter>();
+                if (fitter != null && fitter.isActiveAndEnabled)
+                {
+                    fitter.SetLayoutHorizontal();
+                    fitter.SetLayoutVertical();
+                }
+            }
+        }
+
+        private static int Depth(Transform t)
+        {
+            var depth = 0;
+            for (; t.parent != null; t = t.parent)
+                depth++;
+            return depth;
+        }
     }
 
     /// <summary>
