@@ -23,6 +23,9 @@ namespace Tests
         private static void StepShown(App app, string step) =>
             Assert.True(Host.RunUntil(() => app.Execute("screen").Contains("[stepsSlider] " + step), 10f), app.Execute("screen"));
 
+        private static bool ShownComplete(string path) =>
+            PathCard(path) != null && PathCard(path).GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("IdleComplete");
+
         private static PathProgress Saved(string path) =>
             PlayerPrefsSerializer.Load<SkuProgress>(SavedKey).submodelsProgressList[0].pathsProgressList.Find(p => p.pathName == path);
 
@@ -40,7 +43,7 @@ namespace Tests
         {
             App app = Phone.OpenBoatPage();
             app.Execute("tap BuildButton");
-            Assert.True(Host.RunUntil(() => PathCard("Mast") != null, 20f));
+            Assert.True(Host.RunUntil(() => PathCard("Mast") != null && app.Shows("PathElement(Clone)/button"), 20f));
             var transitions = new Transitions();
             DbixMessageManager.Instance.Register(transitions, DbixMessages.MessageType.MSG_ANIMATED_TRANSITION_STARTED);
             app.Execute("tap " + PathCard("Mast").name + "/button");
@@ -91,11 +94,47 @@ namespace Tests
         }
 
         [Fact]
+        public void AFinishedPathLeftWithTheButtonsIsSavedCompleteAndItsCardShowsItAfterARestart()
+        {
+            App app = Phone.OpenBoatPage();
+            app.Execute("tap BuildButton");
+            Assert.True(Host.RunUntil(() => PathCard("Hull") != null && app.Shows("PathElement(Clone)/button"), 20f));
+            app.Execute("tap PathElement(Clone)#2/button");
+            StepShown(app, "1 of 3");
+            app.Execute("wait 1");
+            app.Execute("tap nextStepButton");
+            app.Execute("wait 1");
+            app.Execute("tap alwaysShowEOPButton");
+            app.Execute("tap nextStepButton");
+            StepShown(app, "2 of 3");
+            app.Execute("tap nextStepButton");
+            StepShown(app, "3 of 3");
+            app.Execute("tap exitBiButton");
+            Assert.True(Host.RunUntil(() => ShownComplete("Hull"), 10f));
+            app.Execute("tap backButton");
+            Assert.True(Host.RunUntil(() => app.State == "ProductDetails" && app.Shows("BuildButton"), 10f));
+            Assert.True(Saved("Hull").completed);
+
+            string data = Application.persistentDataPath;
+            app.Stop();
+            app = new App();
+            app.Start(data);
+            Assert.True(Host.RunUntil(() => app.State == "Welcome", 10f));
+            Phone.OpenFromMySets(app);
+            app.Execute("tap BuildButton");
+            StepShown(app, "3 of 3");
+            app.Execute("tap exitBiButton");
+            Assert.True(Host.RunUntil(() => ShownComplete("Hull"), 10f));
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+        }
+
+        [Fact]
         public void TheFlagStepPeelsItsStickerAndTheBackKeyLeavesAfterTheSubBuildTransition()
         {
             App app = Phone.OpenBoatPage();
             app.Execute("tap BuildButton");
-            Assert.True(Host.RunUntil(() => PathCard("Mast") != null, 20f));
+            Assert.True(Host.RunUntil(() => PathCard("Mast") != null && app.Shows("PathElement(Clone)/button"), 20f));
             app.Execute("tap " + PathCard("Mast").name + "/button");
             StepShown(app, "1 of 4");
             app.Execute("wait 1");

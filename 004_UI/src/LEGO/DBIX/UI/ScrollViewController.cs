@@ -229,7 +229,7 @@ namespace LEGO.DBIX.UI
                 _currentItem = item - 1;
             }
 
-            _goToItemCoroutine = StartCoroutine(GoToItemCoroutine(immediately));
+            _goToItemCoroutine = StartGoToItem(immediately);
 
             scrollViewContentsAnimator.AnimationCompleteEvent -= GotoCurrentItem;
 
@@ -238,7 +238,7 @@ namespace LEGO.DBIX.UI
 
         private void GotoCurrentItemNow()
         {
-            _goToItemCoroutine = StartCoroutine(GoToItemCoroutine(true));
+            _goToItemCoroutine = StartGoToItem(true);
             scrollViewContentsAnimator.AnimationCompleteEvent -= GotoCurrentItemNow;
         }
 
@@ -248,8 +248,18 @@ namespace LEGO.DBIX.UI
             {
                 return;
             }
-            _goToItemCoroutine = StartCoroutine(GoToItemCoroutine());
+            _goToItemCoroutine = StartGoToItem(false);
             scrollViewContentsAnimator.AnimationCompleteEvent -= GotoCurrentItem;
+        }
+
+        /// <summary>
+        /// Starts a goto and returns its handle, or null when it needed no frame: it has then already ended, and its
+        /// own clearing of the handle ran before the handle could be stored.
+        /// </summary>
+        private Coroutine StartGoToItem(bool immediately)
+        {
+            Coroutine routine = StartCoroutine(GoToItemCoroutine(immediately));
+            return _goToItemStarted ? routine : null;
         }
 
         private IEnumerator GoToItemCoroutine(bool immediately = false)
