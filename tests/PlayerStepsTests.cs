@@ -37,7 +37,6 @@ namespace Tests
             app.Execute("tap moreSettingsButton");
         }
 
-
         [Fact]
         public void StepsAreSavedAndBuildingAgainContinuesWhereThePathWasLeft()
         {
@@ -104,7 +103,7 @@ namespace Tests
             app.Execute("wait 1");
             app.Execute("tap nextStepButton");
             app.Execute("wait 1");
-            app.Execute("tap alwaysShowEOPButton");
+            FullScreenPartsPanelOff(app);
             app.Execute("tap nextStepButton");
             StepShown(app, "2 of 3");
             app.Execute("tap nextStepButton");
@@ -160,7 +159,7 @@ namespace Tests
         {
             App app = Phone.OpenBoatPage();
             app.Execute("tap BuildButton");
-            Assert.True(Host.RunUntil(() => PathCard("Mast") != null, 20f));
+            Assert.True(Host.RunUntil(() => PathCard("Mast") != null && app.Shows("PathElement(Clone)/button"), 20f));
             app.Execute("tap " + PathCard("Mast").name + "/button");
             StepShown(app, "1 of 4");
             app.Execute("wait 1");
