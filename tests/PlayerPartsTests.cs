@@ -157,5 +157,28 @@ namespace Tests
             Assert.Empty(Host.Exceptions);
             app.Stop();
         }
+
+        [Fact]
+        public void LeavingPathsWhileTheAlignmentMarkersPulseReturnsToThePathsEachTime()
+        {
+            // A pulse left running over markers that are gone would spin without yielding: the app would hang.
+            bool left = System.Threading.Tasks.Task.Run(() =>
+            {
+                App app = OpenDeck();
+                app.Execute("wait 3");
+                foreach (string card in new[] { "#1", "#2" })
+                {
+                    app.Execute("tap exitBiButton");
+                    Assert.True(Host.RunUntil(() => app.Shows("PathElement(Clone)/button"), 10f));
+                    app.Execute("tap PathElement(Clone)" + card + "/button");
+                    Assert.True(Host.RunUntil(() => app.Shows("exitBiButton"), 20f));
+                    app.Execute("wait 3");
+                }
+                app.Execute("tap exitBiButton");
+                Assert.True(Host.RunUntil(() => app.Shows("PathElement(Clone)/button"), 10f));
+                app.Stop();
+            }).Wait(TimeSpan.FromSeconds(90));
+            Assert.True(left);
+        }
     }
 }

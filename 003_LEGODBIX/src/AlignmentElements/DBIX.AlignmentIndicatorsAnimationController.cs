@@ -57,7 +57,8 @@ namespace LEGO.DBIX.AlignmentElements
             }
 
             yield return new WaitForSeconds(startAnimationDelay);
-            while (true)
+            // Ends once the list has emptied; an empty round would never yield.
+            while (_conflictingIndicators.Count > 0)
             {
                 // With waits of 2 seconds and three indicators, each one pulses every 6 seconds.
                 for (int i = 0; i < _conflictingIndicators.Count; i++)
@@ -74,8 +75,12 @@ namespace LEGO.DBIX.AlignmentElements
             DbixApplication.Instance.DbixUI.EopManager.EOPSmallEvent += Deactivate;
         }
 
+        /// <summary>
+        /// Leaving the player stops the pulse too, as the markers are hidden with the overview.
+        /// </summary>
         private void UnregisterEvents()
         {
+            Deactivate();
             DbixApplication.Instance.DbixUI.EopManager.EOPFullscreenEvent -= Activate;
             DbixApplication.Instance.DbixUI.EopManager.EOPSmallEvent -= Deactivate;
         }

@@ -208,6 +208,7 @@ namespace Player.Dbix
                 return new Wiring().Add<BrickBagSelector>("BrickBagSelector", null, ("brickBagPrefab", bag)).gameObject;
             });
             var panel = wiring.Add<StepPanelUI>("StepPanelUI", null, ("brickBagSelectorPrefab", bagSelector));
+            Extras.VideoControls(Wiring.Get<Component>(panel, "stepVideoPlayer"));
             Wiring.Get<GameObject>(panel, "infoPanel").SetActive(false);
             Wiring.Get<Slider>(Wiring.Get<Component>(panel, "playerUIController"), "stepsSlider").wholeNumbers = true;
             Wiring.Set(panel.animator.GetComponent<UIAnimationController>(), ("canvasGroupsLinksToFade", new List<GameObjectLink> { Wiring.Asset<GameObjectLink>("eopElementsCanvasGroup") }));
@@ -259,6 +260,7 @@ namespace Player.Dbix
             UnityEngine.Object.DestroyImmediate(Wiring.Get<Component>(deleteProgress, "scrollViewController").gameObject);
             Wiring.Set(deleteProgress, ("scrollViewController", Wiring.Get<ScrollViewController>(choosePath, "scrollViewController")));
             Extras.WireSurvey(choosePath);
+            Extras.VideoControls(Wiring.Get<Component>(choosePath, "videoPlayer"));
             Steps.AnimateCard(Wiring.Get<PathElement>(choosePath, "pathElementPrefab"));
             Steps.WireDeleteProgress(choosePath);
             // The cards slide in under the content they are made in, which carries the scroll view's animator.

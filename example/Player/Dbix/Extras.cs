@@ -76,6 +76,16 @@ namespace Player.Dbix
             Wiring.Get<GameObject>(player, "fullscreenButton").AddComponent<Image>();
             Wiring.Get<GameObject>(player, "videoProgressBar").AddComponent<Slider>();
             Wiring.Get<GameObject>(player, "videoContainer").SetActive(false);
+            VideoControls(player);
+        }
+
+        /// <summary>A video's progress bar and full-screen button sit in its control container, shown while a video plays.</summary>
+        public static void VideoControls(Component player)
+        {
+            Transform controls = Wiring.Get<GameObject>(player, "videoControlContainer").transform;
+            Wiring.Get<GameObject>(player, "videoProgressBar").transform.SetParent(controls, false);
+            Wiring.Get<GameObject>(player, "fullscreenButton").transform.SetParent(controls, false);
+            controls.gameObject.SetActive(false);
         }
 
         /// <summary>The surface the player's video is drawn on, kept at the video's aspect.</summary>
