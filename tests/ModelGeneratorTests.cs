@@ -9,41 +9,14 @@ using Xunit;
 [Collection("Engine")]
 public class ModelGeneratorTests : IDisposable
 {
-    private readonly ContentServer.Server _server = new ContentServer.Server(ContentServer.Server.DefaultDataFolder);
-
-    /// <summary>The host's part, as example/ModelGenerator does it: the shipped resources, the content server, the prefab.</summary>
-    public ModelGeneratorTests()
-    {
-        _server.Start();
-        Host.Reset();
-        var temp = Path.Combine(Path.GetTempPath(), "modelgen-tests");
-        Host.SetFolders(temp, temp, temp, Path.Combine(AppContext.BaseDirectory, "Resources"));
-        foreach (var host in ContentServer.Server.HostPrefixes)
-        {
-            Host.MapHost(host.Key, _server.BaseUrl + host.Value);
-        }
-        Host.RegisterResource("ModelSDK/LEGOModelGenerator", Host.BuildAsset(() =>
-        {
-            var prefab = new GameObject("LEGOModelGenerator");
-            prefab.AddComponent<ModelGenerator>();
-            prefab.AddComponent<ModelGeneratorService>();
-            return prefab;
-        }));
-        Host.RegisterResource("LEGOMaterials/1", new Material(Shader.Find("Standard")));
-    }
+    private readonly ContentServer.Server _server = ModelGeneratorExample.Program.Start(Path.Combine(Path.GetTempPath(), "modelgen-tests"));
 
     public void Dispose() => _server.Dispose();
 
     private static (GameObject model, ModelErrorLoadCode error) Build(ModelGeneratorService.ModelOrder order)
     {
-        bool? initialized = null;
-        var service = ModelGeneratorService.CreateInstance(new ModelGeneratorConfiguration(), success => initialized = success);
-        Assert.True(Host.RunUntil(() => initialized != null, 10f));
-        Assert.True(initialized);
-        (GameObject, ModelErrorLoadCode)? result = null;
-        order.FinishedModelCallback = (model, error) => result = (model, error);
-        service.PlaceModelOrder(order);
-        Assert.True(Host.RunUntil(() => result != null, 10f));
+        var result = ModelGeneratorExample.Program.Order(order);
+        Assert.NotNull(result);
         Assert.Empty(Host.Exceptions);
         return result.Value;
     }

@@ -29,6 +29,18 @@ namespace Tests
         private static PathProgress Saved(string path) =>
             PlayerPrefsSerializer.Load<SkuProgress>(SavedKey).submodelsProgressList[0].pathsProgressList.Find(p => p.pathName == path);
 
+        /// <summary>Opens the boat's paths from My sets and the Mast path at its first step.</summary>
+        private static App OpenMast()
+        {
+            App app = Phone.OpenBoatPage();
+            app.Execute("tap BuildButton");
+            Assert.True(Host.RunUntil(() => PathCard("Mast") != null && app.Shows("PathElement(Clone)/button"), 20f));
+            app.Execute("tap " + PathCard("Mast").name + "/button");
+            StepShown(app, "1 of 4");
+            app.Execute("wait 1");
+            return app;
+        }
+
         /// <summary>Turns the parts panel shown full screen on every step off in the settings menu, opened and shut again.</summary>
         private static void FullScreenPartsPanelOff(App app)
         {
@@ -131,12 +143,7 @@ namespace Tests
         [Fact]
         public void TheFlagStepPeelsItsStickerAndTheBackKeyLeavesAfterTheSubBuildTransition()
         {
-            App app = Phone.OpenBoatPage();
-            app.Execute("tap BuildButton");
-            Assert.True(Host.RunUntil(() => PathCard("Mast") != null && app.Shows("PathElement(Clone)/button"), 20f));
-            app.Execute("tap " + PathCard("Mast").name + "/button");
-            StepShown(app, "1 of 4");
-            app.Execute("wait 1");
+            App app = OpenMast();
             app.Execute("tap nextStepButton");
             StickerAnimationController sticker() => UnityEngine.Object.FindObjectOfType<StickerAnimationController>();
             Assert.True(Host.RunUntil(() => sticker() != null && sticker().IsAnimated(), 5f));
@@ -157,12 +164,7 @@ namespace Tests
         [Fact]
         public void TappingTheBookmarkJumpsBackToTheBookmarkedStep()
         {
-            App app = Phone.OpenBoatPage();
-            app.Execute("tap BuildButton");
-            Assert.True(Host.RunUntil(() => PathCard("Mast") != null && app.Shows("PathElement(Clone)/button"), 20f));
-            app.Execute("tap " + PathCard("Mast").name + "/button");
-            StepShown(app, "1 of 4");
-            app.Execute("wait 1");
+            App app = OpenMast();
             // Next first takes the parts panel out of full screen.
             app.Execute("tap nextStepButton");
             app.Execute("wait 1");

@@ -22,11 +22,42 @@ namespace ModelGeneratorExample
                 Console.WriteLine("usage: ModelGenerator <LXFML file or URL>");
                 return 2;
             }
-            Host.Reset();
             Host.QuietLog = true;
+            using var server = Start(Path.Combine(Path.GetTempPath(), "modelgenerator"));
+            bool web = args[0].Contains("://");
+            var result = Order(new ModelGeneratorService.ModelOrder
+            {
+                Url = web ? args[0] : Path.GetFullPath(args[0]),
+                Method = web ? LoadMethod.WEB : LoadMethod.FILESYSTEM
+            });
+            if (result == null)
+            {
+                Console.WriteLine("the model generator did not answer");
+                return 1;
+            }
+            if (result.Value.error != ModelErrorLoadCode.None)
+            {
+                Console.WriteLine("error: " + result.Value.error);
+                return 1;
+            }
+            Console.WriteLine("model " + result.Value.model.name);
+            foreach (SceneBrick brick in result.Value.model.GetComponentsInChildren<SceneBrick>())
+            {
+                Console.WriteLine($"  {brick.Id} colour {brick.Brick.Parts[0].Surfaces[0].ColorId} at {brick.transform.position}");
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// The host's part: the engine on the shipped resources, the content server stand-in with every host the
+        /// generator names mapped to it, and the generator's prefab.
+        /// </summary>
+        public static ContentServer.Server Start(string persistentDataPath)
+        {
+            Host.Reset();
             string shipped = AppContext.BaseDirectory;
-            Host.SetFolders(Path.Combine(Path.GetTempPath(), "modelgenerator"), shipped, shipped, Path.Combine(shipped, "Resources"));
-            using var server = new ContentServer.Server(ContentServer.Server.DefaultDataFolder);
+            Host.SetFolders(persistentDataPath, shipped, shipped, Path.Combine(shipped, "Resources"));
+            var server = new ContentServer.Server(ContentServer.Server.DefaultDataFolder);
             server.Start();
             foreach (var host in ContentServer.Server.HostPrefixes)
             {
@@ -40,36 +71,27 @@ namespace ModelGeneratorExample
                 return prefab;
             }));
             Host.RegisterResource("LEGOMaterials/1", new Material(Shader.Find("Standard")));
+            return server;
+        }
 
-            // The default configuration: Base_ExampleConfig_LIVE from the resources, bricks from the web.
+        /// <summary>
+        /// Starts the generator with its default configuration (Base_ExampleConfig from the resources, bricks from
+        /// the web) and places the order: the model or the error code that came back, or null when the generator did
+        /// not initialise or gave no answer.
+        /// </summary>
+        public static (GameObject model, ModelErrorLoadCode error)? Order(ModelGeneratorService.ModelOrder order)
+        {
             bool? initialized = null;
             var service = ModelGeneratorService.CreateInstance(new ModelGeneratorConfiguration(), success => initialized = success);
             if (!Host.RunUntil(() => initialized != null, 10f) || initialized == false)
             {
-                Console.WriteLine("the model generator did not initialise");
-                return 1;
+                return null;
             }
-
-            bool web = args[0].Contains("://");
             (GameObject model, ModelErrorLoadCode error)? result = null;
-            service.PlaceModelOrder(new ModelGeneratorService.ModelOrder
-            {
-                Url = web ? args[0] : Path.GetFullPath(args[0]),
-                Method = web ? LoadMethod.WEB : LoadMethod.FILESYSTEM,
-                FinishedModelCallback = (model, error) => result = (model, error)
-            });
+            order.FinishedModelCallback = (model, error) => result = (model, error);
+            service.PlaceModelOrder(order);
             Host.RunUntil(() => result != null, 30f);
-            if (result?.error != ModelErrorLoadCode.None)
-            {
-                Console.WriteLine("error: " + (result?.error.ToString() ?? "no answer"));
-                return 1;
-            }
-            Console.WriteLine("model " + result.Value.model.name);
-            foreach (SceneBrick brick in result.Value.model.GetComponentsInChildren<SceneBrick>())
-            {
-                Console.WriteLine($"  {brick.Id} colour {brick.Brick.Parts[0].Surfaces[0].ColorId} at {brick.transform.position}");
-            }
-            return 0;
+            return result;
         }
     }
 }
