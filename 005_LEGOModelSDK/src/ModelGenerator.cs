@@ -25,11 +25,6 @@ namespace LEGO.ModelSDK
         /// </summary>
         public string OfflineConfigPath;
 
-        /// <summary>
-        /// A configuration already at hand; with WEB it is used instead of a download.
-        /// </summary>
-        public string ConfigurationJson;
-
         public bool UseBrickRevisions = true;
     }
 
@@ -50,7 +45,7 @@ namespace LEGO.ModelSDK
             Provider = new ModelGeneratorAssetProvider(config.ConfigurationLoadMethod, config.BundleLoadMethod, config.Backend,
                 new BundleManifest(), new BaseEndpoints(), config.UseBrickRevisions);
 
-            var configurationAsset = Provider.ConfigurationAsset(config.ConfigurationJson, config.OfflineConfigPath);
+            var configurationAsset = Provider.ConfigurationAsset(configPath: config.OfflineConfigPath);
             RequestOperator.Instance.ScheduleSingle(configurationAsset, (status, entity) =>
             {
                 if (status != EntityStatus.Complete)

@@ -22,12 +22,11 @@ namespace LEGO.ModelSDK
         }
 
         /// <summary>
-        /// Writes the value and saves the preferences at once. A string is stored as it is, so
-        /// saving "" clears what Load returns for the key.
+        /// Writes the value as JSON and saves the preferences at once.
         /// </summary>
         public static void Save<T>(string key, T value)
         {
-            PlayerPrefs.SetString(key, value is string text ? text : JsonUtility.ToJson(value));
+            PlayerPrefs.SetString(key, JsonUtility.ToJson(value));
             PlayerPrefs.Save();
         }
     }

@@ -29,12 +29,12 @@ namespace Player
     {
         public const string ConfigurationUrl = "https://config-api.example/prod/api/v1/applicationconfiguration";
 
-        /// <summary>Animator state per app state: the names ForceGoToState builds and StateComingFromIs checks.</summary>
+        /// <summary>Animator state per app state: the names the StateManager's triggers and StateComingFromIs use.</summary>
         public static readonly Dictionary<State, string> StateNames = new Dictionary<State, string>
         {
             [State.HOME] = "Home", [State.CAMERA] = "Camera", [State.CATALOG] = "Catalog",
             [State.CONFIRMATION] = "Confirmation", [State.CATEGORY] = "Category", [State.PRODUCT_DETAILS] = "ProductDetails",
-            [State.BUILDING_IDEAS] = "BuildingIdeas", [State.SETTINGS] = "Settings", [State.PDF_VIEWER] = "PdfViewer",
+            [State.BUILDING_IDEAS] = "BuildingIdeas", [State.SETTINGS] = "Settings", [State.PDF_VIEWER] = "PDFViewer",
             [State.PDF_INSTRUCTIONS] = "PdfInstructions", [State.WELCOME] = "Welcome", [State.VERSION] = "Version"
         };
 

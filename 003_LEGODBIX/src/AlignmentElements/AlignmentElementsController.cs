@@ -139,10 +139,7 @@ namespace LEGO.DBIX.AlignmentElements
                 {
                     Camera snapshotCamera = ScreenshotCamera.Instance.GetCamera();
                     sceneBrick.CalculateVerticesBounds();
-                    Bounds bounds = sceneBrick.GetBrickBounds();
-                    Vector3 min = snapshotCamera.WorldToViewportPoint(bounds.min);
-                    Vector3 max = snapshotCamera.WorldToViewportPoint(bounds.max);
-                    brickInViewport = Rect.MinMaxRect(Mathf.Min(min.x, max.x), Mathf.Min(min.y, max.y), Mathf.Max(min.x, max.x), Mathf.Max(min.y, max.y));
+                    brickInViewport = CameraTricks.BoundsToViewPortBounds(sceneBrick.GetBrickBounds(), snapshotCamera);
                     orthographicMultiplier = snapshotCamera.orthographicSize / eopCamera.orthographicSize;
                 });
             foreach (var pair in layers)

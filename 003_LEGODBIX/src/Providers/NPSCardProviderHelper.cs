@@ -5,8 +5,8 @@ namespace LEGO.DBIX.Providers
     using System;
 
     /// <summary>
-    /// Loads a card image from an absolute URL; only Web is handled, the other sources throw and an
-    /// unknown method gives null.
+    /// Loads a card image from an absolute URL; only Web and AssetDatabase are handled, the other
+    /// sources throw and an unknown method gives null.
     /// </summary>
     public class NPSCardProviderHelper
     {

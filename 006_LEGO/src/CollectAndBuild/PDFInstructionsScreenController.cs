@@ -39,7 +39,7 @@ namespace LEGO.CollectAndBuild
             EnablePixelPerfect(true);
             // On return from the PDF viewer the list is kept as it was and only the overlay fades
             // out; from any other screen it is built again.
-            if (!stateManager.StateComingFromIs("Base Layer.PdfViewer"))
+            if (!stateManager.StateComingFromIs("Base Layer.PDFViewer"))
             {
                 Init();
                 overlayCanvasGroup.gameObject.SetActive(false);

@@ -195,7 +195,7 @@ namespace LEGO.CollectAndBuild
         {
             AddCurrentStateToPreviousStateStack();
             ResetBackButtonSemaphore();
-            animator.SetTrigger("GoToPdfViewer");
+            animator.SetTrigger("GoToPDFViewer");
         }
 
         /// <summary>
@@ -299,9 +299,11 @@ namespace LEGO.CollectAndBuild
         /// <summary>Does a Animator.Play(state.ToString()<-capitalized). <br /> Method used when an error has ocurred and there is no other recovery</summary>
         public void ForceGoToState(State state)
         {
-            // Turns an enum name into animator state names such as "Home"; each word is capitalized,
-            // so PDF_VIEWER becomes "PdfViewer".
-            String capStr = String.Concat(Array.ConvertAll(state.ToString().ToLower().Split('_'), w => w.Substring(0, 1).ToUpper() + w.Substring(1)));
+            // Turns an enum name into animator state names such as "Home"; PDF_VIEWER becomes
+            // "Pdf_viewer".
+            String lowStr = state.ToString().ToLower();
+            char firstChar = lowStr[0];
+            String capStr = firstChar.ToString().ToUpper() + lowStr.Substring(1);
             animator.Play(capStr);
         }
 

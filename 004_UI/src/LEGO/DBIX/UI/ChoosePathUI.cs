@@ -297,7 +297,7 @@ namespace LEGO.DBIX.UI
         public void ChangeEducationalHintsState(EducationalHintState state, bool show)
         {
             var index = (int)state;
-            if (educationalHints != null && index < educationalHints.Length && educationalHints[index] != null)
+            if (index < educationalHints.Length)
             {
                 educationalHints[index].SetActive(show);
             }
