@@ -148,8 +148,7 @@ namespace Player.Dbix
             var eopCanvas = wiring.Add<CanvasGroupSOSetter>("EopCanvas", go.transform, ("canvasGroupSO", Wiring.Asset<CanvasGroupSO>("fullscreenCanvasGroup")));
             eopCanvas.gameObject.AddComponent<Canvas>();
             eopCanvas.gameObject.AddComponent<CanvasGroup>();
-            var elements = new GameObject("EopElements", typeof(RectTransform), typeof(CanvasGroup));
-            elements.transform.SetParent(eopCanvas.transform, false);
+            var elements = Parts.Child("EopElements", eopCanvas.transform, typeof(CanvasGroup));
             Steps.Stretch((RectTransform)elements.transform);
             Link(elements, "eopElementsCanvasGroup");
             var zoom = EopButton(wiring, "EopZoomButton", eopCanvas.transform, 2);
@@ -186,8 +185,7 @@ namespace Player.Dbix
             button.imageAnimators = new List<Animator>();
             for (int i = 0; i < arrows; i++)
             {
-                var arrow = new GameObject("Arrow" + i, typeof(RectTransform), typeof(Image), typeof(Animator));
-                arrow.transform.SetParent(button.transform, false);
+                var arrow = Parts.Child("Arrow" + i, button.transform, typeof(Image), typeof(Animator));
                 arrow.GetComponent<Animator>().runtimeAnimatorController = turn;
                 arrow.GetComponent<Image>().sprite = blank;
                 button.imageAnimators.Add(arrow.GetComponent<Animator>());

@@ -34,12 +34,12 @@ namespace Player.Dbix
         /// <summary>Builds the edit mode into the step panel prefab.</summary>
         public static void Build(Wiring wiring, StepPanelUI panel)
         {
-            var root = Stretched(wiring.Add<RectTransform>("EditMode", panel.transform));
+            var root = Steps.Stretch(wiring.Add<RectTransform>("EditMode", panel.transform));
             var editButton = Part<Button>(wiring, "EditButton", root);
             editButton.gameObject.AddComponent<CanvasGroup>();
             var menu = wiring.Add<RectTransform>("FeaturesMenu", root);
-            var features = Stretched(wiring.Add<RectTransform>("Features", root));
-            var lines = Stretched(wiring.Add<RectTransform>("LineDesigner", features)).gameObject;
+            var features = Steps.Stretch(wiring.Add<RectTransform>("Features", root));
+            var lines = Steps.Stretch(wiring.Add<RectTransform>("LineDesigner", features)).gameObject;
             var lineButton = Prefab("LineButton", new[] { typeof(ToggleC) }, "Label", typeof(TextMeshProUGUI));
             var pointButton = Prefab("PointButton", new[] { typeof(ToggleC) }, "Label", typeof(TextMeshProUGUI));
             var lineDesigner = wiring.Add<LineDesignerContentCreator>(lines, ("rootUI", lines),
@@ -76,7 +76,7 @@ namespace Player.Dbix
         /// </summary>
         private static PayAttentionContentCreator PayAttention(Wiring wiring, Transform parent)
         {
-            var ui = Stretched(wiring.Add<RectTransform>("PayAttention", parent));
+            var ui = Steps.Stretch(wiring.Add<RectTransform>("PayAttention", parent));
             var visibility = wiring.Add<RectTransform>("Visibility", ui);
             var views = wiring.Add<ToggleGroupC>("Views", visibility);
             var main = wiring.Add<ToggleC>("MainView", views.transform);
@@ -87,9 +87,9 @@ namespace Player.Dbix
             var choices = wiring.Add<RectTransform>("WidgetButtonChoice", ui);
             var creator = wiring.Add<PayAttentionContentCreator>(ui.gameObject,
                 ("rootUI", ui.gameObject),
-                ("stepsUI", Stretched(wiring.Add<RectTransform>("StepsUI", ui)).gameObject),
-                ("widgetUI", Stretched(wiring.Add<RectTransform>("WidgetUI", ui)).gameObject),
-                ("touchCapturePanel", Stretched(Part<TouchCapture>(wiring, "TouchCapturePanel", ui).GetComponent<RectTransform>()).gameObject),
+                ("stepsUI", Steps.Stretch(wiring.Add<RectTransform>("StepsUI", ui)).gameObject),
+                ("widgetUI", Steps.Stretch(wiring.Add<RectTransform>("WidgetUI", ui)).gameObject),
+                ("touchCapturePanel", Steps.Stretch(Part<TouchCapture>(wiring, "TouchCapturePanel", ui).GetComponent<RectTransform>()).gameObject),
                 ("visibilityRoot", visibility.gameObject),
                 ("visibilityManager", wiring.Add<VisibilityManager>("VisibilityManager", visibility,
                     Views(("brickVisibilityButtonPrefab", ListEntry<BrickVisibilityButton>("BrickButton", "toggler"))))),
@@ -127,14 +127,6 @@ namespace Player.Dbix
             return part;
         }
 
-        private static RectTransform Stretched(RectTransform rect)
-        {
-            rect.anchorMin = Vector2.zero;
-            rect.anchorMax = Vector2.one;
-            rect.sizeDelta = Vector2.zero;
-            return rect;
-        }
-
         /// <summary>A list entry prefab: a toggle with the component T filled in, its toggle field (if named) set to the toggle.</summary>
         private static GameObject ListEntry<T>(string name, string toggleField) where T : Component
         {
@@ -151,10 +143,10 @@ namespace Player.Dbix
         {
             return Host.BuildAsset(() =>
             {
-                var prefab = new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray());
+                var prefab = Parts.Child(name, null, components);
                 if (child != null)
                 {
-                    new GameObject(child, typeof(RectTransform), childComponent).transform.SetParent(prefab.transform, false);
+                    Parts.Child(child, prefab.transform, childComponent);
                 }
                 return prefab;
             });

@@ -38,9 +38,7 @@ namespace Player.Dbix
             VideoWindow(player);
             foreach (string button in new[] { "closeButton", "muteButton" })
             {
-                var go = new GameObject(button, typeof(RectTransform), typeof(Image), typeof(Button));
-                go.transform.SetParent(player.transform, false);
-                DbixScenes.Link(go, button + "Link");
+                DbixScenes.Link(Parts.Child(button, player.transform, typeof(Image), typeof(Button)), button + "Link");
             }
             return player.gameObject;
         }
@@ -120,12 +118,10 @@ namespace Player.Dbix
         {
             var menu = new Wiring().Add<Settings>("SettingsMenu", panel.transform);
             Animator animator = Wiring.Get<Animator>(menu, "animator");
-            var buttons = new GameObject("Buttons", typeof(RectTransform));
-            buttons.transform.SetParent(animator.transform, false);
+            var buttons = Parts.Child("Buttons", animator.transform);
             Wiring.Get<ToggleButton>(panel, "ghostViewButton").transform.SetParent(buttons.transform, false);
             Wiring.Get<ToggleButton>(panel, "soundButton").transform.SetParent(buttons.transform, false);
-            var partsPanel = new GameObject("PartsPanelSetting", typeof(RectTransform));
-            partsPanel.transform.SetParent(buttons.transform, false);
+            var partsPanel = Parts.Child("PartsPanelSetting", buttons.transform);
             Wiring.Get<ToggleButton>(panel, "alwaysShowEOPButton").transform.SetParent(partsPanel.transform, false);
             var slide = new RuntimeAnimatorController("SettingsMenu");
             slide.AddParameter("ShowSettings", AnimatorControllerParameterType.Trigger);
@@ -202,8 +198,7 @@ namespace Player.Dbix
             Wiring.Set(survey, ("forParentsPanel", gate.GetComponent<RectTransform>()));
             Wiring.Get<TMP_InputField>(gate, "inputField").name = "AnswerField";
 
-            var videoArea = new GameObject("VideoArea", typeof(RectTransform));
-            videoArea.transform.SetParent(survey.transform, false);
+            var videoArea = Parts.Child("VideoArea", survey.transform);
             Wiring.Get<RectTransform>(survey, "videoPanel").SetParent(videoArea.transform, false);
             survey.gameObject.SetActive(false);
         }
@@ -242,13 +237,13 @@ namespace Player.Dbix
             DbixScenes.Link(widget.gameObject, "payAttentionControllerLink");
 
             var prefabs = Wiring.Asset<PayAttentionSO>();
-            prefabs.buttonPrefabs = new List<GameObject> { Host.BuildAsset(() => UiObject("ImportantPartButton", typeof(Toggle), typeof(Image), typeof(CanvasGroup))) };
+            prefabs.buttonPrefabs = new List<GameObject> { Host.BuildAsset(() => Parts.Child("ImportantPartButton", null, typeof(Toggle), typeof(Image), typeof(CanvasGroup))) };
             prefabs.windowPrefabs = new List<GameObject>
             {
                 Host.BuildAsset(() =>
                 {
-                    GameObject window = UiObject("WidgetWindow", typeof(CanvasGroup));
-                    UiObject("Snapshot", typeof(RawImage)).transform.SetParent(window.transform, false);
+                    GameObject window = Parts.Child("WidgetWindow", null, typeof(CanvasGroup));
+                    Parts.Child("Snapshot", window.transform, typeof(RawImage));
                     return window;
                 })
             };
@@ -256,23 +251,13 @@ namespace Player.Dbix
             {
                 Host.BuildAsset(() =>
                 {
-                    GameObject circle = UiObject("FocusCircle", typeof(PayAttentionUIWorldPosition));
-                    UiObject("HighlightImage", typeof(Image)).transform.SetParent(circle.transform, false);
+                    GameObject circle = Parts.Child("FocusCircle", null, typeof(PayAttentionUIWorldPosition));
+                    Parts.Child("HighlightImage", circle.transform, typeof(Image));
                     return circle;
                 })
             };
 
             wiring.Add<Canvas>("UICanvas", renderingCamera.UICamera.transform);
-        }
-
-        private static GameObject UiObject(string name, params System.Type[] components)
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            foreach (System.Type component in components)
-            {
-                go.AddComponent(component);
-            }
-            return go;
         }
     }
 }

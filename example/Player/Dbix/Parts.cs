@@ -151,7 +151,8 @@ namespace Player.Dbix
             wiring.Add<AlignmentElementsController>("AlignmentElements", parent, ("layoutElement", ruler));
         }
 
-        private static GameObject Child(string name, Transform parent, params Type[] components)
+        /// <summary>A UI object with the given components under the parent (a prefab's root when the parent is null).</summary>
+        internal static GameObject Child(string name, Transform parent, params Type[] components)
         {
             var go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray());
             go.transform.SetParent(parent, false);

@@ -73,12 +73,13 @@ namespace Player.Dbix
         }
 
         /// <summary>Makes the object cover its parent.</summary>
-        public static void Stretch(RectTransform rect)
+        public static RectTransform Stretch(RectTransform rect)
         {
             rect.anchorMin = Vector2.zero;
             rect.anchorMax = Vector2.one;
             rect.sizeDelta = Vector2.zero;
             rect.anchoredPosition = Vector2.zero;
+            return rect;
         }
 
         /// <summary>The parts panel: the previous button it fades in auto mode, and its background, which the step panel fades.</summary>

@@ -9,15 +9,13 @@ using LEGO.DBIX.UI;
 using LEGO.DBIX.UI.EOP;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using UnityEngine.Video;
 
 namespace Player.Dbix
 {
     /// <summary>
     /// Fills the serialized fields of the player's components as its saved scenes and prefabs hold them:
     /// each reference to an object becomes a child object named after the field, each asset (ScriptableObject)
-    /// is one shared instance per type, each scene singleton (a class with a static Instance) one object per
-    /// scene, and lists, strings, events and plain serializable classes are empty rather than null.
+    /// is one shared instance per type, and lists, events and plain serializable classes are empty rather than null.
     /// Values set before a component is filled are kept.
     /// </summary>
     internal class Wiring
@@ -29,7 +27,7 @@ namespace Player.Dbix
         private static readonly Dictionary<string, ScriptableObject> Assets = new Dictionary<string, ScriptableObject>();
 
         /// <summary>Asset types of which each field names its own instance.</summary>
-        private static readonly Type[] AssetsByName = { typeof(LEGO.DBIX.GameObjectLink), typeof(LEGO.DBIX.UI.CanvasGroupSO), typeof(PopupData) };
+        private static readonly Type[] AssetsByName = { typeof(LEGO.DBIX.GameObjectLink), typeof(LEGO.DBIX.UI.CanvasGroupSO) };
 
         private static readonly string[] ProjectAssemblies =
         {
@@ -70,29 +68,23 @@ namespace Player.Dbix
             ["DbixRenderingCamera"] = new[] { typeof(CameraBackground) },
             ["DisableButton"] = new[] { typeof(Button), typeof(CanvasGroup) },
             ["ElementListController"] = new[] { typeof(ElementListScroller) },
-            ["ElementListController.renderingCamera"] = new[] { typeof(Camera), typeof(ElementListRenderingCamera) },
             ["EopButtonSizeController"] = new[] { typeof(RectTransform) },
             ["EopCamera"] = new[] { typeof(Camera), typeof(EopManager), typeof(EopRenderingCamera) },
             ["EopCamera.uiCanvas"] = new[] { typeof(EopCanvasScaler) },
             ["EopCanvasScaler"] = new[] { typeof(Canvas) },
             ["EopCollapseController"] = new[] { typeof(Button), typeof(CanvasGroup), typeof(EopButtonSizeController) },
             ["EopManager"] = new[] { typeof(EopCamera), typeof(EopCreator), typeof(EopRenderingCamera), typeof(EopUILayerManager) },
-            ["EopManager._stateMachineAnimator"] = new[] { typeof(UIAnimationController) },
             ["EopManager.eopButton"] = new[] { typeof(Image) },
             ["EopRenderingCamera"] = new[] { typeof(EopManager) },
             ["EopStickerNumber.numberBackground"] = new[] { typeof(TMPro.TextMeshProUGUI) },
             ["EopUILayerManager"] = new[] { typeof(EopUIElementFactory) },
-            ["EopUILayerManager.eopCamera"] = new[] { typeof(Camera) },
-            ["FranchisableImage"] = new[] { typeof(Image) },
             ["FranchisableImageColor"] = new[] { typeof(Image) },
             ["FocusConfigManager"] = new[] { typeof(LEGO.DBIX.EditMode.ToggleGroupC) },
             ["FocusManager.mainViewFocusAreaCircleUIContainer"] = new[] { typeof(LEGO.DBIX.EditMode.ToggleGroupC), typeof(AutoContentScroller) },
             ["FocusManager.widgetViewFocusAreaCircleUIContainer"] = new[] { typeof(LEGO.DBIX.EditMode.ToggleGroupC), typeof(AutoContentScroller) },
             ["FXController"] = new[] { typeof(Camera) },
-            ["InformationPanel.choosePathBackground"] = new[] { typeof(Image) },
             ["LineDesignerContentCreator"] = new[] { typeof(LEGO.DBIX.EditMode.ColliderController) },
             ["LinesManager"] = new[] { typeof(LEGO.DBIX.EditMode.ToggleGroupC) },
-            ["LoadingBricks"] = new[] { typeof(VideoPlayer) },
             ["ModularElement"] = new[] { typeof(CheckMarkDragController) },
             ["PathElement"] = new[] { typeof(CheckMarkDragController) },
             ["PathElement.checkMarkButton"] = new[] { typeof(Image) },
@@ -106,29 +98,22 @@ namespace Player.Dbix
             ["Popup.confirmLocalize"] = new[] { typeof(TMPro.TextMeshProUGUI) },
             ["Popup.title"] = new[] { typeof(TMPro.TextMeshProUGUI) },
             ["Popup.description"] = new[] { typeof(TMPro.TextMeshProUGUI) },
-            ["PressButton"] = new[] { typeof(Animator) },
-            ["ProgressDeleteAnimator"] = new[] { typeof(Animator) },
             ["RenderingCamera"] = new[] { typeof(Camera) },
             ["ScrollViewContentsAnimator"] = new[] { typeof(HorizontalLayoutGroup) },
             ["ScrollViewContentsDeleteProgress"] = new[] { typeof(HorizontalLayoutGroup), typeof(ContentSizeFitter), typeof(ScrollViewContentsModular) },
             ["ScrollViewController"] = new[] { typeof(ScrollRect) },
             ["ScrollViewController.scrollViewContentsAnimator"] = new[] { typeof(ScrollViewContentsModular) },
             ["SnapshotCamera"] = new[] { typeof(Camera) },
-            ["SnowController"] = new[] { typeof(Camera) },
             ["StepCamera"] = new[] { typeof(Camera), typeof(DbixRenderingCamera) },
             ["StepPanelUI"] = new[] { typeof(CanvasGroup) },
             ["StepPanelUI.animator"] = new[] { typeof(UIAnimationController), typeof(EopLockUnlockEventsHelper) },
             ["StepPanelUI.resetPositionButton"] = new[] { typeof(CanvasGroup) },
-            ["StepPanelUI.alwaysOnEOPAnimator"] = new[] { typeof(Image) },
             ["StepPanelUI.infoPanel"] = new[] { typeof(InformationPanel) },
             ["ToggleButton"] = new[] { typeof(Animator) },
             ["TrashcanController"] = new[] { typeof(BoxCollider2D), typeof(Image) },
-            ["UIAnimationController.collapseButtonCanvasGroup"] = new[] { typeof(CanvasGroup) },
             ["VisibilityManager.mainViewBrickVisibilityButtonContainer"] = new[] { typeof(LEGO.DBIX.EditMode.ToggleGroupC), typeof(AutoContentScroller) },
             ["VisibilityManager.widgetBrickVisibilityButtonContainer"] = new[] { typeof(LEGO.DBIX.EditMode.ToggleGroupC), typeof(AutoContentScroller) },
         };
-
-        private readonly Dictionary<Type, Component> singletons = new Dictionary<Type, Component>();
 
         public static void ResetAssets()
         {
@@ -179,15 +164,7 @@ namespace Player.Dbix
         /// <summary>Reads a serialized field by name.</summary>
         public static T Get<T>(object target, string field)
         {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo info = type.GetField(field, Fields);
-                if (info != null)
-                {
-                    return (T)info.GetValue(target);
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
+            return (T)FieldOf(target, field).GetValue(target);
         }
 
         /// <summary>Sets serialized fields by name (private ones included) on an object or its base classes.</summary>
@@ -195,25 +172,26 @@ namespace Player.Dbix
         {
             foreach (var (field, value) in values)
             {
-                FieldInfo info = null;
-                for (Type type = target.GetType(); type != null && info == null; type = type.BaseType)
-                {
-                    info = type.GetField(field, Fields);
-                }
-                if (info == null)
-                {
-                    throw new MissingFieldException(target.GetType().Name, field);
-                }
-                info.SetValue(target, value);
+                FieldOf(target, field).SetValue(target, value);
             }
+        }
+
+        /// <summary>The field of that name on the object's class or its base classes.</summary>
+        private static FieldInfo FieldOf(object target, string field)
+        {
+            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo info = type.GetField(field, Fields);
+                if (info != null)
+                {
+                    return info;
+                }
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
         }
 
         private void Fill(object target, Transform owner, int depth)
         {
-            if (target is Component component && IsSingleton(component.GetType()))
-            {
-                singletons[component.GetType()] = component;
-            }
             for (Type type = target.GetType(); type != null && IsProject(type); type = type.BaseType)
             {
                 foreach (FieldInfo field in type.GetFields(Fields).Where(IsSerialized))
@@ -259,10 +237,6 @@ namespace Player.Dbix
 
         private object Make(Type type, string name, Transform owner, int depth)
         {
-            if (type == typeof(string))
-            {
-                return "";
-            }
             if (type.IsArray)
             {
                 return Array.CreateInstance(type.GetElementType(), 0);
@@ -301,8 +275,7 @@ namespace Player.Dbix
             }
             if (type == typeof(Sprite))
             {
-                var texture = new Texture2D(2, 2) { name = name };
-                return Sprite.Create(texture, new Rect(0f, 0f, 2f, 2f), new Vector2(0.5f, 0.5f));
+                return DbixScenes.Blank(name);
             }
             if (typeof(UnityEngine.Object).IsAssignableFrom(type) && type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
             {
@@ -313,10 +286,6 @@ namespace Player.Dbix
                 if (owner == null || depth >= MaxDepth)
                 {
                     return null;
-                }
-                if (singletons.TryGetValue(type, out Component shared) && shared != null)
-                {
-                    return shared;
                 }
                 for (Transform above = owner; above != null && IsProject(type); above = above.parent)
                 {
@@ -367,12 +336,6 @@ namespace Player.Dbix
         private static bool IsProject(Type type)
         {
             return ProjectAssemblies.Contains(type.Assembly.GetName().Name);
-        }
-
-        private static bool IsSingleton(Type type)
-        {
-            const BindingFlags statics = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-            return IsProject(type) && (type.GetProperty("Instance", statics)?.PropertyType == type || type.GetField("Instance", statics)?.FieldType == type);
         }
     }
 }
