@@ -342,9 +342,7 @@ namespace Player
             GameObject target = Find(argument);
             if (target == null)
                 return "no active object " + argument + "\n";
-            var corners = new Vector3[4];
-            ((RectTransform)target.transform).GetWorldCorners(corners);
-            Vector2 position = (corners[0] + corners[2]) / 2f;
+            Vector2 position = Centre(target);
             Host.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = position });
             Host.PointerDown(target);
             Host.Step();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using LEGO.CollectAndBuild;
 using LEGO.CollectAndBuild.DeepLink;
 using LEGO.CollectAndBuild.RDS;
@@ -149,7 +148,7 @@ namespace Player
             var categoryButton = CategoryButtonPrefab(false);
             BuildCategory(NewScreen(State.CATEGORY, BottomStrip.BottomButtonSelectionOption.CATALOG, true), dataManager, rds, categoryButton);
             var dbix = new GameObject("DBIXIntegrationManager").AddComponent<DBIXIntegrationManager>();
-            BuildHome(NewScreen(State.HOME, BottomStrip.BottomButtonSelectionOption.HOME, true), dataManager, rds, eventSystem, categoryButton);
+            BuildHome(NewScreen(State.HOME, BottomStrip.BottomButtonSelectionOption.HOME, true), dataManager, rds, eventSystem);
             BuildProductDetails(NewScreen(State.PRODUCT_DETAILS, BottomStrip.BottomButtonSelectionOption.DONT_TOUCH, false), dataManager, rds, dbix);
             BuildConfirmation(NewScreen(State.CONFIRMATION, BottomStrip.BottomButtonSelectionOption.CAMERA, false), dataManager, rds);
             BuildBuildingIdeas(NewScreen(State.BUILDING_IDEAS, BottomStrip.BottomButtonSelectionOption.DONT_TOUCH, false), dataManager, rds, noInternet);
@@ -185,20 +184,16 @@ namespace Player
             var dialogObject = Ui("AdditionalDownloadsDialog", overlayObject.transform, typeof(Image));
             var dialog = dialogObject.AddComponent<AdditionalDownloadsDialog>();
             dialog.dialogMessage = Label("Message", dialogObject.transform, "");
-            dialog.loadingIndicator = Ui("LoadingIndicator", dialogObject.transform, typeof(Image));
-            dialog.loadingIndicator.GetComponent<Image>().sprite = blank;
+            dialog.loadingIndicator = Picture("LoadingIndicator", dialogObject.transform);
             dialog.okButton = Btn("OkButton", dialogObject.transform, "OK", ih.UserConfirmedExtraDownloads).gameObject;
             dialogObject.SetActive(false);
             foreach (var screen in screens)
             {
                 screen.GetComponent<BackButtonFunctionality>().listOverlays.AddRange(new[] { noInternet.gameObject, dialogObject });
             }
-            Set(initialStart, "dialog", dialog);
-            Set(initialStart, "progressBar", splash);
-            Set(initialStart, "buttonHolder", holder);
-            Set(initialStart, "desiredState", State.WELCOME);
+            Dbix.Wiring.Set(initialStart, ("dialog", dialog), ("desiredState", State.WELCOME));
             ih.retryPanel = overlay;
-            Set(ih, "extraDownloadsDialog", dialog);
+            Dbix.Wiring.Set(ih, ("extraDownloadsDialog", dialog));
 
             // Scene managers
             var managers = new GameObject("Managers");
@@ -206,28 +201,22 @@ namespace Player
             screenManager.screens = screens;
             screenManager.stateManager = stateManager;
             var main = managers.AddComponent<MainManager>();
-            main.qrDecodeController = decoder;
             main.ScreenManager = screenManager;
             main.stateManager = stateManager;
             main.qrCameraScanner = scanner;
-            Set(main, "remoteDataService", rds);
+            Dbix.Wiring.Set(main, ("remoteDataService", rds));
             main.bottomBarOverlay = overlay;
             main.loadingScreen = loading;
             main.progressBar = progressBar;
             managers.AddComponent<AudioSource>();
-            Set(managers.AddComponent<SoundManager>(), "_dbixAudioData", AudioData());
+            Dbix.Wiring.Set(managers.AddComponent<SoundManager>(), ("_dbixAudioData", AudioData()));
             var sprites = managers.AddComponent<SpriteResources>();
             sprites.sprImageNavigationCurrent = sprites.sprImageNavigationNext = sprites.sprImageNavigationPrevious = blank;
             managers.AddComponent<DeviceTypeModifier>().canvasScaler = scaler;
             managers.AddComponent<OptimizedRendering>();
-            Set(dbix, "bottomStrip", strip);
-            Set(dbix, "LoadMethod", LoadMethod.WEB);
-            Set(dbix, "environment", WebBackend.LIVE);
-            Set(dbix, "dbixAppConfig", DbixSettings);
-            Set(dbix, "llcCamera", new GameObject("MainCamera", typeof(Camera)));
-            Set(dbix, "llcEventSystem", eventSystem.gameObject);
-            Set(dbix, "llcUIRaycaster", canvas.GetComponent<GraphicRaycaster>());
-            Set(dbix, "llcDbixStartScreen", canvas.gameObject);
+            Dbix.Wiring.Set(dbix, ("bottomStrip", strip), ("LoadMethod", LoadMethod.WEB), ("environment", WebBackend.LIVE),
+                ("dbixAppConfig", DbixSettings), ("llcCamera", new GameObject("MainCamera", typeof(Camera))),
+                ("llcUIRaycaster", canvas.GetComponent<GraphicRaycaster>()), ("llcDbixStartScreen", canvas.gameObject));
         }
 
         private TMP_InputField BuildCatalog(AppScreen screen, DataManager dataManager, RemoteDataService rds, NoInternetPopUp noInternet)
@@ -237,8 +226,7 @@ namespace Player
             var controller = go.AddComponent<CatalogScreenController>();
             controller.dataManager = dataManager;
             controller.stateManager = stateManager;
-            Set(controller, "remoteDataService", rds);
-            Set(controller, "noInternetPopUp", noInternet);
+            Dbix.Wiring.Set(controller, ("remoteDataService", rds), ("noInternetPopUp", noInternet));
             controller.searchContainer = Ui("SearchContainer", go.transform);
             var search = BuildSearch(screen, controller.searchContainer.transform, dataManager);
             controller.themesScrollRect = Ui("Themes", go.transform).AddComponent<ScrollRect>();
@@ -260,7 +248,7 @@ namespace Player
             return search;
         }
 
-        private void BuildHome(AppScreen screen, DataManager dataManager, RemoteDataService rds, EventSystem eventSystem, CategoryButton categoryButton)
+        private void BuildHome(AppScreen screen, DataManager dataManager, RemoteDataService rds, EventSystem eventSystem)
         {
             var go = screen.gameObject;
             go.AddComponent<UIGestures>();
@@ -284,8 +272,7 @@ namespace Player
             controller.registeredProductButton.favouriteToggle.gameObject.SetActive(false);
             controller.FavouriteGalleryPrefab = Host.BuildAsset(() =>
             {
-                var gallery = Ui("FavouriteGallery", null, typeof(Image)).AddComponent<FavouriteGallery>();
-                gallery.GetComponent<Image>().sprite = blank;
+                var gallery = Picture("FavouriteGallery", null).AddComponent<FavouriteGallery>();
                 gallery.holder = (RectTransform)Ui("Holder", gallery.transform).transform;
                 gallery.ButtonPrefab = CategoryButtonPrefab(true);
                 gallery.elementWidth = gallery.elementHeight = 400;
@@ -336,9 +323,8 @@ namespace Player
             controller.topArea = Sized(Ui("TopArea", content.transform), 1080, 150);
             var like = Btn("FavouriteButton", controller.topArea.transform, "Favourite", controller.ToggleFavourite);
             controller.favouriteButton = like.gameObject.AddComponent<LikeButton>();
-            controller.favouriteButton.ActiveGameObject = Ui("Liked", like.transform, typeof(Image));
-            controller.favouriteButton.InactiveGameObject = Ui("NotLiked", like.transform, typeof(Image));
-            controller.favouriteButton.ActiveGameObject.GetComponent<Image>().sprite = controller.favouriteButton.InactiveGameObject.GetComponent<Image>().sprite = blank;
+            controller.favouriteButton.ActiveGameObject = Picture("Liked", like.transform);
+            controller.favouriteButton.InactiveGameObject = Picture("NotLiked", like.transform);
             like.onClick.AddListener(controller.favouriteButton.Toggle);
             controller.middleArea = Sized(Ui("MiddleArea", content.transform), 1080, 600);
             controller.productNameText = Label("ProductName", controller.middleArea.transform, "");
@@ -368,10 +354,8 @@ namespace Player
             controller.remoteDataService = rds;
             controller.image = Ui("ProductImage", go.transform, typeof(Image), typeof(AspectRatioFitter)).GetComponent<Image>();
             controller.ProductImage = controller.image;
-            controller.checkmark = Ui("Checkmark", go.transform, typeof(Image));
-            controller.checkmark.GetComponent<Image>().sprite = blank;
-            controller.imageErrorIcon = Ui("ImageErrorIcon", go.transform, typeof(Image));
-            controller.imageErrorIcon.GetComponent<Image>().sprite = blank;
+            controller.checkmark = Picture("Checkmark", go.transform);
+            controller.imageErrorIcon = Picture("ImageErrorIcon", go.transform);
             controller.productNameText = Label("ProductName", go.transform, "");
             controller.productNumberText = Label("ProductNumber", go.transform, "");
             controller.congratulationsMessage = Label("CongratulationsMessage", go.transform, "Great! The set is now in My sets.");
@@ -436,7 +420,7 @@ namespace Player
             viewer.m_Internal.m_ScrollRect = viewerObject.AddComponent<ScrollRect>();
             viewerObject.AddComponent<SaveResumePDF>();
             controller.pdfTemplatePageView = (RectTransform)Ui("PageTemplate", viewerObject.transform).transform;
-            Set(controller, "pDFViewer", viewer);
+            Dbix.Wiring.Set(controller, ("pDFViewer", viewer));
             // The viewer's own toolbar: page number and page buttons.
             var page = Label("PageNumber", viewerObject.transform, "");
             void ShowPage(PDFViewer shown) =>
@@ -448,9 +432,9 @@ namespace Player
             Btn("NextPageButton", viewerObject.transform, ">", () => viewer.GoToPage(viewer.CurrentPageIndex + 1));
             new GameObject("CachedFileLifeTimeMonitor").AddComponent<CachedFileLifeTimeMonitor>().cachedFileDownloader = downloader;
             var backToTop = Btn("BackToTopButton", go.transform, "Back to top", null).gameObject.AddComponent<BackToTop>();
-            Set(backToTop, "pdfViewer", viewer);
+            Dbix.Wiring.Set(backToTop, ("pdfViewer", viewer));
             backToTop.GetComponent<Button>().onClick.AddListener(backToTop.ResetPDFProgress);
-            Set(controller, "backToTop", backToTop);
+            Dbix.Wiring.Set(controller, ("backToTop", backToTop));
             controller.progressBar = Ui("DownloadProgress", go.transform);
             var pieces = controller.progressBar.AddComponent<LoadingProgressBar>();
             pieces.progressBarContainer = controller.progressBar;
@@ -467,8 +451,7 @@ namespace Player
             home.InactiveGameObject = Ui("NotSelected", home.transform);
             var counter = home.gameObject.AddComponent<RecentlyAddedProductsCounter>();
             counter.dataManager = dataManager;
-            counter.counterGO = Ui("RecentlyAdded", home.transform, typeof(Image));
-            counter.counterGO.GetComponent<Image>().sprite = blank;
+            counter.counterGO = Picture("RecentlyAdded", home.transform);
             counter.counterText = Label("Count", counter.counterGO.transform, "");
             home.gameObject.SetActive(true);
         }
@@ -511,8 +494,7 @@ namespace Player
                 button.image = Ui("Image", go.transform, typeof(Image), typeof(AspectRatioFitter)).GetComponent<Image>();
                 button.productNameTextfield = Label("ProductName", go.transform, "");
                 button.productNumberTextfield = Label("ProductNumber", go.transform, "");
-                button.DbixIndicator = Ui("DbixIndicator", go.transform, typeof(Image));
-                button.DbixIndicator.GetComponent<Image>().sprite = blank;
+                button.DbixIndicator = Picture("DbixIndicator", go.transform);
                 button.DbixIndicator.SetActive(false);
                 var favourite = Ui("FavouriteToggle", go.transform, typeof(Image), typeof(Button)).AddComponent<FavouriteToggle>();
                 favourite.Active = Ui("Favourite", favourite.transform, typeof(Image)).GetComponent<Image>();
@@ -577,7 +559,7 @@ namespace Player
             var go = screen.gameObject;
             var controller = go.AddComponent<CameraScreenController>();
             controller.qrController = decoder;
-            Set(controller, "deviceCameraController", camera);
+            Dbix.Wiring.Set(controller, ("deviceCameraController", camera));
             controller.crosshair = Ui("Crosshair", go.transform, typeof(Image)).AddComponent<CameraCrosshair>();
             controller.crosshair.image = controller.crosshair.GetComponent<Image>();
             controller.crosshair.image.sprite = blank;
@@ -589,7 +571,7 @@ namespace Player
             controller.dataManager = dataManager;
             controller.stateManager = stateManager;
             controller.loadingPanel = LoadingPanel(go.transform);
-            Set(controller, "noInternetPopUp", noInternet);
+            Dbix.Wiring.Set(controller, ("noInternetPopUp", noInternet));
             controller.qrCameraScanner = scanner;
             Label("Hint", go.transform, "Point the camera at the code on your box");
         }
@@ -687,26 +669,10 @@ namespace Player
         /// <summary>A bar of the given width, 20 high, at the left of its parent.</summary>
         private RectTransform Bar(string name, Transform parent, float width)
         {
-            var bar = (RectTransform)Ui(name, parent, typeof(Image)).transform;
+            var bar = (RectTransform)Picture(name, parent).transform;
             bar.anchorMin = bar.anchorMax = bar.pivot = new Vector2(0f, 0.5f);
             bar.sizeDelta = new Vector2(width, 20);
-            bar.GetComponent<Image>().sprite = blank;
             return bar;
-        }
-
-        /// <summary>Sets a serialized field the code keeps private or protected, as the scene file does.</summary>
-        private static void Set(object target, string field, object value)
-        {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
-            {
-                var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    info.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
         }
     }
 }

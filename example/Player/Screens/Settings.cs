@@ -79,11 +79,8 @@ namespace Player
                 entry.GetComponentInChildren<TextMeshProUGUI>(true).gameObject.AddComponent<LocalizeAndStyle>().Term = "Policy/" + type + "/Title";
                 var element = entry.gameObject.AddComponent<PolicyElementBehaviour>();
                 element.Type = type;
-                Set(element, "titleInContentsText", title);
-                Set(element, "PolicyContentsText", bodyText);
-                Set(element, "Icon", icon);
-                Set(element, "panelPoliciesController", policies);
-                Set(element, "Content", body.transform);
+                Dbix.Wiring.Set(element, ("titleInContentsText", title), ("PolicyContentsText", bodyText), ("Icon", icon),
+                    ("panelPoliciesController", policies), ("Content", body.transform));
                 entry.onClick.AddListener(element.ButtonOpenContents);
             }
 
@@ -98,7 +95,7 @@ namespace Player
             var go = screen.gameObject;
             var controller = go.AddComponent<VersionScreenController>();
             controller.versionInformation = ScriptableObject.CreateInstance<VersionInformation>();
-            controller.versionInformation.AppVersionAndroid = controller.versionInformation.AppVersionIOS = Application.version;
+            controller.versionInformation.AppVersionAndroid = Application.version;
             controller.appVersionTextfield = Label("AppVersion", go.transform, "");
             controller.dbixVersionTextfield = Label("DBIXVersion", go.transform, "");
             BackButton(go, stateManager.Back);
