@@ -91,7 +91,7 @@ namespace UnityEngine.Rendering
 
         public static int effectiveRenderFrameRate
         {
-            get { return DeviceFrameRate / _renderFrameInterval; }
+            get { return (Application.targetFrameRate > 0 ? Application.targetFrameRate : DeviceFrameRate) / _renderFrameInterval; }
         }
 
         public static bool willCurrentFrameRender
