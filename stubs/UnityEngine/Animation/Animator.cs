@@ -39,8 +39,6 @@ namespace UnityEngine
     /// </summary>
     public class Animator : Behaviour
     {
-        private static readonly uint[] s_CrcTable = BuildCrcTable();
-
         [SerializeField] private RuntimeAnimatorController m_Controller;
 
         [NonSerialized] private Dictionary<int, double> m_Values = new Dictionary<int, double>();
@@ -68,27 +66,8 @@ namespace UnityEngine
         /// <summary>Unity's name hash: the CRC-32 of the UTF-8 string.</summary>
         public static int StringToHash(string name)
         {
-            uint crc = 0xFFFFFFFFu;
-            foreach (byte b in Encoding.UTF8.GetBytes(name ?? string.Empty))
-            {
-                crc = s_CrcTable[(crc ^ b) & 0xFF] ^ (crc >> 8);
-            }
-            return unchecked((int)(crc ^ 0xFFFFFFFFu));
-        }
-
-        private static uint[] BuildCrcTable()
-        {
-            var table = new uint[256];
-            for (uint i = 0; i < 256; i++)
-            {
-                uint c = i;
-                for (int k = 0; k < 8; k++)
-                {
-                    c = (c & 1) != 0 ? 0xEDB88320u ^ (c >> 1) : c >> 1;
-                }
-                table[i] = c;
-            }
-            return table;
+            byte[] bytes = Encoding.UTF8.GetBytes(name ?? string.Empty);
+            return unchecked((int)ImageConversion.Crc32(bytes, 0, bytes.Length));
         }
 
         public void SetTrigger(string name) => SetValue(StringToHash(name), 1f, name);

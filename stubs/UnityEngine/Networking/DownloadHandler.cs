@@ -93,8 +93,6 @@ namespace UnityEngine.Networking
     {
         private readonly byte[] m_Buffer;
 
-        public DownloadHandlerScript() { }
-
         public DownloadHandlerScript(byte[] preallocatedBuffer)
         {
             if (preallocatedBuffer == null || preallocatedBuffer.Length < 1)
@@ -104,8 +102,6 @@ namespace UnityEngine.Networking
 
         internal override bool InvokeReceiveData(byte[] chunk)
         {
-            if (m_Buffer == null)
-                return ReceiveData(chunk, chunk.Length);
             for (var offset = 0; offset < chunk.Length; offset += m_Buffer.Length)
             {
                 var length = Math.Min(m_Buffer.Length, chunk.Length - offset);
@@ -157,10 +153,6 @@ namespace UnityEngine.Networking
         private AssetBundle m_Bundle;
         private bool m_Opened;
 
-        public DownloadHandlerAssetBundle(string url, uint crc) { }
-
-        public DownloadHandlerAssetBundle(string url, CachedAssetBundle cachedBundle, uint crc) { }
-
         public AssetBundle assetBundle
         {
             get
@@ -188,7 +180,6 @@ namespace UnityEngine.Networking
         internal byte[] m_Data;
 
         public byte[] data { get { return m_Data; } }
-        public string contentType { get; }
 
         public virtual void Dispose() { }
     }
@@ -213,7 +204,7 @@ namespace UnityEngine.Networking
     {
         public static UnityWebRequest GetAssetBundle(string uri)
         {
-            return new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerAssetBundle(uri, 0u), null);
+            return new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerAssetBundle(), null);
         }
 
         /// <summary>
@@ -221,7 +212,7 @@ namespace UnityEngine.Networking
         /// </summary>
         public static UnityWebRequest GetAssetBundle(string uri, CachedAssetBundle cachedAssetBundle, uint crc = 0)
         {
-            return new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerAssetBundle(uri, cachedAssetBundle, crc), null);
+            return GetAssetBundle(uri);
         }
     }
 }

@@ -27,8 +27,7 @@ namespace UnityEngine.Networking
             InProgress,
             Success,
             ConnectionError,
-            ProtocolError,
-            DataProcessingError
+            ProtocolError
         }
 
         public const string kHttpVerbGET = "GET";
@@ -65,8 +64,6 @@ namespace UnityEngine.Networking
         /// Finish as soon as the transfer is over, even within the frame the request was sent (WWW polled in a loop).
         /// </summary>
         internal bool m_FinishWithinFrame;
-
-        public UnityWebRequest() : this(null, kHttpVerbGET) { }
 
         public UnityWebRequest(string url) : this(url, kHttpVerbGET) { }
 
@@ -123,7 +120,7 @@ namespace UnityEngine.Networking
             }
         }
 
-        public bool isNetworkError { get { return result == Result.ConnectionError || m_Result == Result.DataProcessingError; } }
+        public bool isNetworkError { get { return result == Result.ConnectionError; } }
         public bool isHttpError { get { return result == Result.ProtocolError; } }
 
         public string error
@@ -233,10 +230,7 @@ namespace UnityEngine.Networking
                 {
                     m_DownloadedBytes += (ulong)chunk.Length;
                     if (downloadHandler != null && !downloadHandler.InvokeReceiveData(chunk))
-                    {
-                        m_Cancel?.Cancel();
-                        Finish(Result.ConnectionError, "Request aborted");
-                    }
+                        Abort();
                 }
                 if (!m_Done && transferDone && (m_FinishWithinFrame || Time.frameCount != m_SendFrame))
                 {
@@ -362,7 +356,7 @@ namespace UnityEngine.Networking
             if (body != null)
             {
                 request.Content = new ByteArrayContent(body);
-                var contentType = GetRequestHeader("Content-Type") ?? uploadHandler?.contentType ?? "application/octet-stream";
+                var contentType = GetRequestHeader("Content-Type") ?? "application/octet-stream";
                 request.Content.Headers.TryAddWithoutValidation("Content-Type", contentType);
             }
             foreach (var header in m_RequestHeaders)

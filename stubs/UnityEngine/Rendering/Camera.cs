@@ -184,15 +184,8 @@ namespace UnityEngine
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
             Vector3 view = worldToCameraMatrix.MultiplyPoint3x4(position);
-            Matrix4x4 p = projectionMatrix;
-            float x = p.m00 * view.x + p.m01 * view.y + p.m02 * view.z + p.m03;
-            float y = p.m10 * view.x + p.m11 * view.y + p.m12 * view.z + p.m13;
-            float w = p.m30 * view.x + p.m31 * view.y + p.m32 * view.z + p.m33;
-            if (w == 0f)
-            {
-                w = 1e-6f;
-            }
-            return new Vector3(x / w * 0.5f + 0.5f, y / w * 0.5f + 0.5f, -view.z);
+            Vector3 clip = Project(projectionMatrix, view.x, view.y, view.z);
+            return new Vector3(clip.x * 0.5f + 0.5f, clip.y * 0.5f + 0.5f, -view.z);
         }
 
         public Vector3 WorldToScreenPoint(Vector3 position)
@@ -273,6 +266,10 @@ namespace UnityEngine
         private static Vector3 Project(Matrix4x4 m, float x, float y, float z)
         {
             float w = m.m30 * x + m.m31 * y + m.m32 * z + m.m33;
+            if (w == 0f)
+            {
+                w = 1e-6f;
+            }
             return new Vector3(m.m00 * x + m.m01 * y + m.m02 * z + m.m03,
                 m.m10 * x + m.m11 * y + m.m12 * z + m.m13,
                 m.m20 * x + m.m21 * y + m.m22 * z + m.m23) / w;

@@ -161,7 +161,10 @@ namespace UnityEngine
             stream.Write(bytes, 0, bytes.Length);
         }
 
-        private static uint Crc32(byte[] data, int offset, int count)
+        /// <summary>
+        /// The CRC-32 of the bytes, as PNG chunks and the engine's name hashes use it.
+        /// </summary>
+        internal static uint Crc32(byte[] data, int offset, int count)
         {
             if (_crcTable == null)
             {

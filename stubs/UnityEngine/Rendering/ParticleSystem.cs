@@ -92,5 +92,5 @@ namespace UnityEngine
         }
     }
 
-    public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, RandomColor = 4 }
+    public enum ParticleSystemGradientMode { Gradient = 1, RandomColor = 4 }
 }

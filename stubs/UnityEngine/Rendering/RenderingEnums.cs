@@ -19,11 +19,11 @@ namespace UnityEngine
 
     public enum LineTextureMode { Stretch = 0, Tile = 1 }
 
-    public enum PrimitiveType { Sphere = 0, Plane = 4 }
+    public enum PrimitiveType { Plane = 4 }
 
-    public enum MotionVectorGenerationMode { Camera = 0, Object = 1, ForceNoMotion = 2 }
+    public enum MotionVectorGenerationMode { Object = 1, ForceNoMotion = 2 }
 
-    public enum TransparencySortMode { Default = 0, Orthographic = 2 }
+    public enum TransparencySortMode { Orthographic = 2 }
 }
 
 namespace UnityEngine.Rendering
@@ -31,11 +31,11 @@ namespace UnityEngine.Rendering
     [System.Flags]
     public enum ColorWriteMask { Blue = 2, Green = 4, Red = 8 }
 
-    public enum BlendMode { Zero = 0, SrcAlpha = 5, OneMinusSrcAlpha = 10 }
+    public enum BlendMode { SrcAlpha = 5, OneMinusSrcAlpha = 10 }
 
     public enum RenderQueue { Geometry = 2000, Transparent = 3000 }
 
-    public enum CompareFunction { Disabled = 0, Always = 8 }
+    public enum CompareFunction { Always = 8 }
 
     public enum StencilOp { Keep = 0 }
 
@@ -45,5 +45,5 @@ namespace UnityEngine.Rendering
 
     public enum ShadowCastingMode { Off = 0, On = 1 }
 
-    public enum GraphicsTier { Tier1 = 0, Tier3 = 2 }
+    public enum GraphicsTier { Tier3 = 2 }
 }

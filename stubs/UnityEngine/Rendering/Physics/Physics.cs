@@ -201,7 +201,7 @@ namespace UnityEngine
         }
     }
 
-    public enum ForceMode { Force = 0, Impulse = 1 }
+    public enum ForceMode { Impulse = 1 }
 
     /// <summary>
     /// Base of the 2D colliders: world bounds from the local shape and the transform.

@@ -3,13 +3,13 @@ namespace UnityEngine.Video
 {
     public enum VideoSource { VideoClip = 0 }
 
-    public enum VideoRenderMode { CameraFarPlane = 0, RenderTexture = 2, MaterialOverride = 3 }
+    public enum VideoRenderMode { RenderTexture = 2, MaterialOverride = 3 }
 
-    public enum VideoAudioOutputMode { None = 0, AudioSource = 1, Direct = 2 }
+    public enum VideoAudioOutputMode { AudioSource = 1, Direct = 2 }
 
     /// <summary>
-    /// A video asset. Whoever creates it (a scene or resource builder) sets its length and size;
-    /// the defaults are one second of 1280x720 at 30 frames a second.
+    /// A video asset. Nothing is decoded, so every clip is one second of 1280x720 at 30 frames a
+    /// second.
     /// </summary>
     public class VideoClip : Object
     {
@@ -23,18 +23,12 @@ namespace UnityEngine.Video
     }
 
     /// <summary>
-    /// Plays a clip or a URL. Prepare completes on the next frame; while playing, the time
-    /// advances with the loop's delta time, and at the end loopPointReached is raised and the
-    /// player wraps to the start when looping, else stops. A URL's video is not opened: it stands
-    /// for the defaults of a VideoClip (one second of 1280x720 at 30 frames a second).
+    /// Plays a clip (the only source there is; a URL is kept, not opened). Prepare completes on
+    /// the next frame; while playing, the time advances with the loop's delta time, and at the
+    /// end loopPointReached is raised and the player wraps to the start when looping, else stops.
     /// </summary>
     public class VideoPlayer : Behaviour
     {
-        private const double UrlLength = 1.0;
-        private const uint UrlWidth = 1280;
-        private const uint UrlHeight = 720;
-        private const double UrlFrameRate = 30.0;
-
         [SerializeField] private VideoSource _source = VideoSource.VideoClip;
         [SerializeField] private VideoClip _clip;
         [SerializeField] private string _url;
@@ -109,45 +103,22 @@ namespace UnityEngine.Video
         /// </summary>
         public uint width
         {
-            get { return !_isPrepared ? 0 : FromClip ? _clip.width : UrlWidth; }
+            get { return _isPrepared ? _clip.width : 0; }
         }
 
         public uint height
         {
-            get { return !_isPrepared ? 0 : FromClip ? _clip.height : UrlHeight; }
+            get { return _isPrepared ? _clip.height : 0; }
         }
 
         public long frame
         {
-            get { return _isPrepared ? (long)(_time * FrameRate) : -1; }
+            get { return _isPrepared ? (long)(_time * _clip.frameRate) : -1; }
         }
 
         public ulong frameCount
         {
-            get { return HasContent ? (ulong)(Length * FrameRate) : 0; }
-        }
-
-        private bool FromClip
-        {
-            get { return _source == VideoSource.VideoClip; }
-        }
-
-        /// <summary>
-        /// Whether the source names something to play: a clip, or a URL.
-        /// </summary>
-        private bool HasContent
-        {
-            get { return FromClip ? _clip != null : !string.IsNullOrEmpty(_url); }
-        }
-
-        private double Length
-        {
-            get { return FromClip ? _clip.length : UrlLength; }
-        }
-
-        private double FrameRate
-        {
-            get { return FromClip ? _clip.frameRate : UrlFrameRate; }
+            get { return _clip != null ? (ulong)(_clip.length * _clip.frameRate) : 0; }
         }
 
         public void EnableAudioTrack(ushort trackIndex, bool enabled)
@@ -160,7 +131,7 @@ namespace UnityEngine.Video
 
         public void Prepare()
         {
-            if (!_isPrepared && HasContent)
+            if (!_isPrepared && _clip != null)
             {
                 _preparing = true;
             }
@@ -172,12 +143,12 @@ namespace UnityEngine.Video
         /// </summary>
         public void Play()
         {
-            if (!HasContent)
+            if (_clip == null)
             {
                 return;
             }
             Prepare();
-            if (_time >= Length)
+            if (_time >= _clip.length)
             {
                 _time = 0;
             }
@@ -212,11 +183,11 @@ namespace UnityEngine.Video
                 _isPrepared = true;
                 return;
             }
-            if (!_isPlaying || !_isPrepared || !HasContent)
+            if (!_isPlaying || !_isPrepared || _clip == null)
             {
                 return;
             }
-            double length = Length;
+            double length = _clip.length;
             _time += Time.deltaTime;
             if (_time < length)
             {
