@@ -35,7 +35,7 @@ namespace UnityEngine
     /// <summary>
     /// Plays the states of its controller: on each update it enters the default state if none plays yet, advances
     /// normalizedTime, sends state events, fires at most one transition and calls the behaviours' callbacks.
-    /// Disabling it (or its object) forgets the state and parameters unless keepAnimatorControllerStateOnDisable.
+    /// Disabling it (or its object) forgets the state and parameters.
     /// </summary>
     public class Animator : Behaviour
     {
@@ -52,8 +52,6 @@ namespace UnityEngine
         [NonSerialized] private float m_PendingTime;
 
         public float speed = 1f;
-
-        public bool keepAnimatorControllerStateOnDisable;
 
         public RuntimeAnimatorController runtimeAnimatorController
         {
@@ -187,18 +185,7 @@ namespace UnityEngine
 
         private void OnDisable()
         {
-            if (!keepAnimatorControllerStateOnDisable)
-            {
-                ResetState();
-            }
-        }
-
-        internal override void OnCloned(Object original)
-        {
-            base.OnCloned(original);
-            m_Values = new Dictionary<int, double>();
-            m_Behaviours = new Dictionary<RuntimeAnimatorController.State, StateMachineBehaviour[]>();
-            Bind();
+            ResetState();
         }
 
         private void Bind()
@@ -220,14 +207,6 @@ namespace UnityEngine
             m_Time = 0f;
             m_PendingState = null;
             m_Values.Clear();
-            if (ReferenceEquals(m_Controller, null))
-            {
-                return;
-            }
-            foreach (RuntimeAnimatorController.Parameter parameter in m_Controller.m_Parameters)
-            {
-                m_Values[parameter.hash] = parameter.type == AnimatorControllerParameterType.Trigger ? 0f : parameter.defaultValue;
-            }
         }
 
         private void Step(float deltaTime)
@@ -252,12 +231,12 @@ namespace UnityEngine
             {
                 // The default state is entered and its transitions tried in the same update.
                 CreateBehaviours();
-                ChangeState(m_Controller.FindState(m_Controller.defaultState) ?? m_Controller.m_States[0], 0f);
+                ChangeState(m_Controller.m_States[0], 0f);
             }
             else
             {
                 float previous = m_Time;
-                m_Time += deltaTime * speed * m_Current.speed / Math.Max(m_Current.length, 1e-5f);
+                m_Time += deltaTime * speed / Math.Max(m_Current.length, 1e-5f);
                 SendEvents(m_Current, previous, m_Time);
             }
             if (m_Current == null || !isActiveAndEnabled)
@@ -297,7 +276,7 @@ namespace UnityEngine
         {
             foreach (RuntimeAnimatorController.Transition transition in m_Controller.m_AnyStateTransitions)
             {
-                if ((transition.canTransitionToSelf || transition.destination != m_Current) && CanFire(transition))
+                if (CanFire(transition))
                 {
                     return transition;
                 }
@@ -354,7 +333,6 @@ namespace UnityEngine
             foreach (StateMachineBehaviour behaviour in BehavioursOf(state))
             {
                 behaviour.OnStateEnter(this, info, 0);
-                behaviour.OnStateEnter(this, info, 0, default(AnimatorControllerPlayable));
             }
             if (old != null)
             {

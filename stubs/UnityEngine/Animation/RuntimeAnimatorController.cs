@@ -39,21 +39,14 @@ namespace UnityEngine
         internal readonly List<State> m_States = new List<State>();
         internal readonly List<Transition> m_AnyStateTransitions = new List<Transition>();
 
-        public RuntimeAnimatorController()
-        {
-        }
-
         public RuntimeAnimatorController(string name)
         {
             this.name = name;
         }
 
-        /// <summary>The state entered first: the first state added.</summary>
-        public string defaultState => m_States.Count > 0 ? m_States[0].name : null;
-
-        public void AddParameter(string name, AnimatorControllerParameterType type, float defaultValue = 0f)
+        public void AddParameter(string name, AnimatorControllerParameterType type)
         {
-            m_Parameters.Add(new Parameter { name = name, hash = Animator.StringToHash(name), type = type, defaultValue = defaultValue });
+            m_Parameters.Add(new Parameter { name = name, hash = Animator.StringToHash(name), type = type });
         }
 
         public State AddState(string name, params StateMachineBehaviour[] behaviours)
@@ -79,7 +72,6 @@ namespace UnityEngine
             else
             {
                 State source = FindState(from) ?? throw new ArgumentException("No state named " + from, nameof(from));
-                transition.canTransitionToSelf = false;
                 source.transitions.Add(transition);
             }
             return transition;
@@ -130,7 +122,6 @@ namespace UnityEngine
             public string name;
             public int hash;
             public AnimatorControllerParameterType type;
-            public float defaultValue;
         }
 
         internal class Condition
@@ -163,8 +154,6 @@ namespace UnityEngine
             /// <summary>Seconds for normalizedTime to go from 0 to 1.</summary>
             public float length = 1f;
 
-            public float speed = 1f;
-
             /// <summary>Sends functionName to the animator object's scripts when normalizedTime passes time.</summary>
             public State AddEvent(float time, string functionName)
             {
@@ -191,9 +180,6 @@ namespace UnityEngine
 
             /// <summary>Normalized time of the source state before which the transition cannot fire; negative: none.</summary>
             public float exitTime = -1f;
-
-            /// <summary>Whether a transition from any state may re-enter the state it leads to.</summary>
-            public bool canTransitionToSelf = true;
         }
     }
 }

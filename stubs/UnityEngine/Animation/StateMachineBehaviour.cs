@@ -2,8 +2,8 @@
 namespace UnityEngine
 {
     /// <summary>
-    /// A script on an animator state. The Animator calls both overloads of each callback: Enter when the state is
-    /// entered, Update on each later animator update while it stays, Exit when it is left.
+    /// A script on an animator state. The Animator calls Enter when the state is entered, both overloads of Update on
+    /// each later animator update while it stays, and both overloads of Exit when it is left.
     /// </summary>
     public abstract class StateMachineBehaviour : ScriptableObject
     {
@@ -20,10 +20,6 @@ namespace UnityEngine
         }
 
         public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash)
-        {
-        }
-
-        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex, Animations.AnimatorControllerPlayable controller)
         {
         }
 

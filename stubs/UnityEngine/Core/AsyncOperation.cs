@@ -28,8 +28,6 @@ namespace UnityEngine
 
         public bool isDone => m_Done || (m_Done = IsDoneCore());
 
-        public bool allowSceneActivation { get; } = true;
-
         public event Action<AsyncOperation> completed
         {
             add

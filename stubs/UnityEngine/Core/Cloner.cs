@@ -85,7 +85,7 @@ namespace UnityEngine
                 if (!placement.HasValue && parent != null)
                 {
                     Vector3 p = parent.lossyScale;
-                    rt.m_LocalScale = new Vector3(Div(scale.x, p.x), Div(scale.y, p.y), Div(scale.z, p.z));
+                    rt.m_LocalScale = new Vector3(Transform.Div(scale.x, p.x), Transform.Div(scale.y, p.y), Transform.Div(scale.z, p.z));
                 }
             }
             else
@@ -107,8 +107,6 @@ namespace UnityEngine
             }
             return map[original];
         }
-
-        static float Div(float a, float b) => b == 0f ? a : a / b;
 
         static void Attach(Transform t, Transform parent)
         {

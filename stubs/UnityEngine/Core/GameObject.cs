@@ -22,12 +22,8 @@ namespace UnityEngine
         }
 
         public GameObject(string name, params Type[] components)
+            : this(name, PlayerLoop.BuildingAssets, Array.IndexOf(components, typeof(RectTransform)) >= 0)
         {
-            this.name = name;
-            m_IsAsset = PlayerLoop.BuildingAssets;
-            bool rect = Array.IndexOf(components, typeof(RectTransform)) >= 0;
-            m_Transform = (Transform)PlayerLoop.CreateComponent(this, rect ? typeof(RectTransform) : typeof(Transform));
-            m_Components.Add(m_Transform);
             PlayerLoop.Register(this);
             foreach (Type type in components)
             {
@@ -73,11 +69,6 @@ namespace UnityEngine
         {
             get => m_Layer;
             set => m_Layer = value;
-        }
-
-        internal void SetScene(int handle)
-        {
-            m_SceneHandle = handle;
         }
 
         internal void SetActiveSelfRaw(bool value) => m_ActiveSelf = value;

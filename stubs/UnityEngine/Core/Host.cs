@@ -84,11 +84,11 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Runs one frame: pending scene loads, time (Time.realtimeSinceStartup is the unscaled time of the frames run),
-        /// input, Start, Update, invokes, coroutines, AsyncOperation.completed, LateUpdate, the canvases
+        /// Runs one frame of 1/30 s: pending scene loads, time (Time.realtimeSinceStartup is the unscaled time of the
+        /// frames run), input, Start, Update, invokes, coroutines, AsyncOperation.completed, LateUpdate, the canvases
         /// brought up to date (layout), end of frame, destroys.
         /// </summary>
-        public static void Step(float deltaTime = 1f / 30f) => PlayerLoop.Step(deltaTime);
+        public static void Step() => PlayerLoop.Step(1f / 30f);
 
         /// <summary>
         /// Runs frames of 1/30 s until <paramref name="seconds"/> of unscaled time have passed. While an operation
@@ -96,22 +96,22 @@ namespace UnityEngine
         /// </summary>
         public static void RunFor(float seconds)
         {
-            float end = Time.unscaledTime + seconds - 1e-4f;
+            float end = Time.realtimeSinceStartup + seconds - 1e-4f;
             do
             {
                 Step();
                 AsyncOperation.WaitForPending(33);
             }
-            while (Time.unscaledTime < end);
+            while (Time.realtimeSinceStartup < end);
         }
 
         /// <summary>Runs frames as RunFor does until <paramref name="done"/> answers true (checked before each frame); false on timeout.</summary>
         public static bool RunUntil(Func<bool> done, float timeoutSeconds)
         {
-            float end = Time.unscaledTime + timeoutSeconds;
+            float end = Time.realtimeSinceStartup + timeoutSeconds;
             while (!done())
             {
-                if (Time.unscaledTime >= end)
+                if (Time.realtimeSinceStartup >= end)
                 {
                     return false;
                 }
@@ -171,8 +171,8 @@ namespace UnityEngine
         /// <summary>Moves the mouse and sets its left button from the next frame on.</summary>
         public static void SetMouse(Vector2 position, bool down) => Input.SetMouse(position, down);
 
-        /// <summary>Sets the screen size in pixels (and dpi when given); safeArea follows.</summary>
-        public static void SetScreen(int width, int height, float dpi = 0f) => Screen.Set(width, height, dpi);
+        /// <summary>Sets the screen size in pixels and its dpi; safeArea follows.</summary>
+        public static void SetScreen(int width, int height, float dpi) => Screen.Set(width, height, dpi);
 
         /// <summary>
         /// A message from the device to the app, as a native plug-in sends it (UnitySendMessage): the method of the

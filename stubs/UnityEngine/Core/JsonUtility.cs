@@ -31,13 +31,12 @@ namespace UnityEngine
             return WriteObject(obj, 0).ToString(prettyPrint ? Formatting.Indented : Formatting.None);
         }
 
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-
-        public static object FromJson(string json, Type type)
+        public static T FromJson<T>(string json)
         {
+            Type type = typeof(T);
             if (string.IsNullOrEmpty(json))
             {
-                return null;
+                return default;
             }
             if (typeof(Object).IsAssignableFrom(type))
             {
@@ -49,7 +48,7 @@ namespace UnityEngine
             }
             object result = New(type);
             ReadObject(Parse(json), result, 0);
-            return result;
+            return (T)result;
         }
 
         public static void FromJsonOverwrite(string json, object objectToOverwrite)

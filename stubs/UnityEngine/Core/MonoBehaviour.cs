@@ -16,18 +16,15 @@ namespace UnityEngine
             return Coroutines.Start(this, routine, null);
         }
 
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-
-        public Coroutine StartCoroutine(string methodName, object value)
+        public Coroutine StartCoroutine(string methodName)
         {
-            MethodInfo method = PlayerLoop.FindMethod(GetType(), methodName);
+            MethodInfo method = PlayerLoop.FindMethod(GetType(), methodName, 0);
             if (method == null)
             {
                 Debug.LogError($"Coroutine '{methodName}' couldn't be started!");
                 return null;
             }
-            object[] args = method.GetParameters().Length == 1 ? new[] { value } : null;
-            var routine = method.Invoke(this, args) as IEnumerator;
+            var routine = method.Invoke(this, null) as IEnumerator;
             return routine == null ? null : Coroutines.Start(this, routine, methodName);
         }
 

@@ -61,15 +61,13 @@ namespace UnityEngine
 
         public static implicit operator bool(Object exists) => IsAlive(exists);
 
-        public static void Destroy(Object obj) => Destroy(obj, 0f);
-
-        public static void Destroy(Object obj, float t)
+        public static void Destroy(Object obj)
         {
             if (!IsAlive(obj))
             {
                 return;
             }
-            PlayerLoop.ScheduleDestroy(obj, t);
+            PlayerLoop.ScheduleDestroy(obj);
         }
 
         public static void DestroyImmediate(Object obj) => DestroyImmediate(obj, false);
@@ -95,12 +93,12 @@ namespace UnityEngine
                 Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
                 return;
             }
-            go.SetScene(SceneManagement.SceneManager.DontDestroyOnLoadHandle);
+            go.m_SceneHandle = SceneManagement.SceneManager.DontDestroyOnLoadHandle;
         }
 
         public static Object FindObjectOfType(Type type)
         {
-            foreach (Object obj in PlayerLoop.FindObjects(type, false))
+            foreach (Object obj in PlayerLoop.FindObjects(type))
             {
                 return obj;
             }
@@ -112,7 +110,7 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             var list = new List<T>();
-            foreach (Object obj in PlayerLoop.FindObjects(typeof(T), false))
+            foreach (Object obj in PlayerLoop.FindObjects(typeof(T)))
             {
                 list.Add((T)obj);
             }

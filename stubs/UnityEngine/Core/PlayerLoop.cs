@@ -14,7 +14,7 @@ namespace UnityEngine
         static readonly List<Behaviour> s_Unstarted = new List<Behaviour>();
         static readonly List<Behaviour> s_Update = new List<Behaviour>();
         static readonly List<Behaviour> s_LateUpdate = new List<Behaviour>();
-        static readonly List<(Object obj, float time)> s_PendingDestroy = new List<(Object, float)>();
+        static readonly List<Object> s_PendingDestroy = new List<Object>();
         static readonly Dictionary<(Type, string, int), MethodInfo> s_Messages = new Dictionary<(Type, string, int), MethodInfo>();
         [ThreadStatic] static GameObject s_PendingOwner;
         static readonly Dictionary<Type, int> s_Order = new Dictionary<Type, int>();
@@ -236,22 +236,11 @@ namespace UnityEngine
             }
         }
 
-        internal static IEnumerable<Object> FindObjects(Type type, bool includeInactive)
+        internal static IEnumerable<Object> FindObjects(Type type)
         {
-            if (type == typeof(GameObject))
-            {
-                foreach (GameObject go in LiveGameObjects())
-                {
-                    if (includeInactive || go.activeInHierarchy)
-                    {
-                        yield return go;
-                    }
-                }
-                yield break;
-            }
             foreach (Component c in s_Components.ToArray())
             {
-                if (!c.m_Destroyed && type.IsInstanceOfType(c) && (includeInactive || c.m_GameObject.activeInHierarchy && (!(c is Behaviour b) || b.enabled)))
+                if (!c.m_Destroyed && type.IsInstanceOfType(c) && c.m_GameObject.activeInHierarchy && (!(c is Behaviour b) || b.enabled))
                 {
                     yield return c;
                 }
@@ -364,7 +353,7 @@ namespace UnityEngine
 
         // ---- messages ----
 
-        internal static MethodInfo FindMethod(Type type, string name, int parameterCount = -1)
+        internal static MethodInfo FindMethod(Type type, string name, int parameterCount)
         {
             var key = (type, name, parameterCount);
             if (s_Messages.TryGetValue(key, out MethodInfo found))
@@ -376,7 +365,7 @@ namespace UnityEngine
             {
                 foreach (MethodInfo m in t.GetMethods(flags))
                 {
-                    if (m.Name == name && !m.IsGenericMethodDefinition && (parameterCount < 0 ? m.GetParameters().Length <= 1 : m.GetParameters().Length == parameterCount))
+                    if (m.Name == name && !m.IsGenericMethodDefinition && m.GetParameters().Length == parameterCount)
                     {
                         found = m;
                         break;
@@ -516,27 +505,12 @@ namespace UnityEngine
 
         // ---- destruction ----
 
-        internal static void ScheduleDestroy(Object obj, float delay)
-        {
-            s_PendingDestroy.Add((obj, Time.time + delay));
-        }
+        internal static void ScheduleDestroy(Object obj) => s_PendingDestroy.Add(obj);
 
         static void ProcessDestroys()
         {
-            if (s_PendingDestroy.Count == 0)
-            {
-                return;
-            }
-            var due = new List<Object>();
-            s_PendingDestroy.RemoveAll(p =>
-            {
-                if (p.time <= Time.time)
-                {
-                    due.Add(p.obj);
-                    return true;
-                }
-                return false;
-            });
+            Object[] due = s_PendingDestroy.ToArray();
+            s_PendingDestroy.Clear();
             foreach (Object obj in due)
             {
                 DestroyNow(obj);

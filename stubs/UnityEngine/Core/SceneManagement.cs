@@ -24,10 +24,6 @@ namespace UnityEngine.SceneManagement
         public string name => SceneManager.Find(m_Handle)?.Name;
 
         public bool IsValid() => SceneManager.Find(m_Handle) != null;
-
-        public override bool Equals(object other) => other is Scene s && s.m_Handle == m_Handle;
-
-        public override int GetHashCode() => m_Handle;
     }
 
     public static class SceneManager
@@ -36,7 +32,6 @@ namespace UnityEngine.SceneManagement
         {
             public int Handle;
             public string Name;
-            public bool Loaded;
         }
 
         sealed class PendingLoad
@@ -71,7 +66,7 @@ namespace UnityEngine.SceneManagement
 
         static SceneData NewScene(string name)
         {
-            var data = new SceneData { Handle = ++s_NextHandle, Name = name, Loaded = true };
+            var data = new SceneData { Handle = ++s_NextHandle, Name = name };
             s_Scenes.Add(data);
             return data;
         }
@@ -96,7 +91,7 @@ namespace UnityEngine.SceneManagement
         public static bool SetActiveScene(Scene scene)
         {
             SceneData data = Find(scene.handle);
-            if (data == null || !data.Loaded)
+            if (data == null)
             {
                 return false;
             }
@@ -104,12 +99,7 @@ namespace UnityEngine.SceneManagement
             return true;
         }
 
-        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
-        {
-            Queue(sceneName, mode);
-        }
+        public static void LoadScene(string sceneName) => Queue(sceneName, LoadSceneMode.Single);
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Queue(sceneName, mode)?.Operation;
 
@@ -127,7 +117,7 @@ namespace UnityEngine.SceneManagement
 
         public static AsyncOperation UnloadSceneAsync(string sceneName)
         {
-            SceneData data = s_Scenes.Find(s => s.Name == sceneName && s.Loaded);
+            SceneData data = s_Scenes.Find(s => s.Name == sceneName);
             if (data == null || s_Scenes.Count == 1)
             {
                 Debug.LogError($"Scene '{sceneName}' can't be unloaded.");
@@ -142,7 +132,6 @@ namespace UnityEngine.SceneManagement
         static void Unload(SceneData data)
         {
             PlayerLoop.DestroyScene(data.Handle);
-            data.Loaded = false;
             s_Scenes.Remove(data);
             if (s_Active == data.Handle)
             {
@@ -150,10 +139,10 @@ namespace UnityEngine.SceneManagement
             }
         }
 
-        /// <summary>Runs the loads asked for since the last frame (a load waits while its allowSceneActivation is off).</summary>
+        /// <summary>Runs the loads asked for since the last frame.</summary>
         internal static void ProcessPending()
         {
-            while (s_Pending.Count > 0 && s_Pending[0].Operation.allowSceneActivation)
+            while (s_Pending.Count > 0)
             {
                 PendingLoad load = s_Pending[0];
                 s_Pending.RemoveAt(0);

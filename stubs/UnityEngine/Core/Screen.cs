@@ -58,10 +58,7 @@ namespace UnityEngine
         {
             width = w;
             height = h;
-            if (d > 0f)
-            {
-                dpi = d;
-            }
+            dpi = d;
         }
 
         internal static void Reset()

@@ -9,9 +9,7 @@ namespace UnityEngine
 
         public static float deltaTime { get; private set; }
 
-        public static float unscaledTime { get; private set; }
-
-        public static float realtimeSinceStartup => unscaledTime;
+        public static float realtimeSinceStartup { get; private set; }
 
         public static int frameCount { get; private set; }
 
@@ -24,14 +22,14 @@ namespace UnityEngine
         internal static void Advance(float delta)
         {
             frameCount++;
-            unscaledTime += delta;
+            realtimeSinceStartup += delta;
             deltaTime = delta * s_TimeScale;
             time += deltaTime;
         }
 
         internal static void Reset()
         {
-            time = deltaTime = unscaledTime = 0f;
+            time = deltaTime = realtimeSinceStartup = 0f;
             frameCount = 0;
             s_TimeScale = 1f;
         }

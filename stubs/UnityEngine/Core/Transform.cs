@@ -172,7 +172,7 @@ namespace UnityEngine
             }
         }
 
-        static float Div(float a, float b) => b == 0f ? a : a / b;
+        internal static float Div(float a, float b) => b == 0f ? a : a / b;
 
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
         {
