@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using LEGO.CollectAndBuild;
 using Player;
@@ -12,8 +11,6 @@ namespace Tests
     [Collection("Engine")]
     public class CatalogTests
     {
-        private static string NewDataFolder() => Path.Combine(Path.GetTempPath(), "catalog-" + Guid.NewGuid().ToString("N"));
-
         /// <summary>Starts the app on the data folder and waits for Welcome, accepting the terms on a first start.</summary>
         private static App Start(string data)
         {
@@ -36,7 +33,7 @@ namespace Tests
         [Fact]
         public void FirstVisitShowsTheShippedThemesAndATapShowsTheThemesSets()
         {
-            var app = Start(NewDataFolder());
+            var app = Start(Phone.NewDataFolder());
             app.Execute("tap CatalogButton");
             string catalog = WaitFor(app, "ThemeButton2", "Catalog");
             Assert.Matches("ThemeButton0\\] Fairy Garden(.|\\n)*ThemeButton1\\] Harbour Town(.|\\n)*ThemeButton2\\] Space Station", catalog);
@@ -60,7 +57,7 @@ namespace Tests
         [Fact]
         public void SetPageFavouriteAndMySetsShowOnHomeCountAndOutliveARestart()
         {
-            string data = NewDataFolder();
+            string data = Phone.NewDataFolder();
             var app = Start(data);
             app.Execute("tap CatalogButton");
             WaitFor(app, "ThemeButton1");
@@ -103,7 +100,7 @@ namespace Tests
         [Fact]
         public void BuildingIdeasSkipBuildsWithoutImages()
         {
-            var app = Start(NewDataFolder());
+            var app = Start(Phone.NewDataFolder());
             Data.RegisterProduct("30101", true);
             app.Execute("tap HomeButton");
             WaitFor(app, "MySets/Shelf(Clone)/Products/CategoryButton(Clone)/Image", "Home");
@@ -120,7 +117,7 @@ namespace Tests
         [Fact]
         public void ASetTheServerDoesNotKnowShowsAsNotAvailableInMySetsAndItsPageGoesBack()
         {
-            var app = Start(NewDataFolder());
+            var app = Start(Phone.NewDataFolder());
             Data.RegisterProduct("99999", true);
             app.Execute("tap HomeButton");
             Assert.True(Host.RunUntil(() => app.Shows("ProductNotAvailable"), 10f));
@@ -135,7 +132,7 @@ namespace Tests
         [Fact]
         public void CachedDataAndImagesOutliveARestartAndExpiredLinksAreRenewedBeforeDownloading()
         {
-            string data = NewDataFolder();
+            string data = Phone.NewDataFolder();
             var app = Start(data);
             Data.RegisterProduct("30101", true);
             app.Execute("tap CatalogButton");

@@ -1,8 +1,4 @@
-using System;
-using System.IO;
-using System.Linq;
 using LEGO.DBIX;
-using LEGO.DBIX.UI;
 using LEGO.ModelSDK.Model;
 using Player;
 using UnityEngine;
@@ -21,17 +17,13 @@ namespace Tests
         private static App OpenPath(string path, bool editMode)
         {
             var app = new App();
-            app.Start(Path.Combine(Path.GetTempPath(), "editmode-" + Guid.NewGuid().ToString("N")));
-            foreach (string command in new[] { "tap AcceptButton", "wait 2", "tap CatalogButton", "tap ThemeButton1", "tap CategoryButton(Clone)",
-                         "tap AddToMySetsButton", "tap BackButton", "tap HomeButton", "tap CategoryButton(Clone)", "tap BuildButton" })
-            {
-                app.Execute(command);
-            }
+            app.Start(Phone.NewDataFolder());
+            Run(app, "tap AcceptButton", "wait 2", "tap CatalogButton", "tap ThemeButton1", "tap CategoryButton(Clone)",
+                "tap AddToMySetsButton", "tap BackButton", "tap HomeButton", "tap CategoryButton(Clone)", "tap BuildButton");
             Assert.True(Host.RunUntil(() => DbixApplication.Instance != null, 10f));
             DbixApplication.Instance.EditMode = editMode;
-            Func<PathElement> card = () => UnityEngine.Object.FindObjectsOfType<PathElement>().FirstOrDefault(p => p.SubmodelPath?.PathName == path);
-            Assert.True(Host.RunUntil(() => card() != null, 20f));
-            Host.Click(card().transform.Find("button").gameObject);
+            Assert.True(Host.RunUntil(() => Phone.PathCard(path) != null, 20f));
+            Host.Click(Phone.PathCard(path).transform.Find("button").gameObject);
             Assert.True(Host.RunUntil(() => app.Shows("stepsSlider"), 20f));
             Run(app, "wait 2", "tap nextStepButton");
             Assert.True(Host.RunUntil(() => Step.Parent != null, 10f));
@@ -48,12 +40,6 @@ namespace Tests
             }
         }
 
-        private static void TapModel(App app)
-        {
-            TouchKit.SimulateTap(new Vector2(Screen.width / 2f, Screen.height / 2f));
-            app.Execute("wait 0.2");
-        }
-
         [Fact]
         public void OnTheFlagsMountingStepTheWizardWritesAFocusAreaAGhostedBrickAndItsWidgetIntoTheStep()
         {
@@ -62,10 +48,8 @@ namespace Tests
             Assert.True(Host.RunUntil(() => Step.IsMountingStep, 10f));
             Run(app, "tap EditButton", "tap PayAttentionButton");
             Assert.Contains("\"Frame the part to look at\"", app.Execute("screen"));
-            Run(app, "tap focusToggle", "tap focusSelectionMode");
-            TapModel(app);
-            Run(app, "tap visibilityToggle", "tap brickSelectionMode");
-            TapModel(app);
+            Run(app, "tap focusToggle", "tap focusSelectionMode", "tap");
+            Run(app, "tap visibilityToggle", "tap brickSelectionMode", "tap");
             app.Execute("tap ghostButton");
             Assert.Contains("\"Ghosted\"", app.Execute("screen"));
             Run(app, "tap NextButton", "tap ImportantPartButton(Clone)", "hold TouchCapturePanel 0.1", "tap NextButton", "tap NextButton");

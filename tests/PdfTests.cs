@@ -13,7 +13,7 @@ namespace Tests
     [Collection("Engine")]
     public class PdfTests : IDisposable
     {
-        private readonly string data = Path.Combine(Path.GetTempPath(), "pdf-" + Guid.NewGuid().ToString("N"));
+        private readonly string data = Phone.NewDataFolder();
         private readonly App app = new App();
 
         public void Dispose()

@@ -1,19 +1,24 @@
 using System;
 using System.IO;
+using System.Linq;
+using LEGO.DBIX;
+using LEGO.DBIX.UI;
 using Player;
 using UnityEngine;
 using Xunit;
 
 namespace Tests
 {
-    /// <summary>The steps the player's tests share: a fresh phone past the terms of use, the boat set registered by its
-    /// code, and its product page opened from My sets.</summary>
+    /// <summary>The steps the tests share: a fresh data folder, a fresh phone past the terms of use, the boat set
+    /// registered by its code, its product page opened from My sets, a path's card and the opening of a bag.</summary>
     internal static class Phone
     {
+        public static string NewDataFolder() => Path.Combine(Path.GetTempPath(), "dbix-" + Guid.NewGuid().ToString("N"));
+
         public static App StartAccepted()
         {
             var app = new App();
-            app.Start(Path.Combine(Path.GetTempPath(), "dbix-" + Guid.NewGuid().ToString("N")));
+            app.Start(NewDataFolder());
             app.Execute("tap AcceptButton");
             Assert.True(Host.RunUntil(() => app.State == "Welcome", 10f));
             return app;
@@ -44,6 +49,19 @@ namespace Tests
             RegisterBoat(app);
             OpenFromMySets(app);
             return app;
+        }
+
+        public static PathElement PathCard(string name) =>
+            UnityEngine.Object.FindObjectsOfType<PathElement>().FirstOrDefault(p => p.SubmodelPath?.PathName == name);
+
+        /// <summary>Taps the bag shown: the first tap brings the loose part's snapshot beside it, the second opens the bag.</summary>
+        public static void OpenBag(App app)
+        {
+            app.Execute("wait 1");
+            app.Execute("tap");
+            Assert.True(Host.RunUntil(() => app.Execute("screen").Contains("\"1x\""), 10f));
+            Assert.IsType<RenderTexture>(UnityEngine.Object.FindObjectOfType<LooseBrickImage>().GetComponentInChildren<UnityEngine.UI.RawImage>().texture);
+            app.Execute("tap");
         }
     }
 }

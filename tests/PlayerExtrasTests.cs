@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using LEGO.DBIX;
 using LEGO.DBIX.UI;
@@ -127,11 +126,8 @@ namespace Tests
         {
             App app = OpenBoat();
             OpenPath(app, "Deck");
-            // The Deck's first step brings its bag: tapped once for the loose part, again to open it.
-            app.Execute("wait 1");
-            app.Execute("tap");
-            Assert.True(Host.RunUntil(() => app.Execute("screen").Contains("\"1x\""), 10f));
-            app.Execute("tap");
+            // The Deck's first step brings its bag.
+            Phone.OpenBag(app);
             Assert.True(Host.RunUntil(() => DbixApplication.Instance.DbixUI.EopManager.State == LEGO.DBIX.UI.EOP.EopManager.EopState.FULLSCREEN, 10f));
             app.Execute("tap eopButton");
             for (int i = 0; i < 5 && !app.Shows("imageWrong"); i++)

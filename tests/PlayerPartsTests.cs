@@ -1,8 +1,6 @@
 using System;
-using System.IO;
 using System.Linq;
 using LEGO.DBIX;
-using LEGO.DBIX.AlignmentElements;
 using LEGO.DBIX.ConflictingElements;
 using LEGO.DBIX.UI;
 using LEGO.DBIX.UI.EOP;
@@ -40,37 +38,27 @@ namespace Tests
         }
 
         /// <summary>Opens the Deck path (the first card), whose first step brings bag 1 and a loose part, shows the loose part's snapshot and opens the bag.</summary>
-        private static App OpenDeck(string data = null)
+        private static App OpenDeck()
         {
-            App app = OpenPaths(data ?? Path.Combine(Path.GetTempPath(), "dbix-" + Guid.NewGuid().ToString("N")));
+            App app = OpenPaths(Phone.NewDataFolder());
             app.Execute("tap PathElement(Clone)#1/button");
             Assert.True(Host.RunUntil(() => app.Execute("screen").Contains(BagHint), 20f));
-            OpenBag(app);
+            Phone.OpenBag(app);
             Assert.True(Host.RunUntil(() => Eop.State == EopManager.EopState.FULLSCREEN, 10f));
             app.Execute("wait 1");
             return app;
         }
 
-        /// <summary>Taps the bag shown: the first tap brings the loose part's snapshot beside it, the second opens the bag.</summary>
-        private static void OpenBag(App app)
-        {
-            app.Execute("wait 1");
-            app.Execute("tap");
-            Assert.True(Host.RunUntil(() => app.Execute("screen").Contains("\"1x\""), 10f));
-            Assert.IsType<RenderTexture>(UnityEngine.Object.FindObjectOfType<LooseBrickImage>().GetComponentInChildren<UnityEngine.UI.RawImage>().texture);
-            app.Execute("tap");
-        }
-
         [Fact]
         public void BagIsShownBeforeItsFirstStepAndTheOpenedBagAndTheCollapsedPartsPanelAreKeptAfterARestart()
         {
-            string data = Path.Combine(Path.GetTempPath(), "dbix-" + Guid.NewGuid().ToString("N"));
+            string data = Phone.NewDataFolder();
             App app = OpenPaths(data);
             // Shown full screen on every step, the parts panel keeps its collapse button hidden; with that off it shows small.
             PlayerPrefsSerializer.Save("DBIX_EOP", new EOPSetting { featureOn = false });
             app.Execute("tap PathElement(Clone)#1/button");
             Assert.True(Host.RunUntil(() => app.Execute("screen").Contains(BagHint), 20f));
-            OpenBag(app);
+            Phone.OpenBag(app);
             Assert.True(Host.RunUntil(() => Eop.State == EopManager.EopState.SMALL && app.Execute("screen").Contains("\"x2\""), 10f));
             app.Execute("wait 1");
             string screen = app.Execute("screen");
@@ -88,7 +76,7 @@ namespace Tests
             // A path with loose parts shows its bag again on its first step, even once opened; the panel comes back collapsed.
             Assert.Contains(BagHint, app.Execute("screen"));
             Assert.True(DbixApplication.Instance.BiProgressTracker.IsBagOpened(1));
-            OpenBag(app);
+            Phone.OpenBag(app);
             Assert.True(Host.RunUntil(() => !app.Execute("screen").Contains(BagHint) && !Eop.EopCollapseController.ShowEop, 10f));
             app.Execute("wait 2");
             Assert.DoesNotContain("\"x2\"", app.Execute("screen"));
@@ -99,12 +87,12 @@ namespace Tests
         [Fact]
         public void NextWhileTheBagWaitsToBeOpenedLeavesTheBagShownUntilItIsOpened()
         {
-            App app = OpenPaths(Path.Combine(Path.GetTempPath(), "dbix-" + Guid.NewGuid().ToString("N")));
+            App app = OpenPaths(Phone.NewDataFolder());
             app.Execute("tap PathElement(Clone)#1/button");
             Assert.True(Host.RunUntil(() => app.Execute("screen").Contains(BagHint), 20f));
             app.Execute("tap nextStepButton");
             Assert.Contains(BagHint, app.Execute("screen"));
-            OpenBag(app);
+            Phone.OpenBag(app);
             Assert.True(Host.RunUntil(() => app.Execute("screen").Contains("[stepsSlider] 1 of 3"), 10f));
             Assert.Empty(Host.Exceptions);
             app.Stop();
@@ -113,7 +101,7 @@ namespace Tests
         [Fact]
         public void ElementListShowsEveryPartOfTheSetWithItsCountAndPartNumberAndBackReturnsToThePaths()
         {
-            App app = OpenPaths(Path.Combine(Path.GetTempPath(), "dbix-" + Guid.NewGuid().ToString("N")));
+            App app = OpenPaths(Phone.NewDataFolder());
             app.Execute("tap elementsButton");
             Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectsOfType<ElementInfo>().Length == 6, 20f));
             app.Execute("wait 1");

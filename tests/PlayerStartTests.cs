@@ -5,7 +5,6 @@ using System.Text;
 using LEGO.CollectAndBuild.DeepLink;
 using LEGO.DBIX;
 using LEGO.DBIX.Providers;
-using LEGO.DBIX.UI;
 using LEGO.ModelSDK;
 using LEGO.ModelSDK.Assets;
 using Player;
@@ -19,35 +18,23 @@ namespace Tests
     [Collection("Engine")]
     public class PlayerStartTests
     {
-        private static PathElement PathCard(string name) =>
-            UnityEngine.Object.FindObjectsOfType<PathElement>().FirstOrDefault(p => p.SubmodelPath?.PathName == name);
-
         private static Slider StepSlider() =>
             UnityEngine.Object.FindObjectsOfType<Slider>().FirstOrDefault(s => s.name == "stepsSlider");
 
         [Fact]
         public void BuildShowsThePathsAndAPathPlaysFromStepOneThenBackLeadsToTheApp()
         {
-            App app = Phone.StartAccepted();
-            app.Execute("tap CameraButton");
-            app.Execute("qr " + Path.Combine("Data", "dbix", "ferry_qr.png"));
-            Assert.True(Host.RunUntil(() => app.State == "Confirmation", 10f));
-            app.Execute("wait 1");
-            app.Execute("tap BackButton");
-            app.Execute("tap HomeButton");
-            Assert.True(Host.RunUntil(() => app.Shows("CategoryButton(Clone)"), 10f), app.Execute("screen"));
-            app.Execute("tap CategoryButton(Clone)");
-            Assert.True(Host.RunUntil(() => app.Shows("BuildButton"), 10f));
+            App app = Phone.OpenBoatPage();
             app.Execute("tap BuildButton");
-            Assert.True(Host.RunUntil(() => PathCard("Hull") != null && PathCard("Mast") != null && app.Shows("PathElement(Clone)/button"), 20f));
+            Assert.True(Host.RunUntil(() => Phone.PathCard("Hull") != null && Phone.PathCard("Mast") != null && app.Shows("PathElement(Clone)/button"), 20f));
             Assert.Equal(ScreenOrientation.LandscapeLeft, Screen.orientation);
 
-            app.Execute("tap " + Path.Combine(PathCard("Mast").name, "button"));
+            app.Execute("tap " + Path.Combine(Phone.PathCard("Mast").name, "button"));
             Assert.True(Host.RunUntil(() => StepSlider() != null && StepSlider().IsActive(), 20f));
             Assert.Contains("[stepsSlider] 1 of 4", app.Execute("screen"));
 
             app.Execute("back");
-            Assert.True(Host.RunUntil(() => PathCard("Mast") != null && PathCard("Mast").isActiveAndEnabled, 10f));
+            Assert.True(Host.RunUntil(() => Phone.PathCard("Mast") != null && Phone.PathCard("Mast").isActiveAndEnabled, 10f));
             app.Execute("back");
             Assert.True(Host.RunUntil(() => app.State == "ProductDetails" && app.Shows("BuildButton"), 10f));
             Assert.Equal(ScreenOrientation.Portrait, Screen.orientation);

@@ -1,8 +1,4 @@
-using System;
-using System.IO;
-using System.Linq;
 using LEGO.DBIX;
-using LEGO.DBIX.UI;
 using LEGO.ModelSDK;
 using LEGO.ModelSDK.Model;
 using Player;
@@ -17,14 +13,11 @@ namespace Tests
     {
         private const string SavedKey = "DBIX_BIPROGRESS_SKU_30101";
 
-        private static PathElement PathCard(string name) =>
-            UnityEngine.Object.FindObjectsOfType<PathElement>().FirstOrDefault(p => p.SubmodelPath?.PathName == name);
-
         private static void StepShown(App app, string step) =>
             Assert.True(Host.RunUntil(() => app.Execute("screen").Contains("[stepsSlider] " + step), 10f), app.Execute("screen"));
 
         private static bool ShownComplete(string path) =>
-            PathCard(path) != null && PathCard(path).GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("IdleComplete");
+            Phone.PathCard(path) != null && Phone.PathCard(path).GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("IdleComplete");
 
         private static PathProgress Saved(string path) =>
             PlayerPrefsSerializer.Load<SkuProgress>(SavedKey).submodelsProgressList[0].pathsProgressList.Find(p => p.pathName == path);
@@ -34,8 +27,8 @@ namespace Tests
         {
             App app = Phone.OpenBoatPage();
             app.Execute("tap BuildButton");
-            Assert.True(Host.RunUntil(() => PathCard("Mast") != null && app.Shows("PathElement(Clone)/button"), 20f));
-            app.Execute("tap " + PathCard("Mast").name + "/button");
+            Assert.True(Host.RunUntil(() => Phone.PathCard("Mast") != null && app.Shows("PathElement(Clone)/button"), 20f));
+            app.Execute("tap " + Phone.PathCard("Mast").name + "/button");
             StepShown(app, "1 of 4");
             app.Execute("wait 1");
             return app;
@@ -52,14 +45,9 @@ namespace Tests
         [Fact]
         public void StepsAreSavedAndBuildingAgainContinuesWhereThePathWasLeft()
         {
-            App app = Phone.OpenBoatPage();
-            app.Execute("tap BuildButton");
-            Assert.True(Host.RunUntil(() => PathCard("Mast") != null && app.Shows("PathElement(Clone)/button"), 20f));
+            App app = OpenMast();
             var transitions = new Transitions();
             DbixMessageManager.Instance.Register(transitions, DbixMessages.MessageType.MSG_ANIMATED_TRANSITION_STARTED);
-            app.Execute("tap " + PathCard("Mast").name + "/button");
-            StepShown(app, "1 of 4");
-            app.Execute("wait 1");
             app.Execute("tap nextStepButton");
             app.Execute("wait 1");
             FullScreenPartsPanelOff(app);
@@ -83,7 +71,7 @@ namespace Tests
             Assert.True(Host.RunUntil(() => camera.rotation == DbixApplication.Instance.Player.CurrentStepInfo.CameraData.rotation, 5f));
 
             app.Execute("tap exitBiButton");
-            Assert.True(Host.RunUntil(() => PathCard("Mast") != null && PathCard("Mast").isActiveAndEnabled, 10f));
+            Assert.True(Host.RunUntil(() => Phone.PathCard("Mast") != null && Phone.PathCard("Mast").isActiveAndEnabled, 10f));
             app.Execute("tap backButton");
             Assert.True(Host.RunUntil(() => app.State == "ProductDetails" && app.Shows("BuildButton"), 10f));
             Assert.Contains("\"Continue building\"", app.Execute("screen"));
@@ -94,10 +82,10 @@ namespace Tests
             app.Execute("tap nextStepButton");
             StepShown(app, "4 of 4");
             app.Execute("tap exitBiButton");
-            Assert.True(Host.RunUntil(() => PathCard("Mast") != null && PathCard("Mast").isActiveAndEnabled && Saved("Mast").completed, 10f));
-            app.Execute("tap " + PathCard("Mast").name + "/checkMarkButton");
+            Assert.True(Host.RunUntil(() => Phone.PathCard("Mast") != null && Phone.PathCard("Mast").isActiveAndEnabled && Saved("Mast").completed, 10f));
+            app.Execute("tap " + Phone.PathCard("Mast").name + "/checkMarkButton");
             app.Execute("wait 1");
-            app.Execute("drag " + PathCard("Mast").name + "/checkMark 0 -1500");
+            app.Execute("drag " + Phone.PathCard("Mast").name + "/checkMark 0 -1500");
             Assert.False(Saved("Mast").started);
             Assert.Equal(0, Saved("Mast").SavedStep);
             Assert.Empty(Host.Exceptions);
@@ -109,7 +97,7 @@ namespace Tests
         {
             App app = Phone.OpenBoatPage();
             app.Execute("tap BuildButton");
-            Assert.True(Host.RunUntil(() => PathCard("Hull") != null && app.Shows("PathElement(Clone)/button"), 20f));
+            Assert.True(Host.RunUntil(() => Phone.PathCard("Hull") != null && app.Shows("PathElement(Clone)/button"), 20f));
             app.Execute("tap PathElement(Clone)#2/button");
             StepShown(app, "1 of 3");
             app.Execute("wait 1");
@@ -156,7 +144,7 @@ namespace Tests
             StepShown(app, "2 of 4");
             app.Execute("wait 3");
             app.Execute("back");
-            Assert.True(Host.RunUntil(() => PathCard("Mast") != null && PathCard("Mast").isActiveAndEnabled, 10f), app.Execute("screen"));
+            Assert.True(Host.RunUntil(() => Phone.PathCard("Mast") != null && Phone.PathCard("Mast").isActiveAndEnabled, 10f), app.Execute("screen"));
             Assert.Empty(Host.Exceptions);
             app.Stop();
         }
@@ -190,8 +178,8 @@ namespace Tests
             Assert.True(Host.RunUntil(() => app.Shows("deleteButton"), 20f), app.Execute("screen"));
 
             app.Execute("tap deleteButton");
-            Assert.True(Host.RunUntil(() => PathCard("Mast").CheckMarkController.enabled, 10f), app.Execute("screen") + string.Join("\n", Host.Exceptions));
-            app.Execute("drag " + PathCard("Mast").name + "/checkMark trashcanController");
+            Assert.True(Host.RunUntil(() => Phone.PathCard("Mast").CheckMarkController.enabled, 10f), app.Execute("screen") + string.Join("\n", Host.Exceptions));
+            app.Execute("drag " + Phone.PathCard("Mast").name + "/checkMark trashcanController");
             Assert.True(Host.RunUntil(() => !Saved("Deck").completed && !Saved("Hull").completed && !Saved("Mast").completed, 5f));
             Assert.False(app.Shows("deleteButton"));
             Assert.Empty(Host.Exceptions);

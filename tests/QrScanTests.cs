@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.IO.Compression;
-using System.Text;
 using Player;
 using UnityEngine;
 using Xunit;
@@ -67,7 +65,7 @@ namespace Tests
         {
             var app = new App();
             bool grant = Host.GrantPermissionRequests;
-            app.Start(Path.Combine(Path.GetTempPath(), "qr-" + Guid.NewGuid().ToString("N")));
+            app.Start(Phone.NewDataFolder());
             Host.GrantPermissionRequests = grant;
             app.Execute("tap AcceptButton");
             Assert.True(Host.RunUntil(() => app.State == "Welcome", 10f));
@@ -76,7 +74,7 @@ namespace Tests
             return app;
         }
 
-        /// <summary>Holds a QR code of the text before the camera, as a grey PNG written here.</summary>
+        /// <summary>Holds a QR code of the text before the camera, as a PNG written here.</summary>
         private static void Scan(App app, string text)
         {
             var pixels = new BarcodeWriterPixelData
@@ -84,52 +82,17 @@ namespace Tests
                 Format = BarcodeFormat.QR_CODE,
                 Options = new QrCodeEncodingOptions { Width = 200, Height = 200, Margin = 2 }
             }.Write(text);
-            var rows = new MemoryStream();
-            using (var zlib = new ZLibStream(rows, CompressionLevel.Optimal, true))
+            // The texture's rows run bottom to top.
+            var frame = new Texture2D(pixels.Width, pixels.Height);
+            for (int i = 0; i < pixels.Width * pixels.Height; i++)
             {
-                for (int i = 0; i < pixels.Width * pixels.Height; i++)
-                {
-                    if (i % pixels.Width == 0)
-                        zlib.WriteByte(0);
-                    zlib.WriteByte(pixels.Pixels[i * 4]);
-                }
+                float grey = pixels.Pixels[i * 4] / 255f;
+                frame.SetPixel(i % pixels.Width, pixels.Height - 1 - i / pixels.Width, new Color(grey, grey, grey));
             }
-            var header = new byte[13];
-            header[8] = 8;
-            BigEndian(header, 0, pixels.Width);
-            BigEndian(header, 4, pixels.Height);
-            var png = new MemoryStream();
-            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-            Chunk(png, "IHDR", header);
-            Chunk(png, "IDAT", rows.ToArray());
-            Chunk(png, "IEND", new byte[0]);
             string file = Path.Combine(Path.GetTempPath(), "qr-" + Guid.NewGuid().ToString("N") + ".png");
-            File.WriteAllBytes(file, png.ToArray());
+            File.WriteAllBytes(file, frame.EncodeToPNG());
             app.Execute("qr " + file);
             File.Delete(file);
-        }
-
-        private static void Chunk(Stream png, string type, byte[] data)
-        {
-            var chunk = new byte[data.Length + 12];
-            BigEndian(chunk, 0, data.Length);
-            Encoding.ASCII.GetBytes(type).CopyTo(chunk, 4);
-            data.CopyTo(chunk, 8);
-            uint crc = 0xFFFFFFFF;
-            for (int i = 4; i < chunk.Length - 4; i++)
-            {
-                crc ^= chunk[i];
-                for (int bit = 0; bit < 8; bit++)
-                    crc = (crc >> 1) ^ (0xEDB88320 & (0 - (crc & 1)));
-            }
-            BigEndian(chunk, chunk.Length - 4, (int)~crc);
-            png.Write(chunk);
-        }
-
-        private static void BigEndian(byte[] bytes, int offset, int value)
-        {
-            for (int i = 0; i < 4; i++)
-                bytes[offset + i] = (byte)(value >> (24 - 8 * i));
         }
     }
 }

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using LEGO.CollectAndBuild;
 using Player;
@@ -16,10 +14,7 @@ namespace Tests
         [Fact]
         public void SearchFindsSetsByNameMisspeltNameAndNumberAndOpensTheChosenSet()
         {
-            var app = new App();
-            app.Start(Path.Combine(Path.GetTempPath(), "search-" + Guid.NewGuid().ToString("N")));
-            app.Execute("tap AcceptButton");
-            Assert.True(Host.RunUntil(() => app.State == "Welcome", 10f));
+            App app = Phone.StartAccepted();
             app.Execute("tap CatalogButton");
             Assert.True(Host.RunUntil(() => app.Shows("SearchField"), 10f));
             app.Execute("tap SearchField");

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using Player;
 using UnityEngine;
@@ -11,8 +9,6 @@ namespace Tests
     [Collection("Engine")]
     public class SettingsTests
     {
-        private static string NewDataFolder() => Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid().ToString("N"));
-
         private static App StartAtSettings(string data, bool firstStart)
         {
             var app = new App();
@@ -27,7 +23,7 @@ namespace Tests
         [Fact]
         public void ChineseChangesTheTextsAndTheCatalogueCultureAndEnglishRestoresThem()
         {
-            var app = StartAtSettings(NewDataFolder(), true);
+            var app = StartAtSettings(Phone.NewDataFolder(), true);
             app.Execute("tap Chinese");
             string screen = app.Execute("screen");
             Assert.Contains("\"设置\"", screen);
@@ -52,7 +48,7 @@ namespace Tests
         [Fact]
         public void SoundOffSurvivesARestartAndSilencesTheToggleSounds()
         {
-            string data = NewDataFolder();
+            string data = Phone.NewDataFolder();
             var app = StartAtSettings(data, true);
             Assert.Contains("sound: clickClip", app.Execute("tap Chinese"));
             app.Execute("tap SoundSwitch");

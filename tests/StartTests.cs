@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using Player;
 using UnityEngine;
 using Xunit;
@@ -10,12 +8,10 @@ namespace Tests
     [Collection("Engine")]
     public class StartTests
     {
-        private static string NewDataFolder() => Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N"));
-
         [Fact]
         public void AcceptedTermsLoadToWelcomeAndAreNotAskedAgain()
         {
-            string data = NewDataFolder();
+            string data = Phone.NewDataFolder();
             var app = new App();
             app.Start(data);
             Assert.True(app.Shows("TermsOfUsePanel/AcceptButton"));
@@ -36,7 +32,7 @@ namespace Tests
         public void WithoutTheServerTheRetryPopUpShowsAndRetryReachesWelcome()
         {
             var app = new App();
-            app.Start(NewDataFolder());
+            app.Start(Phone.NewDataFolder());
             app.Execute("server stop");
             app.Execute("tap AcceptButton");
             Assert.True(Host.RunUntil(() => app.Shows("NoInternetPopUp/RetryButton"), 10f));
@@ -52,7 +48,7 @@ namespace Tests
         public void DenyingTheTermsQuits()
         {
             var app = new App();
-            app.Start(NewDataFolder());
+            app.Start(Phone.NewDataFolder());
             Assert.Contains("the app quit", app.Execute("tap DenyButton"));
             Assert.True(app.Quit);
             app.Stop();
