@@ -79,10 +79,9 @@ namespace ContentServer
         private readonly Dictionary<string, string> registrations = new Dictionary<string, string>();
         private HttpListener listener;
 
-        public Server(string dataFolder, int port = 0)
+        public Server(string dataFolder)
         {
             this.dataFolder = dataFolder;
-            Port = port;
             Catalogue = new Catalogue(dataFolder, file => SignedUrl("/images/", file), file => SignedUrl("/pdf/", file));
         }
 
@@ -98,7 +97,7 @@ namespace ContentServer
             }
         }
 
-        /// <summary>Listens on the port; a port of 0 takes a free one, kept for later starts.</summary>
+        /// <summary>Listens on a free port, taken on the first start and kept for later starts.</summary>
         public void Start()
         {
             if (IsRunning)

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using LEGO.Core.IO;
-using LEGO.Core.Localization;
 using LEGO.Core.Network;
 using LEGO.Core.ProductRegistration;
 using Newtonsoft.Json;
@@ -50,11 +49,8 @@ namespace LEGO.Core.Configuration
         public void UpdateConfigurations()
         {
             string platform = Application.platform == RuntimePlatform.IPhonePlayer ? "ios" : "android";
-            string culture = LocalizationManager.Instance != null
-                ? ProductRegistrationChinaService.NormalizeLocale(LocalizationManager.Instance.CurrentLocale.SiteCoreLocale)
-                : "en-US";
             string url = resourcesManager.CoreConfiguration.ApplicationConfigurationURL + "?platform=" + platform +
-                         "&culture=" + Uri.EscapeDataString(culture);
+                         "&culture=" + ProductRegistrationChinaService.Culture();
 
             UnityWebRequest request = UnityWebRequest.Get(url);
             request.SendWebRequest().completed += operation =>

@@ -20,7 +20,7 @@ namespace DG.Tweening
         public static TweenerCore<float, float, FloatOptions> To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
         {
             return Add(new TweenerCore<float, float, FloatOptions>(null, getter, setter, endValue, duration,
-                (end, start) => end, (a, b, t) => a + (b - a) * t));
+                (end, start) => end, Mathf.LerpUnclamped));
         }
 
         /// <summary>Kills the tweens with this id or target; with complete they first jump to their end and call OnComplete.</summary>
@@ -169,20 +169,10 @@ namespace DG.Tweening
 
     internal static class TweenLerp
     {
-        internal static Vector2 Lerp2(Vector2 a, Vector2 b, float t)
-        {
-            return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-        }
-
         internal static Vector2 Lerp2Snapped(Vector2 a, Vector2 b, float t)
         {
-            Vector2 v = Lerp2(a, b, t);
+            Vector2 v = Vector2.LerpUnclamped(a, b, t);
             return new Vector2((float)Math.Round(v.x), (float)Math.Round(v.y));
-        }
-
-        internal static Vector3 Lerp3(Vector3 a, Vector3 b, float t)
-        {
-            return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
         }
 
         internal static Color LerpColor(Color a, Color b, float t)

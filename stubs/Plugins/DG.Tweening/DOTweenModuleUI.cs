@@ -12,7 +12,7 @@ namespace DG.Tweening
         {
             return DOTween.Add(new TweenerCore<float, float, FloatOptions>(target,
                 () => target.alpha, x => target.alpha = x, endValue, duration,
-                (end, start) => end, (a, b, t) => a + (b - a) * t));
+                (end, start) => end, Mathf.LerpUnclamped));
         }
 
         /// <summary>Fades the image's alpha, keeping its colour.</summary>
@@ -35,21 +35,21 @@ namespace DG.Tweening
         {
             return DOTween.Add(new TweenerCore<Vector2, Vector2, VectorOptions>(target,
                 () => target.anchoredPosition, x => target.anchoredPosition = x, endValue, duration,
-                (end, start) => end, snapping ? TweenLerp.Lerp2Snapped : TweenLerp.Lerp2));
+                (end, start) => end, snapping ? TweenLerp.Lerp2Snapped : Vector2.LerpUnclamped));
         }
 
         public static TweenerCore<Vector2, Vector2, VectorOptions> DOAnchorPosX(this RectTransform target, float endValue, float duration, bool snapping = false)
         {
             return DOTween.Add(new TweenerCore<Vector2, Vector2, VectorOptions>(target,
                 () => target.anchoredPosition, x => target.anchoredPosition = x, new Vector2(endValue, 0f), duration,
-                (end, start) => new Vector2(end.x, start.y), snapping ? TweenLerp.Lerp2Snapped : TweenLerp.Lerp2));
+                (end, start) => new Vector2(end.x, start.y), snapping ? TweenLerp.Lerp2Snapped : Vector2.LerpUnclamped));
         }
 
         public static TweenerCore<Vector2, Vector2, VectorOptions> DOSizeDelta(this RectTransform target, Vector2 endValue, float duration, bool snapping = false)
         {
             return DOTween.Add(new TweenerCore<Vector2, Vector2, VectorOptions>(target,
                 () => target.sizeDelta, x => target.sizeDelta = x, endValue, duration,
-                (end, start) => end, snapping ? TweenLerp.Lerp2Snapped : TweenLerp.Lerp2));
+                (end, start) => end, snapping ? TweenLerp.Lerp2Snapped : Vector2.LerpUnclamped));
         }
     }
 }

@@ -25,14 +25,14 @@ namespace DG.Tweening
         {
             return DOTween.Add(new TweenerCore<Vector3, Vector3, VectorOptions>(target,
                 () => target.localScale, x => target.localScale = x, new Vector3(endValue, endValue, endValue), duration,
-                (end, start) => end, TweenLerp.Lerp3));
+                (end, start) => end, Vector3.LerpUnclamped));
         }
 
         public static TweenerCore<Vector3, Vector3, VectorOptions> DOScaleY(this Transform target, float endValue, float duration)
         {
             return DOTween.Add(new TweenerCore<Vector3, Vector3, VectorOptions>(target,
                 () => target.localScale, x => target.localScale = x, new Vector3(0f, endValue, 0f), duration,
-                (end, start) => new Vector3(start.x, end.y, start.z), TweenLerp.Lerp3));
+                (end, start) => new Vector3(start.x, end.y, start.z), Vector3.LerpUnclamped));
         }
     }
 }

@@ -73,8 +73,6 @@ namespace DG.Tweening
 
     public enum Ease
     {
-        Unset,
-        Linear,
         OutQuad,
         InOutSine,
         OutSine,
@@ -174,8 +172,6 @@ namespace DG.Tweening
         {
             switch (ease)
             {
-                case Ease.Linear:
-                    return t;
                 case Ease.InOutSine:
                     return -0.5f * ((float)Math.Cos(Math.PI * t) - 1f);
                 case Ease.OutSine:

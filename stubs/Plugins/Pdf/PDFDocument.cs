@@ -17,9 +17,7 @@ namespace Paroxe.PdfRenderer
         {
             try
             {
-                using (PdfPigDocument document = string.IsNullOrEmpty(password)
-                           ? PdfPigDocument.Open(buffer)
-                           : PdfPigDocument.Open(buffer, new UglyToad.PdfPig.ParsingOptions { Password = password }))
+                using (PdfPigDocument document = PdfPigDocument.Open(buffer))
                 {
                     pageCount = document.NumberOfPages;
                     // Every page is read, so a document with a broken page is not valid.

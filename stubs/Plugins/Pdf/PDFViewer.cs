@@ -45,24 +45,6 @@ namespace Paroxe.PdfRenderer
 
         public int CurrentPageIndex { get; private set; }
 
-        private void Awake()
-        {
-            if (m_Internal == null)
-            {
-                m_Internal = new PDFViewerInternal();
-            }
-            if (m_Internal.m_ScrollRect == null)
-            {
-                m_Internal.m_ScrollRect = GetComponentInChildren<ScrollRect>(true);
-            }
-            if (m_Internal.m_ScrollRect == null)
-            {
-                var viewport = new GameObject("Viewport", typeof(RectTransform));
-                viewport.transform.SetParent(transform, false);
-                m_Internal.m_ScrollRect = viewport.AddComponent<ScrollRect>();
-            }
-        }
-
         public void LoadDocumentFromFile(string filePath, int pageIndex)
         {
             if (!File.Exists(filePath))

@@ -43,9 +43,6 @@ public class QRCodeDecodeController : MonoBehaviour
 
     public event QRScanFinished onQRScanFinished;
 
-    /// <summary>The camera to read; the first active one in the scene when not set.</summary>
-    public DeviceCameraController e_DeviceController;
-
     private bool working;
     private bool decoded;
     private int decodedVersion = -1;
@@ -73,7 +70,7 @@ public class QRCodeDecodeController : MonoBehaviour
             return;
         }
 
-        DeviceCameraController camera = e_DeviceController != null ? e_DeviceController : FindObjectOfType<DeviceCameraController>();
+        DeviceCameraController camera = FindObjectOfType<DeviceCameraController>();
         byte[] png;
         int version;
         if (camera == null || !camera.TryGetFrame(out png, out version))

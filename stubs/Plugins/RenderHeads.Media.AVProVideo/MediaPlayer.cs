@@ -48,10 +48,8 @@ namespace RenderHeads.Media.AVProVideo
     {
         public enum EventType
         {
-            MetaDataReady,
             ReadyToPlay,
             FinishedPlaying,
-            Closing,
             Error,
             Stalled,
             Unstalled,
@@ -80,8 +78,9 @@ namespace RenderHeads.Media.AVProVideo
     }
 
     /// <summary>
-    /// Opens a file, or a URL that is fetched to see that it answers, and on a later frame raises MetaDataReady,
-    /// ReadyToPlay and FinishedBuffering (media that can't be had raises Error with LoadFailed instead). Every
+    /// Opens a file, or a URL that is fetched to see that it answers (the path is taken as an absolute path or URL,
+    /// the location only kept), and on a later frame raises ReadyToPlay and FinishedBuffering (media that can't be
+    /// had raises Error with LoadFailed instead). Every
     /// opened video is 1280×720 and lasts two seconds: playing advances its time with Time.deltaTime and at the end
     /// it stops and raises FinishedPlaying. Stalled and Unstalled are never raised.
     /// </summary>
@@ -148,7 +147,11 @@ namespace RenderHeads.Media.AVProVideo
             _opening = true;
             _framesToWait = 1;
 
-            string resolved = Resolve(location, path ?? "");
+            string resolved = path ?? "";
+            if (resolved.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
+            {
+                resolved = resolved.Substring(7);
+            }
             if (resolved.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || resolved.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
             {
                 _probe = UnityWebRequest.Get(resolved);
@@ -163,10 +166,6 @@ namespace RenderHeads.Media.AVProVideo
 
         public void CloseMedia()
         {
-            if (_opening || _ready)
-            {
-                _events.Invoke(this, MediaPlayerEvent.EventType.Closing, ErrorCode.None);
-            }
             _probe?.Dispose();
             _probe = null;
             _opening = _found = _ready = _playWhenReady = _playing = _finished = false;
@@ -202,7 +201,6 @@ namespace RenderHeads.Media.AVProVideo
                     return;
                 }
                 _ready = true;
-                _events.Invoke(this, MediaPlayerEvent.EventType.MetaDataReady, ErrorCode.None);
                 _events.Invoke(this, MediaPlayerEvent.EventType.ReadyToPlay, ErrorCode.None);
                 _events.Invoke(this, MediaPlayerEvent.EventType.FinishedBuffering, ErrorCode.None);
                 if (_playWhenReady)
@@ -229,28 +227,6 @@ namespace RenderHeads.Media.AVProVideo
         {
             _probe?.Dispose();
             _probe = null;
-        }
-
-        private static string Resolve(FileLocation location, string path)
-        {
-            switch (location)
-            {
-                case FileLocation.RelativeToProjectFolder:
-                    return Combine(Path.GetDirectoryName(Application.dataPath) ?? "", path);
-                case FileLocation.RelativeToStreamingAssetsFolder:
-                    return Combine(Application.streamingAssetsPath, path);
-                case FileLocation.RelativeToDataFolder:
-                    return Combine(Application.dataPath, path);
-                case FileLocation.RelativeToPersistentDataFolder:
-                    return Combine(Application.persistentDataPath, path);
-                default:
-                    return path.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? path.Substring(7) : path;
-            }
-        }
-
-        private static string Combine(string folder, string path)
-        {
-            return folder.Contains("://") ? folder.TrimEnd('/') + "/" + path.TrimStart('/') : Path.Combine(folder, path);
         }
 
         /// <summary>Starts playing once the media is ready; at the end it starts again from the beginning.</summary>
