@@ -49,16 +49,7 @@ namespace UnityEngine
 
         public AnimationCurve(params Keyframe[] keys)
         {
-            this.keys = keys;
-        }
-
-        public Keyframe[] keys
-        {
-            get => (Keyframe[])m_Curve.Clone();
-            set
-            {
-                m_Curve = (value ?? new Keyframe[0]).OrderBy(k => k.time).ToArray();
-            }
+            m_Curve = (keys ?? new Keyframe[0]).OrderBy(k => k.time).ToArray();
         }
 
         public int length => m_Curve.Length;

@@ -67,26 +67,19 @@ namespace UnityEngine
         {
             get
             {
-                Quaternion q = Normalize(this);
-                float m00 = 1f - 2f * (q.y * q.y + q.z * q.z);
-                float m02 = 2f * (q.x * q.z + q.w * q.y);
-                float m10 = 2f * (q.x * q.y + q.w * q.z);
-                float m11 = 1f - 2f * (q.x * q.x + q.z * q.z);
-                float m12 = 2f * (q.y * q.z - q.w * q.x);
-                float m20 = 2f * (q.x * q.z - q.w * q.y);
-                float m22 = 1f - 2f * (q.x * q.x + q.y * q.y);
+                Matrix4x4 m = Matrix4x4.Rotate(Normalize(this));
                 float ex, ey, ez;
-                if (m12 < 0.999999f && m12 > -0.999999f)
+                if (m.m12 < 0.999999f && m.m12 > -0.999999f)
                 {
-                    ex = (float)Math.Asin(-m12);
-                    ey = (float)Math.Atan2(m02, m22);
-                    ez = (float)Math.Atan2(m10, m11);
+                    ex = (float)Math.Asin(-m.m12);
+                    ey = (float)Math.Atan2(m.m02, m.m22);
+                    ez = (float)Math.Atan2(m.m10, m.m11);
                 }
                 else
                 {
                     // Looking straight up or down: z is folded into y.
-                    ex = m12 < 0f ? Mathf.PI * 0.5f : -Mathf.PI * 0.5f;
-                    ey = (float)Math.Atan2(-m20, m00);
+                    ex = m.m12 < 0f ? Mathf.PI * 0.5f : -Mathf.PI * 0.5f;
+                    ey = (float)Math.Atan2(-m.m20, m.m00);
                     ez = 0f;
                 }
                 return new Vector3(WrapDegrees(ex * Mathf.Rad2Deg), WrapDegrees(ey * Mathf.Rad2Deg), WrapDegrees(ez * Mathf.Rad2Deg));

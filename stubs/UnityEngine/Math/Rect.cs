@@ -61,40 +61,10 @@ namespace UnityEngine
             get => new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f);
         }
 
-        /// <summary>Setting xMin keeps xMax where it is (and so for the other edges).</summary>
-        public float xMin
-        {
-            get => Math.Min(m_XMin, m_XMin + m_Width);
-            set
-            {
-                float oldXMax = xMax;
-                m_XMin = value;
-                m_Width = oldXMax - m_XMin;
-            }
-        }
-
-        public float yMin
-        {
-            get => Math.Min(m_YMin, m_YMin + m_Height);
-            set
-            {
-                float oldYMax = yMax;
-                m_YMin = value;
-                m_Height = oldYMax - m_YMin;
-            }
-        }
-
-        public float xMax
-        {
-            get => Math.Max(m_XMin, m_XMin + m_Width);
-            set => m_Width = value - m_XMin;
-        }
-
-        public float yMax
-        {
-            get => Math.Max(m_YMin, m_YMin + m_Height);
-            set => m_Height = value - m_YMin;
-        }
+        public float xMin => Math.Min(m_XMin, m_XMin + m_Width);
+        public float yMin => Math.Min(m_YMin, m_YMin + m_Height);
+        public float xMax => Math.Max(m_XMin, m_XMin + m_Width);
+        public float yMax => Math.Max(m_YMin, m_YMin + m_Height);
 
         public Vector2 min
         {
