@@ -3,23 +3,15 @@
 
 namespace UnityEngine
 {
-    public enum RenderMode
-    {
-        ScreenSpaceOverlay = 0,
-        WorldSpace = 2
-    }
-
     /// <summary>
-    /// The root of a UI tree. A root canvas in a screen-space mode sizes its RectTransform to the screen divided by
-    /// scaleFactor and places it over the screen.
+    /// The root of a UI tree. A root canvas sizes its RectTransform to the screen divided by scaleFactor and places it
+    /// over the screen.
     /// </summary>
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
         [SerializeField] private float m_ScaleFactor = 1f;
 
-        public RenderMode renderMode { get; }
-        public Camera worldCamera { get; }
         public int sortingOrder { get; set; }
         public bool pixelPerfect { get; set; }
 
@@ -67,13 +59,7 @@ namespace UnityEngine
         /// </summary>
         public Rect pixelRect
         {
-            get
-            {
-                var root = rootCanvas;
-                if (root.renderMode != RenderMode.ScreenSpaceOverlay && root.worldCamera != null)
-                    return root.worldCamera.pixelRect;
-                return new Rect(0f, 0f, Screen.width, Screen.height);
-            }
+            get { return new Rect(0f, 0f, Screen.width, Screen.height); }
         }
 
         public Vector2 renderingDisplaySize
@@ -108,7 +94,7 @@ namespace UnityEngine
 
         internal void UpdateRootRect()
         {
-            if (renderMode == RenderMode.WorldSpace || !isRootCanvas)
+            if (!isRootCanvas)
                 return;
             var rt = transform as RectTransform;
             if (rt == null)
@@ -167,12 +153,11 @@ namespace UnityEngine
     /// </summary>
     public sealed class CanvasRenderer : Component
     {
-        public bool cull { get; }
     }
 
     /// <summary>
-    /// Screen/rect conversions. Without a camera (screen-space canvases) a screen point is the world point (x, y, 0);
-    /// with a camera, the screen ray is cut with the rect's plane.
+    /// Screen/rect conversions. A canvas lays its world space over the screen, so a screen point is the world point
+    /// (x, y, 0); given a camera, WorldToScreenPoint asks the camera.
     /// </summary>
     public static class RectTransformUtility
     {
@@ -184,47 +169,18 @@ namespace UnityEngine
             return new Vector2(p.x, p.y);
         }
 
-        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, out Vector2 localPoint)
         {
-            worldPoint = Vector3.zero;
-            if (cam == null)
-            {
-                var local = rect.InverseTransformPoint(new Vector3(screenPoint.x, screenPoint.y, rect.position.z));
-                worldPoint = rect.TransformPoint(new Vector3(local.x, local.y, 0f));
-                return true;
-            }
-            var ray = cam.ScreenPointToRay(new Vector3(screenPoint.x, screenPoint.y, 0f));
-            var normal = rect.rotation * Vector3.back;
-            var denom = Vector3.Dot(ray.direction, normal);
-            if (Mathf.Abs(denom) < 1e-6f)
-                return false;
-            var distance = Vector3.Dot(rect.position - ray.origin, normal) / denom;
-            if (distance < 0f)
-                return false;
-            worldPoint = ray.origin + ray.direction * distance;
-            return true;
-        }
-
-        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
-        {
-            localPoint = Vector2.zero;
-            if (!ScreenPointToWorldPointInRectangle(rect, screenPoint, cam, out var world))
-                return false;
-            var local = rect.InverseTransformPoint(world);
+            var local = rect.InverseTransformPoint(new Vector3(screenPoint.x, screenPoint.y, rect.position.z));
             localPoint = new Vector2(local.x, local.y);
             return true;
         }
 
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint)
         {
-            return RectangleContainsScreenPoint(rect, screenPoint, null);
-        }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
-        {
             if (rect == null)
                 return false;
-            return ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var local) && rect.rect.Contains(local);
+            return ScreenPointToLocalPointInRectangle(rect, screenPoint, out var local) && rect.rect.Contains(local);
         }
 
         /// <summary>
@@ -238,16 +194,7 @@ namespace UnityEngine
             var corners = new Vector3[4];
             rt.GetWorldCorners(corners);
             var center = (corners[0] + corners[2]) * 0.5f;
-            return WorldToScreenPoint(EventCamera(rt), center);
-        }
-
-        internal static Camera EventCamera(Transform t)
-        {
-            var canvas = t.GetComponentInParent<Canvas>();
-            if (canvas == null)
-                return null;
-            canvas = canvas.rootCanvas;
-            return canvas.renderMode == RenderMode.WorldSpace ? canvas.worldCamera : null;
+            return WorldToScreenPoint(null, center);
         }
     }
 }

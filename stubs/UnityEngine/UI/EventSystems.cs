@@ -229,8 +229,6 @@ namespace UnityEngine.EventSystems
 
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
 
-        public virtual Camera eventCamera { get { return null; } }
-
         protected override void OnEnable()
         {
             base.OnEnable();

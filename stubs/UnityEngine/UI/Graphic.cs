@@ -44,32 +44,23 @@ namespace UnityEngine.UI
 
         public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
 
-        public CanvasRenderer canvasRenderer
-        {
-            get
-            {
-                var r = GetComponent<CanvasRenderer>();
-                return r != null ? r : gameObject.AddComponent<CanvasRenderer>();
-            }
-        }
-
         public virtual void SetNativeSize() { }
 
         /// <summary>
         /// Whether a pointer at sp hits this graphic: inside its rectangle and inside every enabled mask above it, and
         /// not under a group that lets raycasts through.
         /// </summary>
-        public virtual bool Raycast(Vector2 sp, Camera eventCamera)
+        public virtual bool Raycast(Vector2 sp)
         {
             if (!isActiveAndEnabled || !CanvasGroup.Allows(gameObject, false)
-                || !RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera))
+                || !RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp))
                 return false;
             for (var t = transform.parent; t != null; t = t.parent)
             {
                 var mask = t.GetComponent<Mask>();
                 var rectMask = t.GetComponent<RectMask2D>();
                 var clips = (mask != null && mask.enabled) || (rectMask != null && rectMask.enabled);
-                if (clips && !RectTransformUtility.RectangleContainsScreenPoint((RectTransform)t, sp, eventCamera))
+                if (clips && !RectTransformUtility.RectangleContainsScreenPoint((RectTransform)t, sp))
                     return false;
             }
             return true;
@@ -116,16 +107,6 @@ namespace UnityEngine.UI
     public class RawImage : MaskableGraphic
     {
         public Texture texture { get; set; }
-        public Rect uvRect { get; } = new Rect(0f, 0f, 1f, 1f);
-
-        public override void SetNativeSize()
-        {
-            if (texture == null)
-                return;
-            var rt = rectTransform;
-            rt.anchorMax = rt.anchorMin;
-            rt.sizeDelta = new Vector2(texture.width * uvRect.width, texture.height * uvRect.height);
-        }
     }
 
     public class Text : MaskableGraphic
@@ -154,20 +135,17 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(Canvas))]
     public class GraphicRaycaster : BaseRaycaster
     {
-        public override Camera eventCamera { get { return RectTransformUtility.EventCamera(transform); } }
-
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
         {
             var canvas = GetComponent<Canvas>();
             if (canvas == null || !canvas.isActiveAndEnabled)
                 return;
             var graphics = GetComponentsInChildren<Graphic>();
-            var cam = eventCamera;
             var hits = new List<RaycastResult>();
             for (var i = 0; i < graphics.Length; i++)
             {
                 var g = graphics[i];
-                if (!g.raycastTarget || g.canvasRenderer.cull || !g.Raycast(eventData.position, cam))
+                if (!g.raycastTarget || !g.Raycast(eventData.position))
                     continue;
                 hits.Add(new RaycastResult
                 {

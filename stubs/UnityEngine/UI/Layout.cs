@@ -1,11 +1,11 @@
 // Stand-in for UnityEngine.UI layout (layout groups, fitters, LayoutElement, LayoutRebuilder) and CanvasScaler. The
 // layout pass runs as the engine runs it, before each frame is drawn and on Canvas.ForceUpdateCanvases or
-// LayoutRebuilder.ForceRebuildLayoutImmediate: every active group places its active children (LayoutElement
-// ignoreLayout left out) from its top-left corner inside its padding, the deepest groups first. Horizontal and vertical
-// groups leave their children the sizes they have (as with child size control off) and set them side by side or one
-// under another, spacing apart; a grid gives each child its cell, row by row. A ContentSizeFitter sizes its group to
-// what the children take up along the group's axis: the width of a horizontal group, the height of a vertical or grid
-// group. CanvasScaler sets its canvas's scale factor from the screen size.
+// LayoutRebuilder.ForceRebuildLayoutImmediate: every active group places its active children from its top-left corner
+// inside its padding, the deepest groups first. Horizontal and vertical groups leave their children the sizes they have
+// (as with child size control off) and set them side by side or one under another, spacing apart; a grid gives each
+// child its cell, row by row. A ContentSizeFitter sizes its group to what the children take up along the group's
+// axis: the width of a horizontal group, the height of a vertical or grid group. CanvasScaler sets its canvas's scale
+// factor from the screen size.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.EventSystems;
@@ -47,9 +47,6 @@ namespace UnityEngine.UI
             {
                 var child = rt.GetChild(i) as RectTransform;
                 if (child == null || !child.gameObject.activeInHierarchy)
-                    continue;
-                var element = child.GetComponent<LayoutElement>();
-                if (element != null && element.enabled && element.ignoreLayout)
                     continue;
                 m_RectChildren.Add(child);
             }
@@ -236,7 +233,6 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class LayoutElement : UIBehaviour
     {
-        public bool ignoreLayout { get; }
         public float minHeight { get; set; } = -1f;
     }
 
@@ -296,12 +292,10 @@ namespace UnityEngine.UI
     public class CanvasScaler : UIBehaviour
     {
         public enum ScaleMode { ConstantPixelSize = 0, ScaleWithScreenSize = 1 }
-        public enum ScreenMatchMode { MatchWidthOrHeight = 0, Expand = 1, Shrink = 2 }
 
         [SerializeField] private ScaleMode m_UiScaleMode;
         [SerializeField] private float m_ScaleFactor = 1f;
         [SerializeField] private Vector2 m_ReferenceResolution = new Vector2(800f, 600f);
-        [SerializeField] private ScreenMatchMode m_ScreenMatchMode;
         [SerializeField] private float m_MatchWidthOrHeight;
 
         private Canvas m_Canvas;
@@ -349,7 +343,7 @@ namespace UnityEngine.UI
 
         protected virtual void Handle()
         {
-            if (m_Canvas == null || !isActiveAndEnabled || !m_Canvas.isRootCanvas || m_Canvas.renderMode == RenderMode.WorldSpace)
+            if (m_Canvas == null || !isActiveAndEnabled || !m_Canvas.isRootCanvas)
                 return;
             var factor = m_ScaleFactor;
             if (m_UiScaleMode == ScaleMode.ScaleWithScreenSize)
@@ -357,19 +351,8 @@ namespace UnityEngine.UI
                 var screen = m_Canvas.renderingDisplaySize;
                 var ratioWidth = screen.x / m_ReferenceResolution.x;
                 var ratioHeight = screen.y / m_ReferenceResolution.y;
-                switch (m_ScreenMatchMode)
-                {
-                    case ScreenMatchMode.Expand:
-                        factor = Mathf.Min(ratioWidth, ratioHeight);
-                        break;
-                    case ScreenMatchMode.Shrink:
-                        factor = Mathf.Max(ratioWidth, ratioHeight);
-                        break;
-                    default:
-                        var logWeighted = Mathf.Lerp(Mathf.Log(ratioWidth), Mathf.Log(ratioHeight), m_MatchWidthOrHeight) / Mathf.Log(2f);
-                        factor = Mathf.Pow(2f, logWeighted);
-                        break;
-                }
+                var logWeighted = Mathf.Lerp(Mathf.Log(ratioWidth), Mathf.Log(ratioHeight), m_MatchWidthOrHeight) / Mathf.Log(2f);
+                factor = Mathf.Pow(2f, logWeighted);
             }
             if (factor > 0f && !float.IsInfinity(factor) && factor != m_Canvas.scaleFactor)
                 m_Canvas.scaleFactor = factor;

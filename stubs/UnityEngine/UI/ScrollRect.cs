@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.UI.ScrollRect: a content rect moved inside a viewport by drags, with normalized positions,
-// elastic or clamped edges, inertia and onValueChanged, worked out each LateUpdate as the engine does.
+// elastic edges, inertia and onValueChanged, worked out each LateUpdate as the engine does.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -9,8 +9,6 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
-        public enum MovementType { Unrestricted, Elastic, Clamped }
-
         [Serializable]
         public class ScrollRectEvent : UnityEvent<Vector2> { }
 
@@ -18,9 +16,7 @@ namespace UnityEngine.UI
         [SerializeField] private RectTransform m_Viewport;
         [SerializeField] private bool m_Horizontal = true;
         [SerializeField] private bool m_Vertical = true;
-        [SerializeField] private MovementType m_MovementType = MovementType.Elastic;
         [SerializeField] private float m_Elasticity = 0.1f;
-        [SerializeField] private bool m_Inertia = true;
         [SerializeField] private float m_DecelerationRate = 0.135f;
         [SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
@@ -121,7 +117,7 @@ namespace UnityEngine.UI
                 return;
             UpdateBounds();
             m_PointerStartLocalCursor = Vector2.zero;
-            RectTransformUtility.ScreenPointToLocalPointInRectangle(viewRect, eventData.position, RectTransformUtility.EventCamera(viewRect), out m_PointerStartLocalCursor);
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(viewRect, eventData.position, out m_PointerStartLocalCursor);
             m_ContentStartPosition = m_Content.anchoredPosition;
             m_Dragging = true;
         }
@@ -130,19 +126,16 @@ namespace UnityEngine.UI
         {
             if (!m_Dragging || eventData.button != PointerEventData.InputButton.Left || !IsActive())
                 return;
-            if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(viewRect, eventData.position, RectTransformUtility.EventCamera(viewRect), out var localCursor))
+            if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(viewRect, eventData.position, out var localCursor))
                 return;
             UpdateBounds();
             var position = m_ContentStartPosition + (localCursor - m_PointerStartLocalCursor);
             var offset = CalculateOffset(position - m_Content.anchoredPosition);
             position += offset;
-            if (m_MovementType == MovementType.Elastic)
-            {
-                if (offset.x != 0f)
-                    position.x -= RubberDelta(offset.x, m_ViewBounds.size.x);
-                if (offset.y != 0f)
-                    position.y -= RubberDelta(offset.y, m_ViewBounds.size.y);
-            }
+            if (offset.x != 0f)
+                position.x -= RubberDelta(offset.x, m_ViewBounds.size.x);
+            if (offset.y != 0f)
+                position.y -= RubberDelta(offset.y, m_ViewBounds.size.y);
             SetContentAnchoredPosition(position);
         }
 
@@ -183,7 +176,7 @@ namespace UnityEngine.UI
                 var position = m_Content.anchoredPosition;
                 for (var axis = 0; axis < 2; axis++)
                 {
-                    if (m_MovementType == MovementType.Elastic && offset[axis] != 0f)
+                    if (offset[axis] != 0f)
                     {
                         var speed = m_Velocity[axis];
                         var smoothTime = m_Elasticity;
@@ -192,23 +185,17 @@ namespace UnityEngine.UI
                             speed = 0f;
                         m_Velocity[axis] = speed;
                     }
-                    else if (m_Inertia)
+                    else
                     {
                         m_Velocity[axis] *= Mathf.Pow(m_DecelerationRate, deltaTime);
                         if (Mathf.Abs(m_Velocity[axis]) < 1f)
                             m_Velocity[axis] = 0f;
                         position[axis] += m_Velocity[axis] * deltaTime;
                     }
-                    else
-                    {
-                        m_Velocity[axis] = 0f;
-                    }
                 }
-                if (m_MovementType == MovementType.Clamped)
-                    position += CalculateOffset(position - m_Content.anchoredPosition);
                 SetContentAnchoredPosition(position);
             }
-            if (m_Dragging && m_Inertia && deltaTime > 0f)
+            if (m_Dragging && deltaTime > 0f)
             {
                 var newVelocity = (m_Content.anchoredPosition - m_PrevPosition) / deltaTime;
                 m_Velocity = Vector2.Lerp(m_Velocity, newVelocity, deltaTime * 10f);
@@ -230,8 +217,6 @@ namespace UnityEngine.UI
         private Vector2 CalculateOffset(Vector2 delta)
         {
             var offset = Vector2.zero;
-            if (m_MovementType == MovementType.Unrestricted)
-                return offset;
             Vector2 min = m_ContentBounds.min;
             Vector2 max = m_ContentBounds.max;
             if (m_Horizontal)

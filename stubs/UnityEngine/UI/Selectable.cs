@@ -111,11 +111,6 @@ namespace UnityEngine.UI
             isPointerInside = false;
             DoStateTransition(currentSelectionState, false);
         }
-
-        internal static int Axis(bool horizontal)
-        {
-            return horizontal ? 0 : 1;
-        }
     }
 
     public class Button : Selectable, IPointerClickHandler
@@ -171,17 +166,12 @@ namespace UnityEngine.UI
         public bool isOn
         {
             get { return m_IsOn; }
-            set { Set(value); }
+            set { Set(value, true); }
         }
 
         public void SetIsOnWithoutNotify(bool value)
         {
             Set(value, false);
-        }
-
-        private void Set(bool value)
-        {
-            Set(value, true);
         }
 
         private void Set(bool value, bool sendCallback)
@@ -199,7 +189,7 @@ namespace UnityEngine.UI
         {
             if (!IsActive() || !IsInteractable())
                 return;
-            if (isOn && group != null && !group.allowSwitchOff)
+            if (isOn && group != null)
                 return;
             isOn = !isOn;
         }
@@ -213,19 +203,16 @@ namespace UnityEngine.UI
     }
 
     /// <summary>
-    /// A value between minValue and maxValue; the fill and handle rects follow it by their anchors, and a press or
-    /// drag sets it from the pointer's place along the handle's (or fill's) parent rect.
+    /// A value between minValue and maxValue, left to right; the fill and handle rects follow it by their anchors, and
+    /// a press or drag sets it from the pointer's place along the handle's (or fill's) parent rect.
     /// </summary>
     public class Slider : Selectable, IDragHandler
     {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
-
         [Serializable]
         public class SliderEvent : UnityEvent<float> { }
 
         [SerializeField] private RectTransform m_FillRect;
         [SerializeField] private RectTransform m_HandleRect;
-        [SerializeField] private Direction m_Direction;
         [SerializeField] private float m_MinValue;
         [SerializeField] private float m_MaxValue = 1f;
         [SerializeField] private bool m_WholeNumbers;
@@ -267,9 +254,6 @@ namespace UnityEngine.UI
             set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
         }
 
-        private bool horizontal { get { return m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft; } }
-        private bool reverse { get { return m_Direction == Direction.RightToLeft || m_Direction == Direction.TopToBottom; } }
-
         private float ClampValue(float input)
         {
             var v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
@@ -296,22 +280,13 @@ namespace UnityEngine.UI
 
         private void UpdateVisuals()
         {
-            var axis = Axis(horizontal);
             var nv = normalizedValue;
             if (m_FillRect != null)
             {
                 var anchorMin = m_FillRect.anchorMin;
                 var anchorMax = m_FillRect.anchorMax;
-                if (reverse)
-                {
-                    anchorMin[axis] = 1f - nv;
-                    anchorMax[axis] = 1f;
-                }
-                else
-                {
-                    anchorMin[axis] = 0f;
-                    anchorMax[axis] = nv;
-                }
+                anchorMin.x = 0f;
+                anchorMax.x = nv;
                 m_FillRect.anchorMin = anchorMin;
                 m_FillRect.anchorMax = anchorMax;
             }
@@ -319,7 +294,7 @@ namespace UnityEngine.UI
             {
                 var anchorMin = m_HandleRect.anchorMin;
                 var anchorMax = m_HandleRect.anchorMax;
-                anchorMin[axis] = anchorMax[axis] = reverse ? 1f - nv : nv;
+                anchorMin.x = anchorMax.x = nv;
                 m_HandleRect.anchorMin = anchorMin;
                 m_HandleRect.anchorMax = anchorMax;
             }
@@ -328,14 +303,12 @@ namespace UnityEngine.UI
         private void UpdateDrag(PointerEventData eventData)
         {
             var clickRect = (m_HandleRect != null ? m_HandleRect.parent : m_FillRect != null ? m_FillRect.parent : null) as RectTransform;
-            var axis = Axis(horizontal);
-            if (clickRect == null || clickRect.rect.size[axis] <= 0f)
+            if (clickRect == null || clickRect.rect.width <= 0f)
                 return;
-            if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(clickRect, eventData.position, RectTransformUtility.EventCamera(clickRect), out var local))
+            if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(clickRect, eventData.position, out var local))
                 return;
             local -= clickRect.rect.position;
-            var val = Mathf.Clamp01((local - m_Offset)[axis] / clickRect.rect.size[axis]);
-            normalizedValue = reverse ? 1f - val : val;
+            normalizedValue = Mathf.Clamp01((local - m_Offset).x / clickRect.rect.width);
         }
 
         private bool MayDrag(PointerEventData eventData)
@@ -350,10 +323,9 @@ namespace UnityEngine.UI
             base.OnPointerDown(eventData);
             // A press on the handle keeps the grab point, so the value does not jump to the pointer.
             m_Offset = Vector2.zero;
-            var cam = RectTransformUtility.EventCamera(transform);
-            if (m_HandleRect != null && RectTransformUtility.RectangleContainsScreenPoint(m_HandleRect, eventData.position, cam))
+            if (m_HandleRect != null && RectTransformUtility.RectangleContainsScreenPoint(m_HandleRect, eventData.position))
             {
-                if (RectTransformUtility.ScreenPointToLocalPointInRectangle(m_HandleRect, eventData.position, cam, out var localMousePos))
+                if (RectTransformUtility.ScreenPointToLocalPointInRectangle(m_HandleRect, eventData.position, out var localMousePos))
                     m_Offset = localMousePos;
             }
             else
@@ -370,18 +342,15 @@ namespace UnityEngine.UI
     }
 
     /// <summary>
-    /// A value in 0..1 with a handle of relative size; dragging moves the value by the pointer's travel along the
-    /// handle's parent rect.
+    /// A value in 0..1, left to right, with a handle of relative size; dragging moves the value by the pointer's travel
+    /// along the handle's parent rect.
     /// </summary>
     public class Scrollbar : Selectable, IDragHandler
     {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
-
         [Serializable]
         public class ScrollEvent : UnityEvent<float> { }
 
         [SerializeField] private RectTransform m_HandleRect;
-        [SerializeField] private Direction m_Direction;
         [SerializeField] private float m_Value;
         [SerializeField] private float m_Size = 0.2f;
         [SerializeField] private ScrollEvent m_OnValueChanged = new ScrollEvent();
@@ -400,9 +369,6 @@ namespace UnityEngine.UI
             set { m_Size = Mathf.Clamp01(value); UpdateVisuals(); }
         }
 
-        private bool horizontal { get { return m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft; } }
-        private bool reverse { get { return m_Direction == Direction.RightToLeft || m_Direction == Direction.TopToBottom; } }
-
         private void Set(float input, bool sendCallback = true)
         {
             var newValue = Mathf.Clamp01(input);
@@ -418,20 +384,11 @@ namespace UnityEngine.UI
         {
             if (m_HandleRect == null)
                 return;
-            var axis = Axis(horizontal);
             var movement = m_Value * (1f - m_Size);
             var anchorMin = m_HandleRect.anchorMin;
             var anchorMax = m_HandleRect.anchorMax;
-            if (reverse)
-            {
-                anchorMin[axis] = 1f - movement - m_Size;
-                anchorMax[axis] = 1f - movement;
-            }
-            else
-            {
-                anchorMin[axis] = movement;
-                anchorMax[axis] = movement + m_Size;
-            }
+            anchorMin.x = movement;
+            anchorMax.x = movement + m_Size;
             m_HandleRect.anchorMin = anchorMin;
             m_HandleRect.anchorMax = anchorMax;
         }
@@ -441,12 +398,10 @@ namespace UnityEngine.UI
             if (!IsActive() || !IsInteractable() || eventData.button != PointerEventData.InputButton.Left)
                 return;
             var container = (m_HandleRect != null ? m_HandleRect.parent : transform) as RectTransform;
-            var axis = Axis(horizontal);
-            var track = container.rect.size[axis] * (1f - m_Size);
+            var track = container.rect.width * (1f - m_Size);
             if (track <= 0f)
                 return;
-            var travel = eventData.delta[axis] / container.lossyScale[axis] / track;
-            value = m_Value + (reverse ? -travel : travel);
+            value = m_Value + eventData.delta.x / container.lossyScale.x / track;
         }
     }
 }

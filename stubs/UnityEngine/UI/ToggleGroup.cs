@@ -5,13 +5,11 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI
 {
     /// <summary>
-    /// The toggles whose group is this one: when one turns on, the others turn off; without allowSwitchOff a tap on the
-    /// toggle that is on leaves it on.
+    /// The toggles whose group is this one: when one turns on, the others turn off; a tap on the toggle that is on leaves
+    /// it on.
     /// </summary>
     public class ToggleGroup : UIBehaviour
     {
-        public bool allowSwitchOff;
-
         internal readonly List<Toggle> m_Toggles = new List<Toggle>();
 
         internal void NotifyToggleOn(Toggle toggle, bool sendCallback)
