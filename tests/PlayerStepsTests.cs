@@ -187,6 +187,37 @@ namespace Tests
         }
 
         [Fact]
+        public void AClosedResetViewOpensAgainAndDeleteAllAfterItLeavesNothingLocked()
+        {
+            App app = Phone.OpenBoatPage();
+            string path(string name) => "{\"pathName\":\"" + name + "\",\"savedStep\":1,\"completed\":true,\"started\":true}";
+            PlayerPrefs.SetString(SavedKey, "{\"skuId\":\"30101\",\"submodelsProgressList\":[{\"submodelName\":\"Boat\",\"pathsProgressList\":[" +
+                path("Deck") + "," + path("Hull") + "," + path("Mast") + "]}]}");
+            app.Execute("tap BuildButton");
+            Assert.True(Host.RunUntil(() => app.Shows("deleteButton"), 20f), app.Execute("screen"));
+            app.Execute("tap deleteButton");
+            Assert.True(Host.RunUntil(() => Phone.PathCard("Mast").CheckMarkController.enabled, 10f));
+            app.Execute("tap backButton");
+            Assert.True(Host.RunUntil(() => InputManager.Instance.LockedZone == InputManager.Zone.NONE, 10f));
+
+            bool resetViewShown() => Phone.PathCard("Hull").GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("ShowResetProgress");
+            app.Execute("tap PathElement(Clone)#2/checkMarkButton");
+            app.Execute("tap");
+            app.Execute("wait 2");
+            app.Execute("tap PathElement(Clone)#2/checkMarkButton");
+            Assert.True(Host.RunUntil(resetViewShown, 5f));
+            app.Execute("tap");
+            app.Execute("wait 2");
+
+            app.Execute("tap deleteButton");
+            Assert.True(Host.RunUntil(() => Phone.PathCard("Mast").CheckMarkController.enabled && app.Shows("backButton"), 10f), app.Execute("screen"));
+            app.Execute("drag " + Phone.PathCard("Mast").name + "/checkMark trashcanController");
+            Assert.True(Host.RunUntil(() => !Saved("Hull").completed && InputManager.Instance.LockedZone == InputManager.Zone.NONE, 10f));
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+        }
+
+        [Fact]
         public void MySetsShowsThePartlyBuiltRecentModelElseTheAverageOfAllPaths()
         {
             Host.Reset();

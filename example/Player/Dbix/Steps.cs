@@ -117,8 +117,9 @@ namespace Player.Dbix
         }
 
         /// <summary>
-        /// The path card's animations: completing, and the reset view whose opening lets the checkmark be dragged
-        /// and whose closing reports its end; the reset and bunch moves of deleting progress.
+        /// The path card's animations: completing, which shows the confetti, and the checkmark's shake until the
+        /// reset view is first opened; the reset view whose opening lets the checkmark be dragged and whose closing
+        /// reports its end and clears it, so that it opens again; the reset and bunch moves of deleting progress.
         /// </summary>
         public static void AnimateCard(PathElement card)
         {
@@ -129,17 +130,22 @@ namespace Player.Dbix
             }
             c.AddState("IdleNotComplete");
             c.AddState("IdleComplete");
-            c.AddState("JustCompleted");
+            c.AddState("CheckmarkShake");
+            c.AddState("JustCompleted").AddEvent(0f, "EnableParticleCamera", 1);
             c.AddState("ShowResetProgress").AddEvent(1f, "AllowDrag");
             var close = c.AddState("CloseResetProgress");
             close.AddEvent(0f, "DoNotAllowDrag");
             close.AddEvent(1f, "CloseProgressAnimationEnd");
+            close.AddEvent(1f, "ShowTrashcanCleanup");
             c.AddState("ResetProgress");
             c.AddState("BunchIn");
             c.AddState("PickupCheckmark");
             c.AddState("ResetAllProgress");
             c.AddState("BunchOut");
             c.AddTransition(null, "IdleComplete", "Complete");
+            c.AddTransition("IdleComplete", "CheckmarkShake", "CheckmarkShake");
+            c.AddTransition("CheckmarkShake", "IdleComplete", "CheckmarkIdle");
+            c.AddTransition("CheckmarkShake", "IdleComplete").exitTime = 1f;
             c.AddTransition(null, "JustCompleted", "JustCompleted");
             c.AddTransition("JustCompleted", "IdleComplete").exitTime = 1f;
             c.AddTransition(null, "ShowResetProgress", "ShowResetProgress");

@@ -330,24 +330,24 @@ namespace UnityEngine
         /// <summary>Sends the state's events whose time lies in (from, to].</summary>
         private void SendEvents(RuntimeAnimatorController.State state, float from, float to)
         {
-            foreach (KeyValuePair<float, string> e in state.events)
+            foreach ((float time, string functionName, object[] args) in state.events)
             {
-                if (e.Key > from && e.Key <= to)
+                if (time > from && time <= to)
                 {
-                    SendEvent(e.Value);
+                    SendEvent(functionName, args);
                 }
             }
         }
 
-        private void SendEvent(string functionName)
+        private void SendEvent(string functionName, object[] args)
         {
             bool received = false;
             foreach (MonoBehaviour script in gameObject.GetComponents<MonoBehaviour>())
             {
-                if (PlayerLoop.FindMethod(script.GetType(), functionName, 0) != null)
+                if (PlayerLoop.FindMethod(script.GetType(), functionName, args.Length) != null)
                 {
                     received = true;
-                    PlayerLoop.SendMessage(script, functionName);
+                    PlayerLoop.SendMessage(script, functionName, args);
                 }
             }
             if (!received)

@@ -7,6 +7,7 @@
 //   var home = c.AddState("Home", smb1, smb2);     // the first state added is the default state
 //   home.length = 0.5f;                            // seconds for normalizedTime 0 -> 1 (default 1)
 //   home.AddEvent(1f, "OnAnimateIn");              // at normalizedTime 1, sends OnAnimateIn to the object's scripts
+//   home.AddEvent(0f, "ShowLayer", 2);             // at normalizedTime 0, calls ShowLayer(2), a method taking an int
 //   home.AddActive("Panel", true);                 // the state's clip keys the child "Panel" active
 //   c.AddTransition(null, "Home", "GoToHome");     // null = from any state
 //   c.AddTransition("Home", "Camera", "GoToCamera", "!Locked", "Count==2");
@@ -136,7 +137,7 @@ namespace UnityEngine
         {
             internal readonly StateMachineBehaviour[] behaviours;
             internal readonly List<Transition> transitions = new List<Transition>();
-            internal readonly List<KeyValuePair<float, string>> events = new List<KeyValuePair<float, string>>();
+            internal readonly List<(float time, string functionName, object[] args)> events = new List<(float, string, object[])>();
             internal readonly List<KeyValuePair<string, bool>> actives = new List<KeyValuePair<string, bool>>();
 
             internal State(string name, StateMachineBehaviour[] behaviours)
@@ -154,10 +155,13 @@ namespace UnityEngine
             /// <summary>Seconds for normalizedTime to go from 0 to 1.</summary>
             public float length = 1f;
 
-            /// <summary>Sends functionName to the animator object's scripts when normalizedTime passes time.</summary>
-            public State AddEvent(float time, string functionName)
+            /// <summary>
+            /// Sends functionName, with intParameter if given, to the animator object's scripts when normalizedTime
+            /// passes time.
+            /// </summary>
+            public State AddEvent(float time, string functionName, int? intParameter = null)
             {
-                events.Add(new KeyValuePair<float, string>(time, functionName));
+                events.Add((time, functionName, intParameter == null ? new object[0] : new object[] { intParameter.Value }));
                 return this;
             }
 
