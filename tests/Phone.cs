@@ -54,10 +54,11 @@ namespace Tests
         public static PathElement PathCard(string name) =>
             UnityEngine.Object.FindObjectsOfType<PathElement>().FirstOrDefault(p => p.SubmodelPath?.PathName == name);
 
-        /// <summary>Taps the bag shown: the first tap brings the loose part's snapshot beside it, the second opens the bag.</summary>
+        /// <summary>Taps the bag shown, which played its sound as it appeared: the first tap brings the loose part's snapshot beside it, the second opens the bag.</summary>
         public static void OpenBag(App app)
         {
             app.Execute("wait 1");
+            Assert.Contains("bagAppearClip", Host.PlayedSounds);
             app.Execute("tap");
             Assert.True(Host.RunUntil(() => app.Execute("screen").Contains("\"1x\""), 10f));
             Assert.IsType<RenderTexture>(UnityEngine.Object.FindObjectOfType<LooseBrickImage>().GetComponentInChildren<UnityEngine.UI.RawImage>().texture);

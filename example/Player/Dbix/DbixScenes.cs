@@ -70,12 +70,19 @@ namespace Player.Dbix
             var loadingScreen = wiring.Add<LoadingScreen>("LoadingScreen", canvas.transform);
             wiring.Add<DbixApplication>(root, ("audioManagerPrefab", audioManager), ("loadingScreen", loadingScreen));
 
-            // The loading panel's slide-in clip ends with an event telling the screen the path image is in place.
+            // The loading panel's slide-in clip ends with an event telling the screen the path image is in place; the
+            // screen then plays the kick-out, or ends the wait for it, as it fades out.
             var slideIn = new RuntimeAnimatorController("LoadingPanel");
             slideIn.AddParameter("SlideInLoading", AnimatorControllerParameterType.Trigger);
+            slideIn.AddParameter("Kickout", AnimatorControllerParameterType.Trigger);
+            slideIn.AddParameter("EndLoadingIdle", AnimatorControllerParameterType.Trigger);
             slideIn.AddState("Idle");
             slideIn.AddState("SlideIn").AddEvent(1f, "PreloadingDone");
+            slideIn.AddState("Kickout");
+            slideIn.AddState("EndLoadingIdle");
             slideIn.AddTransition(null, "SlideIn", "SlideInLoading");
+            slideIn.AddTransition(null, "Kickout", "Kickout");
+            slideIn.AddTransition(null, "EndLoadingIdle", "EndLoadingIdle");
             var panel = wiring.Add<LoadingScreenPanel>("LoadingPanel", loadingScreen.transform, ("loadingScreen", loadingScreen));
             panel.gameObject.AddComponent<Animator>().runtimeAnimatorController = slideIn;
             Wiring.Set(loadingScreen, ("loadingAnimators", new[] { panel.GetComponent<Animator>() }));
@@ -167,8 +174,9 @@ namespace Player.Dbix
         }
 
         /// <summary>
-        /// A parts-panel button whose arrow images turn with the panel (one animator per arrow); the button and its
-        /// arrows show a blank placeholder sprite, which the panel's background effect reads.
+        /// A parts-panel button whose arrow images turn with the panel (one animator per arrow, whose clips turn the
+        /// arrow over or back); the button and its arrows show a blank placeholder sprite, which the panel's background
+        /// effect reads with the arrows' angles.
         /// </summary>
         private static EopButtonSizeController EopButton(Wiring wiring, string name, Transform parent, int arrows)
         {
@@ -177,11 +185,13 @@ namespace Player.Dbix
             button.gameObject.AddComponent<Image>().sprite = blank;
             button.gameObject.AddComponent<CanvasGroup>();
             var turn = new RuntimeAnimatorController("EopArrow");
+            turn.AddState("Idle");
             foreach (string trigger in new[] { "Rotate", "RotateBack", "RotateImmediately", "RotateBackImmediately" })
             {
                 turn.AddParameter(trigger, AnimatorControllerParameterType.Trigger);
+                turn.AddState(trigger).rotation = trigger.Contains("Back") ? 0f : 180f;
+                turn.AddTransition(null, trigger, trigger);
             }
-            turn.AddState("Idle");
             button.imageAnimators = new List<Animator>();
             for (int i = 0; i < arrows; i++)
             {

@@ -28,17 +28,18 @@ namespace Player.Dbix
         }
 
         /// <summary>
-        /// The bag in front of the step camera: its opening animator holding the plastic bag and a brick slot, the
-        /// camera that renders the bag's number, the snapshot camera of loose bricks and the loose-brick panel.
+        /// The bag in front of the step camera: its opening animator (the bag shakes halfway through the clip it
+        /// appears with, playing its sound) holding the plastic bag and a brick slot, the camera that renders the bag's
+        /// number, the snapshot camera of loose bricks and the loose-brick panel.
         /// </summary>
         public static BricksSwapper BuildBag(Wiring wiring, Camera stepCamera)
         {
             var bag = new GameObject("Bag");
-            var open = new GameObject("BagOpen", typeof(Animator));
+            var open = new GameObject("BagOpen", typeof(Animator), typeof(BagAnimationHelper));
             open.transform.SetParent(bag.transform, false);
             var opening = new RuntimeAnimatorController("BagOpen");
             opening.AddParameter("BagOpeningOut", AnimatorControllerParameterType.Trigger);
-            opening.AddState("Closed");
+            opening.AddState("Closed").AddEvent(0.5f, "PlayBagShakeSound");
             opening.AddState("OpeningOut");
             opening.AddTransition(null, "OpeningOut", "BagOpeningOut");
             open.GetComponent<Animator>().runtimeAnimatorController = opening;

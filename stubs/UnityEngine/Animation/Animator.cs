@@ -308,6 +308,10 @@ namespace UnityEngine
             {
                 transform.Find(key.Key)?.gameObject.SetActive(key.Value);
             }
+            if (state.rotation.HasValue)
+            {
+                transform.localEulerAngles = new Vector3(0f, 0f, state.rotation.Value);
+            }
             var info = new AnimatorStateInfo(state);
             foreach (StateMachineBehaviour behaviour in BehavioursOf(state))
             {

@@ -8,6 +8,7 @@
 //   home.length = 0.5f;                            // seconds for normalizedTime 0 -> 1 (default 1)
 //   home.AddEvent(1f, "OnAnimateIn");              // at normalizedTime 1, sends OnAnimateIn to the object's scripts
 //   home.AddActive("Panel", true);                 // the state's clip keys the child "Panel" active
+//   home.rotation = 180f;                          // the state's clip turns the animator's object to 180 degrees about z
 //   c.AddTransition(null, "Home", "GoToHome");     // null = from any state
 //   c.AddTransition("Home", "Camera", "GoToCamera", "!Locked", "Count==2");
 //   c.AddTransition("In", "Idle").exitTime = 1f;   // fires once normalizedTime reaches 1
@@ -153,6 +154,12 @@ namespace UnityEngine
 
             /// <summary>Seconds for normalizedTime to go from 0 to 1.</summary>
             public float length = 1f;
+
+            /// <summary>
+            /// Degrees about z that the state's clip turns the animator's object to, as a clip's rotation curve does;
+            /// the animator applies it on entering the state. Null: the clip leaves the rotation alone.
+            /// </summary>
+            public float? rotation;
 
             /// <summary>Sends functionName to the animator object's scripts when normalizedTime passes time.</summary>
             public State AddEvent(float time, string functionName)
