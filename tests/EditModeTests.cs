@@ -44,7 +44,7 @@ namespace Tests
         public void OnTheFlagsMountingStepTheWizardWritesAFocusAreaAGhostedBrickAndItsWidgetIntoTheStep()
         {
             App app = OpenPath("Mast", true);
-            Run(app, "tap nextStepButton", "wait 2", "tap nextStepButton");
+            Phone.Next(app);
             Assert.True(Host.RunUntil(() => Step.IsMountingStep, 10f));
             Run(app, "tap EditButton", "tap PayAttentionButton");
             Assert.Contains("\"Frame the part to look at\"", app.Execute("screen"));

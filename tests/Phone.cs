@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using LEGO.DBIX;
 using LEGO.DBIX.UI;
+using LEGO.DBIX.UI.EOP;
 using Player;
 using UnityEngine;
 using Xunit;
@@ -10,7 +11,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>The steps the tests share: a fresh data folder, a fresh phone past the terms of use, the boat set
-    /// registered by its code, its product page opened from My sets, a path's card and the opening of a bag.</summary>
+    /// registered by its code, its product page opened from My sets, Next with the parts shown full screen, a path's card
+    /// and the opening of a bag.</summary>
     internal static class Phone
     {
         public static string NewDataFolder() => Path.Combine(Path.GetTempPath(), "dbix-" + Guid.NewGuid().ToString("N"));
@@ -49,6 +51,24 @@ namespace Tests
             RegisterBoat(app);
             OpenFromMySets(app);
             return app;
+        }
+
+        /// <summary>
+        /// Next as a user taps it once the player has settled, with each step's parts shown full screen before the
+        /// step plays: the parts that come up are tapped away, and the step plays.
+        /// </summary>
+        public static void Next(App app)
+        {
+            BiPlayer player = DbixApplication.Instance.Player;
+            EopManager eop = DbixApplication.Instance.DbixUI.EopManager;
+            app.Execute("wait 1");
+            app.Execute("tap nextStepButton");
+            Assert.True(Host.RunUntil(() => eop.State == EopManager.EopState.FULLSCREEN || player.CurrentStep == player.TargetStep, 10f));
+            if (eop.State == EopManager.EopState.FULLSCREEN)
+            {
+                app.Execute("wait 1");
+                app.Execute("tap eopButton");
+            }
         }
 
         public static PathElement PathCard(string name) =>

@@ -130,11 +130,8 @@ namespace Tests
             Phone.OpenBag(app);
             Assert.True(Host.RunUntil(() => DbixApplication.Instance.DbixUI.EopManager.State == LEGO.DBIX.UI.EOP.EopManager.EopState.FULLSCREEN, 10f));
             app.Execute("tap eopButton");
-            for (int i = 0; i < 5 && !app.Shows("imageWrong"); i++)
-            {
-                app.Execute("tap nextStepButton");
-                Host.RunUntil(() => app.Shows("imageWrong"), 1f);
-            }
+            Phone.Next(app);
+            Assert.True(Host.RunUntil(() => app.Shows("imageWrong"), 5f));
             Assert.Contains("<imageRight 1920x544>", app.Execute("screen"));
             Assert.DoesNotContain("[exitBiButton]", app.Execute("screen"));
             Assert.True(InputManager.Instance.LockedZone.HasFlag(InputManager.Zone.PREVNEXT));

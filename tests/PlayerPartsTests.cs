@@ -50,22 +50,24 @@ namespace Tests
         }
 
         [Fact]
-        public void BagIsShownBeforeItsFirstStepAndTheOpenedBagAndTheCollapsedPartsPanelAreKeptAfterARestart()
+        public void BagIsShownBeforeItsFirstStepAndTheOpenedBagAndThePartsPanelCollapsedAfterItsShrinkAreKeptAfterARestart()
         {
             string data = Phone.NewDataFolder();
             App app = OpenPaths(data);
-            // Shown full screen on every step, the parts panel keeps its collapse button hidden; with that off it shows small.
-            PlayerPrefsSerializer.Save("DBIX_EOP", new EOPSetting { featureOn = false });
             app.Execute("tap PathElement(Clone)#1/button");
             Assert.True(Host.RunUntil(() => app.Execute("screen").Contains(BagHint), 20f));
             Phone.OpenBag(app);
-            Assert.True(Host.RunUntil(() => Eop.State == EopManager.EopState.SMALL && app.Execute("screen").Contains("\"x2\""), 10f));
+            Assert.True(Host.RunUntil(() => Eop.State == EopManager.EopState.FULLSCREEN && app.Execute("screen").Contains("\"x2\""), 10f));
             app.Execute("wait 1");
             string screen = app.Execute("screen");
             Assert.DoesNotContain(BagHint, screen);
             Assert.Contains("\"x1\"", screen);
+            // Shrunk, the panel shows its collapse button, which collapses it.
+            app.Execute("tap nextStepButton");
+            Assert.True(Host.RunUntil(() => Eop.State == EopManager.EopState.SMALL && app.Shows("EopCollapseButton"), 10f));
+            app.Execute("wait 1");
             app.Execute("tap EopCollapseButton");
-            Assert.True(Host.RunUntil(() => !Eop.EopCollapseController.ShowEop && !app.Execute("screen").Contains("\"x2\""), 5f));
+            Assert.True(Host.RunUntil(() => !Eop.EopCollapseController.ShowEop && app.Execute("screen").Contains("[eopButton] (inactive)"), 5f));
             Assert.Contains("[EopCollapseButton]", app.Execute("screen"));
             app.Stop();
 
@@ -73,13 +75,53 @@ namespace Tests
             app.Execute("tap PathElement(Clone)#1/button");
             Assert.True(Host.RunUntil(() => app.Execute("screen").Contains(BagHint), 20f));
             app.Execute("wait 2");
-            // A path with loose parts shows its bag again on its first step, even once opened; the panel comes back collapsed.
+            // A path with loose parts shows its bag again on its first step, even once opened; the parts show full
+            // screen, and shrunk, the panel comes back collapsed until its button restores it.
             Assert.Contains(BagHint, app.Execute("screen"));
             Assert.True(DbixApplication.Instance.BiProgressTracker.IsBagOpened(1));
             Phone.OpenBag(app);
-            Assert.True(Host.RunUntil(() => !app.Execute("screen").Contains(BagHint) && !Eop.EopCollapseController.ShowEop, 10f));
-            app.Execute("wait 2");
-            Assert.DoesNotContain("\"x2\"", app.Execute("screen"));
+            Assert.True(Host.RunUntil(() => Eop.State == EopManager.EopState.FULLSCREEN, 10f));
+            app.Execute("wait 1");
+            app.Execute("tap nextStepButton");
+            Assert.True(Host.RunUntil(() => !Eop.EopCollapseController.ShowEop && app.Execute("screen").Contains("[eopButton] (inactive)"), 10f));
+            app.Execute("wait 1");
+            app.Execute("tap EopCollapseButton");
+            Assert.True(Host.RunUntil(() => Eop.EopCollapseController.ShowEop && app.Execute("screen").Contains("[eopButton]\n"), 5f));
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+        }
+
+        [Fact]
+        public void ALaterStepShowsItsOwnPartsFullScreenBeforeItPlays()
+        {
+            App app = OpenDeck();
+            app.Execute("tap nextStepButton");
+            app.Execute("wait 1");
+            app.Execute("tap nextStepButton");
+            Assert.True(Host.RunUntil(() => Eop.State == EopManager.EopState.FULLSCREEN, 10f));
+            string screen = app.Execute("screen");
+            Assert.Contains("\"x1\"", screen);
+            Assert.DoesNotContain("\"x2\"", screen);
+            Assert.Contains("[stepsSlider] 1 of 3", screen);
+            app.Execute("wait 1");
+            app.Execute("tap eopButton");
+            Assert.True(Host.RunUntil(() => app.Execute("screen").Contains("[stepsSlider] 2 of 3"), 10f));
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+        }
+
+        [Fact]
+        public void TheSliderIsNotDraggedWhileThePartsShowFullScreen()
+        {
+            App app = OpenDeck();
+            app.Execute("drag stepsSlider/handle 200 0");
+            app.Execute("wait 1");
+            Assert.Contains("[stepsSlider] 1 of 3", app.Execute("screen"));
+            Assert.Equal(0, DbixApplication.Instance.Player.TargetStep);
+            app.Execute("tap nextStepButton");
+            app.Execute("wait 1");
+            app.Execute("drag stepsSlider/handle 200 0");
+            Assert.True(Host.RunUntil(() => app.Execute("screen").Contains("[stepsSlider] 2 of 3"), 10f));
             Assert.Empty(Host.Exceptions);
             app.Stop();
         }

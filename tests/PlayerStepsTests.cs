@@ -1,4 +1,5 @@
 using LEGO.DBIX;
+using LEGO.DBIX.UI.EOP;
 using LEGO.ModelSDK;
 using LEGO.ModelSDK.Model;
 using Player;
@@ -34,14 +35,6 @@ namespace Tests
             return app;
         }
 
-        /// <summary>Turns the parts panel shown full screen on every step off in the settings menu, opened and shut again.</summary>
-        private static void FullScreenPartsPanelOff(App app)
-        {
-            app.Execute("tap moreSettingsButton");
-            app.Execute("tap alwaysShowEOPButton");
-            app.Execute("tap moreSettingsButton");
-        }
-
         [Fact]
         public void StepsAreSavedAndBuildingAgainContinuesWhereThePathWasLeft()
         {
@@ -49,14 +42,12 @@ namespace Tests
             var transitions = new Transitions();
             DbixMessageManager.Instance.Register(transitions, DbixMessages.MessageType.MSG_ANIMATED_TRANSITION_STARTED);
             app.Execute("tap nextStepButton");
-            app.Execute("wait 1");
-            FullScreenPartsPanelOff(app);
-
-            app.Execute("tap nextStepButton");
+            Phone.Next(app);
             StepShown(app, "2 of 4");
             Assert.Contains(AnimatedTransition.Subbuild, transitions.Started);
-            app.Execute("tap nextStepButton");
+            Phone.Next(app);
             StepShown(app, "3 of 4");
+            app.Execute("wait 1");
             app.Execute("tap prevStepButton");
             StepShown(app, "2 of 4");
             app.Execute("drag stepsSlider/handle 200 0");
@@ -64,6 +55,7 @@ namespace Tests
             Assert.True(app.Shows("bookmarkImage"));
             Assert.Equal((2, 1), (Saved("Mast").SavedStep, Saved("Mast").BookmarkStep));
             Transform camera = DbixApplication.Instance.StepCamera.transform;
+            app.Execute("wait 1");
             Quaternion stepView = camera.rotation;
             app.Execute("swipe left");
             Assert.NotEqual(stepView, camera.rotation);
@@ -79,7 +71,11 @@ namespace Tests
             app.Execute("tap BuildButton");
             StepShown(app, "3 of 4");
             Assert.True(app.Shows("bookmarkImage"));
+            // Resumed, the step shows its parts full screen first.
+            Assert.True(Host.RunUntil(() => DbixApplication.Instance.DbixUI.EopManager.State == EopManager.EopState.FULLSCREEN, 5f));
+            app.Execute("wait 1");
             app.Execute("tap nextStepButton");
+            Phone.Next(app);
             StepShown(app, "4 of 4");
             app.Execute("tap exitBiButton");
             Assert.True(Host.RunUntil(() => Phone.PathCard("Mast") != null && Phone.PathCard("Mast").isActiveAndEnabled && Saved("Mast").completed, 10f));
@@ -102,11 +98,9 @@ namespace Tests
             StepShown(app, "1 of 3");
             app.Execute("wait 1");
             app.Execute("tap nextStepButton");
-            app.Execute("wait 1");
-            FullScreenPartsPanelOff(app);
-            app.Execute("tap nextStepButton");
+            Phone.Next(app);
             StepShown(app, "2 of 3");
-            app.Execute("tap nextStepButton");
+            Phone.Next(app);
             StepShown(app, "3 of 3");
             app.Execute("tap exitBiButton");
             Assert.True(Host.RunUntil(() => ShownComplete("Hull"), 10f));
@@ -139,8 +133,7 @@ namespace Tests
             var draft = (StickerDraft)sticker().GetComponentInParent<SceneBrick>().Draft;
             Assert.Equal(90f, DbixApplication.Instance.GetStickerDiecutOrientationDelta(draft.GetStickerSheetId(), draft.StickerNumber));
 
-            FullScreenPartsPanelOff(app);
-            app.Execute("tap nextStepButton");
+            Phone.Next(app);
             StepShown(app, "2 of 4");
             app.Execute("wait 3");
             app.Execute("back");
@@ -160,6 +153,7 @@ namespace Tests
             StepShown(app, "3 of 4");
             Assert.True(app.Shows("bookmarkImage"));
 
+            app.Execute("wait 1");
             app.Execute("tap bookmarkImage");
             StepShown(app, "1 of 4");
             Assert.True(Host.RunUntil(() => !app.Shows("bookmarkImage"), 5f));

@@ -124,7 +124,7 @@ namespace Player.Dbix
             wiring.Add<DbixRenderingCamera>(camera, ("defaultLight", light.GetComponent<Light>()));
             wiring.Add<StepCamera>(camera, ("brickSwapper", Parts.BuildBag(wiring, camera.GetComponent<Camera>())));
             Extras.WireAlignmentBackground(camera.GetComponent<StepCamera>());
-            wiring.Add<InputManager>("InputManager", null);
+            var input = wiring.Add<InputManager>("InputManager", null);
             wiring.Add<OnDemandRenderingController>("OnDemandRenderingController", null);
             var listCamera = wiring.Add<ElementListRenderingCamera>("ElementListCamera", null);
             Link(Parts.BuildElementList(wiring, listCamera).gameObject, "elementListLink");
@@ -137,14 +137,15 @@ namespace Player.Dbix
             Steps.WireEop(eop);
             Steps.BuildConflictingElements(wiring, canvas.transform);
             Parts.BuildEopWidgets(wiring, canvas.transform, eop);
+            Steps.WireInputZones(input, eop, canvas.transform);
             var stepPanel = Host.BuildAsset(BuildStepPanel);
             Steps.Stretch((RectTransform)wiring.Add<DbixUI>("DbixUI", canvas.transform, ("stepPanelUiPrefab", stepPanel), ("eopManager", eop)).transform);
         }
 
         /// <summary>
-        /// The parts panel: its canvas (the fullscreen canvas group), the group of its counters and markers (which the
-        /// step panel fades when the panel collapses), the collapse and zoom buttons with their arrow animators, and
-        /// the manager's orthographic camera object, saved inactive until a path starts.
+        /// The parts panel: its canvas (the fullscreen canvas group) holding its counters and markers, the collapse and
+        /// zoom buttons with their arrow animators, and the manager's orthographic camera object, saved inactive until
+        /// a path starts.
         /// </summary>
         private static EopManager BuildEop(Wiring wiring, Transform parent)
         {
@@ -155,9 +156,8 @@ namespace Player.Dbix
             var eopCanvas = wiring.Add<CanvasGroupSOSetter>("EopCanvas", go.transform, ("canvasGroupSO", Wiring.Asset<CanvasGroupSO>("fullscreenCanvasGroup")));
             eopCanvas.gameObject.AddComponent<Canvas>();
             eopCanvas.gameObject.AddComponent<CanvasGroup>();
-            var elements = Parts.Child("EopElements", eopCanvas.transform, typeof(CanvasGroup));
+            var elements = Parts.Child("EopElements", eopCanvas.transform);
             Steps.Stretch((RectTransform)elements.transform);
-            Link(elements, "eopElementsCanvasGroup");
             var zoom = EopButton(wiring, "EopZoomButton", eopCanvas.transform, 2);
             var collapse = EopButton(wiring, "EopCollapseButton", eopCanvas.transform, 1);
             wiring.Add<EopCollapseController>(collapse.gameObject, ("zoomButtonController", zoom));
@@ -204,8 +204,8 @@ namespace Player.Dbix
         }
 
         /// <summary>
-        /// The step panel prefab DbixUI instantiates; its information panel opens only on request, and collapsing the
-        /// parts panel fades the parts panel's counters and markers.
+        /// The step panel prefab DbixUI instantiates; its information panel opens only on request, and the small parts
+        /// panel's background fades when the panel collapses or shows full screen on its own.
         /// </summary>
         private static GameObject BuildStepPanel()
         {
@@ -219,7 +219,7 @@ namespace Player.Dbix
             Extras.VideoControls(Wiring.Get<Component>(panel, "stepVideoPlayer"));
             Wiring.Get<GameObject>(panel, "infoPanel").SetActive(false);
             Wiring.Get<Slider>(Wiring.Get<Component>(panel, "playerUIController"), "stepsSlider").wholeNumbers = true;
-            Wiring.Set(panel.animator.GetComponent<UIAnimationController>(), ("canvasGroupsLinksToFade", new List<GameObjectLink> { Wiring.Asset<GameObjectLink>("eopElementsCanvasGroup") }));
+            Wiring.Set(panel.animator.GetComponent<UIAnimationController>(), ("canvasGroupsLinksToFade", new List<GameObjectLink> { Wiring.Asset<GameObjectLink>("alwaysOnEOPAnimator") }));
             wiring.Add<Button>("ExitButton", Wiring.Get<GameObject>(panel, "fakeTopRightPanel").transform).gameObject.AddComponent<Image>();
             Extras.WireSettings(panel);
             Extras.WireVariants(panel);
