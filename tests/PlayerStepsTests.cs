@@ -162,26 +162,7 @@ namespace Tests
         }
 
         [Fact]
-        public void DeleteAllClearsEveryPathOnceAllAreComplete()
-        {
-            App app = Phone.OpenBoatPage();
-            string path(string name, int step) => "{\"pathName\":\"" + name + "\",\"savedStep\":" + step + ",\"completed\":true,\"started\":true}";
-            PlayerPrefs.SetString(SavedKey, "{\"skuId\":\"30101\",\"submodelsProgressList\":[{\"submodelName\":\"Boat\",\"pathsProgressList\":[" +
-                path("Deck", 1) + "," + path("Hull", 1) + "," + path("Mast", 3) + "]}]}");
-            app.Execute("tap BuildButton");
-            Assert.True(Host.RunUntil(() => app.Shows("deleteButton"), 20f), app.Execute("screen"));
-
-            app.Execute("tap deleteButton");
-            Assert.True(Host.RunUntil(() => Phone.PathCard("Mast").CheckMarkController.enabled, 10f), app.Execute("screen") + string.Join("\n", Host.Exceptions));
-            app.Execute("drag " + Phone.PathCard("Mast").name + "/checkMark trashcanController");
-            Assert.True(Host.RunUntil(() => !Saved("Deck").completed && !Saved("Hull").completed && !Saved("Mast").completed, 5f));
-            Assert.False(app.Shows("deleteButton"));
-            Assert.Empty(Host.Exceptions);
-            app.Stop();
-        }
-
-        [Fact]
-        public void AClosedResetViewOpensAgainAndDeleteAllAfterItLeavesNothingLocked()
+        public void DeleteAllClearsEveryPathOnceAllAreCompleteAndAClosedResetViewOpensAgainAndLeavesNothingLocked()
         {
             App app = Phone.OpenBoatPage();
             string path(string name) => "{\"pathName\":\"" + name + "\",\"savedStep\":1,\"completed\":true,\"started\":true}";
@@ -206,7 +187,8 @@ namespace Tests
             app.Execute("tap deleteButton");
             Assert.True(Host.RunUntil(() => Phone.PathCard("Mast").CheckMarkController.enabled && app.Shows("backButton"), 10f), app.Execute("screen"));
             app.Execute("drag " + Phone.PathCard("Mast").name + "/checkMark trashcanController");
-            Assert.True(Host.RunUntil(() => !Saved("Hull").completed && InputManager.Instance.LockedZone == InputManager.Zone.NONE, 10f));
+            Assert.True(Host.RunUntil(() => !Saved("Deck").completed && !Saved("Hull").completed && !Saved("Mast").completed && InputManager.Instance.LockedZone == InputManager.Zone.NONE, 10f));
+            Assert.False(app.Shows("deleteButton"));
             Assert.Empty(Host.Exceptions);
             app.Stop();
         }
