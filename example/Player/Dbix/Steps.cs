@@ -206,7 +206,7 @@ namespace Player.Dbix
             // with the input locked; the hidden UI's keeps it locked when the UI hides again while coming back from a
             // pinch or a turn.
             c.AddState("Default", State<DefaultEopState>(), State<EopLockUnlockInputStateConditions>());
-            c.AddState("FadeOutEop", Set(State<EopFade>(), ("fadeIn", false))).length = 0.2f;
+            c.AddState("FadeOutEop", State<EopFade>(("fadeIn", false))).length = 0.2f;
             c.AddState("TransitionAutoEop", State<EopTransitionAutoEop>()).length = 0.2f;
             c.AddState("PrepareEop", State<EopPrepare>()).length = 0.1f;
             c.AddState("Enlarging", State<EopEnlargingState>()).length = 0.5f;
@@ -219,8 +219,8 @@ namespace Player.Dbix
             c.AddState("Collapsing", State<EopCollapseState>()).length = 0.3f;
             c.AddState("CollapsedEop", State<EopLockUnlockInputStateConditions>());
             c.AddState("Restoring", State<EopRestoreState>()).length = 0.3f;
-            c.AddState("ConflictingElements", Set(State<EopFade>(), ("fadeIn", false), ("alsoCollapseButton", false), ("alsoZoomButton", false))).length = 0.2f;
-            c.AddState("ConflictingElementsClosed", Set(State<EopFade>(), ("alsoCollapseButton", false), ("alsoZoomButton", false))).length = 0.2f;
+            c.AddState("ConflictingElements", State<EopFade>(("fadeIn", false), ("alsoCollapseButton", false), ("alsoZoomButton", false))).length = 0.2f;
+            c.AddState("ConflictingElementsClosed", State<EopFade>(("alsoCollapseButton", false), ("alsoZoomButton", false))).length = 0.2f;
             c.AddState("Hiding", State<EopHideState>()).length = 0.4f;
             c.AddState("HiddenUI", State<EopLockUnlockInputState>());
             c.AddState("Unhide", State<EopUnhideState>());
@@ -288,14 +288,10 @@ namespace Player.Dbix
             return c;
         }
 
-        private static T State<T>() where T : StateMachineBehaviour
+        /// <summary>A state's behaviour with its serialized settings.</summary>
+        private static T State<T>(params (string field, object value)[] values) where T : StateMachineBehaviour
         {
-            return ScriptableObject.CreateInstance<T>();
-        }
-
-        /// <summary>A behaviour with its serialized settings.</summary>
-        private static T Set<T>(T behaviour, params (string field, object value)[] values) where T : StateMachineBehaviour
-        {
+            T behaviour = ScriptableObject.CreateInstance<T>();
             Wiring.Set(behaviour, values);
             return behaviour;
         }
