@@ -21,6 +21,17 @@ namespace Tests
         private static Slider StepSlider() =>
             UnityEngine.Object.FindObjectsOfType<Slider>().FirstOrDefault(s => s.name == "stepsSlider");
 
+        private static string BuildLink(string model, string path) => "buildapp://" + Convert.ToBase64String(Encoding.UTF8.GetBytes(
+            JsonUtility.ToJson(new PayloadVO { action = "build", returnURLScheme = "partner://", sku = "30101", model = model, path = path })));
+
+        /// <summary>The answer in the return URL the app opened last.</summary>
+        private static ResponsePayload Answer()
+        {
+            string url = Host.OpenedUrls.Last();
+            Assert.StartsWith("partner://", url);
+            return JsonUtility.FromJson<ResponsePayload>(Encoding.ASCII.GetString(Convert.FromBase64String(url.Substring("partner://".Length))));
+        }
+
         [Fact]
         public void BuildShowsThePathsAndAPathPlaysFromStepOneThenBackLeadsToTheApp()
         {
@@ -46,19 +57,58 @@ namespace Tests
         public void DeepLinkBuildOpensThePathAndExitingReturnsItsProgress()
         {
             App app = Phone.StartAccepted();
-            string link = JsonUtility.ToJson(new PayloadVO { action = "build", returnURLScheme = "partner://", sku = "30101", model = "Boat", path = "Mast" });
             app.Execute("wait 2");
-            app.Execute("deeplink buildapp://" + Convert.ToBase64String(Encoding.UTF8.GetBytes(link)));
+            app.Execute("deeplink " + BuildLink("Boat", "Mast"));
             Assert.True(Host.RunUntil(() => StepSlider() != null && StepSlider().IsActive(), 20f));
             app.Execute("back");
             Assert.True(Host.RunUntil(() => Host.OpenedUrls.Count > 0, 10f));
 
-            string url = Host.OpenedUrls.Last();
-            Assert.StartsWith("partner://", url);
-            var answer = JsonUtility.FromJson<ResponsePayload>(Encoding.ASCII.GetString(Convert.FromBase64String(url.Substring("partner://".Length))));
+            var answer = Answer();
             Assert.Equal("30101", answer.sku);
             Assert.True(answer.success);
             Assert.Equal(4, answer.totalSteps);
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+        }
+
+        [Fact]
+        public void TheAppOpenedByALinkOpensThePathWithoutThePathsAndLeavingReturnsItsProgress()
+        {
+            var app = new App();
+            app.Start(Phone.NewDataFolder(), link: BuildLink("Boat", "Hull"));
+            Assert.True(Host.RunUntil(() => StepSlider() != null && StepSlider().IsActive(), 20f));
+            Assert.Contains("[stepsSlider] 1 of 3", app.Execute("screen"));
+            Assert.Null(Phone.PathCard("Hull"));
+            app.Execute("wait 1");
+            app.Execute("tap eopButton");
+            Phone.Next(app);
+            Assert.True(Host.RunUntil(() => app.Execute("screen").Contains("[stepsSlider] 2 of 3"), 10f));
+            app.Execute("wait 2");
+            app.Execute("back");
+            Assert.True(Host.RunUntil(() => Host.OpenedUrls.Count > 0, 10f));
+
+            var answer = Answer();
+            Assert.Equal("30101", answer.sku);
+            Assert.True(answer.success);
+            Assert.Equal(2, answer.currentStep);
+            Assert.Equal(3, answer.totalSteps);
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+        }
+
+        [Fact]
+        public void AfterALinkToAnUnknownModelLeavesAtOnceTheAppComingBackLoadsTheMainScreens()
+        {
+            var app = new App();
+            app.Start(Phone.NewDataFolder(), link: BuildLink("Ship", "Hull"));
+            Assert.True(Host.RunUntil(() => Host.OpenedUrls.Count > 0, 20f));
+            Assert.False(Answer().success);
+            Assert.Null(app.State);
+
+            app.Execute("background");
+            Assert.True(Host.RunUntil(() => app.State == "Welcome", 10f));
+            app.Execute("tap CatalogButton");
+            Assert.True(Host.RunUntil(() => app.Shows("ThemeButton0"), 10f));
             Assert.Empty(Host.Exceptions);
             app.Stop();
         }

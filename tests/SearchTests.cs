@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using LEGO.CollectAndBuild;
 using Player;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -11,6 +12,27 @@ namespace Tests
     [Collection("Engine")]
     public class SearchTests
     {
+        [Fact]
+        public void OnAnIPhoneTheSearchFieldWhoseKeyboardWasOpenWhenTheAppLeftIsFocusedAgainWhenItComesBack()
+        {
+            var app = new App();
+            app.Start(Phone.NewDataFolder(), "ios");
+            app.Execute("tap AcceptButton");
+            Assert.True(Host.RunUntil(() => app.State == "Welcome", 10f));
+            app.Execute("tap CatalogButton");
+            Assert.True(Host.RunUntil(() => app.Shows("SearchField"), 10f));
+            app.Execute("tap SearchField");
+            TMP_InputField field = Object.FindObjectsOfType<TMP_InputField>().First(f => f.name == "SearchField");
+            Assert.True(field.isFocused);
+
+            Host.Pause(true);
+            Assert.False(field.enabled);
+            Host.Pause(false);
+            Host.RunFor(0.2f);
+            Assert.True(field.enabled && field.isFocused);
+            app.Stop();
+        }
+
         [Fact]
         public void SearchFindsSetsByNameMisspeltNameAndNumberAndOpensTheChosenSet()
         {

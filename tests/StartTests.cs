@@ -32,8 +32,8 @@ namespace Tests
         public void WithoutTheServerTheRetryPopUpShowsAndRetryReachesWelcome()
         {
             var app = new App();
-            app.Start(Phone.NewDataFolder());
             app.Execute("server stop");
+            app.Start(Phone.NewDataFolder());
             app.Execute("tap AcceptButton");
             Assert.True(Host.RunUntil(() => app.Shows("NoInternetPopUp/RetryButton"), 10f));
             Assert.Null(app.State);
@@ -41,6 +41,28 @@ namespace Tests
             app.Execute("tap RetryButton");
             Assert.True(Host.RunUntil(() => app.State == "Welcome", 10f));
             Assert.False(app.Shows("NoInternetPopUp"));
+            app.Stop();
+        }
+
+        [Fact]
+        public void TheTermsOfUseLinksOpenTheirPoliciesInChineseAndATapBesideThemOpensNothing()
+        {
+            var app = new App();
+            app.Start(Phone.NewDataFolder());
+            app.Execute("tap \"legal notice\"");
+            string legal = app.Execute("screen");
+            Assert.Contains("\"法律声明\"", legal);
+            Assert.Contains("本应用及其内容用于帮助您拼搭您的套装。", legal);
+            app.Execute("tap CloseButton");
+            Assert.False(app.Shows("PolicyPanel"));
+            app.Execute("tap \"privacy policy\"");
+            Assert.Contains("\"隐私政策\"", app.Execute("screen"));
+            app.Execute("tap CloseButton");
+            app.Execute("tap \"Read our\"");
+            Assert.False(app.Shows("PolicyPanel"));
+            app.Execute("tap AcceptButton");
+            Assert.True(Host.RunUntil(() => app.State == "Welcome", 10f));
+            Assert.Empty(Host.Exceptions);
             app.Stop();
         }
 

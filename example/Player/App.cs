@@ -13,7 +13,7 @@ namespace Player
 {
     /// <summary>
     /// The device the app runs on: starts the content server, builds the app's scenes, runs frames and carries out
-    /// the user's commands (tap, type, swipe, back, wait, qr, deeplink, server, screen, quit), returning what they print.
+    /// the user's commands (tap, type, swipe, back, wait, qr, deeplink, background, server, screen, quit), returning what they print.
     /// </summary>
     public class App
     {
@@ -30,11 +30,19 @@ namespace Player
         /// <summary>The content server the app's hosts are mapped to.</summary>
         public ContentServer.Server Server => server;
 
+        /// <summary>Starts the content server, which a command may take off line before the app starts.</summary>
+        public App()
+        {
+            server = new ContentServer.Server(ContentServer.Server.DefaultDataFolder);
+            server.Start();
+        }
+
         /// <summary>
         /// Starts the app with its persistent data under dataFolder (kept between starts) on an Android phone, or an
-        /// iPhone when platform is "ios", and loads the Start scene.
+        /// iPhone when platform is "ios", and loads the Start scene; given a link, the app is opened by it, as another
+        /// app opens it.
         /// </summary>
-        public string Start(string dataFolder, string platform = null)
+        public string Start(string dataFolder, string platform = null, string link = null)
         {
             Host.Reset();
             Host.QuietLog = true;
@@ -43,8 +51,6 @@ namespace Player
             Host.SetFolders(System.IO.Path.GetFullPath(dataFolder), System.IO.Path.Combine(shipped, "StreamingAssets"), shipped, System.IO.Path.Combine(shipped, "Resources"));
             Host.SetScreen(1080, 1920, 420f);
 
-            server = new ContentServer.Server(ContentServer.Server.DefaultDataFolder);
-            server.Start();
             foreach (var host in ContentServer.Server.HostPrefixes)
             {
                 Host.MapHost(host.Key, server.BaseUrl + host.Value);
@@ -54,6 +60,12 @@ namespace Player
             Host.RegisterScene("Start", scenes.BuildStart);
             Host.RegisterScene("Main", scenes.BuildMain);
             UnityEngine.SceneManagement.SceneManager.LoadScene("Start");
+            if (link != null)
+            {
+                // The phone hands the link that opened the app to its receiver once the scene has woken.
+                Host.Step();
+                Host.SendMessage("UnityDeeplinks", "onDeeplink", link);
+            }
             Host.RunFor(0.2f);
             return Events();
         }
@@ -74,8 +86,12 @@ namespace Player
                     GameObject target = Find(argument);
                     if (target == null)
                         output.AppendLine("no active object " + argument);
-                    else if (!Host.Click(target) && !(argument.StartsWith("\"") && target.GetComponentsInParent<Selectable>().Any(s => Host.Click(s.gameObject))))
-                        output.AppendLine(argument + " did not take the tap");
+                    else
+                    {
+                        PointAt(target, argument);
+                        if (!Host.Click(target) && !(argument.StartsWith("\"") && target.GetComponentsInParent<Selectable>().Any(s => Host.Click(s.gameObject))))
+                            output.AppendLine(argument + " did not take the tap");
+                    }
                     Host.RunFor(0.2f);
                     break;
                 case "hold":
@@ -114,6 +130,11 @@ namespace Player
                     Host.SendMessage("UnityDeeplinks", "onDeeplink", argument);
                     Host.RunFor(0.2f);
                     break;
+                case "background":
+                    Host.Pause(true);
+                    Host.Pause(false);
+                    Host.RunFor(0.2f);
+                    break;
                 case "server":
                     if (argument == "stop")
                         server.Stop();
@@ -128,7 +149,7 @@ namespace Player
                     Quit = true;
                     break;
                 default:
-                    output.AppendLine("commands: tap [name|path|\"text\"], hold <name> [s], type <field> <text>, swipe left|right|up|down, drag <name> <dx> <dy>|<onto>, pinch in|out, back, wait <s>, qr <png>, deeplink <url>, server stop|start, screen, quit");
+                    output.AppendLine("commands: tap [name|path|\"text\"], hold <name> [s], type <field> <text>, swipe left|right|up|down, drag <name> <dx> <dy>|<onto>, pinch in|out, back, wait <s>, qr <png>, deeplink <url>, background, server stop|start, screen, quit");
                     break;
             }
             return output.Append(Events()).ToString();
@@ -246,18 +267,39 @@ namespace Player
                 Transform one = n >= 1 && n <= all.Count ? all[n - 1] : null;
                 return (nth.Groups[3].Success ? one?.Find(nth.Groups[3].Value) : one)?.gameObject;
             }
-            GameObject found = null;
+            GameObject found = null, within = null;
             foreach (Transform root in Roots())
             {
                 Walk(root, t =>
                 {
+                    var label = t.GetComponent<TMP_Text>();
                     if (t.name == nameOrPath || PathOf(t).EndsWith("/" + nameOrPath, StringComparison.Ordinal) ||
-                        (t.GetComponent<TMP_Text>() is TMP_Text label && label.enabled && "\"" + Shown(label.text) + "\"" == nameOrPath))
+                        (label != null && label.enabled && "\"" + Shown(label.text) + "\"" == nameOrPath))
                         found = t.gameObject;
+                    else if (label != null && label.enabled && nameOrPath.Length > 2 && nameOrPath.StartsWith("\"") && Shown(label.text).Contains(nameOrPath.Trim('"')))
+                        within = t.gameObject;
                     return true;
                 });
             }
-            return found;
+            return found ?? within;
+        }
+
+        /// <summary>
+        /// Puts the pointer on the quoted words when they are part of a longer text, as a finger lands on a link in it.
+        /// </summary>
+        private static void PointAt(GameObject target, string argument)
+        {
+            var label = target.GetComponent<TMP_Text>();
+            string words = argument.Trim('"');
+            if (label == null || !argument.StartsWith("\"") || Shown(label.text) == words)
+                return;
+            TMP_CharacterInfo[] characters = label.textInfo.characterInfo;
+            int at = new string(characters.Select(c => c.character).ToArray()).IndexOf(words, StringComparison.Ordinal);
+            if (at >= 0)
+            {
+                TMP_CharacterInfo middle = characters[at + words.Length / 2];
+                Host.SetMouse(label.transform.TransformPoint((middle.bottomLeft + middle.topRight) / 2f), false);
+            }
         }
 
         private static string PathOf(Transform t) => t.parent == null ? "/" + t.name : PathOf(t.parent) + "/" + t.name;
@@ -381,7 +423,7 @@ namespace Player
                 return "\"" + Shown(label.text) + "\"";
             var field = go.GetComponent<TMP_InputField>();
             if (field != null)
-                return "{" + go.name + ": " + field.text + "}";
+                return "{" + go.name + ": " + field.text + "}" + (field.isFocused ? " (focused)" : "");
             var image = go.GetComponent<Image>();
             if (image != null && image.enabled && image.sprite != null && image.type == Image.Type.Filled)
                 return "<" + go.name + " " + Mathf.RoundToInt(image.fillAmount * 100f) + "%>";

@@ -41,7 +41,7 @@ namespace Player
 
         /// <summary>The building-instruction player's settings, which the app's DBIXIntegrationManager hands to it.</summary>
         public DBIXAppSettings DbixSettings { get; set; }
-        private Sprite blank;
+        private readonly Sprite blank = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
 
         /// <summary>The animator state of the screen-state machine, or null before the Main scene.</summary>
         public string CurrentState()
@@ -52,38 +52,64 @@ namespace Player
             return StateNames.Values.FirstOrDefault(info.IsName);
         }
 
-        /// <summary>Terms of use, load screen and the deep-link receiver.</summary>
+        /// <summary>
+        /// Terms of use, whose text links to the legal notice and the privacy policy and opens them in its policy panel,
+        /// load screen, the deep-link receiver, and what a build opened by a link runs on before Main: the integration
+        /// hub, the sound and rendering managers and the player's integration manager.
+        /// </summary>
         public void BuildStart()
         {
             var deeplinks = new GameObject("UnityDeeplinks").AddComponent<UnityDeeplinks>();
             var manager = new GameObject("GlobalAppManager").AddComponent<GlobalAppManager>();
+            manager.integrationHubManager = Hub();
+            var managers = new GameObject("Managers", typeof(AudioSource), typeof(OptimizedRendering));
+            Dbix.Wiring.Set(managers.AddComponent<SoundManager>(), ("_dbixAudioData", AudioData()));
             Transform canvas = Canvas("StartCanvas", 0);
             var load = Ui("LoadScreen", canvas, typeof(Image));
             Label("Title", load.transform, "LEGO");
             var terms = Ui("TermsOfUsePanel", canvas, typeof(Image));
             Label("Title", terms.transform, "Terms of use");
-            Label("Body", terms.transform, "Please read and accept the terms of use to continue.");
+            var body = Label("Body", terms.transform, "Please read and accept the terms of use to continue. Read our " +
+                "<link=\"https://www.example/legal/notices-and-policies/legal-notice\">legal notice</link> and our " +
+                "<link=\"https://www.example/legal/notices-and-policies/privacy-policy\">privacy policy</link>.");
             Btn("AcceptButton", terms.transform, "Accept", () => manager.AcceptOrDenyTOU(true));
             Btn("DenyButton", terms.transform, "Deny", () => manager.AcceptOrDenyTOU(false));
+            var openLink = body.gameObject.AddComponent<OpenLink>();
+            openLink.panelPolicyContent = Ui("PolicyPanel", terms.transform, typeof(Image));
+            openLink.policyIcons = new[] { blank, blank };
+            var policy = PolicyContents(openLink.panelPolicyContent.transform, openLink.ClosePolicyPanel);
+            openLink.policyContentScrollRect = policy.scroll;
+            openLink.contentTr = policy.scroll.content;
+            Dbix.Wiring.Set(openLink, ("titleInContentsText", policy.title), ("policyContentsText", policy.body), ("panelIcon", policy.icon));
+            openLink.panelPolicyContent.SetActive(false);
             terms.SetActive(false);
             manager.unityDeeplinks = deeplinks;
             manager.loadScreen = load;
             manager.termsOfUsePanel = terms;
+            manager.dbixIntegrationManager = new GameObject("DBIXIntegrationManager").AddComponent<DBIXIntegrationManager>();
+            Dbix.Wiring.Set(manager.dbixIntegrationManager, ("LoadMethod", LoadMethod.WEB), ("environment", WebBackend.LIVE),
+                ("dbixAppConfig", DbixSettings), ("llcUIRaycaster", canvas.GetComponent<GraphicRaycaster>()), ("llcDbixStartScreen", canvas.gameObject));
+        }
+
+        /// <summary>The integration hub: the configuration download, localization, the SDK's services and tracking.</summary>
+        private static IntegrationHubManager Hub()
+        {
+            var hub = new GameObject("IntegrationHub");
+            hub.AddComponent<ResourcesManager>().CoreConfiguration.ApplicationConfigurationURL = ConfigurationUrl;
+            hub.AddComponent<LocalizationManager>();
+            var manager = hub.AddComponent<IntegrationHubManager>();
+            hub.AddComponent<IntegrationHubTracking>();
+            return manager;
         }
 
         /// <summary>The app: services, the screen-state machine, the screens, the overlay and the loading screen.</summary>
         public void BuildMain()
         {
-            blank = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
             stateManager = ScriptableObject.CreateInstance<StateManager>();
             stateManager.name = "StateManager";
 
             // Services
-            var hub = new GameObject("IntegrationHub");
-            hub.AddComponent<ResourcesManager>().CoreConfiguration.ApplicationConfigurationURL = ConfigurationUrl;
-            hub.AddComponent<LocalizationManager>();
-            var ih = hub.AddComponent<IntegrationHubManager>();
-            hub.AddComponent<IntegrationHubTracking>();
+            var ih = Hub();
             var rdsObject = new GameObject("RemoteDataService");
             rdsObject.AddComponent<AssetDownloader>();
             var rds = rdsObject.AddComponent<RemoteDataService>();

@@ -59,15 +59,9 @@ namespace Player
             sound.GetComponent<Button>().onClick.AddListener(controller.soundButton.Toggle);
             Localized("Label", sound.transform, "Settings/Sound");
 
-            // The policy contents panel the entries fill: icon, title and a scrolling body.
-            var contents = policies.PanelPolicyContents.transform;
-            var icon = Ui("Icon", contents, typeof(Image)).GetComponent<Image>();
-            var title = Label("PolicyTitle", contents, "");
-            policies.policyContentScrollRect = Ui("PolicyScroll", contents).AddComponent<ScrollRect>();
-            var body = Ui("Content", policies.policyContentScrollRect.transform, typeof(VerticalLayoutGroup));
-            policies.policyContentScrollRect.content = (RectTransform)body.transform;
-            var bodyText = Label("PolicyBody", body.transform, "");
-            Btn("CloseButton", contents, "<", policies.ButtonBackFromPolicyContentPanel);
+            // The policy contents panel the entries fill.
+            var (icon, title, scroll, bodyText) = PolicyContents(policies.PanelPolicyContents.transform, policies.ButtonBackFromPolicyContentPanel);
+            policies.policyContentScrollRect = scroll;
             policies.PanelPolicyContents.SetActive(false);
             Btn("CloseButton", policies.PanelFontsPolicies.transform, "<", policies.ButtonBackFromFontPoliciesPanel);
             policies.PanelFontsPolicies.SetActive(false);
@@ -80,13 +74,26 @@ namespace Player
                 var element = entry.gameObject.AddComponent<PolicyElementBehaviour>();
                 element.Type = type;
                 Dbix.Wiring.Set(element, ("titleInContentsText", title), ("PolicyContentsText", bodyText), ("Icon", icon),
-                    ("panelPoliciesController", policies), ("Content", body.transform));
+                    ("panelPoliciesController", policies), ("Content", scroll.content));
                 entry.onClick.AddListener(element.ButtonOpenContents);
             }
 
             var version = Btn("VersionButton", panel, "", stateManager.GoToVersion);
             version.GetComponentInChildren<TextMeshProUGUI>(true).gameObject.AddComponent<LocalizeAndStyle>().Term = "Settings/Version";
             return policies;
+        }
+
+        /// <summary>A policy's contents panel: its icon, title, a scrolling body and the button that closes it.</summary>
+        private (Image icon, TextMeshProUGUI title, ScrollRect scroll, TextMeshProUGUI body) PolicyContents(Transform contents, UnityAction close)
+        {
+            var icon = Ui("Icon", contents, typeof(Image)).GetComponent<Image>();
+            var title = Label("PolicyTitle", contents, "");
+            var scroll = Ui("PolicyScroll", contents).AddComponent<ScrollRect>();
+            var body = Ui("Content", scroll.transform, typeof(VerticalLayoutGroup));
+            scroll.content = (RectTransform)body.transform;
+            var bodyText = Label("PolicyBody", body.transform, "");
+            Btn("CloseButton", contents, "<", close);
+            return (icon, title, scroll, bodyText);
         }
 
         /// <summary>The version screen: the app version under its label, the building-instruction player's version and back.</summary>

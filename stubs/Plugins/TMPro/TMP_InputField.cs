@@ -1,4 +1,5 @@
-// Stand-in for TMPro.TMP_InputField (TextMesh Pro): an editable text field; the user's typing is setting text.
+// Stand-in for TMPro.TMP_InputField (TextMesh Pro): an editable text field; the user's typing is setting text, and the
+// focused field has the touch keyboard open.
 using System;
 using System.Text;
 using UnityEngine;
@@ -37,6 +38,7 @@ namespace TMPro
         [SerializeField] protected bool m_OnFocusSelectAll = true;
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] private SelectionEvent m_OnSelect = new SelectionEvent();
+        private TouchScreenKeyboard m_Keyboard;
 
         public string text
         {
@@ -82,9 +84,30 @@ namespace TMPro
             get { return m_OnSelect; }
         }
 
-        /// <summary>Gives the field the focus; nothing here depends on which field has it.</summary>
+        /// <summary>Whether the field has the focus, with the touch keyboard open for it.</summary>
+        public bool isFocused
+        {
+            get { return m_Keyboard != null && m_Keyboard.active; }
+        }
+
+        /// <summary>Gives an active, interactable field the focus and opens the touch keyboard for it.</summary>
         public void ActivateInputField()
         {
+            if (IsActive() && IsInteractable())
+            {
+                m_Keyboard = TouchScreenKeyboard.Open(m_Text, m_KeyboardType, true, false, false, false);
+            }
+        }
+
+        /// <summary>A field turned off loses the focus, and its keyboard closes.</summary>
+        protected override void OnDisable()
+        {
+            if (m_Keyboard != null)
+            {
+                m_Keyboard.active = false;
+                m_Keyboard = null;
+            }
+            base.OnDisable();
         }
 
         public void OnPointerClick(PointerEventData eventData)

@@ -35,12 +35,23 @@ namespace TMPro
             set { m_fontSize = value; }
         }
 
-        /// <summary>Links found in the text; parsed again whenever the text changed.</summary>
+        /// <summary>Links found in the text, parsed again whenever the text changed, and its characters as laid out now.</summary>
         public TMP_TextInfo textInfo
         {
             get
             {
                 Parse();
+                float em = m_fontSize * UnitsPerPoint;
+                Rect area = rectTransform.rect;
+                Vector2[] positions = Layout(_visibleText, area.width, em, out float width, out int lines);
+                var characters = new TMP_CharacterInfo[positions.Length];
+                for (int i = 0; i < positions.Length; i++)
+                {
+                    characters[i].character = _visibleText[i];
+                    characters[i].bottomLeft = new Vector3(area.xMin + positions[i].x, area.yMax - positions[i].y - LineHeight * em, 0f);
+                    characters[i].topRight = new Vector3(area.xMin + positions[i].x + CharacterAdvance * em, area.yMax - positions[i].y, 0f);
+                }
+                _textInfo.characterInfo = characters;
                 return _textInfo;
             }
         }

@@ -1,10 +1,12 @@
-// Stand-in for TMPro.TMP_TextInfo and TMPro.TMP_LinkInfo (TextMesh Pro): the links read from a text's tags.
+// Stand-in for TMPro.TMP_TextInfo, TMPro.TMP_LinkInfo and TMPro.TMP_CharacterInfo (TextMesh Pro): the links read from a
+// text's tags and where its characters were laid out.
 namespace TMPro
 {
-    /// <summary>What was read from a text: its links, in the order they appear.</summary>
+    /// <summary>What was read from a text: its links, in the order they appear, and its visible characters.</summary>
     public class TMP_TextInfo
     {
         public TMP_LinkInfo[] linkInfo;
+        public TMP_CharacterInfo[] characterInfo;
 
         internal TMP_TextInfo(TMP_LinkInfo[] links)
         {
@@ -30,5 +32,13 @@ namespace TMPro
         {
             return _linkId ?? string.Empty;
         }
+    }
+
+    /// <summary>A visible character and its corners in the text's local space.</summary>
+    public struct TMP_CharacterInfo
+    {
+        public char character;
+        public UnityEngine.Vector3 bottomLeft;
+        public UnityEngine.Vector3 topRight;
     }
 }

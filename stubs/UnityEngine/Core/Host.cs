@@ -175,6 +175,12 @@ namespace UnityEngine
         public static void SetScreen(int width, int height, float dpi) => Screen.Set(width, height, dpi);
 
         /// <summary>
+        /// The app going to the background (paused) or coming back to the front: OnApplicationPause(paused) is sent to
+        /// each active and enabled behaviour that has it.
+        /// </summary>
+        public static void Pause(bool paused) => PlayerLoop.SendMessageToActive("OnApplicationPause", paused);
+
+        /// <summary>
         /// A message from the device to the app, as a native plug-in sends it (UnitySendMessage): the method of the
         /// scripts on the active object with that name is called with the value; an exception it throws is logged and
         /// the app runs on.

@@ -412,6 +412,17 @@ namespace UnityEngine
             }
         }
 
+        internal static void SendMessageToActive(string name, params object[] args)
+        {
+            foreach (Component c in s_Components.ToArray())
+            {
+                if (c is MonoBehaviour b && b.m_Awoken && !b.m_Destroyed && b.isActiveAndEnabled)
+                {
+                    SendMessage(b, name, args);
+                }
+            }
+        }
+
         // ---- frame ----
 
         internal static void Step(float deltaTime)
