@@ -66,7 +66,7 @@ namespace Player
             Dbix.Wiring.Set(managers.AddComponent<SoundManager>(), ("_dbixAudioData", AudioData()));
             Transform canvas = Canvas("StartCanvas", 0);
             var load = Ui("LoadScreen", canvas, typeof(Image));
-            Label("Title", load.transform, "LEGO");
+            Picture("Logo", load.transform);
             var terms = Ui("TermsOfUsePanel", canvas, typeof(Image));
             Label("Title", terms.transform, "Terms of use");
             var body = Label("Body", terms.transform, "Please read and accept the terms of use to continue. Read our " +
@@ -128,7 +128,7 @@ namespace Player
 
             // Loading screen: splash progress bar and the first-run start button
             var loading = Ui("LoadingScreen", canvas, typeof(Image));
-            Label("Title", loading.transform, "LEGO");
+            Picture("Logo", loading.transform);
             var splash = Ui("SplashProgressBar", loading.transform);
             var progressBar = splash.AddComponent<SplashProgressBar>();
             progressBar.fullBar = Bar("FullBar", splash.transform, 800);

@@ -141,7 +141,7 @@ namespace Player.Dbix
             Wiring.Set(conflicts, ("brickImagePrefab", Host.BuildAsset(() => new Wiring().Add<BrickImage>(new GameObject("BrickImage", typeof(RectTransform))).gameObject)));
 
             var ruler = wiring.Add<AlignmentLayoutElement>("AlignmentRuler", parent,
-                ("unitsIconImages", new List<Sprite> { DbixScenes.Blank("MetricIcon"), DbixScenes.Blank("LegoIcon") }));
+                ("unitsIconImages", new List<Sprite> { DbixScenes.Blank("MetricIcon"), DbixScenes.Blank("BrickUnitsIcon") }));
             Child("Number", Wiring.Get<GameObject>(ruler, "rulerBrickBlueprint").transform, typeof(TextMeshProUGUI));
             Child("Number", Wiring.Get<RectTransform>(ruler, "rulerText"), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>().text = "0";
             Wiring.Get<TextMeshProUGUI>(ruler, "brickLengthBubbleText").transform.SetParent(Wiring.Get<RectTransform>(ruler, "brickLengthBubble"), false);

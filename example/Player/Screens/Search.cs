@@ -20,8 +20,7 @@ namespace Player
             search.stateManager = stateManager;
             search.overlay = screen.overlay;
             search.darkener = Btn("Darkener", container, "", search.Deactivate).gameObject;
-            search.legoLogoAbove = Ui("LegoLogo", container);
-            Label("Title", search.legoLogoAbove.transform, "LEGO");
+            search.legoLogoAbove = Picture("Logo", container);
 
             var bar = Ui("SearchBar", container, typeof(Image));
             search.searchbarStateSwitcher = Switcher(bar);
