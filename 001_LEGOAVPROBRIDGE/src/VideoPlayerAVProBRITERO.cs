@@ -70,6 +70,8 @@ namespace LEGO.AVPROBRIDGE
 
         Texture2D _videoCoverTexture;
 
+        bool _videoCoverTextureOwned;
+
         protected bool _isFullScreen = false;
 
         VideoPlayerDataInfo _videoData;
@@ -204,8 +206,9 @@ namespace LEGO.AVPROBRIDGE
             // Releases the cover texture created for this video.
             UnloadVideoCover();
 
-            // Requires the link to have been set at Start, otherwise this is null.
-            _pathUIBackButton.SetActive(true);
+            // Null when no link was set at Start.
+            if (_pathUIBackButton != null)
+                _pathUIBackButton.SetActive(true);
         }
 
         /// <summary>
@@ -299,7 +302,8 @@ namespace LEGO.AVPROBRIDGE
             // Assumes 16:9 until metadata arrives.
             videoScreen.GetComponent<AspectRatioFitter>().aspectRatio = 1.77778f;
 
-            _pathUIBackButton.SetActive(false);
+            if (_pathUIBackButton != null)
+                _pathUIBackButton.SetActive(false);
 
             videoContainer.SetActive(true);
 
@@ -353,7 +357,7 @@ namespace LEGO.AVPROBRIDGE
         /// </summary>
         void UnloadVideoCover()
         {
-            if (_videoCoverTexture != null)
+            if (_videoCoverTexture != null && _videoCoverTextureOwned)
                 Object.DestroyImmediate(_videoCoverTexture, true);
 
             _videoCoverTexture = null;
@@ -380,12 +384,14 @@ namespace LEGO.AVPROBRIDGE
                 if (data == null)
                 {
                     _videoCoverTexture = ModelSDK.Assets.AssetCache.GetAddResource<Texture2D>("image_load_error");
+                    _videoCoverTextureOwned = false;
                 }
                 else
                 {
                     // The 2x2 size is a placeholder; LoadImage resizes the texture to the decoded
                     // image.
                     _videoCoverTexture = new Texture2D(2, 2, TextureFormat.RGBA32, false, false);
+                    _videoCoverTextureOwned = true;
                     _videoCoverTexture.LoadImage(data);
                     _videoCoverTexture.Compress(true);
                     _videoCoverTexture.Apply();
