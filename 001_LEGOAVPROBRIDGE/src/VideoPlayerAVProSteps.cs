@@ -96,6 +96,9 @@ namespace LEGO.AVPROBRIDGE {
         //The cover image of the video.
         Texture2D _videoCoverTexture;
 
+        //True when _videoCoverTexture was created by this player rather than taken from AssetCache.
+        bool _videoCoverTextureOwned;
+
         //Flag to indicate if the video is in full screen mode or not
         protected bool _isFullScreen = false;
 
@@ -446,7 +449,7 @@ namespace LEGO.AVPROBRIDGE {
         ///    Eliminates textures of the preview of the video.
         /// </summary>
         void UnloadVideoCover() {
-            if (_videoCoverTexture != null) {
+            if (_videoCoverTexture != null && _videoCoverTextureOwned) {
                 // DestroyImmediate is used so the texture memory is released right on close, not
                 // at the end of the frame.
                 UnityEngine.Object.DestroyImmediate(_videoCoverTexture, true);
@@ -473,13 +476,14 @@ namespace LEGO.AVPROBRIDGE {
 
             //use the error image instead
             if (imageData == null) {
-                // This texture comes from AssetCache. UnloadVideoCover later destroys whatever
-                // _videoCoverTexture holds, including assets, because allowDestroyingAssets is
-                // true.
+                // This texture comes from AssetCache and is shared, so UnloadVideoCover leaves it
+                // alone.
                 _videoCoverTexture = AssetCache.GetAddResource<Texture2D>("image_load_error");
+                _videoCoverTextureOwned = false;
             } else {
                 //The sizes of 2, 2 will be replaced by the size of the image when the image loads.
                 _videoCoverTexture = new Texture2D(2, 2, TextureFormat.RGBA32, false, false);
+                _videoCoverTextureOwned = true;
                 _videoCoverTexture.LoadImage(imageData);
                 // Compression happens after decoding, so it works on the real pixel data. Apply
                 // uploads the result to the GPU.
