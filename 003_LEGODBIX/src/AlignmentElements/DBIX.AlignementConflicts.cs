@@ -230,8 +230,12 @@ namespace LEGO.DBIX.AlignmentElements
 
             foreach (var conflict in AlignmentConflicts)
             {
-                // Add throws on a repeated id, including the same id under both Axels and Beams.
-                _conflictsMap.Add(conflict.Id, conflict);
+                // A repeated id, including the same id under both Axels and Beams, keeps its first
+                // entry.
+                if (!_conflictsMap.ContainsKey(conflict.Id))
+                {
+                    _conflictsMap.Add(conflict.Id, conflict);
+                }
             }
         }
     }
