@@ -39,7 +39,7 @@ namespace LEGO.DBIX
             bagNumberObject.transform.localPosition = cameraObjectOffset;
 
             //Get the text
-            var textMesh = GetComponentInChildren<TextMeshPro>();
+            var textMesh = bagNumberObject.GetComponentInChildren<TextMeshPro>();
             // Bag number 0 renders an empty label.
             textMesh.text = number == 0 ? string.Empty : number.ToString();
       
@@ -47,6 +47,7 @@ namespace LEGO.DBIX
             Texture2D tmpTexture = snapshotCamera.TakeSnapshot(textureWidth, textureHeight);
 
             //destroy the prefab
+            bagNumberObject.SetActive(false);
             Destroy(bagNumberObject);
             return tmpTexture;        
         }
