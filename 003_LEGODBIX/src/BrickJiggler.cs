@@ -147,7 +147,7 @@ namespace LEGO.DBIX
                 {
                     // If the shift pushed the left side past the bag's left edge, it is moved back
                     // by the overshoot plus 5%.
-                    moveVector.x += (_brickBounds.min.x + moveVector.x - bagBounds.min.x) * 1.05f; // 5% extra margin
+                    moveVector.x -= (_brickBounds.min.x + moveVector.x - bagBounds.min.x) * 1.05f; // 5% extra margin
                 }
             }
             else
