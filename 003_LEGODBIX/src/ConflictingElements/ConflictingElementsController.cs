@@ -63,6 +63,7 @@ namespace LEGO.DBIX.ConflictingElements
         private GameObject         _indicatorClicked;
         private List<ConflictingElementsButton> _conflictingIndicators = new List<ConflictingElementsButton>();
         private readonly List<GameObject> _brickImages = new List<GameObject>();
+        private readonly List<SceneBrick> _sceneBricks = new List<SceneBrick>();
         private readonly Dictionary<Brick, ConflictingElementBrick> _conflictingBrickMapping = new Dictionary<Brick, ConflictingElementBrick>();
         private Dictionary<Brick, BrickDraft> _brickDraftMap = null;
         
@@ -723,6 +724,7 @@ namespace LEGO.DBIX.ConflictingElements
                 sceneBrick.gameObject.SetActive(false);
 
                 result.Add(sceneBrick, index == 0 ? eopBrick.Count : 0);
+                this._sceneBricks.Add(sceneBrick);
                 index = index + 1;
             }
 
@@ -930,6 +932,17 @@ namespace LEGO.DBIX.ConflictingElements
             }
 
             this._brickImages.Clear();
+
+            foreach (var sceneBrick in this._sceneBricks)
+            {
+                // The drafts stay loaded for the next open: the copy leaves the tracker without
+                // unloading them.
+                CompoundEntityTracker.Instance.Remove(sceneBrick.gameObject);
+                sceneBrick.GetComponent<CompoundEntityInstance>().UnloadCompoundEntity = null;
+                sceneBrick.gameObject.LEGODestroy();
+            }
+
+            this._sceneBricks.Clear();
         }
 
         /// <summary>
