@@ -475,6 +475,7 @@ namespace LEGO.DBIX
 
         var rxKey = decorationID.Id + "_" + decorationID.Revision;
         var asset = AssetCache.GetBundleAsset<CompoundDecorationAsset>(rxKey);
+        if (asset == null) continue;
 
         UnityEngine.CachedAssetBundle entry = DbixApplication.Instance.Provider.Manifest.GetBundleEntry(asset);
         LEGOLogger.LogInfo("DecorationBriefId: '{0}' Revision '{1}' Hash : '{2}' ", asset.Args.ID, asset.Args.Revision, entry.hash.ToString());
@@ -501,6 +502,7 @@ namespace LEGO.DBIX
           var designId = part.Variant.Value.Id;
           var key = designId + "_" + part.Variant.Value.Revision;
           var asset = AssetCache.GetBundleAsset<BrickGeometryAsset>(key);
+          if (asset == null) continue;
 
           UnityEngine.CachedAssetBundle entry = DbixApplication.Instance.Provider.Manifest.GetBundleEntry(asset);
           LEGOLogger.LogInfo("Variant  : '{0}'  Hash : '{1}' ", part.Variant.ToString(), entry.hash.ToString());
