@@ -223,6 +223,8 @@ namespace LEGO.DBIX
 				}
 			}
 
+            DbixApplication.Instance.AudioManager.OnAudioStateChangedEvent -= AudioStateChanged;
+            DbixApplication.Instance.PlayerStepChangedEvent -= PlayerStepChanged;
             DbixApplication.Instance.AudioManager.OnAudioStateChangedEvent += AudioStateChanged;
             DbixApplication.Instance.PlayerStepChangedEvent += PlayerStepChanged;
 
