@@ -501,9 +501,13 @@ namespace LEGO.DBIX
                 // already parsed BuildingInstruction.
                 if (_submodel != Submodel)
                 {
-                    // b is null if this submodel's LXFML fails to parse, and the loop below would
-                    // then throw.
+                    // b is null if this submodel's LXFML fails to parse, and that submodel is
+                    // then skipped.
                     var b = LoadSubModelNoTracking(_submodel);
+                    if (b == null)
+                    {
+                        continue;
+                    }
                     foreach (var bag in b.Bags)
                     {
                         brickList.AddRange(bag.Value.Elements.Bricks);    
