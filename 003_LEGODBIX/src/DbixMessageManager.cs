@@ -204,9 +204,9 @@ namespace LEGO.DBIX {
                 return new object();
             }
 
-            // The indexer throws KeyNotFoundException when no receiver was ever registered for
-            // this type, so this null check covers only a receiver registered as null.
-            if (getReceivers[message] != null)
+            // A type with no registration and a receiver registered as null both fall through to
+            // the warning below.
+            if (getReceivers.ContainsKey(message) && getReceivers[message] != null)
             {
                 return getReceivers[message].OnGetMessageReceived(sender, message, args);
             }
@@ -230,7 +230,7 @@ namespace LEGO.DBIX {
                 return new object[0];
             }
 
-            if (getReceivers[message] != null)
+            if (getReceivers.ContainsKey(message) && getReceivers[message] != null)
             {
                 return getReceivers[message].OnGetMessageReceivedMany(sender, message, args);
             }
