@@ -69,7 +69,7 @@ namespace LEGO.DBIX.EditMode
             // UI INPUT FIELD FOR THICKNESS
             inputSize.onValueChanged.AddListener(SizeChangedCallback);
             inputSize.keyboardType = TouchScreenKeyboardType.NumberPad;
-            inputSize.text = "0.05";
+            inputSize.text = $"{0.05f:0.##}";
 
             // DROPDOWN MENU COLORS
             dropdownColor.onValueChanged.AddListener(ColorChangedCallback);
@@ -88,7 +88,7 @@ namespace LEGO.DBIX.EditMode
         public void SetDefaultValues()
         {
             dropdownStyle.value = DEFAULT_STYLE;
-            inputSize.text      = "0.05";
+            inputSize.text      = $"{0.05f:0.##}";
             dropdownColor.value = DEFAULT_COLOR;
         }
 
@@ -104,9 +104,9 @@ namespace LEGO.DBIX.EditMode
 
         public float Size
         {
-            // An empty field counts as 0.05; text that will not parse, such as a lone "." or a
-            // comma decimal in some cultures, makes float.Parse throw.
-            get => !string.IsNullOrEmpty(inputSize.text) ? float.Parse(inputSize.text) : 0.05f;
+            // An empty field, or text that will not parse such as a lone "." or a comma decimal
+            // in some cultures, counts as 0.05.
+            get => float.TryParse(inputSize.text, out var size) ? size : 0.05f;
             // Rounded to at most two decimals, for example 0.125 is shown as "0.13", so reading
             // Size back can give a different number.
             set => inputSize.text = $"{value:0.##}";
@@ -130,7 +130,8 @@ namespace LEGO.DBIX.EditMode
             if (string.IsNullOrEmpty(value))
                 return;
 
-            SizeChangedEvent?.Invoke(float.Parse(value));
+            if (float.TryParse(value, out var size))
+                SizeChangedEvent?.Invoke(size);
         }
 
         private void StyleChangedCallback(int index)
