@@ -311,18 +311,30 @@ namespace LEGO.DBIX.EditMode
         
         private void StyleChangedCallback(LineStyle style)
         {
+            if (_currentLine == null)
+            {
+                return;
+            }
             _currentLine.style = style;
             RefreshLines();
         }
         
         private void SizeChangedCallback(float size)
         {
+            if (_currentLine == null)
+            {
+                return;
+            }
             _currentLine.size = size;
             RefreshLines();
         }
         
         private void ColorChangedCallback(Color color)
         {
+            if (_currentLine == null)
+            {
+                return;
+            }
             _currentLine.color = color;
             RefreshLines();
         }
@@ -476,6 +488,7 @@ namespace LEGO.DBIX.EditMode
             _arrowController.Clear();
             _lines.Clear();
             _points.Clear();
+            _currentLine = null;
             
             Destroy(_worldAxis);
         }
