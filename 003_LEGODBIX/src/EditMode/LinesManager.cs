@@ -139,6 +139,7 @@ namespace LEGO.DBIX.EditMode
                 child.gameObject.SetActive(false);
                 Destroy(child.gameObject);
             }
+            linesButtonsContainer.transform.DetachChildren();
         }
     }
 }

@@ -226,6 +226,14 @@ namespace UnityEngine
 
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
+        public void DetachChildren()
+        {
+            foreach (Transform child in m_Children.ToArray())
+            {
+                child.SetParent(null);
+            }
+        }
+
         public Vector3 TransformPoint(Vector3 position) => localToWorldMatrix.MultiplyPoint3x4(position);
 
         public Vector3 InverseTransformPoint(Vector3 position) => worldToLocalMatrix.MultiplyPoint3x4(position);
