@@ -518,6 +518,7 @@ namespace LEGO.DBIX.EditMode
                 {
                     case PayAttentionState.PositionWidgetButton:
                         Destroy(_widgetButton);
+                        _widgetButtonPrefab = null;
                         break;
                     case PayAttentionState.SetWidgetButtonParameters:
                         _widgetButtonPrefab = null;
