@@ -129,9 +129,8 @@ namespace LEGO.DBIX.EditMode
                 _mainViewScenebrickButtons.Add(visibilityButton);
             }
 
-            // Widget overrides are also applied to the scene bricks, after the main ones; a brick
-            // stored in both views ends with its widget visibility until a view switch reapplies a
-            // config.
+            // Widget overrides are also applied to the scene bricks, after the main ones; the main
+            // view config is then reapplied since the main view opens first.
             foreach (var pair in WidgetViewConfig.bricks)
             {
                 var sceneBrick = GameObject.Find(pair.id).GetComponent<SceneBrick>();
@@ -139,6 +138,8 @@ namespace LEGO.DBIX.EditMode
                 LEGO.DBIX.VisibilityManager.SetVisibility(sceneBrick, pair.visibility);
                 _widgetViewScenebrickButtons.Add(visibilityButton);
             }
+
+            ApplyMainViewConfig();
         }
 
         /// <summary>
@@ -606,14 +607,14 @@ namespace LEGO.DBIX.EditMode
         {
             MainViewConfig = config;
 
-            if (_step.IsMountingStep) SetSubBuildsVisibility(MainViewConfig);
+            if (_step.IsMountingStep) ApplyMainViewConfig();
         }
 
         private void WidgetViewVisibilityChangedCallback(PayAttentionVisibilityConfig config)
         {
             WidgetViewConfig = config;
 
-            if (_step.IsMountingStep) SetSubBuildsVisibility(WidgetViewConfig);
+            if (_step.IsMountingStep) ApplyWidgetViewConfig();
         }
     }
 }
