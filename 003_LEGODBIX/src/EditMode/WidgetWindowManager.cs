@@ -103,6 +103,7 @@ namespace LEGO.DBIX.EditMode
             widthDropDown.SetValueWithoutNotify(_widthDefaultSelectedOption);
             heightDropDown.SetValueWithoutNotify(_heightDefaultSelectedOption);
             aspectRatioDropDown.SetValueWithoutNotify(_aspectRatioDefaultSelectedOption);
+            WindowAspectRatio = (PayAttention.WindowAspectRatio)_aspectRatioDefaultSelectedOption;
             heightToggle.ToggleOn(true);
 
             _size.x = _sizeValues[_widthDefaultSelectedOption];
