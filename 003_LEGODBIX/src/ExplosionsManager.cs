@@ -272,6 +272,8 @@ namespace LEGO.DBIX
             // Apply local transforms of arrows
             foreach (var explodedPart in explosion.ExplodedParts)
             {
+                if (!_parts.ContainsKey(explodedPart.Part))
+                    continue;
                 foreach (var arrow in explodedPart.Arrows)
                 {
                     GameObject headRoot = new GameObject();
@@ -302,7 +304,7 @@ namespace LEGO.DBIX
             foreach (var explodedPart in explosion.ExplodedParts)
             {
                 SkeletalDeformation skeletalDeformation = explodedPart.PartDeformation as SkeletalDeformation;
-                if (skeletalDeformation != null)
+                if (skeletalDeformation != null && _parts.ContainsKey(explodedPart.Part))
                 {
                     // The rig transform is inverted because the bones are set relative to a root
                     // that has not yet left its rig pose.
@@ -404,7 +406,7 @@ namespace LEGO.DBIX
             foreach (var explodedPart in explosion.ExplodedParts)
             {
                 SkeletalDeformation skeletalDeformation = explodedPart.PartDeformation as SkeletalDeformation;
-                if (skeletalDeformation != null)
+                if (skeletalDeformation != null && _parts.ContainsKey(explodedPart.Part))
                 {
                     RevertBonesDeformation(
                         rigTransform,
