@@ -33,7 +33,7 @@ namespace LEGO.DBIX
                 {
                     _fitX = true;
                     _fitY = true;
-                    float sqrt = Mathf.Sqrt(transform.childCount);
+                    float sqrt = Mathf.Sqrt(rectChildren.Count);
                     rows = Mathf.CeilToInt(sqrt);
                     columns = Mathf.CeilToInt(sqrt);
                 }
@@ -42,12 +42,12 @@ namespace LEGO.DBIX
                 // the division yields infinity.
                 if (fitType == FitType.Width || fitType == FitType.FixedColumns)
                 {
-                    rows = Mathf.CeilToInt(transform.childCount / (float)columns);
+                    rows = Mathf.CeilToInt(rectChildren.Count / (float)columns);
                 }
 
                 if (fitType == FitType.Height || fitType == FitType.FixedRows)
                 {
-                    columns = Mathf.CeilToInt(transform.childCount / (float)rows);
+                    columns = Mathf.CeilToInt(rectChildren.Count / (float)rows);
                 }
 
                 var parentWidth = rectTransform.rect.width;
@@ -55,11 +55,10 @@ namespace LEGO.DBIX
 
                 var padding = base.padding;
 
-                // Spacing is subtracted as 2×spacing/columns rather than
-                // (columns-1)×spacing/columns. For example, width 300, 3 columns, spacing 10 and
-                // no padding gives 100 - 6.67 ≈ 93.3 per cell.
-                var cellWidth = parentWidth / (float)columns - (spacing.x / columns * 2f) - padding.left / (float)columns - padding.right / (float)columns;
-                var cellHeight = parentHeight / (float)rows - (spacing.y / rows * 2) - (padding.top / (float)rows) - (padding.bottom / (float)rows);
+                // Spacing is subtracted as (columns-1)×spacing/columns. For example, width 300,
+                // 3 columns, spacing 10 and no padding gives 100 - 6.67 ≈ 93.3 per cell.
+                var cellWidth = parentWidth / (float)columns - (spacing.x / columns * (columns - 1)) - padding.left / (float)columns - padding.right / (float)columns;
+                var cellHeight = parentHeight / (float)rows - (spacing.y / rows * (rows - 1)) - (padding.top / (float)rows) - (padding.bottom / (float)rows);
 
                 // _fitX and _fitY are only ever set to true, so once a fitted mode has run, the
                 // cells stay fitted even after switching to a fixed mode.
