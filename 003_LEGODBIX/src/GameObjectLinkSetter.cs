@@ -32,7 +32,10 @@ namespace LEGO.DBIX
         private void OnDestroy()
         {
             // This cleanup is relevant in cases where we have heirarchies that are repeatedly unloaded and loaded
-            gameObjectLink.gameObject = null;
+            if (gameObjectLink.gameObject == gameObject)
+            {
+                gameObjectLink.gameObject = null;
+            }
         }
 
         public void SetLink()
