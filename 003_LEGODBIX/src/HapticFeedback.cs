@@ -38,7 +38,7 @@ public static class HapticFeedback
 		// Runs at most once. Later calls return without touching the cached objects.
 		if (initialized)
 			return;
-		if (Application.isMobilePlatform)
+		if (Application.platform == RuntimePlatform.Android)
 		{
 			unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 			currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
@@ -112,7 +112,7 @@ public static class HapticFeedback
 	/// </summary>
 	public static bool HasVibrator()
 	{
-		if (Application.isMobilePlatform)
+		if (Application.platform == RuntimePlatform.Android)
 		{
 			AndroidJavaClass contextClass = new AndroidJavaClass("android.content.Context");
 			string vibratorKeyword = contextClass.GetStatic<string>("VIBRATOR_SERVICE");
