@@ -43,6 +43,8 @@ namespace LEGO
                 }
             }
             _dropdown.value = index;
+            if (index < _languageCodesList.Count)
+                ChangeLanguage(index);
         }
 
         private void ChangeLanguage(int arg0)
