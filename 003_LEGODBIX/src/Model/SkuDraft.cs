@@ -298,7 +298,8 @@ namespace LEGO.DBIX.Model
                             imageAsset = specificProvider.PathVideoTextureAsset(submodel.AssemblyPathModularVideoCoverUrl, _skuID);
                         }
 
-                        // This request is not marked optional and is not stored on the submodel.
+                        // This request is marked optional and is not stored on the submodel.
+                        imageAsset.Optional = true;
                         requests.Add(imageAsset as TextureAsset);
                     }
 
