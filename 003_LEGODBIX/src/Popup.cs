@@ -198,12 +198,12 @@ namespace LEGO.DBIX
             Color startC = enter ? startColor : endColor;
             Color endC = enter ? endColor : startColor;
 
-            // With a duration of zero the loop never runs, so the final colour, position and scale
-            // are not applied.
-            while (elapsed < duration)
+            // The loop runs at least once, so with a duration of zero the final colour, position
+            // and scale are still applied.
+            do
             {
                 elapsed = Time.time - start;
-                float t = Mathf.Clamp01(elapsed / duration);
+                float t = duration > 0.0f ? Mathf.Clamp01(elapsed / duration) : 1.0f;
 
                 // Color interpolation
                 backgroundImage.color = Color.Lerp(startC, endC, t);
@@ -221,7 +221,7 @@ namespace LEGO.DBIX
                 popupPanel.localScale = new Vector3(scale, scale, scale);
 
                 yield return null;
-            }
+            } while (elapsed < duration);
 
             // When closing the panel
             if (!enter)
