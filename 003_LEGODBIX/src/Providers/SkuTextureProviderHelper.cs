@@ -48,9 +48,9 @@ namespace LEGO.DBIX.Providers
                 FullUrl = Path.Combine(Application.dataPath, Path.Combine("OfflineFiles", Path.Combine(cleanedPath, absPath)))
             };
 
-            // This builds a full filesystem path but passes it to the Resources method, unlike the
+            // This builds a full filesystem path and passes it to the Filesystem method, like the
             // other Filesystem branches.
-            return AssetFactory<TextureLoader>.Create(args, LoadMethod.Resources);
+            return AssetFactory<TextureLoader>.Create(args, LoadMethod.Filesystem);
         }
 
         private static Asset LoadFromWeb(string absPath)
