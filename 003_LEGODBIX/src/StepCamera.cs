@@ -106,7 +106,7 @@ namespace LEGO.DBIX {
         }
 
         public void Initialize(PathInfo pathInfo) {
-            _gesturesRegistered = false;
+            RegisterGestures(false);
             RegisterGestures();
 
             BoundsTracker = new BoundsTracker(pathInfo);
@@ -366,6 +366,7 @@ namespace LEGO.DBIX {
         }
 
         public void AnimateCamera(StepInfo stepInfo, Action onCompleted = null) {
+            StopCameraAnimation();
             _onCompleteAnimation = onCompleted;
             // _onCompleteAnimation is kept so StopCameraAnimation can still run the callback when
             // a gesture cuts the animation short.
