@@ -156,11 +156,11 @@ namespace LEGO.DBIX
             var fromRotation = fromTransformation.Rotation.UnityValue.ToUnityQuaternion();
             var toRotation = otherTransformation.Rotation.UnityValue.ToUnityQuaternion();
 
-            // The Euler angles are compared per axis without wrapping. For example, 350 degrees
-            // against 10 degrees gives a difference of 340 and counts as a flip.
+            // The Euler angles are compared per axis with wrapping. For example, 350 degrees
+            // against 10 degrees gives a difference of 20 and does not count as a flip.
             var diff = fromRotation.eulerAngles - toRotation.eulerAngles;
 
-            return Mathf.Abs(diff.x) > 90f || Mathf.Abs(diff.y) > 90f || Mathf.Abs(diff.z) > 90f;
+            return Mathf.Abs(Mathf.DeltaAngle(0f, diff.x)) > 90f || Mathf.Abs(Mathf.DeltaAngle(0f, diff.y)) > 90f || Mathf.Abs(Mathf.DeltaAngle(0f, diff.z)) > 90f;
         }
     }
 }
