@@ -894,9 +894,9 @@ namespace LEGO.DBIX
                 float cycle = Mathf.Floor(time / (duration + pause));
                 float cycleTime = time - cycle * (duration + pause);
 
-                // Progress falls by one unit per second of cycle time. Without loop, the animation
-                // stops once it reaches zero or below.
-                progress = 1f - cycleTime;
+                // Progress falls from one to zero over duration and holds at zero during the
+                // pause. Without loop, the animation stops once it reaches zero.
+                progress = 1f - Mathf.Clamp01(cycleTime / duration);
                 UpdateMesh();
             }
             _coroutine = null;
