@@ -586,9 +586,9 @@ public class TesselationController : MonoBehaviour
         {
             Vertex v = new Vertex();
             v.pos = positions[i];
-            v.norm = normals[i];
+            v.norm = (normals != null && normals.Length == cnt) ? normals[i] : Vector3.zero;
             v.tan = (tangents != null && tangents.Length == cnt) ? tangents[i] : new Vector4(1, 0, 0, 1);
-            v.uv = uvs[i];
+            v.uv = (uvs != null && uvs.Length == cnt) ? uvs[i] : Vector2.zero;
             v.uv2 = (uvuvs != null && uvuvs.Length == cnt) ? uvuvs[i] : Vector2.zero;
             _vertices.Add(v);
         }
@@ -661,6 +661,8 @@ public class TesselationController : MonoBehaviour
     Mesh CreateMesh()
     {
         Mesh m = new Mesh();
+        if (_vertices.Count > 65535)
+            m.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
         m.vertices = _vertices.Select(x => x.pos).ToArray();
         m.normals = _vertices.Select(x => x.norm).ToArray();
         m.tangents = _vertices.Select(x => x.tan).ToArray();

@@ -58,6 +58,8 @@ namespace UnityEngine
             }
         }
 
+        public IndexFormat indexFormat { get; set; }
+
         public int vertexCount
         {
             get { return _vertices.Length; }

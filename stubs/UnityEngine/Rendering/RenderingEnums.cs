@@ -39,6 +39,8 @@ namespace UnityEngine.Rendering
 
     public enum StencilOp { Keep = 0 }
 
+    public enum IndexFormat { UInt16 = 0, UInt32 = 1 }
+
     public enum LightProbeUsage { Off = 0, BlendProbes = 1 }
 
     public enum ReflectionProbeUsage { Off = 0, BlendProbes = 1 }
