@@ -674,10 +674,10 @@ namespace LEGO.DBIX
             PackAssetList(ref builder, ref errors, missingStickers, 'S');   // Stickers missing/inconsistency issues
             PackAssetList(ref builder, ref errors, missingLXFMLData, 'L');  // inner.xml asset missing/inconsistency issues
 
-            // Substring throws when builder is empty. That happens when every list is empty, or
-            // when the first item alone goes past the limit. Example: with brick "3001" and deco
+            // builder is empty when every list is empty, or when the first item alone goes past
+            // the limit; then only the count and tag are returned. Example: with brick "3001" and deco
             // "x", the result is "2_errors,B3001,Dx".
-            return errors.ToString() + DEBUG_ERROR_TAG + builder.Substring(0, builder.Length - 1); // Removing the last ',' from builder
+            return errors.ToString() + DEBUG_ERROR_TAG + (builder.Length > 0 ? builder.Substring(0, builder.Length - 1) : builder); // Removing the last ',' from builder
         }
 
         /// <summary>
