@@ -341,7 +341,7 @@ namespace LEGO.DBIX.UI
         {
             if (_videoCoverTexture != null)
             {
-                // The cover is either a texture created here or the shared error image from
+                // The cover is either a texture created here or a copy of the error image from
                 // AssetCache; both are destroyed on close.
                 DestroyImmediate(_videoCoverTexture, true);
             }
@@ -357,7 +357,7 @@ namespace LEGO.DBIX.UI
             //meant to create a copy of the image instead of assigning a static image 
             //To not modify it 
             if (imgdata == null)
-                _videoCoverTexture = AssetCache.GetAddResource<Texture2D>("image_load_error");
+                _videoCoverTexture = Instantiate(AssetCache.GetAddResource<Texture2D>("image_load_error"));
             else
             {
                 // The 2x2 size is a placeholder; LoadImage replaces it with the image's real
