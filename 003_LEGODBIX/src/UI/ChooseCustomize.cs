@@ -23,6 +23,24 @@ namespace LEGO.DBIX.UI
         private bool _showSwap;
         private bool _active = false;
         private float _sliderHeight = 0;
+        private RenderTexture _currentSnapshot;
+        private RenderTexture _nextSnapshot;
+
+        private void ReleaseSnapshots()
+        {
+            if (_currentSnapshot != null)
+            {
+                _currentSnapshot.Release();
+                Destroy(_currentSnapshot);
+                _currentSnapshot = null;
+            }
+            if (_nextSnapshot != null)
+            {
+                _nextSnapshot.Release();
+                Destroy(_nextSnapshot);
+                _nextSnapshot = null;
+            }
+        }
 
         /// <summary>
         /// Renders the step camera into a new render target sized to the screen minus the slider
@@ -74,12 +92,15 @@ namespace LEGO.DBIX.UI
             swapPanel.SetActive(true);
             // The first snapshot must be taken before switching to view 1. The view is set back to
             // 0 afterwards, so the live scene keeps showing view 0.
+            ReleaseSnapshots();
             RenderTexture currentSnapshot = RenderSnapshot();
+            _currentSnapshot = currentSnapshot;
             image1.texture = currentSnapshot;
             image1.SizeToParent(0f,false);
             image1.UpdateOutlinePixelSizeInShader();
             DbixApplication.Instance.Player.ToggleView(1);
             RenderTexture nextSnapshot = RenderSnapshot();
+            _nextSnapshot = nextSnapshot;
             DbixApplication.Instance.Player.ToggleView(0);
             image2.texture = nextSnapshot;
             image2.SizeToParent(0f, false);
@@ -199,6 +220,7 @@ namespace LEGO.DBIX.UI
         {
             UnregisterEvents();
             RemoveAllListeners();
+            ReleaseSnapshots();
         }
 
         private void EOPSmallCallback()
