@@ -294,6 +294,7 @@ namespace LEGO.DBIX.UI.EOP
         {
             SceneBrick.gameObject.LEGODestroy();
             gameObject.SetActive(false);
+            _rotationCoroutine = null;
 
             ((Component)pivot).transform.localScale = Vector3.one;
             ((Component)brickParent).transform.localScale = Vector3.one;
