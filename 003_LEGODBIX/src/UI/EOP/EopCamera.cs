@@ -427,11 +427,11 @@ namespace LEGO.DBIX.UI.EOP
                     // Collapsed position computations
                     ComputeEndPosAndRect(out resultPosX, out resultRectX);
 
-                    SetUIStartEndScaleValues();
-
                     _startRect = Camera.rect;
                     Rect r = new Rect(resultRectX, autoFullscreenEOPRect.y, autoFullscreenEOPRect.width, autoFullscreenEOPRect.height);
                     _targetRect = r;
+
+                    SetUIStartEndScaleValues();
                     _cameraStartPos = Camera.transform.position;
                     _cameraTargetPos = new Vector3(resultPosX, Camera.transform.position.y, Camera.transform.position.z);
                     _cameraSizeStart = CameraSizeMultiplierLargeEop;
@@ -721,12 +721,14 @@ namespace LEGO.DBIX.UI.EOP
         public Vector3 GetScreenToWorldDistance(Vector2 aScreenPoint, Vector2 bScreenPoint, float orthographicSize)
         {
             Rect baseCameraRect = Camera.rect;
+            float baseOrthographicSize = Camera.orthographicSize;
             SetViewport(_defaultSmallEopRect);
             Camera.orthographicSize = orthographicSize;
 
             Vector3 aWorldPoint = Camera.ScreenToWorldPoint(aScreenPoint);
             Vector3 bWorldPoint = Camera.ScreenToWorldPoint(bScreenPoint);
             SetViewport(baseCameraRect);
+            Camera.orthographicSize = baseOrthographicSize;
 
             return aWorldPoint - bWorldPoint;
         }
