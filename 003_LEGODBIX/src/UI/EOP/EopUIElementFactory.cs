@@ -93,7 +93,7 @@ namespace LEGO.DBIX.UI.EOP
             Vector3 eopPosition = eopCamera.WorldToViewportPoint(viewportPoint);
 
             // Position the created element for the EOP view position calculated above, taking into account the 2d uiImage anchor point is at the center
-            gameObject.GetComponent<RectTransform>().position = new Vector3(eopCanvasRect.size.x * eopPosition.x - eopCanvasRect.size.x * 0.5f, eopCanvasRect.size.y * eopPosition.y - eopCanvasRect.size.y * 0.5f, 0);
+            gameObject.GetComponent<RectTransform>().localPosition = new Vector3(eopCanvasRect.size.x * eopPosition.x - eopCanvasRect.size.x * 0.5f, eopCanvasRect.size.y * eopPosition.y - eopCanvasRect.size.y * 0.5f, 0);
 
             uiElement.position = viewportPoint;
             uiElement.gameObject = gameObject;
