@@ -407,7 +407,9 @@ namespace LEGO.DBIX.UI {
                 yield return null;
             }
 
-            action?.Invoke();
+            if (moveLoadingImage) {
+                action?.Invoke();
+            }
 
             CloseLoadingScreen(false);
             InputManager.Instance.UnlockZones(InputManager.Zone.ALL);
