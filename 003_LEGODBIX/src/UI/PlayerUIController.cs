@@ -305,10 +305,9 @@ namespace LEGO.DBIX.UI
             else
             {
                 _clickedOnSlider = true;
-                // A drag starts here. The current step and handle position become the bookmark
-                // that PlaceBookmark shows when the slide begins.
+                // A drag starts here. The handle position is kept for the bookmark that
+                // PlaceBookmark shows when the slide begins.
                 _handlePosX = handle.position.x;
-                _bookmarkStepIndex = DbixApplication.Instance.Player.TargetStep;
                 _clickedOnHandle = true;
             }
         }
@@ -346,6 +345,8 @@ namespace LEGO.DBIX.UI
             {
                 // PlaceBookmark is called before SlideToStep sets Sliding. The bookmark is
                 // therefore placed only on the first step change of a drag.
+                if ( !Sliding )
+                    _bookmarkStepIndex = DbixApplication.Instance.Player.TargetStep;
                 PlaceBookmark();
                 SlideToStep( (int) value );
             }
