@@ -16,6 +16,8 @@ namespace LEGO.DBIX.UI
         [SerializeField] private StepPanelUI stepsUI;
 
         private float _sliderHeight;
+        private RenderTexture _snapshotRight;
+        private RenderTexture _snapshotWrong;
         
         private delegate void PanelFadeDoneHandler();
 
@@ -24,6 +26,19 @@ namespace LEGO.DBIX.UI
         private void Start()
         {
             animator.SetBool( "visible", false );
+        }
+
+        private void OnDestroy()
+        {
+            ReleaseSnapshot( _snapshotRight );
+            ReleaseSnapshot( _snapshotWrong );
+        }
+
+        private static void ReleaseSnapshot( RenderTexture snapshot )
+        {
+            if ( snapshot == null ) return;
+            snapshot.Release();
+            Destroy( snapshot );
         }
 
         private RenderTexture RenderSnapshot()
@@ -72,14 +87,18 @@ namespace LEGO.DBIX.UI
         {
             gameObject.SetActive( true );
             //First render the correct and fully assembled view
+            ReleaseSnapshot( _snapshotRight );
             var renderTextureRight = RenderSnapshot();
+            _snapshotRight = renderTextureRight;
             imageRight.texture = renderTextureRight;
             imageRight.SizeToParent(0f, false);
             // ToggleView(1) shows the wrong view for the second capture, and ToggleView(0)
             // switches back right after.
             DbixApplication.Instance.Player.ToggleView( 1 );
             //Then render the wrong partly built view
+            ReleaseSnapshot( _snapshotWrong );
             var renderTextureWrong = RenderSnapshot();
+            _snapshotWrong = renderTextureWrong;
             DbixApplication.Instance.Player.ToggleView( 0 );
             imageWrong.texture = renderTextureWrong;
             imageWrong.SizeToParent(0f, false);
