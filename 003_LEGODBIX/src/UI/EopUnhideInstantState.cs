@@ -17,7 +17,7 @@ namespace LEGO.DBIX.UI
             }
 
             _animationController.StartUnhideAnimation(false);
-            _animationController.EndUnhideAnimation(true);
+            _animationController.EndUnhideAnimation(false);
             // When collapsed only the collapse button is faded in; otherwise zoom button and
             // background too.
             if (animator.GetBool(UIAnimationController.ANIM_COLLAPSED))

@@ -186,7 +186,7 @@ namespace LEGO.DBIX.UI
                 UpdateLayout();
             }
 
-            if (ignoreEop)
+            if (!ignoreEop)
             {
                 _eopManager.EopCamera.UpdateCameraMove(1 - proceduralProgress);
                 _eopManager.EopCamera.EndCameraMove();
@@ -282,6 +282,7 @@ namespace LEGO.DBIX.UI
             {
                 for (;;)
                 {
+                    _canvasGroupsToFade.Clear();
                     for (int i = 0; i < canvasGroupsLinksToFade.Count; i++)
                     {
                         if (canvasGroupsLinksToFade[i].gameObject)
