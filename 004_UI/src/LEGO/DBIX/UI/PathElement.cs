@@ -577,9 +577,10 @@ namespace LEGO.DBIX.UI
 
         protected void OnDestroy()
         {
-            // Only this event is cleared. The trashcan ItemDroppedEvent handler from Awake stays
-            // subscribed.
+            // This event and the touch handler are cleared. The trashcan ItemDroppedEvent handler
+            // from Awake stays subscribed.
             ResetProgressEvent = null;
+            InputManager.Instance.AnyTouchEnterRecognized -= new InputManager.AnyTouchEnterRecognizedHandler(ClickDetected);
         }
 
         public delegate void CloseProgressAnimationEndHandler();
