@@ -281,10 +281,7 @@ namespace LEGO.DBIX.UI
             {
                 for (int i = 0; i < _transformsList.Count; i++)
                 {
-                    if (_transformsList[i].GetComponent<PathElement>().ShowingTrashcan)
-                    {
-                        _transformsList[i].GetComponent<PathElement>().CloseProgressAnimationEndEvent -= ContinueBunchInAnimation;
-                    }
+                    _transformsList[i].GetComponent<PathElement>().CloseProgressAnimationEndEvent -= ContinueBunchInAnimation;
                 }
 
                 scrollViewController.GotoItemDoneEvent -= ContinueBunchInAnimation;
