@@ -67,6 +67,7 @@ namespace LEGO.DBIX.UI
             if (_goToItemCoroutine != null)
             {
                 StopCoroutine(_goToItemCoroutine);
+                _goToItemCoroutine = null;
                 _goToItemStarted = false;
                 // Listeners are told the goto is done even when it was stopped early, so anything
                 // waiting on GotoItemDoneEvent still continues.
@@ -140,6 +141,7 @@ namespace LEGO.DBIX.UI
             if (_goToItemCoroutine != null)
             {
                 StopCoroutine(_goToItemCoroutine);
+                _goToItemCoroutine = null;
                 _goToItemStarted = false;
                 GotoItemDoneEvent?.Invoke();
             }
