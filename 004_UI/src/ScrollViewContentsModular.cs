@@ -75,7 +75,8 @@ public class ScrollViewContentsModular : MonoBehaviour
                 groupCount++;
             }
 
-            if (transform.GetChild(i).GetComponent<PathElement>() != null)
+            if (transform.GetChild(i).gameObject.activeInHierarchy &&
+                transform.GetChild(i).GetComponent<PathElement>() != null)
             {
                 elementCount++;
             }
