@@ -180,6 +180,13 @@ namespace LEGO.ModelSDK.Assets
                 yield break;
             }
 
+            if (WebRequest == null)
+            {
+                EntityStatus = EntityStatus.FailedData;
+                FailAsset(entityResultHandler);
+                yield break;
+            }
+
             WebRequest.SendWebRequest();
             // The loop also ends if another party changes EntityStatus; that is treated as a
             // cancellation below.
