@@ -50,6 +50,7 @@ namespace LEGO.ModelSDK.Assets
             if (fbxGeometry != null)
             {
                 FbxGeometry = fbxGeometry;
+                CustomGeometry = true;
                 EntityStatus = EntityStatus.Complete;
             }
             else
@@ -147,8 +148,8 @@ namespace LEGO.ModelSDK.Assets
                 {
                     // Only meshes whose direct parent name starts with "Decoration"
                     // (case-insensitive) are moved; the top-level object has no parent here, so
-                    // the childCount check has to come first.
-                    if (meshFilter.transform.parent.gameObject.name.StartsWith("Decoration", StringComparison.OrdinalIgnoreCase))
+                    // it is skipped.
+                    if (meshFilter.transform.parent != null && meshFilter.transform.parent.gameObject.name.StartsWith("Decoration", StringComparison.OrdinalIgnoreCase))
                     {
                         // Edits the shared mesh, so running this twice on the same geometry
                         // doubles the offset.
