@@ -12,6 +12,7 @@ namespace LEGO.ModelSDK.Assets
     {
         private static readonly string VIDEO_ASSET_NAME = "LEGO1080p_exported.mp4";
         private AssetBundle _bundle;
+        private string _file;
 
         public VideoClip Clip { get; private set; }
 
@@ -19,7 +20,8 @@ namespace LEGO.ModelSDK.Assets
         {
             if (assetBundle != null)
             {
-                OnFinishedSuccessful();
+                _bundle = assetBundle;
+                Clip = _bundle.LoadAsset<VideoClip>(VIDEO_ASSET_NAME);
             }
         }
         public override void CreateRequest(string url)
@@ -30,12 +32,12 @@ namespace LEGO.ModelSDK.Assets
 
         public override bool OnFinishedSuccessful()
         {
-            // Every load uses the same file path, so a later download replaces the file of an
-            // earlier one.
-            var file = Application.persistentDataPath + "/tempvideoasset";
-            System.IO.File.WriteAllBytes(file, WebRequest.downloadHandler.data);
+            // Every load writes to its own file path, so a later download does not replace the
+            // file of an earlier one.
+            _file = Application.persistentDataPath + "/tempvideoasset" + Guid.NewGuid().ToString("N");
+            System.IO.File.WriteAllBytes(_file, WebRequest.downloadHandler.data);
 
-            _bundle = AssetBundle.LoadFromFile(file);
+            _bundle = AssetBundle.LoadFromFile(_file);
             // The clip must be stored in the bundle under exactly this asset name, or Clip stays
             // null while the method still returns true.
             Clip = _bundle.LoadAsset<VideoClip>(VIDEO_ASSET_NAME);
@@ -47,6 +49,8 @@ namespace LEGO.ModelSDK.Assets
         {
             if (_bundle != null)
                 _bundle.Unload(true);
+            if (_file != null)
+                System.IO.File.Delete(_file);
         }
 
         public override byte[] GetPostData()
