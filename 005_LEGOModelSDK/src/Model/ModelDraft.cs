@@ -116,8 +116,8 @@ namespace LEGO.ModelSDK.Model
 						//brick doesn't exist, create one
 						if (element.IsStickerBrick())
 						{
-							// A sticker brick without both a SKU and a VX id gets no draft. Its
-							// map entry is null, and that null is carried into dataEntities.
+							// A sticker brick without both a SKU and a VX id gets no draft and is
+							// left out of the map.
 							if (!string.IsNullOrEmpty(_skuId) && !string.IsNullOrEmpty(_vxId))
 							{
 								var stickerId = element.GetStickerSheet().Id.ToString();
@@ -138,7 +138,10 @@ namespace LEGO.ModelSDK.Model
 						}
 					}
 
-					BricksMap[element] = brickDraft;
+					if (brickDraft != null)
+					{
+						BricksMap[element] = brickDraft;
+					}
 				}
 
 				//completely clear the store since we've added everything to us
