@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using LEGO.DBILib;
@@ -57,6 +58,8 @@ namespace LEGO.ModelSDK.Model
 			Brick      = brick;
 			IsStickerBrick = Brick.IsStickerBrick();
 			PartsMap = new Dictionary<GameObject, Part>();
+			Renderers      = new List<Renderer>();
+			PartsRenderers = new Dictionary<GameObject, List<Renderer>>();
 
 			return true;
 		}
@@ -893,6 +896,7 @@ namespace LEGO.ModelSDK.Model
 					{
 						var decoMat = MaterialFactory.Instance.ConstructDecorationMaterial(tex);
 						decoSurface.gameObject.GetComponent<Renderer>().material = decoMat;
+						decoSurface.gameObject.SetActive(true);
 					}
 				}
 			}
@@ -1145,18 +1149,18 @@ namespace LEGO.ModelSDK.Model
 		private void ConstructBoxCollider(XmlNode coliderNode, Transform collisionParentT, int counter)
 		{
 			// Scale
-			var sX = Convert.ToSingle(coliderNode.Attributes["sX"].Value) * 2;
-			var sY = Convert.ToSingle(coliderNode.Attributes["sY"].Value) * 2;
-			var sZ = Convert.ToSingle(coliderNode.Attributes["sZ"].Value) * 2;
+			var sX = Convert.ToSingle(coliderNode.Attributes["sX"].Value, CultureInfo.InvariantCulture) * 2;
+			var sY = Convert.ToSingle(coliderNode.Attributes["sY"].Value, CultureInfo.InvariantCulture) * 2;
+			var sZ = Convert.ToSingle(coliderNode.Attributes["sZ"].Value, CultureInfo.InvariantCulture) * 2;
 			// Rotation
-			var angle = Convert.ToSingle(coliderNode.Attributes["angle"].Value);
-			var aX    = Convert.ToSingle(coliderNode.Attributes["ax"].Value);
-			var aY    = Convert.ToSingle(coliderNode.Attributes["ay"].Value);
-			var aZ    = Convert.ToSingle(coliderNode.Attributes["az"].Value);
+			var angle = Convert.ToSingle(coliderNode.Attributes["angle"].Value, CultureInfo.InvariantCulture);
+			var aX    = Convert.ToSingle(coliderNode.Attributes["ax"].Value, CultureInfo.InvariantCulture);
+			var aY    = Convert.ToSingle(coliderNode.Attributes["ay"].Value, CultureInfo.InvariantCulture);
+			var aZ    = Convert.ToSingle(coliderNode.Attributes["az"].Value, CultureInfo.InvariantCulture);
 			// Local position
-			var tX = Convert.ToSingle(coliderNode.Attributes["tx"].Value);
-			var tY = Convert.ToSingle(coliderNode.Attributes["ty"].Value);
-			var tZ = Convert.ToSingle(coliderNode.Attributes["tz"].Value);
+			var tX = Convert.ToSingle(coliderNode.Attributes["tx"].Value, CultureInfo.InvariantCulture);
+			var tY = Convert.ToSingle(coliderNode.Attributes["ty"].Value, CultureInfo.InvariantCulture);
+			var tZ = Convert.ToSingle(coliderNode.Attributes["tz"].Value, CultureInfo.InvariantCulture);
 
 			var boxScale    = new Vector3(sX, sY, sZ);
 			var boxAxis     = new Vector3(aX, aY, aZ);
@@ -1181,11 +1185,11 @@ namespace LEGO.ModelSDK.Model
 		private void ConstructSphereCollider(XmlNode coliderNode, Transform collisionParentT, int counter)
 		{
 			// Scale
-			var radius = Convert.ToSingle(coliderNode.Attributes["radius"].Value) * 2;
+			var radius = Convert.ToSingle(coliderNode.Attributes["radius"].Value, CultureInfo.InvariantCulture) * 2;
 			// Local position
-			var tX = Convert.ToSingle(coliderNode.Attributes["tx"].Value);
-			var tY = Convert.ToSingle(coliderNode.Attributes["ty"].Value);
-			var tZ = Convert.ToSingle(coliderNode.Attributes["tz"].Value);
+			var tX = Convert.ToSingle(coliderNode.Attributes["tx"].Value, CultureInfo.InvariantCulture);
+			var tY = Convert.ToSingle(coliderNode.Attributes["ty"].Value, CultureInfo.InvariantCulture);
+			var tZ = Convert.ToSingle(coliderNode.Attributes["tz"].Value, CultureInfo.InvariantCulture);
 
 			var position = new Vector3(-tX, tY, tZ);
 
@@ -1198,16 +1202,16 @@ namespace LEGO.ModelSDK.Model
 
 		private void ConstructBooleanCollider(XmlNode tubeNode, Transform collisionParentT, int counter)
 		{
-			var outerDiameter = Convert.ToSingle(tubeNode.Attributes["outerRadius"].Value);
-			var innerDiameter = Convert.ToSingle(tubeNode.Attributes["innerRadius"].Value);
-			var length        = Convert.ToSingle(tubeNode.Attributes["length"].Value);
-			var angle         = Convert.ToSingle(tubeNode.Attributes["angle"].Value);
-			var tX            = Convert.ToSingle(tubeNode.Attributes["tx"].Value);
-			var tY            = Convert.ToSingle(tubeNode.Attributes["ty"].Value);
-			var tZ            = Convert.ToSingle(tubeNode.Attributes["tz"].Value);
-			var rX = Convert.ToSingle(tubeNode.Attributes["ax"].Value);
-			var rY = Convert.ToSingle(tubeNode.Attributes["ay"].Value);
-			var rZ = Convert.ToSingle(tubeNode.Attributes["az"].Value);
+			var outerDiameter = Convert.ToSingle(tubeNode.Attributes["outerRadius"].Value, CultureInfo.InvariantCulture);
+			var innerDiameter = Convert.ToSingle(tubeNode.Attributes["innerRadius"].Value, CultureInfo.InvariantCulture);
+			var length        = Convert.ToSingle(tubeNode.Attributes["length"].Value, CultureInfo.InvariantCulture);
+			var angle         = Convert.ToSingle(tubeNode.Attributes["angle"].Value, CultureInfo.InvariantCulture);
+			var tX            = Convert.ToSingle(tubeNode.Attributes["tx"].Value, CultureInfo.InvariantCulture);
+			var tY            = Convert.ToSingle(tubeNode.Attributes["ty"].Value, CultureInfo.InvariantCulture);
+			var tZ            = Convert.ToSingle(tubeNode.Attributes["tz"].Value, CultureInfo.InvariantCulture);
+			var rX = Convert.ToSingle(tubeNode.Attributes["ax"].Value, CultureInfo.InvariantCulture);
+			var rY = Convert.ToSingle(tubeNode.Attributes["ay"].Value, CultureInfo.InvariantCulture);
+			var rZ = Convert.ToSingle(tubeNode.Attributes["az"].Value, CultureInfo.InvariantCulture);
 
 			// Boolean collider object
 			var col = new GameObject("BoolTubeCollider_" + counter)
