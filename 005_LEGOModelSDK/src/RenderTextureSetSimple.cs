@@ -63,6 +63,7 @@ namespace LEGO.ModelSDK
 		public override void Init()
 		{
 			base.Init();
+			Snapshot = null;
 
 			// Half resolution uses integer division, e.g. a 1920x1081 screen gives 960x540
 			// textures; Temp is only created in this branch and stays null otherwise.
@@ -125,6 +126,7 @@ namespace LEGO.ModelSDK
 		public void Init( int layers, int features, int width, int height, float internalSize = 1f )
 		{
 			base.Init();
+			Snapshot = null;
 
 			_width = width;
 			_height = height;
