@@ -12,8 +12,8 @@ namespace LEGO.ModelSDK
         protected override void EnableKeywords()
         {
         
-            EnableMaterialKeyword(eopBlendMaterial, Constants.KW_USE_LAYER3, layers > 1);
-            EnableMaterialKeyword(eopBlendMaterial, Constants.KW_USE_LAYER4, layers > 2);
+            EnableMaterialKeyword(eopBlendMaterial, Constants.KW_USE_LAYER3, layers > 2);
+            EnableMaterialKeyword(eopBlendMaterial, Constants.KW_USE_LAYER4, layers > 3);
             EnableMaterialKeyword(eopBlendMaterial, Constants.KW_KEEP_ALPHA, true);
             
         }
