@@ -78,8 +78,8 @@ namespace LEGO.ModelSDK
                 if (_bkgTex != null) {
                     _texClearMaterial.SetColor(Constants.SHADER_BKG_COLOR, _bkgColor);
                     _texClearMaterial.SetColor(Constants.SHADER_COLOR, _overlayColor);
-                    // This uses targetTexture, which is null when rendering to the screen.
-                    Graphics.Blit(_bkgTex, currentCamera.targetTexture, _texClearMaterial);
+                    // The blit target is null when rendering to the screen.
+                    Graphics.Blit(_bkgTex, MustUseInternalTexture() ? rtSet.Main : destination, _texClearMaterial);
                     currentCamera.clearFlags = CameraClearFlags.Depth;
                 } else {
                     currentCamera.backgroundColor = _overlayColor;
