@@ -48,9 +48,9 @@ namespace LEGO.ModelSDK
 				if (_layersOriginal.TryGetValue(_names[i], out val))
 				{
 					_layers[val] = _names[i];
-					// A name added twice that already exists in the project throws here on the
-					// second Add.
-					_layerData.Add(_names[i], val);
+					// A name added twice that already exists in the project keeps the same
+					// index.
+					_layerData[_names[i]] = val;
 					_names[i] = ""; // Mark as prepared
 				}
 			}
