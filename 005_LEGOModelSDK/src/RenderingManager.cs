@@ -617,7 +617,8 @@ namespace LEGO.ModelSDK
                 if (oneShotShadows)
                 {
                     _shadowDirtyCounter = 0;
-                    PrepareShadows();
+                    if (renderShadows && (_shadowCamera != null))
+                        PrepareShadows();
                 }
                 if (_shadowDirtyCounter == 0)
                 {
