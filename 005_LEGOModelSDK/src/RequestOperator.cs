@@ -92,11 +92,9 @@ namespace LEGO.ModelSDK
         /// <param name="priority"></param>
         public void ScheduleSingle(Entity entity, EntityResultHandler callback, int priority = 1)
         {
-            entity.Priority = priority;
-
             // SetPriority also moves the entity between tier sets if it is already queued, and
             // passes the new priority down to its children.
-            SetPriority(entity, entity.Priority);
+            SetPriority(entity, priority);
 
             //  If asset is not complete, schedule it
             if (!entity.IsComplete())
@@ -381,7 +379,7 @@ namespace LEGO.ModelSDK
                         // Scheduled is set here, so the XOR clears it.
                         entity.EntityStatus ^= EntityStatus.Scheduled;
                         entity.EntityStatus |= EntityStatus.Cancelled;
-                        entity.FinishedCallback.Invoke(EntityStatus.Cancelled, entity);
+                        entity.FinishedCallback?.Invoke(EntityStatus.Cancelled, entity);
                         // A no-op handler is left in place so later invokes cannot hit null.
                         entity.FinishedCallback = (result, entity1) => { };
                         tierEntries.Remove(entity);
@@ -412,7 +410,7 @@ namespace LEGO.ModelSDK
                     {
                         case EntityStatus.Scheduled: //  Special case where it has not started download yet
                             asset.EntityStatus = EntityStatus.Cancelled;
-                            asset.FinishedCallback.Invoke(EntityStatus.Cancelled, asset);
+                            asset.FinishedCallback?.Invoke(EntityStatus.Cancelled, asset);
                             asset.FinishedCallback = null;
 
                             tierEntries.Remove(entity);
@@ -420,7 +418,7 @@ namespace LEGO.ModelSDK
 
                         case EntityStatus.Progress:
                             asset.EntityStatus = EntityStatus.Cancelled;
-                            asset.FinishedCallback.Invoke(EntityStatus.Cancelled, asset);
+                            asset.FinishedCallback?.Invoke(EntityStatus.Cancelled, asset);
                             asset.FinishedCallback = null;
 
                             tierEntries.Remove(entity);
