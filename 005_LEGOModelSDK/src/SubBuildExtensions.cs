@@ -110,14 +110,13 @@ namespace LEGO.ModelSDK
         }
         
         /// <summary>
-        /// Searches only the first step's direct sub-builds; throws if there are no steps or a
-        /// child name is null.
+        /// Searches only the first step's direct sub-builds; throws if there are no steps.
         /// </summary>
         public static SubBuild GetSubBuildWithName(this SubBuild subBuild, string name)
         {
             foreach (var sb in subBuild.Steps[0].SubBuilds)
             {
-                if (sb.Name.Equals(name))
+                if (string.Equals(sb.Name, name))
                 {
                     return sb;
                 }
@@ -144,7 +143,7 @@ namespace LEGO.ModelSDK
                 {
                     // Children are checked by name before their subtree, so a direct child wins
                     // over a deeper match with the same name.
-                    if (sb.Name.Equals(name))
+                    if (string.Equals(sb.Name, name))
                     {
                         return sb;
                     }
