@@ -14,7 +14,9 @@ namespace LEGO.ModelSDK
                 tex.format == TextureFormat.PVRTC_RGBA2 ||
                 tex.format == TextureFormat.PVRTC_RGBA4 ||
                 tex.format == TextureFormat.ETC2_RGBA8 ||
-                tex.format == TextureFormat.ETC2_RGBA8 ||
+                tex.format == TextureFormat.RGBA32 ||
+                tex.format == TextureFormat.BGRA32 ||
+                tex.format == TextureFormat.RGBA4444 ||
                 tex.format == TextureFormat.ETC2_RGBA1;
         }
 

@@ -7,7 +7,7 @@ namespace UnityEngine
 
     public enum TextureFormat
     {
-        Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, DXT1 = 10, DXT5 = 12,
+        Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14,
         PVRTC_RGBA2 = 31, PVRTC_RGBA4 = 33, ETC2_RGBA1 = 46, ETC2_RGBA8 = 47
     }
 
