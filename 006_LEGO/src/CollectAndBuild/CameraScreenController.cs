@@ -120,7 +120,7 @@ namespace LEGO.CollectAndBuild
             // granted. Otherwise the permission flow starts it.
             LEGO.CollectAndBuild.RDS.RemoteDataService.Instance.GetThemes(themeList =>
             {
-                if (Permission.HasUserAuthorizedPermission(Permission.Camera))
+                if (isActiveAndEnabled && Permission.HasUserAuthorizedPermission(Permission.Camera))
                 {
                     ActivateCamera();
                 }
@@ -131,6 +131,12 @@ namespace LEGO.CollectAndBuild
         {
             yield return new WaitForSeconds(secondsToWaitBeforeChechingForPermissionAgain);
 
+            // Wait while the permission dialog holds the focus
+            while (Application.isFocused == false)
+            {
+                yield return null;
+            }
+
             if (Permission.HasUserAuthorizedPermission(Permission.Camera))
             {
                 // WE GO! We have permission
@@ -140,8 +146,8 @@ namespace LEGO.CollectAndBuild
             {
                 // We should land here if the permission hasn't been granted first time when it was asked for.... exit to room
                 Debug.Log("NO PERMISSION, GO BACK to your ROOM!");
-                // A refused permission leaves the screen. This also happens if the dialog is still
-                // open when the check runs.
+                // A refused permission leaves the screen. The check runs once the dialog has
+                // closed and the application has focus again.
                 stateManager.Back();
             }
         }

@@ -29,6 +29,8 @@ namespace UnityEngine
 
         public static int targetFrameRate { get; set; } = -1;
 
+        public static bool isFocused { get; internal set; } = true;
+
         public static void OpenURL(string url) => Host.OpenedUrls.Add(url);
 
         public static void Quit() => Host.QuitRequested = true;

@@ -176,9 +176,13 @@ namespace UnityEngine
 
         /// <summary>
         /// The app going to the background (paused) or coming back to the front: OnApplicationPause(paused) is sent to
-        /// each active and enabled behaviour that has it.
+        /// each active and enabled behaviour that has it; the app has the focus while it is in front.
         /// </summary>
-        public static void Pause(bool paused) => PlayerLoop.SendMessageToActive("OnApplicationPause", paused);
+        public static void Pause(bool paused)
+        {
+            Application.isFocused = !paused;
+            PlayerLoop.SendMessageToActive("OnApplicationPause", paused);
+        }
 
         /// <summary>
         /// A message from the device to the app, as a native plug-in sends it (UnitySendMessage): the method of the
