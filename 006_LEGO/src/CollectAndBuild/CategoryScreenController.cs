@@ -227,6 +227,13 @@ namespace LEGO.CollectAndBuild
             // The product list has been retrieved from the RDS (local cache), but no thumbnail images of the products are in the cache
             // We need to fetch the product list again
             // But first remove all products from the ProductList
+            productListRetryCount++;
+            if (productListRetryCount >= productListRetryCountMax)
+            {
+                // Stop refetching after retryCount and show the list as it is
+                ProductListFetchComplete(themeID, productsList);
+                return;
+            }
             remoteDataService.GetTheme(themeID).ClearProducts();
             requestingThemeProducts = true;
             remoteDataService.GetThemeProducts(dataManager.CurrentThemeId, ProductsListReceived);
