@@ -115,7 +115,10 @@ namespace LEGO.CollectAndBuild
         /// </summary>
         protected void Redeem(string lastScannedProductCode)
         {
-            integrationHub.RedeemCode(lastScannedProductCode);
+            if (integrationHub != null)
+            {
+                integrationHub.RedeemCode(lastScannedProductCode);
+            }
         }
 
         /// <summary>
