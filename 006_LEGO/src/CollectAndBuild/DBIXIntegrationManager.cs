@@ -317,6 +317,10 @@ namespace LEGO.CollectAndBuild
             else
             {
                 targetPath = targetSubmodel.Paths.Find(x => x.PathName.Equals(pathName));
+                if (targetPath == null)
+                {
+                    return null;
+                }
             }
 
             //clone from sku defintion
@@ -490,9 +494,10 @@ namespace LEGO.CollectAndBuild
                     }
                 }
 
-                //check if submodels name is valid
+                //check if submodels name and path name are valid
                 Submodel submodelEditDraft = DbixApplication.Instance.SkuDraft.Submodels.Find(x => x.Name.Equals(actualModelName));
-                if (submodelEditDraft == null)
+                if (submodelEditDraft == null
+                    || (!String.IsNullOrEmpty(this.dbixPath) && submodelEditDraft.Paths.Find(x => x.PathName.Equals(this.dbixPath)) == null))
                 {
                     OnDBIXExit();
                     return;
