@@ -118,6 +118,9 @@ namespace LEGO.CollectAndBuild
 
 					if (product == null)
 					{
+						productButton.contentLoadTryCount += 1;
+						productButton.contentRequestInProgress = false;
+						productButton.ShowLoadingPanel(false);
 						return;
 					}
 
