@@ -58,6 +58,7 @@ namespace LEGO.CollectAndBuild
             // Streams to disk through a 64 KB buffer rather than holding the whole file in memory.
             unityWebRequest.downloadHandler = new StreamDownloadHandler(new byte[65536], pathToSave); 
             yield return unityWebRequest.SendWebRequest();
+            UnityWebRequest completedRequest = unityWebRequest;
 
             if (unityWebRequest.isNetworkError || unityWebRequest.isHttpError)
             {
@@ -77,8 +78,8 @@ namespace LEGO.CollectAndBuild
             }
 
             // The callback may have started a new download that replaced the request field, which
-            // is then disposed here.
-            if (unityWebRequest != null)
+            // is then left alone here.
+            if (unityWebRequest != null && unityWebRequest == completedRequest)
             {
                 unityWebRequest.Dispose();
                 unityWebRequest = null;
