@@ -82,6 +82,10 @@ namespace LEGO.CollectAndBuild
             {
                 actionProcessor[payloadVo.action].Invoke(payloadVo);
             }
+            else
+            {
+                payload = "";
+            }
         }
 
         private void OnDBIXExit()
@@ -244,6 +248,7 @@ namespace LEGO.CollectAndBuild
         /// <param name="payloadVo"></param>
         private void ProcessAddModelAction(PayloadVO payloadVo)
         {
+            payload = "";
         }
 
         /// <summary>
