@@ -34,6 +34,7 @@ namespace LEGO.CollectAndBuild
         private void OnEnable()
         {
             LocalizationManager.Instance.OnLanguageChangedEvent += LanguageChangedCallback;
+            title = LocalizationManager.Instance.GetPolicyTitle(Type);
         }
 
         private void OnDisable()
