@@ -319,6 +319,10 @@ namespace LEGO.CollectAndBuild
                 else
                 {
                     productImageGallery.AddProductImage(index, image);
+                    if (index == 0)
+                    {
+                        PrimaryImageReceived = true;
+                    }
                 }
             }
             else
