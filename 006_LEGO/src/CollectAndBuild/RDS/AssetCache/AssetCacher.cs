@@ -23,6 +23,8 @@ namespace LEGO.CollectAndBuild.RDS.AssetCache
     private static bool canSaveToStorage = true;
     private static bool savingToStorageInProgress = false;
 
+    private static readonly object recordsLock = new object();
+
     public static AssetCacher Instance;
 
     private CacheDetailsHolder detailsHolder;
@@ -110,7 +112,11 @@ namespace LEGO.CollectAndBuild.RDS.AssetCache
 
     private static void SaveCacheDetailsToPrefs()
     {
-      string json = JsonUtility.ToJson(Instance.detailsHolder, true);
+      string json;
+      lock (recordsLock)
+      {
+        json = JsonUtility.ToJson(Instance.detailsHolder, true);
+      }
       PlayerPrefs.SetString(pathKey, json);
       PlayerPrefs.Save();
     }
@@ -201,6 +207,7 @@ namespace LEGO.CollectAndBuild.RDS.AssetCache
     {
       ParameterizedThreadStart threadStart = new ParameterizedThreadStart(WriteCacheFileThread);
       Thread backgroundThread = new Thread(threadStart);
+      savingToStorageInProgress = true;
       backgroundThread.Start(fileData);
     }
 
@@ -220,24 +227,27 @@ namespace LEGO.CollectAndBuild.RDS.AssetCache
       {
         File.WriteAllBytes(filePath, fileData.data);
 
-        var cacheEntries = Instance.detailsHolder.urlToDetails;
-
-        if (cacheEntries.ContainsKey(url))
+        lock (recordsLock)
         {
-          cacheEntries[url].filename = filename;
-          cacheEntries[url].expirationDate = fileData.expirationDate;
-          cacheEntries[url].lastModifiedDate = fileData.lastModifiedDate;
-          cacheEntries[url].size = fileData.size;
-        }
-        else
-        {
-          // add to stats file;
-          string stats = string.Format("{0} {1}\n", url, fileData.size);
-          cacheStats += stats;
+          var cacheEntries = Instance.detailsHolder.urlToDetails;
 
-          CacheFileDetail fileDetail = new CacheFileDetail(filename, fileData.lastModifiedDate,
-            fileData.expirationDate, fileData.size);
-          cacheEntries.Add(url, fileDetail);
+          if (cacheEntries.ContainsKey(url))
+          {
+            cacheEntries[url].filename = filename;
+            cacheEntries[url].expirationDate = fileData.expirationDate;
+            cacheEntries[url].lastModifiedDate = fileData.lastModifiedDate;
+            cacheEntries[url].size = fileData.size;
+          }
+          else
+          {
+            // add to stats file;
+            string stats = string.Format("{0} {1}\n", url, fileData.size);
+            cacheStats += stats;
+
+            CacheFileDetail fileDetail = new CacheFileDetail(filename, fileData.lastModifiedDate,
+              fileData.expirationDate, fileData.size);
+            cacheEntries.Add(url, fileDetail);
+          }
         }
       }
       catch (Exception)
@@ -274,19 +284,22 @@ namespace LEGO.CollectAndBuild.RDS.AssetCache
 
       // An expired entry is removed, both file and record, during the lookup. An entry whose file
       // is missing just returns false.
-      if (detailsHolder.urlToDetails.ContainsKey(url))
+      lock (recordsLock)
       {
-        string filename = detailsHolder.urlToDetails[url].filename;
-        if (File.Exists(cacheSaveLocation + "/" + filename))
+        if (detailsHolder.urlToDetails.ContainsKey(url))
         {
-          // check expiration
-          if (!HasExpired(url))
+          string filename = detailsHolder.urlToDetails[url].filename;
+          if (File.Exists(cacheSaveLocation + "/" + filename))
           {
-            return true;
-          }
-          else
-          {
-            RemoveFromCache(url);
+            // check expiration
+            if (!HasExpired(url))
+            {
+              return true;
+            }
+            else
+            {
+              RemoveFromCache(url);
+            }
           }
         }
       }
@@ -299,7 +312,11 @@ namespace LEGO.CollectAndBuild.RDS.AssetCache
       url = GetCleanImageUrl(url);
 
       // Throws KeyNotFoundException for a url that is not cached, so check IsInCache first.
-      string filename = detailsHolder.urlToDetails[url].filename;
+      string filename;
+      lock (recordsLock)
+      {
+        filename = detailsHolder.urlToDetails[url].filename;
+      }
       string path = cacheSaveLocation + "/" + filename;
 
       return path;
@@ -309,27 +326,30 @@ namespace LEGO.CollectAndBuild.RDS.AssetCache
     {
       // The url is used as given here, without GetCleanImageUrl, so callers must pass the cleaned
       // form. An expired entry returns null but is left in place.
-      if (detailsHolder.urlToDetails.ContainsKey(url))
+      lock (recordsLock)
       {
-        string filename = detailsHolder.urlToDetails[url].filename;
-        string path = cacheSaveLocation + "/" + filename;
-        if (File.Exists(path))
+        if (detailsHolder.urlToDetails.ContainsKey(url))
         {
-          // check expiration date
-          if (!HasExpired(url))
+          string filename = detailsHolder.urlToDetails[url].filename;
+          string path = cacheSaveLocation + "/" + filename;
+          if (File.Exists(path))
           {
-            return File.ReadAllBytes(path);
+            // check expiration date
+            if (!HasExpired(url))
+            {
+              return File.ReadAllBytes(path);
+            }
+            else
+            {
+              return null;
+            }
           }
           else
           {
+            // delete from cache and return null
+            RemoveFromCache(url);
             return null;
           }
-        }
-        else
-        {
-          // delete from cache and return null
-          RemoveFromCache(url);
-          return null;
         }
       }
 
@@ -380,12 +400,15 @@ namespace LEGO.CollectAndBuild.RDS.AssetCache
 
     private void RemoveFromCache(string url)
     {
-      if (detailsHolder.urlToDetails.ContainsKey(url))
+      lock (recordsLock)
       {
-        string path = cacheSaveLocation + "/" + detailsHolder.urlToDetails[url].filename;
-        DeleteFileAtPath(path);
-        detailsHolder.urlToDetails.Remove(url);
-        SaveCacheDetailsToPrefs();
+        if (detailsHolder.urlToDetails.ContainsKey(url))
+        {
+          string path = cacheSaveLocation + "/" + detailsHolder.urlToDetails[url].filename;
+          DeleteFileAtPath(path);
+          detailsHolder.urlToDetails.Remove(url);
+          SaveCacheDetailsToPrefs();
+        }
       }
     }
 
