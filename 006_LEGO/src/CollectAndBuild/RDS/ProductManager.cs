@@ -102,7 +102,7 @@ namespace LEGO.CollectAndBuild.RDS
 			{
 				info.header.productNumber = pim.ProductNumber;
 
-				if (!String.IsNullOrEmpty(pim.PrimaryImage.Url))
+				if (pim.PrimaryImage != null && !String.IsNullOrEmpty(pim.PrimaryImage.Url))
 				{
 					SetPrimaryImageUrl(pim.PrimaryImage.Url);
 				}
@@ -1011,16 +1011,17 @@ namespace LEGO.CollectAndBuild.RDS
 			{
 				deserializationError = true;
 			}
-			// Broken storage json is replaced by the bundled copy. If no bundled copy exists, the
-			// same file is parsed again and can throw.
+			// Broken storage json is replaced by the bundled copy. If no bundled copy exists,
+			// nothing is loaded.
 			if (deserializationError)
 			{
 				TextAsset jsonPreCachedData = Resources.Load<TextAsset> (resourcesPreCachePath + "/" + storageFilename);
 				
-				if (jsonPreCachedData != null) 
+				if (jsonPreCachedData == null) 
 				{
-					File.WriteAllText (pathStorage, jsonPreCachedData.text);
+					return;
 				}
+				File.WriteAllText (pathStorage, jsonPreCachedData.text);
 				cacheText = File.ReadAllText(pathStorage);
 				JsonUtility.FromJsonOverwrite(cacheText,data);
 			}
