@@ -66,11 +66,11 @@ namespace LEGO.CollectAndBuild.RDS
         {
             // Only the first registration for a URL starts the download; duplicates just wait in
             // the list and get the same sprite.
-            if (RegisterImageRequestInProgress(url, ImageDownLoadedcallback))
+            if (RegisterImageRequestInProgress(url, (firstId, sprite) => ImageDownLoadedcallback.Invoke(id, sprite)))
             {
                 yield return StartCoroutine(assetDownloader.GetTextureFromCacheOrUrl(url, (spr) =>
                 {
-                    // Every queued callback receives the id of the first request, not its own id.
+                    // Every queued callback is wrapped so that it answers with its own request id.
                     ImageRequestFinished(url, id, spr);
                 }, true, repeat, triggerError, clearMemory));
             }
