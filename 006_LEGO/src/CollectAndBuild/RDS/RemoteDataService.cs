@@ -330,6 +330,11 @@ namespace LEGO.CollectAndBuild.RDS
             productRegistrationService.GetProductList(themeID, delegate(object getProductsResponse)
             {
                 theme = themeManager.GetTheme(themeID);
+                if (theme == null)
+                {
+                    callback(themeID, null);
+                    return;
+                }
                 GetProductsResponse response = getProductsResponse as GetProductsResponse;
                 // A null response still reaches UpdateProducts; storage is saved only when it
                 // reports a change and saving is not disabled.
@@ -346,7 +351,7 @@ namespace LEGO.CollectAndBuild.RDS
                 // The theme is fetched again because UpdateProducts may have replaced it in the
                 // manager.
                 theme = themeManager.GetTheme(themeID);
-                callback(themeID, theme.GetProducts());
+                callback(themeID, theme != null ? theme.GetProducts() : null);
             }, true);
         }
 
@@ -691,11 +696,16 @@ namespace LEGO.CollectAndBuild.RDS
                 // Only indices below the header's instruction count have a thumbnail URL to fetch.
                 if (index < product.info.header.buildingInstructionsCount)
                 {
-                    // This URL is read before the refresh, so the download uses the URL as it was
-                    // before any update.
-                    string buildInstrImageUrl = product.info.header.productInfoModel.BuildingInstructions[index].Thumbnail.Url;
+                    // This URL is read after the refresh, so the download uses the updated URL.
                     MakeSureImageUrlsAreValid(product, refreshed =>
                     {
+                        // A failed refresh leaves the count at 0.
+                        if (index >= product.info.header.buildingInstructionsCount)
+                        {
+                            callback(productNumber, index, null);
+                            return;
+                        }
+                        string buildInstrImageUrl = product.info.header.productInfoModel.BuildingInstructions[index].Thumbnail.Url;
                         productProvider.GetImageAsync(productNumber, buildInstrImageUrl, (id, image) =>
                         {
                             buildInstr.image = image;
