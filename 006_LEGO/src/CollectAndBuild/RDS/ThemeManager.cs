@@ -506,6 +506,7 @@ private void textureScaler(Texture2D texture, int targetWidth, int targetHeight)
                                     GetThemeBackgrounds(
                                         () => {
                                             settingUpThemes = false;
+                                            if (abortFetchAndClearData && !fetchingThemes) ThemeFetchAborted();
                                             onComplete(themes);
                                         });
                                 });
@@ -513,6 +514,7 @@ private void textureScaler(Texture2D texture, int targetWidth, int targetHeight)
                 else
                 {
                     settingUpThemes = false;
+                    if (abortFetchAndClearData && !fetchingThemes) ThemeFetchAborted();
                     onComplete(themes);
                 }
             });
@@ -838,6 +840,8 @@ private void textureScaler(Texture2D texture, int targetWidth, int targetHeight)
             if (failed)
             {
                 TextAsset preCachedData = Resources.Load<TextAsset>(resourcesPreCachePath + "/" + languageFilePrefix);
+                if (preCachedData == null)
+                    return;
                 File.WriteAllText(filename, preCachedData.text);
                 jsontext = File.ReadAllText(filename); ;
                 JsonUtility.FromJsonOverwrite(jsontext, themesList);
