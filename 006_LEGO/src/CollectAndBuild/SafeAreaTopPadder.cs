@@ -10,8 +10,8 @@ namespace LEGO.CollectAndBuild
 
         protected override void ApplySafeArea(Rect r)
         {
-            // Adds the bottom-origin y inset of the safe area to the minimum top padding.
-            vlg.padding.top = minTopPadding + (int)LastSafeArea.y;
+            // Adds the top inset of the safe area (screen height minus its bottom-origin yMax) to the minimum top padding.
+            vlg.padding.top = minTopPadding + (int)(Screen.height - LastSafeArea.yMax);
         }
     }
 }
