@@ -106,9 +106,9 @@ namespace LEGO.CollectAndBuild.ScreenManagement
 			{
 				gameObject.SetActive(visible);
 				
-				// Without an Animator the callbacks run at once, but only when a listener is
-				// subscribed.
-				if (visible && OnShowComplete != null) 
+				// Without an Animator the callbacks run at once; the hide callback only when a
+				// listener is subscribed.
+				if (visible) 
 				{
 					OnAnimateIn();
 				}
