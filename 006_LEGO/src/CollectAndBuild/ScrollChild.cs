@@ -22,6 +22,7 @@ namespace LEGO.CollectAndBuild
         /// </summary>
         void OnEnable()
         {
+            base.OnEnable();
             this.parentScrollRect = this.GetParentScrollRect<ScrollRect>();
             this.parentScrollController = this.GetParentScrollRect<ScrollController>();
         }
