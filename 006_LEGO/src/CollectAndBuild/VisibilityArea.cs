@@ -43,6 +43,7 @@ namespace LEGO.CollectAndBuild
             // Copy the transform data from the reference transform
             areaTr.anchorMin = referenceTr.anchorMin;
             areaTr.anchorMax = referenceTr.anchorMax;
+            areaTr.pivot = referenceTr.pivot;
             areaTr.anchoredPosition = referenceTr.anchoredPosition;
             areaTr.sizeDelta = referenceTr.sizeDelta;
             // Only x and y are scaled. Scaling happens about the pivot, so the area grows or
