@@ -9,7 +9,10 @@ public class QrCodeValidator : ICodeValidator
 {
     public bool Validate(string value, ref string id)
     {
-        if( value.ToLower().StartsWith("https://lego.com") )
+        Uri uri;
+        if( value.ToLower().StartsWith("https://lego.com")
+            && Uri.TryCreate(value, UriKind.Absolute, out uri)
+            && string.Equals(uri.Host, "lego.com", StringComparison.OrdinalIgnoreCase) )
         {
             id = value;
             return true;
