@@ -14,7 +14,10 @@ namespace LEGO.DBIX.UI
 
         void OnDestroy()
         {
-            canvasGroupSO.canvasGroup = null;
+            if (canvasGroupSO.canvasGroup == GetComponent<CanvasGroup>())
+            {
+                canvasGroupSO.canvasGroup = null;
+            }
         }
     }
 }
