@@ -38,8 +38,8 @@ namespace LEGO.ModelSDK.Model
                 {
                     if (brick.IsStickerBrick())
                     {
-                        // Without both SKU and VX IDs a sticker brick gets no draft, and a null
-                        // value is stored in BricksMap.
+                        // Without both SKU and VX IDs a sticker brick gets no draft and is left
+                        // out of BricksMap.
                         if (!string.IsNullOrEmpty(_skuId) && !string.IsNullOrEmpty(_vxId))
                         {
                             var stickerSheetId = brick.GetStickerSheet().Id.ToString();
@@ -58,7 +58,8 @@ namespace LEGO.ModelSDK.Model
                         BrickStore.AddBrickDraft(resourceTag, draft);
 
                 }
-                BricksMap[brick] = draft;
+                if (draft != null)
+                    BricksMap[brick] = draft;
             }
             //Bricks created, brick store isn't necessary anymore so clear it
             BrickStore.ClearStore();
