@@ -19,6 +19,7 @@ namespace LEGO.ModelSDK.Assets
             if (decoration != null)
             {
                 Decoration = decoration;
+                _customDecoration = true;
                 EntityStatus = EntityStatus.Complete;
             }
             else
@@ -67,7 +68,7 @@ namespace LEGO.ModelSDK.Assets
         /// </summary>
         public override void UnloadResources()
         {
-            if (Decoration != null)
+            if (Decoration != null && !_customDecoration)
             {
                 UnityEngine.Object.DestroyImmediate(Decoration, true);
                 Decoration = null;
@@ -78,5 +79,7 @@ namespace LEGO.ModelSDK.Assets
         }
 
         public Texture2D Decoration { get; private set; }
+
+        private readonly bool _customDecoration;
     }
 }
