@@ -54,4 +54,15 @@ public class ModelGeneratorTests : IDisposable
         Assert.Equal(ModelErrorLoadCode.MissingModelRecipe, error);
         Assert.Null(model);
     }
+
+    [Fact]
+    public void AModelWithAStickerAndAMissingBrickIsReportedAsABadBrickDownload()
+    {
+        var lxfml = File.ReadAllText(Path.Combine(ContentServer.Server.DefaultDataFolder, "dbix", "Skus", "30101", "30101_Boat.lxfml"))
+            .Replace("designID=\"3020;1\"", "designID=\"9999;1\"");
+        var (model, error) = Build(new ModelGeneratorService.ModelOrder { Lxfml = lxfml });
+
+        Assert.Equal(ModelErrorLoadCode.BadBrickDownload, error);
+        Assert.Null(model);
+    }
 }

@@ -114,6 +114,31 @@ namespace Tests
         }
 
         [Fact]
+        public void ALinkToAPathTheModelLacksLeavesAtOnceAndAnswersTheCallingApp()
+        {
+            App app = Phone.StartAccepted();
+            app.Execute("wait 2");
+            app.Execute("deeplink " + BuildLink("Boat", "Sail"));
+            Assert.True(Host.RunUntil(() => Host.OpenedUrls.Count > 0, 20f));
+            Assert.False(Answer().success);
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+        }
+
+        [Fact]
+        public void TheAppOpenedByAnAddLinkShowsTheTermsOfUseAndThenTheMainScreens()
+        {
+            var app = new App();
+            app.Start(Phone.NewDataFolder(), link: "buildapp://" + Convert.ToBase64String(Encoding.UTF8.GetBytes(
+                JsonUtility.ToJson(new PayloadVO { action = "add", returnURLScheme = "partner://", sku = "30101" }))));
+            Assert.True(Host.RunUntil(() => app.Shows("AcceptButton"), 10f));
+            app.Execute("tap AcceptButton");
+            Assert.True(Host.RunUntil(() => app.State == "Welcome", 10f));
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+        }
+
+        [Fact]
         public void ASetWhoseInstructionsTheServerLacksEndsInTheErrorPopUpWhoseOkLeadsBack()
         {
             App app = Phone.StartAccepted();
@@ -139,6 +164,32 @@ namespace Tests
             app.Execute("tap confirmButton");
             Assert.True(Host.RunUntil(() => app.State == "ProductDetails" && app.Shows("BuildButton"), 10f));
             Assert.Equal(ScreenOrientation.Portrait, Screen.orientation);
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+        }
+
+        [Fact]
+        public void ASetWhoseModelCoverImageIsMissingStillOpensItsPaths()
+        {
+            string data = Phone.NewDataFolder();
+            foreach (string file in Directory.GetFiles(ContentServer.Server.DefaultDataFolder, "*", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine(data, Path.GetRelativePath(ContentServer.Server.DefaultDataFolder, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            string recipe = Path.Combine(data, "dbix", "Skus", "30101", "30101.xml");
+            File.WriteAllText(recipe, File.ReadAllText(recipe).Replace("<model name=\"Boat\"",
+                "<model name=\"Boat\" coverImageUrl=\"https://assets.example/dbix/Skus/30101/30101_Boat_cover.png\""));
+            using var server = new ContentServer.Server(data);
+            server.Start();
+
+            App app = Phone.OpenBoatPage();
+            foreach (var host in ContentServer.Server.HostPrefixes)
+                Host.MapHost(host.Key, server.BaseUrl + host.Value);
+            app.Execute("tap BuildButton");
+            Assert.True(Host.RunUntil(() => Phone.PathCard("Hull") != null && app.Shows("PathElement(Clone)/button"), 20f), app.Execute("screen"));
+            Assert.Contains(server.Requests, r => r.Contains("30101_Boat_cover.png"));
             Assert.Empty(Host.Exceptions);
             app.Stop();
         }

@@ -162,6 +162,24 @@ namespace Tests
         }
 
         [Fact]
+        public void PressingTheHandleWithoutMovingItKeepsTheBookmark()
+        {
+            App app = OpenMast();
+            app.Execute("tap nextStepButton");
+            app.Execute("wait 1");
+            app.Execute("drag stepsSlider/handle 400 0");
+            StepShown(app, "3 of 4");
+
+            app.Execute("wait 1");
+            app.Execute("hold stepsSlider/handle 0.3");
+            app.Execute("wait 1");
+            app.Execute("tap bookmarkImage");
+            StepShown(app, "1 of 4");
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+        }
+
+        [Fact]
         public void DeleteAllClearsEveryPathOnceAllAreCompleteAndAClosedResetViewOpensAgainAndLeavesNothingLocked()
         {
             App app = Phone.OpenBoatPage();

@@ -46,6 +46,21 @@ namespace Tests
         }
 
         [Fact]
+        public void AChangeOfLanguageWhileTheCatalogueSetsUpStillShowsItsThemes()
+        {
+            var app = StartAtSettings(Phone.NewDataFolder(), true);
+            app.Execute("tap Chinese");
+            app.Execute("tap CatalogButton");
+            app.Execute("tap SettingsButton");
+            app.Execute("tap English");
+            app.Execute("tap CatalogButton");
+            Assert.True(Host.RunUntil(() => app.Shows("ThemeButton2"), 10f));
+            Assert.Contains("Harbour Town", app.Execute("screen"));
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+        }
+
+        [Fact]
         public void SoundOffSurvivesARestartAndSilencesTheToggleSounds()
         {
             string data = Phone.NewDataFolder();
