@@ -29,7 +29,7 @@ namespace LEGO.DBIX
 
             // The counter rises only for bricks that have a draft, which keeps names unique when
             // design ids repeat.
-            int blazeAssetComputedIndex = 0;
+            int nameIndex = 0;
             bool returnValue = true;
             foreach (var brickPair in pathInfo.PathBricksMap)
             {
@@ -38,8 +38,8 @@ namespace LEGO.DBIX
                     string gameObjectName = brickPair.Key.Design.Id.ToString();
 
                     // Add an index identifier
-                    gameObjectName = gameObjectName + "-" + blazeAssetComputedIndex;
-                    ++blazeAssetComputedIndex;
+                    gameObjectName = gameObjectName + "-" + nameIndex;
+                    ++nameIndex;
 
                     GameObject brickAssetGO = new GameObject(gameObjectName);
 
@@ -49,8 +49,7 @@ namespace LEGO.DBIX
                     {
                         // A brick missing from the bag mapping throws here; the empty catch leaves
                         // Bag unset.
-                        var param2 = pathInfo.BrickBagMapping[brickPair.Key];
-                        sceneBrick.Bag = param2;
+                        sceneBrick.Bag = pathInfo.BrickBagMapping[brickPair.Key];
                     }
                     catch { }
                     pathInfo.BricksMap.Add(brickPair.Key, sceneBrick);
@@ -113,9 +112,9 @@ namespace LEGO.DBIX
                 }
                 foreach (ExtraView extraView in step.ExtraViews)
                 {
-                    foreach (Explode explosion2 in extraView.View.Explosions)
+                    foreach (Explode viewExplosion in extraView.View.Explosions)
                     {
-                        result = CreateExplosionRoot(pathInfo, pathInfo.BricksRoot.transform, explosion2);
+                        result = CreateExplosionRoot(pathInfo, pathInfo.BricksRoot.transform, viewExplosion);
                         if (!result)
                         {
                             return result;
@@ -129,17 +128,17 @@ namespace LEGO.DBIX
 
         private static bool CreateExplosionRoot(PathInfo pathInfo, Transform parent, Explode explosion)
         {
-            GameObject gameObject = new GameObject("Explosion_" + explosion.Name);
-            gameObject.transform.SetParent(parent, true);
+            GameObject explosionRoot = new GameObject("Explosion_" + explosion.Name);
+            explosionRoot.transform.SetParent(parent, true);
             // The root starts at its rig pose, which RevertExplosion restores too.
-            gameObject.transform.localPosition = explosion.RigTransformation.Position.UnityValue.ToUnityVector3();
-            gameObject.transform.localRotation = explosion.RigTransformation.Rotation.UnityValue.ToUnityQuaternion();
+            explosionRoot.transform.localPosition = explosion.RigTransformation.Position.UnityValue.ToUnityVector3();
+            explosionRoot.transform.localRotation = explosion.RigTransformation.Rotation.UnityValue.ToUnityQuaternion();
 
             // An explosion met again still gets a fresh GameObject, but the map keeps the first
             // root and the first variant map.
             if (!pathInfo.ExplosionRoots.ContainsKey(explosion))
             {
-                pathInfo.ExplosionRoots.Add(explosion, gameObject.transform);
+                pathInfo.ExplosionRoots.Add(explosion, explosionRoot.transform);
             }
 
             Dictionary<GameObject, GameObject> variantLink = new Dictionary<GameObject, GameObject>();
@@ -155,29 +154,24 @@ namespace LEGO.DBIX
                     Identifier? variant = part.GetVariant();
                     if (variant != null)
                     {
-                        GameObject gameObject2 = pathInfo.Parts[part.Part].gameObject;
-                        ExplosionsDraft explosionsDraft = pathInfo.ExplosionsDraft;
-                        int id = variant.Value.Id;
-                        BrickGeometryAsset brickGeometryAsset = explosionsDraft.GetBundleAssetWithID(id.ToString()) as BrickGeometryAsset;
-                        GameObject fbxGeometry = brickGeometryAsset.FbxGeometry;
-                        GameObject gameObject3 = CreateVariantPart(part.Part, fbxGeometry, pathInfo, brickGeometryAsset.IsFoil());
+                        GameObject originalPart = pathInfo.Parts[part.Part].gameObject;
+                        BrickGeometryAsset brickGeometryAsset = pathInfo.ExplosionsDraft.GetBundleAssetWithID(variant.Value.Id.ToString()) as BrickGeometryAsset;
+                        GameObject variantPart = CreateVariantPart(part.Part, brickGeometryAsset.FbxGeometry, pathInfo, brickGeometryAsset.IsFoil());
                         // A failed variant stops root creation for this explosion and its nested
                         // ones.
-                        if (gameObject3 == null)
+                        if (variantPart == null)
                         {
                             return false;
                         }
-                        variantLink[gameObject2] = gameObject3;
-                        GameObject obj = gameObject3;
-                        Transform parent2 = gameObject.transform;
-                        obj.transform.SetParent(parent2, true);
+                        variantLink[originalPart] = variantPart;
+                        variantPart.transform.SetParent(explosionRoot.transform, true);
                     }
                 }
             }
 
             foreach (Explode nestedExplosion in explosion.Explosions)
             {
-                if (!CreateExplosionRoot(pathInfo, gameObject.transform, nestedExplosion))
+                if (!CreateExplosionRoot(pathInfo, explosionRoot.transform, nestedExplosion))
                 {
                     return false;
                 }
@@ -189,11 +183,11 @@ namespace LEGO.DBIX
         private static GameObject CreateVariantPart(Part part, GameObject prefab, PathInfo pathInfo, bool isFoil)
         {
             SceneBrick sceneBrick = null;
-            foreach (SceneBrick sceneBrick2 in pathInfo.BricksMap.Values)
+            foreach (SceneBrick candidate in pathInfo.BricksMap.Values)
             {
-                if (sceneBrick2.BrickParts.ContainsKey(part))
+                if (candidate.BrickParts.ContainsKey(part))
                 {
-                    sceneBrick = sceneBrick2;
+                    sceneBrick = candidate;
                     break;
                 }
             }
