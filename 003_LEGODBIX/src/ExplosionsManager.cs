@@ -471,22 +471,22 @@ namespace LEGO.DBIX
             // A part with a skeleton is matched by its first skeleton bone; one without is matched
             // by its own transform. Scale is not copied.
             var skeleton = from.Find(Constants.SKELETON_NAME);
-            var toSksolenton = to.Find(Constants.SKELETON_NAME);
+            var toSkeleton = to.Find(Constants.SKELETON_NAME);
 
             if (skeleton == null)
                 skeleton = from;
             else
                 skeleton = skeleton.GetChild(0);
 
-            if (toSksolenton == null)
-                toSksolenton = to;
+            if (toSkeleton == null)
+                toSkeleton = to;
             else
-                toSksolenton = toSksolenton.GetChild(0);
+                toSkeleton = toSkeleton.GetChild(0);
 
             //Copy the transformations from the original transform to the variant
-            toSksolenton.transform.position = skeleton.transform.position;
+            toSkeleton.transform.position = skeleton.transform.position;
 
-            toSksolenton.transform.rotation = skeleton.transform.rotation;
+            toSkeleton.transform.rotation = skeleton.transform.rotation;
         }
     }
 }

@@ -30,13 +30,13 @@ namespace LEGO.CollectAndBuild
             ClearResults();
             for (int i = 0, n = results.Count; i < n; i++)
             {
-                ResultContainer hax = Instantiate(visualResultPrefab, holder, false);
+                ResultContainer row = Instantiate(visualResultPrefab, holder, false);
 
-                hax.Set(results[i]);
+                row.Set(results[i]);
 
                 // Adds the subscribers OnSelect has at this moment; handlers added to OnSelect
                 // later do not reach rows already created.
-                hax.OnSelect += OnSelect;
+                row.OnSelect += OnSelect;
             }
         }
 
