@@ -401,13 +401,11 @@ namespace LEGO.DBIX
 
         private float ConvertFoV(float fov, float val1, float val2)
         {
-            float radfov = fov * 0.01745329252f;
+            float radfov = fov * Mathf.Deg2Rad;
             float ratio = val2 / val1;
             // Computes 2·atan(tan(fov/2)·val2/val1). For example, a 60° horizontal FoV on a
             // 1920×1080 screen gives tan 30° × 0.5625 ≈ 0.325, and about 36° vertical.
-            float resu = (float)(2.0f * UnityEngine.Mathf.Atan(UnityEngine.Mathf.Tan(radfov / 2.0f) * ratio));
-
-            return (57.295779513082320876798154814105f * resu);
+            return Mathf.Rad2Deg * (2.0f * Mathf.Atan(Mathf.Tan(radfov / 2.0f) * ratio));
         }
 
         private float HorizontalToVerticalFoV(float hFoV)

@@ -99,22 +99,22 @@ namespace LEGO.ModelSDK
 
 		public string[] GetSupportedLayers()
 		{
-			var l = new string[32];
+			var l = new string[MAX_LAYERS];
 
-			for (var i = 0; i < 32; i++)
+			for (var i = 0; i < MAX_LAYERS; i++)
 			{
 				l[i] = "";
 			}
 
 			foreach (var kvp in _layerData)
 			{
-				if(kvp.Value < 0 || kvp.Value >= 32) continue;
+				if(kvp.Value < 0 || kvp.Value >= MAX_LAYERS) continue;
 				// Names that share a slot are joined with " / ", and unused slots become
 				// "--unused_N".
 				l[kvp.Value] += (string.IsNullOrEmpty(l[kvp.Value]) ? "" : " / ") + kvp.Key;
 			}
 
-			for (var i = 0; i < 32; i++)
+			for (var i = 0; i < MAX_LAYERS; i++)
 			{
 				if (string.IsNullOrEmpty(l[i]))
 				{

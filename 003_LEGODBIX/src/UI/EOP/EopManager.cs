@@ -422,8 +422,8 @@ namespace LEGO.DBIX.UI.EOP
         this._eopCreator.RecycleEopBricks(this._eopBricksList);
 
         float cameraAngle = this.EopCamera.CameraAngle;
-        float cameraAngleSine = Mathf.Sin((Mathf.PI / 180) * cameraAngle);
-        float cameraAngleCosine = Mathf.Cos((Mathf.PI / 180) * cameraAngle);
+        float cameraAngleSine = Mathf.Sin(Mathf.Deg2Rad * cameraAngle);
+        float cameraAngleCosine = Mathf.Cos(Mathf.Deg2Rad * cameraAngle);
         this._eopBricksList = this._eopCreator.Create(nextStep, cameraAngleSine, cameraAngleCosine);
         this._areaBounds = this.CreateBricksGrid(_eopBricksList, cameraAngleSine, cameraAngleCosine);
 
@@ -512,7 +512,7 @@ namespace LEGO.DBIX.UI.EOP
       // The vertical screen size is divided by the cosine of the camera tilt to give its world
       // depth on the tilted plane. At a 90° tilt this divides by zero.
       return Mathf.Abs(this.EopCamera.GetScreenToWorldDistance(rect.min, rect.max, orthographicSize).y) /
-             Mathf.Cos((Mathf.PI / 180) * this.EopCamera.CameraAngle);
+             Mathf.Cos(Mathf.Deg2Rad * this.EopCamera.CameraAngle);
     }
 
     private float GetStickerNumberSize(float orthographicSize)
