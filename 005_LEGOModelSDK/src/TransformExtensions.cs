@@ -8,7 +8,7 @@ namespace LEGO.ModelSDK
         public static RectTransform GetRectTransform(this Transform transform)
         {
             // A plain Transform returns null.
-            return transform is RectTransform ? transform as RectTransform : null;
+            return transform as RectTransform;
         }
 
         /// <summary>

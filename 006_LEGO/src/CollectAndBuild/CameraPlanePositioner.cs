@@ -13,7 +13,7 @@ namespace LEGO.CollectAndBuild
             Vector3 newPos = transform.localPosition;
             // riseAmount is a fraction of the view height, which is twice the orthographic size;
             // for example size 5 and 0.1 give y = 1.
-            newPos.y = (float)_targetCam.orthographicSize * 2 * riseAmount;
+            newPos.y = _targetCam.orthographicSize * 2 * riseAmount;
             transform.localPosition = newPos;
         }
 

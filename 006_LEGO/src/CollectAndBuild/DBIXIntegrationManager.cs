@@ -228,7 +228,7 @@ namespace LEGO.CollectAndBuild
             }
 
             // Plain mean over every path of every submodel: paths at 1.0, 0.5 and 0 give 0.5.
-            return  (float)accumulateProgress / totalPaths;
+            return accumulateProgress / totalPaths;
         }
 
         public float GetRecentBuildingProgress(string skuNumber)
@@ -263,7 +263,7 @@ namespace LEGO.CollectAndBuild
 
             if (isFound)
             {
-                return (float) accumulateProgress / totalPaths;
+                return accumulateProgress / totalPaths;
             }
 
             return 0f;

@@ -358,7 +358,7 @@ namespace LEGO.CollectAndBuild
 
         private void ShowNoMySetsButton()
         {
-            var noMySetsButton = Instantiate(NoMySetsProductsButton, productHolder as RectTransform, false);
+            var noMySetsButton = Instantiate(NoMySetsProductsButton, productHolder, false);
 
             noMySetsButton.onClick.AddListener(stateManager.GoToCamera);
         }
@@ -543,7 +543,7 @@ namespace LEGO.CollectAndBuild
 
         private Shelf CreateShelf()
         {
-            return Instantiate(HomeShelf, productHolder as RectTransform, false);
+            return Instantiate(HomeShelf, productHolder, false);
         }
 
         private void OnSelect(string id, ProductHeader productHeader)

@@ -314,7 +314,7 @@ namespace LEGO.CollectAndBuild
                 if (retriesCount < MAX_RETRIES_NUM)
                 {
                     retriesCount++;
-                    (remoteDataService as RemoteDataService).GetProductImage(productNumber, index, ProductImageReceived);
+                    remoteDataService.GetProductImage(productNumber, index, ProductImageReceived);
                 }
                 else
                 {
@@ -346,7 +346,7 @@ namespace LEGO.CollectAndBuild
             if (productHeader.productImageCount < 2)
                 return;
 
-            (remoteDataService as RemoteDataService).MakeSureProductDataAreValid(currentProductNumber, refreshed => {
+            remoteDataService.MakeSureProductDataAreValid(currentProductNumber, refreshed => {
                 // Quickly grab the next images
                 int nextImageIndex = index + 1;
                 // Indices wrap: with 5 images, neighbours of 4 are 0 and 3, and of 0 are 1 and 4.

@@ -296,8 +296,8 @@ namespace LEGO.DBIX.UI.EOP
             gameObject.SetActive(false);
             _rotationCoroutine = null;
 
-            ((Component)pivot).transform.localScale = Vector3.one;
-            ((Component)brickParent).transform.localScale = Vector3.one;
+            pivot.localScale = Vector3.one;
+            brickParent.localScale = Vector3.one;
 
             DbixApplication.Instance.DbixUI.EopManager.EOPFullscreenEvent -= OnEOPFullscreenEvent;
             DbixApplication.Instance.DbixUI.EopManager.EOPSmallEvent -= OnEOPSmallEvent;

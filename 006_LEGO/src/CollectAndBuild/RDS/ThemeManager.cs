@@ -255,7 +255,7 @@ namespace LEGO.CollectAndBuild.RDS
                     if (sprite != null && sprite.texture != null)
                     {
                         //we resize the logos to 330 pixels height
-                        var width = Mathf.RoundToInt(((float)330 / sprite.texture.height)*sprite.texture.width);
+                        var width = Mathf.RoundToInt((330f / sprite.texture.height)*sprite.texture.width);
                         textureScaler(sprite.texture, width, 330);
 
                         // Compress runs after resizing so the scaled pixels are what gets
