@@ -386,8 +386,7 @@ namespace LEGO.AVPROBRIDGE {
             _videoData = videoData;
             // The HLS URL is handed to AVPro as an absolute path or URL. The cover is loaded
             // separately from the disk cache.
-            FileLocation filelocation = FileLocation.AbsolutePathOrURL;
-            base.LoadVideo(_videoData.VideoURL_HLS, filelocation);
+            base.LoadVideo(_videoData.VideoURL_HLS, FileLocation.AbsolutePathOrURL);
 
             //If In-Game with a child, always turn the snow off.
             if (DbixApplication.Instance.IsXmasFranchise()) {

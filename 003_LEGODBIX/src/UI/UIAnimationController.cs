@@ -502,8 +502,7 @@ namespace LEGO.DBIX.UI
             _eopManager.EopCamera.UpdateAnimateViewport(1);
             _eopManager.UpdateEopButtonsSize(0);
             _eopManager.UpdateCurvature(1);
-            var newAlpha = eopNormalAlpha;
-            DbixApplication.Instance.DbixUI.StepPanelUI.SetEopAlpha(newAlpha);
+            DbixApplication.Instance.DbixUI.StepPanelUI.SetEopAlpha(eopNormalAlpha);
 
             _eopManager.EopCamera.EndAnimateViewport(false);
             _eopManager.EopCamera.EopRenderingCamera.SetDirty(false);

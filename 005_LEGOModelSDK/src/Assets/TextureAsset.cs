@@ -58,8 +58,7 @@ namespace LEGO.ModelSDK.Assets
                 if (Args.SaveToDisk)
                 {
                     var path = TextureDiskCache.Instance.BuildTexturePath(Args.FullUrl.ToValidFileName());
-                    var array = WebRequest.downloadHandler.data;
-                    TextureDiskCache.Instance.SaveTexture(path, array);
+                    TextureDiskCache.Instance.SaveTexture(path, WebRequest.downloadHandler.data);
                     UnloadResources();
                 }
 

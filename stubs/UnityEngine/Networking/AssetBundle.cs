@@ -38,8 +38,7 @@ namespace UnityEngine
                 var bundle = new AssetBundle { name = Path.GetFileName(path.TrimEnd('/', '\\')) };
                 foreach (var file in Directory.GetFiles(path, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
                 {
-                    var full = file;
-                    bundle.m_Entries.Add(new KeyValuePair<string, Func<byte[]>>(Path.GetRelativePath(path, file).Replace('\\', '/'), () => File.ReadAllBytes(full)));
+                    bundle.m_Entries.Add(new KeyValuePair<string, Func<byte[]>>(Path.GetRelativePath(path, file).Replace('\\', '/'), () => File.ReadAllBytes(file)));
                 }
                 return bundle;
             }
