@@ -259,13 +259,13 @@ namespace LEGO.DBIX
         {
             Vector3 startScale = new Vector3(1, 1, 1);
             Vector3 endScale = startScale;
-            float IGSPercentageHardcode = 1.0f;
+            float resolutionScale = 1.0f;
             if (RenderingManager.UseHalfResolution())
-                IGSPercentageHardcode = 2.0f;
+                resolutionScale = 2.0f;
 
             // Under half resolution the sprite rect is half size while the image is drawn at scale
             // 2, so the rect is doubled back to screen pixels here.
-            Vector2 CellSize = new Vector2(_buildImagesList[0].GetUIImage().sprite.rect.width * IGSPercentageHardcode, _buildImagesList[0].GetUIImage().sprite.rect.height * IGSPercentageHardcode);
+            Vector2 CellSize = new Vector2(_buildImagesList[0].GetUIImage().sprite.rect.width * resolutionScale, _buildImagesList[0].GetUIImage().sprite.rect.height * resolutionScale);
             // Spacing is one fifth of a cell on each axis, so each row or column needs 1.2 cell
             // widths.
             Vector2 CellSpacing = new Vector2(CellSize.x, CellSize.y) / 5;
@@ -314,10 +314,10 @@ namespace LEGO.DBIX
         {
             Vector3 startScale = new Vector3(1, 1, 1);
             Vector3 endScale = startScale;
-            float IGSPercentageHardcode = 1.0f;
+            float resolutionScale = 1.0f;
             if (RenderingManager.UseHalfResolution())
-                IGSPercentageHardcode = 2.0f;
-            Vector2 CellSize = new Vector2(_buildImagesList[0].GetUIImage().sprite.rect.width * IGSPercentageHardcode, _buildImagesList[0].GetUIImage().sprite.rect.height * IGSPercentageHardcode);
+                resolutionScale = 2.0f;
+            Vector2 CellSize = new Vector2(_buildImagesList[0].GetUIImage().sprite.rect.width * resolutionScale, _buildImagesList[0].GetUIImage().sprite.rect.height * resolutionScale);
             Vector2 CellSpacing = new Vector2(CellSize.x, CellSize.y) / 5;
             float scaleX = 1, scaleY = 1;
             if ((CellSize.x * _columnCount + (CellSpacing.x * _columnCount)) > UnityEngine.Screen.width)

@@ -214,16 +214,16 @@ namespace LEGO.DBIX.UI
         {
             foreach (var item in animatedItems)
             {
-                Vector2 vector2 = Vector2.Lerp(item.startValue, item.endValue, proceduralProgress);
+                Vector2 value = Vector2.Lerp(item.startValue, item.endValue, proceduralProgress);
                 switch (item.animatedParameter) {
                     case AnimatedParameter.pivot:
-                        item.item.pivot = vector2;
+                        item.item.pivot = value;
                         break;
                     case AnimatedParameter.position:
-                        item.item.anchoredPosition = vector2;
+                        item.item.anchoredPosition = value;
                         break;
                     case AnimatedParameter.size:
-                        item.item.sizeDelta = vector2;
+                        item.item.sizeDelta = value;
                         break;
                 }
             }

@@ -92,36 +92,36 @@ namespace LEGO.ModelSDK.Assets
         /// </summary>
         public byte[] EncodeToTGA()
 		{
-			byte[] array = new byte[18 + Texture.width * Texture.height * 3];
-			array[0] = 0;
-			array[1] = 0;
-			array[2] = 2;
-			array[3] = 0;
-			array[4] = 0;
-			array[5] = 0;
-			array[6] = 0;
-			array[7] = 0;
-			array[8] = 0;
-			array[9] = 0;
-			array[10] = 0;
-			array[11] = 0;
+			byte[] tga = new byte[18 + Texture.width * Texture.height * 3];
+			tga[0] = 0;
+			tga[1] = 0;
+			tga[2] = 2;
+			tga[3] = 0;
+			tga[4] = 0;
+			tga[5] = 0;
+			tga[6] = 0;
+			tga[7] = 0;
+			tga[8] = 0;
+			tga[9] = 0;
+			tga[10] = 0;
+			tga[11] = 0;
 			// Width and height are written little-endian on little-endian platforms, and sizes
 			// above 65535 are cut off by the ushort cast.
-			System.Buffer.BlockCopy(System.BitConverter.GetBytes((ushort)Texture.width), 0, array, 12, 2);
-			System.Buffer.BlockCopy(System.BitConverter.GetBytes((ushort)Texture.height), 0, array, 14, 2);
-			array[16] = 24;
-			array[17] = 0;
+			System.Buffer.BlockCopy(System.BitConverter.GetBytes((ushort)Texture.width), 0, tga, 12, 2);
+			System.Buffer.BlockCopy(System.BitConverter.GetBytes((ushort)Texture.height), 0, tga, 14, 2);
+			tga[16] = 24;
+			tga[17] = 0;
 			Color[] pixels = Texture.GetPixels();
-			int num = 18;
+			int offset = 18;
 			foreach (Color color in pixels)
 			{
 				// Channels are truncated rather than rounded, so 0.999 gives 254.
-				array[num] = (byte)(color.b * 255f);
-				array[num + 1] = (byte)(color.g * 255f);
-				array[num + 2] = (byte)(color.r * 255f);
-				num += 3;
+				tga[offset] = (byte)(color.b * 255f);
+				tga[offset + 1] = (byte)(color.g * 255f);
+				tga[offset + 2] = (byte)(color.r * 255f);
+				offset += 3;
 			}
-			return array;
+			return tga;
 		}
     }
 }
