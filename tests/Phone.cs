@@ -17,9 +17,9 @@ namespace Tests
     {
         public static string NewDataFolder() => Path.Combine(Path.GetTempPath(), "dbix-" + Guid.NewGuid().ToString("N"));
 
-        public static App StartAccepted()
+        public static App StartAccepted(string serverData = null)
         {
-            var app = new App();
+            var app = new App(serverData);
             app.Start(NewDataFolder());
             app.Execute("tap AcceptButton");
             Assert.True(Host.RunUntil(() => app.State == "Welcome", 10f));
@@ -45,9 +45,9 @@ namespace Tests
             Assert.True(Host.RunUntil(() => app.Shows("BuildButton"), 10f));
         }
 
-        public static App OpenBoatPage()
+        public static App OpenBoatPage(string serverData = null)
         {
-            App app = StartAccepted();
+            App app = StartAccepted(serverData);
             RegisterBoat(app);
             OpenFromMySets(app);
             return app;

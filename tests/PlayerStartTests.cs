@@ -171,25 +171,21 @@ namespace Tests
         [Fact]
         public void ASetWhoseModelCoverImageIsMissingStillOpensItsPaths()
         {
-            string data = Phone.NewDataFolder();
+            string serverData = Phone.NewDataFolder();
             foreach (string file in Directory.GetFiles(ContentServer.Server.DefaultDataFolder, "*", SearchOption.AllDirectories))
             {
-                string copy = Path.Combine(data, Path.GetRelativePath(ContentServer.Server.DefaultDataFolder, file));
+                string copy = Path.Combine(serverData, Path.GetRelativePath(ContentServer.Server.DefaultDataFolder, file));
                 Directory.CreateDirectory(Path.GetDirectoryName(copy));
                 File.Copy(file, copy);
             }
-            string recipe = Path.Combine(data, "dbix", "Skus", "30101", "30101.xml");
+            string recipe = Path.Combine(serverData, "dbix", "Skus", "30101", "30101.xml");
             File.WriteAllText(recipe, File.ReadAllText(recipe).Replace("<model name=\"Boat\"",
                 "<model name=\"Boat\" coverImageUrl=\"https://assets.example/dbix/Skus/30101/30101_Boat_cover.png\""));
-            using var server = new ContentServer.Server(data);
-            server.Start();
 
-            App app = Phone.OpenBoatPage();
-            foreach (var host in ContentServer.Server.HostPrefixes)
-                Host.MapHost(host.Key, server.BaseUrl + host.Value);
+            App app = Phone.OpenBoatPage(serverData);
             app.Execute("tap BuildButton");
             Assert.True(Host.RunUntil(() => Phone.PathCard("Hull") != null && app.Shows("PathElement(Clone)/button"), 20f), app.Execute("screen"));
-            Assert.Contains(server.Requests, r => r.Contains("30101_Boat_cover.png"));
+            Assert.Contains(app.Server.Requests, r => r.Contains("30101_Boat_cover.png"));
             Assert.Empty(Host.Exceptions);
             app.Stop();
         }

@@ -30,10 +30,13 @@ namespace Player
         /// <summary>The content server the app's hosts are mapped to.</summary>
         public ContentServer.Server Server => server;
 
-        /// <summary>Starts the content server, which a command may take off line before the app starts.</summary>
-        public App()
+        /// <summary>
+        /// Starts the content server on its data folder (by default the one it ships with), which a command may take off
+        /// line before the app starts.
+        /// </summary>
+        public App(string serverData = null)
         {
-            server = new ContentServer.Server(ContentServer.Server.DefaultDataFolder);
+            server = new ContentServer.Server(serverData ?? ContentServer.Server.DefaultDataFolder);
             server.Start();
         }
 
