@@ -133,8 +133,8 @@ namespace LEGO.DBIX
       return centerOfMass / totalVolume;
     }
     /// <summary>
-    /// Sums the same volume-weighted centers but divides by the brick count, not the total volume,
-    /// so the result is scaled by the volumes. With no visible bricks it divides by zero.
+    /// The plain mean of the visible bricks' bounds centers. With no visible bricks it divides by
+    /// zero.
     /// </summary>
     public Vector3 ComputeAverageCenter()
     {
@@ -148,8 +148,7 @@ namespace LEGO.DBIX
           {
             _allBricks[i].CalculateBounds();
             Bounds bounds = _allBricks[i].GetBrickBounds();
-            float volume = bounds.size.x * bounds.size.y * bounds.size.z;
-            average += bounds.center * volume;
+            average += bounds.center;
             nbrSpheres++;
           }
         }
