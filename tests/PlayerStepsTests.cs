@@ -162,6 +162,27 @@ namespace Tests
         }
 
         [Fact]
+        public void NextStillStepsOnOnceTheCameraIsTurnedAwayFromTheDifficultStepsWindow()
+        {
+            App app = OpenMast();
+            app.Execute("tap nextStepButton");
+            Phone.Next(app);
+            Phone.Next(app);
+            StepShown(app, "3 of 4");
+            Assert.True(Host.RunUntil(() => app.Shows("ImportantPartButton(Clone)"), 5f), app.Execute("screen"));
+
+            for (int i = 0; i < 3; i++)
+            {
+                app.Execute("swipe left");
+            }
+            Assert.True(Host.RunUntil(() => !app.Shows("ImportantPartButton(Clone)"), 5f), app.Execute("screen"));
+            Phone.Next(app);
+            StepShown(app, "4 of 4");
+            Assert.Empty(Host.Exceptions);
+            app.Stop();
+        }
+
+        [Fact]
         public void PressingTheHandleWithoutMovingItKeepsTheBookmark()
         {
             App app = OpenMast();

@@ -325,7 +325,7 @@ namespace LEGO.DBIX.PayAttention
             {
                 // With an aspect ratio, the height comes from the width, not from windowSize.y. A
                 // zero y still forces 0.3 in either case.
-                height = _payAttentionStep.useAspectRatio ? _payAttentionStep.windowSize.x * GetAspectRatio(_payAttentionStep.aspectRatio) : _payAttentionStep.windowSize.y;
+                height = _payAttentionStep.useAspectRatio ? width * GetAspectRatio(_payAttentionStep.aspectRatio) : _payAttentionStep.windowSize.y;
             }
 
             // This centres the viewport. For example, a width of 0.3 gives x = 0.35.
@@ -556,8 +556,7 @@ namespace LEGO.DBIX.PayAttention
         }
         private void ToggleWidgetWindow(bool on, Action callback = null)
         {
-            // A repeated request with the same value is ignored. Because of that, the callback is
-            // dropped when the window is already in the requested state.
+            // A repeated request with the same value only runs the callback.
             if (_widgetWindowVisible != on)
             {
                 _widgetWindowVisible = on;
@@ -568,6 +567,10 @@ namespace LEGO.DBIX.PayAttention
                 }
 
                 _coWidgetWindow = StartCoroutine(ToggleWidgetWindowAnim(on, callback));
+            }
+            else
+            {
+                callback?.Invoke();
             }
         }
 
