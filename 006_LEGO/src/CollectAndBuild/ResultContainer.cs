@@ -49,8 +49,8 @@ namespace LEGO.CollectAndBuild
                     // The fitter keeps the sprite's proportions; for a 200 by 100 sprite the ratio
                     // is 2.
                     aspRatio.aspectRatio = sprite.rect.width / sprite.rect.height;
-                    this.image.sprite = sprite;
                 }
+                this.image.sprite = sprite;
             }
         }
     }
