@@ -39,8 +39,7 @@ namespace LEGO.AVPROBRIDGE
         protected bool _calledVideoPlay = false;
 
         /// <summary>
-        /// Never reset here, so OnVideoMetaDataReady fires at most once per component, even across
-        /// later loads.
+        /// Reset by each load, so OnVideoMetaDataReady fires once for every video loaded.
         /// </summary>
         protected bool _metaDataReady = false;
 
@@ -178,6 +177,7 @@ namespace LEGO.AVPROBRIDGE
         public override void LoadVideo(string videoURL, FileLocation fileLocation = FileLocation.AbsolutePathOrURL)
         {
             _videoURL = videoURL;
+            _metaDataReady = false;
 
             // Removed before it is added, so loading twice on one component delivers each event once.
             playerAVPro.Events.RemoveListener(OnVideoEvent);
