@@ -43,6 +43,8 @@ namespace LEGO.AVPROBRIDGE
         /// </summary>
         protected bool _metaDataReady = false;
 
+        private Coroutine _videoMonitor;
+
         public override void OnVideoReadyToPlay()
         {
             // A mute chosen before the media was ready is applied again to the newly opened media.
@@ -195,9 +197,11 @@ namespace LEGO.AVPROBRIDGE
             playerAVPro.Control.SetVolume(audioVolume);
 
 
-            // Each load starts another monitor coroutine that loops until the component is
-            // disabled or destroyed.
-            StartCoroutine(VideoMonitor());
+            // Each load replaces the monitor coroutine of the load before it; the monitor loops
+            // until the component is disabled or destroyed.
+            if (_videoMonitor != null)
+                StopCoroutine(_videoMonitor);
+            _videoMonitor = StartCoroutine(VideoMonitor());
         }
 
         IEnumerator VideoMonitor()
