@@ -207,10 +207,14 @@ namespace LEGO.AVPROBRIDGE
         IEnumerator VideoMonitor()
         {
             var finished = false;
+            var wasFinished = false;
 
             while (true)
             {
-                if (playerAVPro.Control.IsFinished())
+                // Only the frame the video reaches its end counts, so a video that is not looped
+                // and stays at its end is reported once.
+                bool isFinished = playerAVPro.Control.IsFinished();
+                if (isFinished && !wasFinished)
                 {
                     // Marks the frame as finished even when looping, so OnVideoFinishedPlaying
                     // still fires once per pass.
@@ -220,6 +224,7 @@ namespace LEGO.AVPROBRIDGE
                     }
                     finished = true;
                 }
+                wasFinished = isFinished;
 
                 if (playerAVPro.Control.IsBuffering())
                     WhileVideoIsBuffering();
